@@ -1,0 +1,7 @@
+namespace QuanoRen.HostModule.OleDb
+{
+    public partial class ServiceUrl :
+        OleDbBase, global::QuanoRen.HostModule.Dal.IServiceUrl
+    {
+    }
+}

@@ -1,0 +1,338 @@
+using System;
+using System.Data;
+using QuanoRen.Base;
+using QuanoRen.Base.Caching;
+using QuanoRen.Base.Clients;
+using QuanoRen.Base.Common;
+using QuanoRen.Base.Config;
+using QuanoRen.Base.Contents.Local;
+using QuanoRen.Base.Contents.Multilanguage;
+using QuanoRen.Base.Loger;
+using QuanoRen.Base.Membership.Remote;
+using QuanoRen.Base.Modules;
+using QuanoRen.Base.PublicFramework;
+using System.Collections.Generic;
+using System.Data.OleDb;
+using System.Text;
+using ILBOS = QuanoRen.Base.BusinessObjects;
+using ILBohooks = QuanoRen.Base.BOHooks;
+using QuanoRen.Base.Users;
+using System.Security.Cryptography;
+using System.Security.Permissions;
+using Resources;
+using QuanoRen.Base.Security;
+using QuanoRen.Base.Security.Membership.Local;
+using QuanoRen.Base.Security.WebFirewall.Local;
+
+namespace QuanoRen.ShopModule.OleDb
+{
+    public partial class Spec : OleDbBase, QuanoRen.ShopModule.Dal.ISpec
+    {
+        /// <summary>
+        ///     Gets ID from specGUID
+        /// </summary>
+        /// <param name="guid">specGUID</param>
+        public int GetInnerIDFromGuid(Guid guid)
+        {
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1896_25_396", MapType("P1896_25_396")).Value = guid;
+            Command.CommandText = @"SELECT " + MapColumn("P1896_25_397") + @" FROM " + MapTable("O1896_25") + @" WHERE " + MapColumn("P1896_25_396") + @"=?";
+            var result = Command.ExecuteScalar();
+            if (result == null) return 0;
+            return (int)result;
+        }
+
+        /// <summary>
+        ///     Gets specGUID from ID
+        /// </summary>
+        /// <param name="id">ID</param>
+        public Guid GetGuidFromInnerID(object id)
+        {
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
+            Command.CommandText = @"SELECT " + MapColumn("P1896_25_396") + @" FROM " + MapTable("O1896_25") + @" WHERE " + MapColumn("P1896_25_397") + @"=?";
+            var result = Command.ExecuteScalar();
+            if (result == null) return Guid.Empty;
+            return (Guid)result;
+        }
+
+        /// <summary>
+        ///     Gets a record by GUID or ID
+        /// </summary>
+        /// <param name="id">GUID or ID</param>
+        public Dictionary<string, object> Get(object id)
+        {
+            var item = new Dictionary<string, object>();
+            var sbCmdText = new StringBuilder(@"SELECT TOP 1");
+            sbCmdText.Append(@" " + MapColumn("P1896_25_396") + @"");
+            sbCmdText.Append(@"," + MapColumn("P1896_25_397") + @"");
+            sbCmdText.Append(@"," + MapColumn("P1896_25_398", Lang) + @"");
+            sbCmdText.Append(@" FROM " + MapTable("O1896_25") + @"");
+            if (id is Guid)
+            {
+                sbCmdText.Append(@" WHERE " + MapColumn("P1896_25_396") + @"=?");
+                Command.Parameters.Clear();
+                Command.Parameters.Add("@P1896_25_396", MapType("P1896_25_396")).Value = id;
+            }
+            else
+            {
+                sbCmdText.Append(@" WHERE " + MapColumn("P1896_25_397") + @"=?");
+                Command.Parameters.Clear();
+                Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
+            }
+
+            Command.CommandText = sbCmdText.ToString();
+            DataReader = Command.ExecuteReader();
+            if (!DataReader.HasRows)
+            {
+                DataReader.Close();
+                return null;
+            }
+
+            DataReader.Read();
+
+            var col = 0;
+            item["P1896_25_396"] = DataReader[col++];
+            item["P1896_25_397"] = DataReader[col++];
+            item["P1896_25_398"] = DataReader[col++];
+
+            DataReader.Close();
+            return item;
+        }
+
+        /// <summary>
+        ///     Adds a record
+        /// </summary>
+        /// <param name="item">Item</param>
+        public void Add(Dictionary<string, object> item)
+        {
+            Command.Parameters.Clear();
+            item.Add("P1896_25_399", "|" + Lang + "|");
+            var sbCols = new StringBuilder();
+            var sbValues = new StringBuilder();
+            PrepareParameters(sbCols, sbValues, item);
+            Command.CommandText = @"INSERT INTO " + MapTable("O1896_25") + @"(" + sbCols + @") VALUES(" + sbValues + @")";
+            Command.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        ///     Updates a record
+        /// </summary>
+        /// <param name="id">ID</param>
+        /// <param name="changes">Changes</param>
+        public void Modify(int id, Dictionary<string, object> changes)
+        {
+            if (changes.ContainsKey("P1896_25_398" + Lang))
+            {
+                Command.Parameters.Clear();
+                Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
+                Command.CommandText = @"SELECT " + MapColumn("P1896_25_398", Lang) + @" FROM " + MapTable("O1896_25") + @" WHERE " + MapColumn("P1896_25_397") + @"=?";
+                var orignalTitle = Command.ExecuteScalar().ToString();
+                if (!orignalTitle.Equals(changes["P1896_25_398" + Lang]))
+                {
+                    var da = new OleDbDataAdapter();
+                    da.SelectCommand = Command;
+                    var dt = new DataTable();
+
+                    Command.CommandText = @"SELECT " + MapColumn("P1896_24_99") + @"," + MapColumn("P1896_24_107", Lang) + @"" +
+                      @" FROM " + MapTable("O1896_24") + @"" +
+                      @" WHERE " + MapColumn("P1896_24_106") + @" LIKE '%|' + CStr(@P1896_24_99) + '|%'";
+                    da.Fill(dt);
+                    
+                    Command.Parameters.Clear();
+                    Command.Parameters.Add("@P1896_24_107", MapType("P1896_24_107"));
+                    Command.Parameters.Add("@P1896_24_99", MapType("P1896_24_99"));
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        Command.Parameters[0].Value = row[1].ToString().Replace("|" + orignalTitle + "|", "|" + changes["P1896_25_398" + Lang] + "|");
+                        Command.Parameters[1].Value = row[0];
+
+                        Command.CommandText = @"UPDATE " + MapTable("O1896_24") + @" SET " + MapColumn("P1896_24_107", Lang) + @"=? WHERE " + MapColumn("P1896_24_99") + @"=?";
+                        Command.ExecuteNonQuery();
+                    }
+                }
+            }
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
+            Command.CommandText = @"SELECT " + MapColumn("P1896_25_399") + @" FROM " + MapTable("O1896_25") + @"" +
+              @" WHERE " + MapColumn("P1896_25_397") + @"=?";
+            var oldValue = Command.ExecuteScalar().ToString();
+            if (!oldValue.Contains("|" + Lang + "|"))
+            {
+                changes.Add("P1896_25_399", oldValue + Lang + "|");
+            }
+
+            var sbCols = new StringBuilder(@"UPDATE " + MapTable("O1896_25") + @" SET ");
+            Command.Parameters.Clear();
+            PrepareParameters(sbCols, changes);
+            Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
+            Command.CommandText = sbCols + @" WHERE " + MapColumn("P1896_25_397") + @"=?";
+            Command.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        ///     Deletes a record
+        /// </summary>
+        /// <param name="id">ID</param>
+        public void Delete(int id)
+        {
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
+            var da = new OleDbDataAdapter();
+            da.SelectCommand = Command;
+            var dt = new DataTable();
+
+            Command.CommandText = @"SELECT " + MapColumn("P1896_24_99") + @"," + MapColumn("P1896_24_106") + @"," + MapColumn("P1896_24_107", Lang) + @"" +
+              @" FROM " + MapTable("O1896_24") + @"" +
+              @" WHERE " + MapColumn("P1896_24_106") + @" LIKE '%|' + CStr(@P1896_25_397) + '|%'";
+            da.Fill(dt);
+            
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1896_24_106", MapType("P1896_24_106"));
+            Command.Parameters.Add("@P1896_24_107", MapType("P1896_24_107"));
+            Command.Parameters.Add("@P1896_24_99", MapType("P1896_24_99"));
+            foreach (DataRow row in dt.Rows)
+            {
+                string newContentIDValue = null;
+                string newContentTitleValue = null;
+
+                var oldContentIDValue = row[1].ToString();
+                var oldContentIDValues = oldContentIDValue.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                var oldContentTitleValue = row[2].ToString();
+                var oldContentTitleValues = oldContentTitleValue.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                for (var i = 0; i < oldContentIDValues.Length; i++)
+                {
+                    if (oldContentIDValues[i] != id.ToString())
+                    {
+                        if (newContentIDValue == null)
+                        {
+                            newContentIDValue = "|";
+                            newContentTitleValue = "|";
+                        }
+                        newContentIDValue += oldContentIDValues[i] + "|";
+                        newContentTitleValue += oldContentTitleValues[i] + "|";
+                    }
+                }
+                Command.Parameters[0].Value = newContentIDValue;
+                Command.Parameters[1].Value = newContentTitleValue;
+                Command.Parameters[2].Value = row[0];
+                Command.CommandText = @"UPDATE " + MapTable("O1896_24") + @" SET " + MapColumn("P1896_24_106") + @"=?," + MapColumn("P1896_24_107", Lang) + @"=? WHERE " + MapColumn("P1896_24_99") + @"=?";
+                Command.ExecuteNonQuery();
+            }
+
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
+            Command.CommandText = @"DELETE FROM " + MapTable("O1896_25") + @" WHERE " + MapColumn("P1896_25_397") + @"=?";
+            Command.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        ///     Gets a list of records
+        /// </summary>
+        /// <param name="page">Page number</param>
+        /// <param name="pageSize">Page size</param>
+        /// <param name="condition">Condition</param>
+        /// <param name="sort">Sort</param>
+        public DataTable List(int page, int pageSize, string condition, string sort)
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("P1896_25_396", MapCSType("P1896_25_396"));
+            dt.Columns.Add("P1896_25_397", MapCSType("P1896_25_397"));
+            dt.Columns.Add("P1896_25_398", MapCSType("P1896_25_398"));
+            Command.Parameters.Clear();
+            var sbCondition = new StringBuilder();
+            if (!string.IsNullOrEmpty(condition))
+            {
+                sbCondition.Append(" WHERE P1896_25_399 LIKE '%|" + Lang + "|%' AND ");
+                sbCondition.Append("(" + condition + ")");
+                ParseCondition(sbCondition);
+
+            }
+            else
+            {
+                sbCondition.Append(" WHERE " + MapColumn("P1896_25_399") + " LIKE '%|" + Lang + "|%'");
+            }
+            if (!string.IsNullOrEmpty(sort))
+            {
+                sort = " ORDER BY " + ParseSort(sort);
+            }
+            else
+            {
+                sort = " ORDER BY " + MapColumn("P1896_25_397") + " DESC";
+            }
+
+            var sbCmdText = new StringBuilder(@"SELECT");
+            if (page > 0 && pageSize > 0)
+            {
+                sbCmdText.Append(" TOP " + page * pageSize);
+            }
+
+            sbCmdText.Append(@" " + MapColumn("P1896_25_396") + @"");
+            sbCmdText.Append(@"," + MapColumn("P1896_25_397") + @"");
+            sbCmdText.Append(@"," + MapColumn("P1896_25_398", Lang) + @"");
+            sbCmdText.Append(@" FROM " + MapTable("O1896_25") + @"");
+            sbCmdText.Append(sbCondition + sort);
+            Command.CommandText = sbCmdText.ToString();
+            var matched = 0;
+            var cntr = 0;
+            var startIndex = (page - 1) * pageSize;
+            DataReader = Command.ExecuteReader();
+            while (DataReader.Read())
+            {
+                if (pageSize != -1)
+                {
+                    if (matched < startIndex)
+                    {
+                        matched++;
+                        continue;
+                    }
+
+                    if (cntr == pageSize)
+                    {
+                        break;
+                    }
+                }
+
+                var dr = dt.NewRow();
+                var col = 0;
+                dr["P1896_25_396"] = DataReader[col++];
+                dr["P1896_25_397"] = DataReader[col++];
+                dr["P1896_25_398"] = DataReader[col++];
+                dt.Rows.Add(dr);
+                cntr++;
+            }
+
+            DataReader.Close();
+            return dt;
+        }
+
+        /// <summary>
+        ///     Gets number of records
+        /// </summary>
+        /// <param name="condition">Condition</param>
+        public int GetRecordCount(string condition)
+        {
+            Command.Parameters.Clear();
+            var sbCondition = new StringBuilder();
+            if (!string.IsNullOrEmpty(condition))
+            {
+                sbCondition.Append(" WHERE P1896_25_399 LIKE '%|" + Lang + "|%' AND ");
+                sbCondition.Append("(" + condition + ")");
+                ParseCondition(sbCondition);
+            }
+            else
+            {
+                sbCondition.Append(" WHERE " + MapColumn("P1896_25_399") + " LIKE '%|" + Lang + "|%'");
+            }
+
+            Command.CommandText = @"SELECT COUNT(*) FROM " + MapTable("O1896_25") + sbCondition;
+            return Convert.ToInt32(Command.ExecuteScalar());
+        }
+
+        #region IDalBase Members
+
+        bool IDalBase.CheckRight { get { return CheckRight; } set { CheckRight = value; } }
+
+        #endregion
+    }
+}
