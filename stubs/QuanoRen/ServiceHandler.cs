@@ -1,0 +1,138 @@
+// Stand-in: the host's service endpoint, /Service.ashx.
+// ?InstanceID=&Object=&Operation=&Lang= -> Manager.CreateObject(Object, InstanceID, Lang, true).ExecuteService;
+// a multipart upload goes through NortefenUpload; Operation=Login/Logout without Object signs a
+// system user in or out (O2131_1), kept in the session. Results: DataTable and Dictionary as XML,
+// other values as text, an exception as a 500 with its message.
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
+using System.Web.SessionState;
+using System.Xml;
+using System.Collections.Generic;
+
+namespace QuanoRen
+{
+    public class ServiceHandler : IHttpHandler, IRequiresSessionState
+    {
+        public bool IsReusable { get { return true; } }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            HttpRequest request = context.Request;
+            HttpResponse response = context.Response;
+            try
+            {
+                object result = Execute(context);
+                response.ContentType = result is DataTable || result is IDictionary ? "text/xml" : "text/plain";
+                response.Write(Format(result));
+            }
+            catch (Exception e)
+            {
+                while (e.InnerException != null && (e is System.Reflection.TargetInvocationException || e is HttpUnhandledException)) e = e.InnerException;
+                response.Clear();
+                response.StatusCode = e is UnauthorizedAccessException ? 403 : 500;
+                response.ContentType = "text/plain";
+                response.Write(e.Message);
+            }
+        }
+
+        private static object Execute(HttpContext context)
+        {
+            HttpRequest request = context.Request;
+            string objectName = request.QueryString["Object"];
+            string operation = request.QueryString["Operation"];
+            Manager manager = new Manager();
+            if (string.IsNullOrEmpty(objectName))
+            {
+                if (operation == "Login") return Login(manager, request.Form["Name"], request.Form["Password"]);
+                if (operation == "Logout") { manager.Logout(); return null; }
+                throw new Exception("lang_header_param");
+            }
+            int instanceID = Convert.ToInt32(request.QueryString["InstanceID"]);
+            string lang = request.QueryString["Lang"];
+            ObjectBase target = (ObjectBase)manager.CreateObject(objectName, instanceID, lang, true);
+            using (target)
+            {
+                if (request.Files.Count == 0) return target.ExecuteService(context);
+                List<string> saved = new List<string>();
+                for (int i = 0; i < request.Files.Count; i++)
+                {
+                    HttpPostedFile file = request.Files[i];
+                    string field = request.Files.AllKeys[i];
+                    string path = Path.GetFileName(file.FileName);
+                    target.NortefenUpload(field, ref path, false);
+                    string physical = manager.MapPath(path);
+                    Directory.CreateDirectory(Path.GetDirectoryName(physical));
+                    file.SaveAs(physical);
+                    target.NortefenUpload(field, ref path, true);
+                    saved.Add(path);
+                }
+                return string.Join("|", saved.ToArray());
+            }
+        }
+
+        private static string Login(Manager manager, string name, string password)
+        {
+            DataTable users = Manager.Query(
+                "SELECT P2131_1_1, P2131_1_2, P2131_1_4, P2131_1_5 FROM O2131_1 WHERE P2131_1_2=? AND P2131_1_3=?",
+                name ?? string.Empty, Hash(password ?? string.Empty));
+            if (users.Rows.Count == 0) throw new UnauthorizedAccessException("lang_cant_login");
+            DataRow row = users.Rows[0];
+            Dictionary<string, string> user = new Dictionary<string, string>();
+            user["ID"] = row[0].ToString();
+            user["Name"] = row[1].ToString();
+            user["RoleID"] = row[2].ToString();
+            user["IsLocked"] = row[3].ToString().ToLowerInvariant();
+            user["Namespace"] = "QuanoRen.SystemModule";
+            user["HasSelfLimitation"] = "false";
+            manager.Login(user, 0);
+            return user["ID"];
+        }
+
+        /// <summary>Passwords are kept as the hex SHA-256 of their UTF-8 text.</summary>
+        public static string Hash(string password)
+        {
+            using (SHA256 sha = SHA256.Create())
+            {
+                StringBuilder sb = new StringBuilder();
+                foreach (byte b in sha.ComputeHash(Encoding.UTF8.GetBytes(password))) sb.Append(b.ToString("x2"));
+                return sb.ToString();
+            }
+        }
+
+        public static string Format(object result)
+        {
+            if (result == null) return string.Empty;
+            DataTable table = result as DataTable;
+            if (table != null)
+            {
+                if (string.IsNullOrEmpty(table.TableName)) table.TableName = "Row";
+                StringWriter writer = new StringWriter();
+                table.WriteXml(writer, XmlWriteMode.IgnoreSchema, false);
+                return writer.ToString();
+            }
+            IDictionary dictionary = result as IDictionary;
+            if (dictionary != null)
+            {
+                StringBuilder sb = new StringBuilder();
+                using (XmlWriter xml = XmlWriter.Create(sb, new XmlWriterSettings { OmitXmlDeclaration = true }))
+                {
+                    xml.WriteStartElement("Item");
+                    foreach (DictionaryEntry entry in dictionary)
+                    {
+                        xml.WriteStartElement(XmlConvert.EncodeLocalName(entry.Key.ToString()));
+                        xml.WriteString(Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture));
+                        xml.WriteEndElement();
+                    }
+                    xml.WriteEndElement();
+                }
+                return sb.ToString();
+            }
+            return Convert.ToString(result, System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
+}

@@ -1,0 +1,184 @@
+// Test helper: a fresh sample site (SQLite file built from the system schema and every part's
+// schema.sql) and calls through the service handler, as a browser or curl makes them.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Text;
+using System.Web;
+using QuanoRen;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Backend.Tests
+{
+    public sealed class TestSite : IDisposable
+    {
+        public static readonly string RepoRoot = FindRepoRoot();
+
+        public TestSite() : this(true) { }
+
+        public TestSite(bool signIn)
+        {
+            Root = Path.Combine(Path.GetTempPath(), "backend-test-" + Guid.NewGuid().ToString("N"));
+            string schema = Path.Combine(Root, "App_Data", "schema");
+            Directory.CreateDirectory(schema);
+            foreach (string file in Directory.GetFiles(Path.Combine(RepoRoot, "stubs", "site", "App_Data", "schema"), "*.sql"))
+                File.Copy(file, Path.Combine(schema, Path.GetFileName(file)));
+            foreach (string part in Directory.GetDirectories(RepoRoot, "0*"))
+            {
+                string file = Path.Combine(part, "schema.sql");
+                if (File.Exists(file)) File.Copy(file, Path.Combine(schema, Path.GetFileName(part) + ".sql"));
+            }
+            Manager.SiteRoot = Root;
+            new Manager().Logout();
+            if (signIn) Assert.Equal(200, Call("Operation=Login", Form("Name", "admin", "Password", "admin")).Status);
+        }
+
+        public string Root { get; private set; }
+        public Manager Manager { get { return new Manager(); } }
+
+        public string MapPath(string path) { return Manager.MapPath(path); }
+
+        public static NameValueCollection Form(params string[] pairs)
+        {
+            NameValueCollection form = new NameValueCollection();
+            for (int i = 0; i + 1 < pairs.Length; i += 2) form.Add(pairs[i], pairs[i + 1]);
+            return form;
+        }
+
+        /// <summary>GET (no form) or POST (form) /Service.ashx?query through the service handler.</summary>
+        public Reply Call(string query, NameValueCollection form = null)
+        {
+            byte[] body = null;
+            string type = null;
+            if (form != null)
+            {
+                StringBuilder sb = new StringBuilder();
+                foreach (string key in form.AllKeys)
+                    sb.Append((sb.Length > 0 ? "&" : "") + HttpUtility.UrlEncode(key) + "=" + HttpUtility.UrlEncode(form[key]));
+                body = Encoding.UTF8.GetBytes(sb.ToString());
+                type = "application/x-www-form-urlencoded";
+            }
+            return Send(query, body, type);
+        }
+
+        /// <summary>A multipart POST of one file, as an upload form sends it.</summary>
+        public Reply Upload(string query, string field, string fileName, byte[] content)
+        {
+            string boundary = "----backend" + Guid.NewGuid().ToString("N");
+            MemoryStream ms = new MemoryStream();
+            byte[] head = Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + field
+                + "\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+            byte[] tail = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+            ms.Write(head, 0, head.Length);
+            ms.Write(content, 0, content.Length);
+            ms.Write(tail, 0, tail.Length);
+            return Send(query, ms.ToArray(), "multipart/form-data; boundary=" + boundary);
+        }
+
+        private Reply Send(string query, byte[] body, string contentType)
+        {
+            FakeRequest request = new FakeRequest(query, body, contentType);
+            HttpContext context = new HttpContext(request);
+            HttpContext previous = HttpContext.Current;
+            HttpContext.Current = context;
+            try
+            {
+                new ServiceHandler().ProcessRequest(context);
+                return new Reply(context.Response.StatusCode, GetOutput(context.Response));
+            }
+            finally
+            {
+                HttpContext.Current = previous;
+            }
+        }
+
+        private static string GetOutput(HttpResponse response)
+        {
+            StringWriter writer = response.Output as StringWriter;
+            if (writer != null) return writer.ToString();
+            response.Flush();
+            return FakeRequest.LastOutput;
+        }
+
+        public void Dispose()
+        {
+            new Manager().Logout();
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+
+        private static string FindRepoRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (dir != null && !File.Exists(Path.Combine(dir, "Backend.sln"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+    }
+
+    public sealed class Reply
+    {
+        public Reply(int status, string body)
+        {
+            Status = status;
+            Body = body;
+        }
+
+        public int Status { get; private set; }
+        public string Body { get; private set; }
+
+        public override string ToString() { return Status + " " + Body; }
+    }
+
+    /// <summary>The request the handler sees: a GET or POST to /Service.ashx.</summary>
+    internal sealed class FakeRequest : HttpWorkerRequest
+    {
+        internal static string LastOutput;
+        private readonly string _query;
+        private readonly byte[] _body;
+        private readonly string _contentType;
+        private readonly MemoryStream _output = new MemoryStream();
+
+        public FakeRequest(string query, byte[] body, string contentType)
+        {
+            _query = query;
+            _body = body;
+            _contentType = contentType;
+        }
+
+        public override string GetUriPath() { return "/Service.ashx"; }
+        public override string GetQueryString() { return _query; }
+        public override string GetRawUrl() { return "/Service.ashx?" + _query; }
+        public override string GetHttpVerbName() { return _body == null ? "GET" : "POST"; }
+        public override string GetHttpVersion() { return "HTTP/1.1"; }
+        public override string GetRemoteAddress() { return "127.0.0.1"; }
+        public override int GetRemotePort() { return 50000; }
+        public override string GetLocalAddress() { return "127.0.0.1"; }
+        public override int GetLocalPort() { return 8080; }
+        public override string GetServerName() { return "localhost"; }
+        public override string GetFilePath() { return "/Service.ashx"; }
+        public override string GetFilePathTranslated() { return Path.Combine(Manager.SiteRoot, "Service.ashx"); }
+        public override string GetAppPath() { return "/"; }
+        public override string GetAppPathTranslated() { return Manager.SiteRoot; }
+        public override byte[] GetPreloadedEntityBody() { return _body; }
+        public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+
+        public override string GetKnownRequestHeader(int index)
+        {
+            if (index == HeaderContentType) return _contentType;
+            if (index == HeaderContentLength) return _body == null ? null : _body.Length.ToString();
+            if (index == HeaderHost) return "localhost:8080";
+            return null;
+        }
+
+        public override void SendStatus(int statusCode, string statusDescription) { }
+        public override void SendKnownResponseHeader(int index, string value) { }
+        public override void SendUnknownResponseHeader(string name, string value) { }
+        public override void SendResponseFromMemory(byte[] data, int length) { _output.Write(data, 0, length); LastOutput = Encoding.UTF8.GetString(_output.ToArray()); }
+        public override void SendResponseFromFile(string filename, long offset, long length) { }
+        public override void SendResponseFromFile(IntPtr handle, long offset, long length) { }
+        public override void FlushResponse(bool finalFlush) { }
+        public override void EndOfRequest() { }
+    }
+}
