@@ -783,6 +783,29 @@ namespace QuanoRen.AdModule.Bll
         /// <param name="id">广告对广告主的每次点击管理ID</param>
         public void SettleCpc(int id)
         {
+            if (this.CheckRight)
+            {
+                ValidateRight("SettleCpc", this.Dal.GetGuidFromInnerID(id));
+            }
+
+            Dictionary<string, object> adData = this.Dal.Get(id);
+            using (IClick click = (IClick)Manager.CreateObject("Click", InstanceID, Lang, false))
+            {
+                //未结算的点击即仍保留的点击记录，结算后删除
+                DataTable clicks = click.List(-1, -1, "P1651_6_62=" + id, "P1651_6_56 ASC");
+                if (clicks.Rows.Count == 0)
+                {
+                    return;
+                }
+                Dictionary<string, object> position = GetPosition(adData);
+                decimal price = Convert.ToDecimal(position["P1651_4_27"]);
+                AddIncome(adData, position, "CPC", (DateTime)clicks.Rows[0]["P1651_6_56"],
+                    (DateTime)clicks.Rows[clicks.Rows.Count - 1]["P1651_6_56"], clicks.Rows.Count, price, price * clicks.Rows.Count);
+                foreach (DataRow row in clicks.Rows)
+                {
+                    click.Delete((int)row["P1651_6_54"]);
+                }
+            }
         }
 
         /// <summary>
@@ -791,6 +814,66 @@ namespace QuanoRen.AdModule.Bll
         /// <param name="id">广告对广告主的每次点击管理ID</param>
         public void SettleCpt(int id, DateTime startTime, DateTime endTime)
         {
+            if (this.CheckRight)
+            {
+                ValidateRight("SettleCpt", this.Dal.GetGuidFromInnerID(id));
+            }
+
+            Dictionary<string, object> adData = this.Dal.Get(id);
+            //结算区间为广告展示期与所给区间的交集，且不超过现在
+            if (adData["P1651_5_37"] is DateTime && (DateTime)adData["P1651_5_37"] > startTime)
+            {
+                startTime = (DateTime)adData["P1651_5_37"];
+            }
+            if (adData["P1651_5_38"] is DateTime && (DateTime)adData["P1651_5_38"] < endTime)
+            {
+                endTime = (DateTime)adData["P1651_5_38"];
+            }
+            if (endTime > DateTime.Now)
+            {
+                endTime = DateTime.Now;
+            }
+            int days = (endTime - startTime).Days;
+            if (days <= 0)
+            {
+                return;
+            }
+            Dictionary<string, object> position = GetPosition(adData);
+            decimal price = Convert.ToDecimal(position["P1651_4_25"]);
+            AddIncome(adData, position, "CPT", startTime, endTime, days, price, price * days / Convert.ToInt32(position["P1651_4_26"]));
+        }
+
+        private Dictionary<string, object> GetPosition(Dictionary<string, object> adData)
+        {
+            using (IPosition p = (IPosition)Manager.CreateObject("Position", InstanceID, Lang, false))
+            {
+                return p.Get((Guid)adData["P1651_5_30"]);
+            }
+        }
+
+        /// <summary>
+        /// 记录一笔结算收入：广告、方式、区间、数量（点击数或天数）、单价、金额
+        /// </summary>
+        private void AddIncome(Dictionary<string, object> adData, Dictionary<string, object> position, string kind,
+            DateTime startTime, DateTime endTime, int quantity, decimal price, decimal amount)
+        {
+            Dictionary<string, object> income = new Dictionary<string, object>();
+            income["P1651_7_72"] = adData["P1651_5_28"];
+            income["P1651_7_73"] = adData["P1651_5_31"];
+            income["P1651_7_74"] = kind;
+            income["P1651_7_75"] = startTime;
+            income["P1651_7_76"] = endTime;
+            income["P1651_7_77"] = quantity;
+            income["P1651_7_82"] = position["P1651_4_10"];
+            income["P1651_7_83"] = position["P1651_4_13"];
+            income["P1651_7_78"] = price;
+            income["P1651_7_84"] = amount;
+            income["P1651_7_80"] = DateTime.Now;
+            income["P1651_7_79"] = Manager.User == null ? string.Empty : Manager.User["Name"];
+            using (IIncome i = (IIncome)Manager.CreateObject("Income", InstanceID, Lang, false))
+            {
+                i.Add(income);
+            }
         }
 
         #endregion

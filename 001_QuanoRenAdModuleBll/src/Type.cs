@@ -216,7 +216,7 @@ namespace QuanoRen.AdModule.Bll
                     if (object.Equals(id,new Guid(node.InnerText)))
                     {
                         SrcDir = Path.GetDirectoryName(filePath);//源路径
-                        lang = Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(SrcDir))).ToUpper();
+                        lang = Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(SrcDir)));
                         innerID = Path.GetFileName(SrcDir);
                         if (lang == this.Lang)
                         {//即当前语言下
@@ -242,7 +242,7 @@ namespace QuanoRen.AdModule.Bll
                         if (innerID == Path.GetFileName(CurPath))
                         {
                             SrcDir = CurPath;
-                            lang = Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(SrcDir))).ToUpper();
+                            lang = Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(SrcDir)));
                             break;
                         }
                     }
@@ -651,7 +651,7 @@ namespace QuanoRen.AdModule.Bll
 
         public int GetRecordCount(Dictionary<string, object> condition)
         {
-            DataTable dt = _List(-1, -1, condition, null);
+            DataTable dt = List(-1, -1, condition, null);
             return dt.Rows.Count;
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.OleDb;
 using System.Data;
-using QuanoRen.Lib;
 using QuanoRen.AdModule.Dal;
 
 
@@ -103,7 +102,7 @@ namespace QuanoRen.AdModule.OleDb {
 		public void Add(Dictionary<string, object> item) {
 			Command.Parameters.Clear();
 
-			item.Add("P1651_4_24", "|" + Lang + "|");
+			item.Add("P1651_7_81", "|" + Lang + "|");
 
 			StringBuilder parse = new StringBuilder();
 			StringBuilder value = new StringBuilder();
@@ -112,6 +111,10 @@ namespace QuanoRen.AdModule.OleDb {
 			Command.CommandText = "INSERT INTO " + MapTable("O1651_7") +
 			"(" + parse + ") VALUES(" + value + ")";
 			Command.ExecuteNonQuery();
+		}
+
+		public void Modify(int id, Dictionary<string, object> changes) {
+			throw new NotSupportedException();
 		}
 
 		public void Delete(int id) {

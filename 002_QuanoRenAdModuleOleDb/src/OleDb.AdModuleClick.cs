@@ -101,12 +101,20 @@ namespace QuanoRen.AdModule.OleDb
         public void Add(Dictionary<string, object> item)
         {
             Command.Parameters.Clear();
-            item.Add("P1651_4_24", "|" + Lang + "|");
+            item.Add("P1651_6_61", "|" + Lang + "|");
             var columnNames = new StringBuilder();
             var columnValues = new StringBuilder();
             PrepareParameters(columnNames, columnValues, item);
             Command.CommandText = "INSERT INTO " + MapTable("O1651_6") + "(" + columnNames + ") VALUES(" + columnValues + ")";
             Command.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Modify a record (not supported: a click is kept as recorded)
+        /// </summary>
+        public void Modify(int id, Dictionary<string, object> changes)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>
@@ -193,7 +201,7 @@ namespace QuanoRen.AdModule.OleDb
                     }
                 }
 
-                m = System.Text.RegularExpressions.Regex.Match(where.ToString(), @"(?<=(^|\s|\())P1651_6_67\s?=\s?(?<v>.*)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                m = System.Text.RegularExpressions.Regex.Match(where.ToString(), @"(?<=(^|\s|\())P1651_6_62\s?=\s?(?<v>.*)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
@@ -338,7 +346,7 @@ namespace QuanoRen.AdModule.OleDb
                     }
                 }
 
-                m = System.Text.RegularExpressions.Regex.Match(query.ToString(), @"(?<=(^|\s|\())P1651_6_67\s?=\s?(?<v>.*)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                m = System.Text.RegularExpressions.Regex.Match(query.ToString(), @"(?<=(^|\s|\())P1651_6_62\s?=\s?(?<v>.*)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
                     query.Remove(m.Index, m.Length);
@@ -444,7 +452,7 @@ namespace QuanoRen.AdModule.OleDb
                     }
                 }
 
-                m = System.Text.RegularExpressions.Regex.Match(where.ToString(), @"(?<=(^|\s|\())P1651_6_67\s?=\s?(?<v>.*)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                m = System.Text.RegularExpressions.Regex.Match(where.ToString(), @"(?<=(^|\s|\())P1651_6_62\s?=\s?(?<v>.*)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
@@ -577,7 +585,7 @@ namespace QuanoRen.AdModule.OleDb
                     }
                 }
 
-                m = System.Text.RegularExpressions.Regex.Match(query.ToString(), @"(?<=(^|\s|\())P1651_6_67\s?=\s?(?<v>.*)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                m = System.Text.RegularExpressions.Regex.Match(query.ToString(), @"(?<=(^|\s|\())P1651_6_62\s?=\s?(?<v>.*)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
                     query.Remove(m.Index, m.Length);

@@ -77,7 +77,7 @@ namespace QuanoRen
             cmd.CommandText = JetSql.Translate(CommandText);
             foreach (OleDbParameter p in Parameters)
             {
-                cmd.Parameters.Add(new SqliteParameter { Value = JetSql.ToDb(p.Value) });
+                cmd.Parameters.Add(new SqliteParameter { Value = JetSql.ToDb(p.Value, p.OleDbType) });
             }
             return cmd;
         }
@@ -86,8 +86,15 @@ namespace QuanoRen
         {
             using (SqliteCommand cmd = Prepare())
             {
-                return cmd.ExecuteNonQuery();
+                try { return cmd.ExecuteNonQuery(); }
+                catch (SqliteException e) { throw Failed(e, cmd); }
             }
+        }
+
+        /// <summary>A database error, with the statement as SQLite got it.</summary>
+        private static Exception Failed(SqliteException e, SqliteCommand cmd)
+        {
+            return new InvalidOperationException(e.Message.Replace("\r\n", " ").Trim() + " [" + cmd.CommandText + "]", e);
         }
 
         public object ExecuteScalar()
@@ -105,7 +112,8 @@ namespace QuanoRen
         public OleDbDataReader ExecuteReader()
         {
             SqliteCommand cmd = Prepare();
-            return new OleDbDataReader(cmd, cmd.ExecuteReader());
+            try { return new OleDbDataReader(cmd, cmd.ExecuteReader()); }
+            catch (SqliteException e) { throw Failed(e, cmd); }
         }
 
         public void Dispose() { }
@@ -192,6 +200,8 @@ namespace QuanoRen
             SqliteFunction.RegisterFunction(typeof(LenFunction));
             SqliteFunction.RegisterFunction(typeof(NowFunction));
             SqliteFunction.RegisterFunction(typeof(DateAddFunction));
+            SqliteFunction.RegisterFunction(typeof(LeftFunction));
+            SqliteFunction.RegisterFunction(typeof(RightFunction));
         }
 
         public static void Init() { }
@@ -226,6 +236,29 @@ namespace QuanoRen
                 case "DOUBLE": return OleDbType.Double;
                 case "MEMO": return OleDbType.LongVarWChar;
                 default: return OleDbType.VarWChar;
+            }
+        }
+
+        /// <summary>A value bound to a column of the given type: text from a form is converted as Jet converts it.</summary>
+        public static object ToDb(object value, OleDbType type)
+        {
+            string s = value as string;
+            if (s == null) return ToDb(value);
+            switch (type)
+            {
+                case OleDbType.Boolean:
+                    if (s.Length == 0) return DBNull.Value;
+                    return s == "1" || s == "-1" || s.Equals("on", StringComparison.OrdinalIgnoreCase) || (s != "0" && Convert.ToBoolean(s)) ? 1 : 0;
+                case OleDbType.Guid:
+                    return s.Length == 0 ? (object)DBNull.Value : new Guid(s).ToString();
+                case OleDbType.Date:
+                    return s.Length == 0 ? (object)DBNull.Value : ToDb(Convert.ToDateTime(s, CultureInfo.InvariantCulture));
+                case OleDbType.Integer:
+                case OleDbType.Currency:
+                case OleDbType.Double:
+                    return s.Length == 0 ? (object)DBNull.Value : s;
+                default:
+                    return s;
             }
         }
 
@@ -302,7 +335,8 @@ namespace QuanoRen
             }
             sql = sb.ToString();
             // Jet joins strings with +; SQLite with ||
-            sql = Regex.Replace(sql, @"('(?:[^']|'')*'|\?)\s*\+\s*(?=['?])", "$1 || ");
+            sql = Regex.Replace(sql, @"('(?:[^']|'')*')\s*\+", "$1 ||");
+            sql = Regex.Replace(sql, @"\+\s*(?=')", "|| ");
             // SELECT TOP n ... → SELECT ... LIMIT n at the end of that SELECT
             Match top;
             while ((top = Top.Match(sql)).Success)
@@ -328,6 +362,29 @@ namespace QuanoRen
             public override object Invoke(object[] args)
             {
                 return args[0] == null || args[0] is DBNull ? (object)DBNull.Value : args[0].ToString().Length;
+            }
+        }
+
+        [SqliteFunction(Name = "LEFT", Arguments = 2, FuncType = FunctionType.Scalar)]
+        private class LeftFunction : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                if (args[0] == null || args[0] is DBNull) return DBNull.Value;
+                string s = args[0].ToString();
+                return s.Substring(0, Math.Max(0, Math.Min(s.Length, Convert.ToInt32(args[1]))));
+            }
+        }
+
+        [SqliteFunction(Name = "RIGHT", Arguments = 2, FuncType = FunctionType.Scalar)]
+        private class RightFunction : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                if (args[0] == null || args[0] is DBNull) return DBNull.Value;
+                string s = args[0].ToString();
+                int n = Math.Max(0, Math.Min(s.Length, Convert.ToInt32(args[1])));
+                return s.Substring(s.Length - n);
             }
         }
 

@@ -89,6 +89,14 @@ namespace QuanoRen
         {
         }
 
+        public void SmartUpdate(string objectName, object pageID, object pageExtension, object generate, object template)
+        {
+        }
+
+        public void SmartUpdate()
+        {
+        }
+
         public virtual void Dispose()
         {
         }

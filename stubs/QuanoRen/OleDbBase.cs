@@ -109,7 +109,7 @@ namespace QuanoRen
 
         private static readonly Regex ColumnId = new Regex(@"(?<![\w.])P\d+_\d+_\d+(?![\w])");
 
-        /// <summary>Points the column ids of a condition at their columns (language, alias).</summary>
+        /// <summary>Points the column ids of a condition at their stored columns (language, alias).</summary>
         public void ParseCondition(StringBuilder condition, string alias)
         {
             string parsed = ParseIds(condition.ToString(), alias);
@@ -132,11 +132,17 @@ namespace QuanoRen
             foreach (Match literal in Regex.Matches(text + "''", @"'(?:[^']|'')*'"))
             {
                 string code = text.Substring(last, Math.Max(0, Math.Min(literal.Index, text.Length) - last));
-                sb.Append(ColumnId.Replace(code, m => prefix + ColumnFor(m.Value)));
+                sb.Append(ColumnId.Replace(code, m => IsColumn(m.Value) ? prefix + ColumnFor(m.Value) : m.Value));
                 if (literal.Index < text.Length) sb.Append(literal.Value);
                 last = Math.Min(literal.Index + literal.Length, text.Length);
             }
             return sb.ToString();
+        }
+
+        /// <summary>Whether an id names a stored column; other ids (computed list columns) stay for the caller to rewrite.</summary>
+        private bool IsColumn(string id)
+        {
+            return Database.DeclaredType(id, null) != null || Database.DeclaredType(id + Lang, null) != null;
         }
 
         /// <summary>A column id as stored: id itself, or id + Lang for a language-dependent column.</summary>

@@ -1,4 +1,4 @@
-// Stand-in: the host's service endpoint, /Service.ashx.
+// Stand-in: the host's service endpoint, /Service.ashx (and /nortefen.aspx, the ads' click-through link).
 // ?InstanceID=&Object=&Operation=&Lang= -> Manager.CreateObject(Object, InstanceID, Lang, true).ExecuteService;
 // a multipart upload goes through NortefenUpload; Operation=Login/Logout without Object signs a
 // system user in or out (O2131_1), kept in the session. Results: DataTable and Dictionary as XML,
@@ -46,6 +46,17 @@ namespace QuanoRen
             string objectName = request.QueryString["Object"];
             string operation = request.QueryString["Operation"];
             Manager manager = new Manager();
+            if (request.QueryString["Action"] == "Ad")
+            {
+                // nortefen.aspx?Action=Ad: an ad cache file's click-through link; record the click, then go on to the ad's URL
+                object click = manager.CreateObject("Click", Convert.ToInt32(request.QueryString["InstanceID"]), request.QueryString["Lang"], false);
+                using ((IDisposable)click)
+                {
+                    click.GetType().GetMethod("ClickAd").Invoke(click, new object[] { Convert.ToInt32(request.QueryString["ID"]) });
+                }
+                context.Response.Redirect(request.QueryString["Redirect"], false);
+                return null;
+            }
             if (string.IsNullOrEmpty(objectName))
             {
                 if (operation == "Login") return Login(manager, request.Form["Name"], request.Form["Password"]);
@@ -111,6 +122,12 @@ namespace QuanoRen
             if (table != null)
             {
                 if (string.IsNullOrEmpty(table.TableName)) table.TableName = "Row";
+                // a column of computed values (typed object) is written as text, like the others
+                DataTable plain = table.Clone();
+                foreach (DataColumn column in plain.Columns)
+                    if (column.DataType == typeof(object)) column.DataType = typeof(string);
+                foreach (DataRow row in table.Rows) plain.ImportRow(row);
+                table = plain;
                 StringWriter writer = new StringWriter();
                 table.WriteXml(writer, XmlWriteMode.IgnoreSchema, false);
                 return writer.ToString();

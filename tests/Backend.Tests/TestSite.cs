@@ -17,6 +17,15 @@ namespace Backend.Tests
     {
         public static readonly string RepoRoot = FindRepoRoot();
 
+        static TestSite()
+        {
+            // the site's web.config sets requestValidationMode 2.0 (the admin posts templates and code); the test host reads no web.config
+            typeof(HttpRequest).GetField("validateRequestNewMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            // the application paths a web host gives its domain, which System.Web reads (cookies, configuration)
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", Path.GetTempPath());
+        }
+
         public TestSite() : this(true) { }
 
         public TestSite(bool signIn)
@@ -87,20 +96,13 @@ namespace Backend.Tests
             try
             {
                 new ServiceHandler().ProcessRequest(context);
-                return new Reply(context.Response.StatusCode, GetOutput(context.Response));
+                context.Response.Flush();
+                return new Reply(context.Response.StatusCode, request.Output);
             }
             finally
             {
                 HttpContext.Current = previous;
             }
-        }
-
-        private static string GetOutput(HttpResponse response)
-        {
-            StringWriter writer = response.Output as StringWriter;
-            if (writer != null) return writer.ToString();
-            response.Flush();
-            return FakeRequest.LastOutput;
         }
 
         public void Dispose()
@@ -134,7 +136,6 @@ namespace Backend.Tests
     /// <summary>The request the handler sees: a GET or POST to /Service.ashx.</summary>
     internal sealed class FakeRequest : HttpWorkerRequest
     {
-        internal static string LastOutput;
         private readonly string _query;
         private readonly byte[] _body;
         private readonly string _contentType;
@@ -151,7 +152,7 @@ namespace Backend.Tests
         public override string GetQueryString() { return _query; }
         public override string GetRawUrl() { return "/Service.ashx?" + _query; }
         public override string GetHttpVerbName() { return _body == null ? "GET" : "POST"; }
-        public override string GetHttpVersion() { return "HTTP/1.1"; }
+        public override string GetHttpVersion() { return "HTTP/1.0"; }
         public override string GetRemoteAddress() { return "127.0.0.1"; }
         public override int GetRemotePort() { return 50000; }
         public override string GetLocalAddress() { return "127.0.0.1"; }
@@ -161,6 +162,7 @@ namespace Backend.Tests
         public override string GetFilePathTranslated() { return Path.Combine(Manager.SiteRoot, "Service.ashx"); }
         public override string GetAppPath() { return "/"; }
         public override string GetAppPathTranslated() { return Manager.SiteRoot; }
+        public override string MapPath(string virtualPath) { return Path.Combine(Manager.SiteRoot, (virtualPath ?? "").TrimStart('~', '/')); }
         public override byte[] GetPreloadedEntityBody() { return _body; }
         public override bool IsEntireEntityBodyIsPreloaded() { return true; }
 
@@ -169,13 +171,15 @@ namespace Backend.Tests
             if (index == HeaderContentType) return _contentType;
             if (index == HeaderContentLength) return _body == null ? null : _body.Length.ToString();
             if (index == HeaderHost) return "localhost:8080";
+            if (index == HeaderUserAgent) return "curl/7.88";
             return null;
         }
 
         public override void SendStatus(int statusCode, string statusDescription) { }
         public override void SendKnownResponseHeader(int index, string value) { }
         public override void SendUnknownResponseHeader(string name, string value) { }
-        public override void SendResponseFromMemory(byte[] data, int length) { _output.Write(data, 0, length); LastOutput = Encoding.UTF8.GetString(_output.ToArray()); }
+        public string Output { get { return Encoding.UTF8.GetString(_output.ToArray()); } }
+        public override void SendResponseFromMemory(byte[] data, int length) { _output.Write(data, 0, length); }
         public override void SendResponseFromFile(string filename, long offset, long length) { }
         public override void SendResponseFromFile(IntPtr handle, long offset, long length) { }
         public override void FlushResponse(bool finalFlush) { }
