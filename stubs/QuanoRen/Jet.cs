@@ -310,12 +310,15 @@ namespace QuanoRen
         private static readonly Regex DateLiteral = new Regex(@"#([^#']+)#");
         private static readonly Regex Literal = new Regex(@"'(?:[^']|'')*'");
         private static readonly Regex Marker = new Regex(@"@[A-Za-z_]\w*");
+        private static readonly Regex JetCall = new Regex(@"\b(Left|Right)\s*\(", RegexOptions.IgnoreCase);
         private static readonly Regex GuidLiteral = new Regex(@"(?<![\w-])\{?([0-9A-Fa-f]{8}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{12})\}?(?![\w-])");
 
         /// <summary>Outside string literals: ? and @name markers become positional ?, #date# and {guid} become text literals.</summary>
         private static string TranslateCode(string code)
         {
             code = Marker.Replace(code, "?");
+            // Left and Right are keywords in SQLite (LEFT/RIGHT JOIN): their calls go to the registered functions
+            code = JetCall.Replace(code, m => "JET" + m.Groups[1].Value.ToUpperInvariant() + "(");
             code = DateLiteral.Replace(code, m => "'" + ParseDate(m.Groups[1].Value).ToString(DateFormat, CultureInfo.InvariantCulture) + "'");
             return GuidLiteral.Replace(code, m => "'" + m.Groups[1].Value.ToLowerInvariant() + "'");
         }
@@ -326,13 +329,13 @@ namespace QuanoRen
             if (sql == null) return null;
             StringBuilder sb = new StringBuilder();
             int last = 0;
-            foreach (Match literal in Literal.Matches(sql + "''"))
+            foreach (Match literal in Literal.Matches(sql))
             {
-                int end = Math.Min(literal.Index, sql.Length);
-                sb.Append(TranslateCode(sql.Substring(last, Math.Max(0, end - last))));
-                if (literal.Index < sql.Length) sb.Append(literal.Value);
-                last = Math.Min(literal.Index + literal.Length, sql.Length);
+                sb.Append(TranslateCode(sql.Substring(last, literal.Index - last)));
+                sb.Append(literal.Value);
+                last = literal.Index + literal.Length;
             }
+            sb.Append(TranslateCode(sql.Substring(last)));
             sql = sb.ToString();
             // Jet joins strings with +; SQLite with ||
             sql = Regex.Replace(sql, @"('(?:[^']|'')*')\s*\+", "$1 ||");
@@ -365,7 +368,7 @@ namespace QuanoRen
             }
         }
 
-        [SqliteFunction(Name = "LEFT", Arguments = 2, FuncType = FunctionType.Scalar)]
+        [SqliteFunction(Name = "JETLEFT", Arguments = 2, FuncType = FunctionType.Scalar)]
         private class LeftFunction : SqliteFunction
         {
             public override object Invoke(object[] args)
@@ -376,7 +379,7 @@ namespace QuanoRen
             }
         }
 
-        [SqliteFunction(Name = "RIGHT", Arguments = 2, FuncType = FunctionType.Scalar)]
+        [SqliteFunction(Name = "JETRIGHT", Arguments = 2, FuncType = FunctionType.Scalar)]
         private class RightFunction : SqliteFunction
         {
             public override object Invoke(object[] args)

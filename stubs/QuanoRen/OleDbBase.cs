@@ -129,13 +129,13 @@ namespace QuanoRen
             StringBuilder sb = new StringBuilder();
             int last = 0;
             // ids inside string literals stay as they are
-            foreach (Match literal in Regex.Matches(text + "''", @"'(?:[^']|'')*'"))
+            foreach (Match literal in Regex.Matches(text, @"'(?:[^']|'')*'"))
             {
-                string code = text.Substring(last, Math.Max(0, Math.Min(literal.Index, text.Length) - last));
-                sb.Append(ColumnId.Replace(code, m => IsColumn(m.Value) ? prefix + ColumnFor(m.Value) : m.Value));
-                if (literal.Index < text.Length) sb.Append(literal.Value);
-                last = Math.Min(literal.Index + literal.Length, text.Length);
+                sb.Append(ColumnId.Replace(text.Substring(last, literal.Index - last), m => IsColumn(m.Value) ? prefix + ColumnFor(m.Value) : m.Value));
+                sb.Append(literal.Value);
+                last = literal.Index + literal.Length;
             }
+            sb.Append(ColumnId.Replace(text.Substring(last), m => IsColumn(m.Value) ? prefix + ColumnFor(m.Value) : m.Value));
             return sb.ToString();
         }
 

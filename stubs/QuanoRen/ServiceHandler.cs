@@ -1,7 +1,7 @@
 // Stand-in: the host's service endpoint, /Service.ashx (and /nortefen.aspx, the ads' click-through link).
 // ?InstanceID=&Object=&Operation=&Lang= -> Manager.CreateObject(Object, InstanceID, Lang, true).ExecuteService;
 // a multipart upload goes through NortefenUpload; Operation=Login/Logout without Object signs a
-// system user in or out (O2131_1), kept in the session. Results: DataTable and Dictionary as XML,
+// system user in or out (O2131_1), kept in the session; Operation=CheckCode gives the check-code image. Results: DataTable and Dictionary as XML,
 // other values as text, an exception as a 500 with its message.
 using System;
 using System.Collections;
@@ -27,6 +27,12 @@ namespace QuanoRen
             try
             {
                 object result = Execute(context);
+                if (result is byte[])
+                {
+                    response.ContentType = "image/png";
+                    response.BinaryWrite((byte[])result);
+                    return;
+                }
                 response.ContentType = result is DataTable || result is IDictionary ? "text/xml" : "text/plain";
                 response.Write(Format(result));
             }
@@ -61,6 +67,7 @@ namespace QuanoRen
             {
                 if (operation == "Login") return Login(manager, request.Form["Name"], request.Form["Password"]);
                 if (operation == "Logout") { manager.Logout(); return null; }
+                if (operation == "CheckCode") return CheckCode(context);
                 throw new Exception("lang_header_param");
             }
             int instanceID = Convert.ToInt32(request.QueryString["InstanceID"]);
@@ -102,6 +109,23 @@ namespace QuanoRen
             user["HasSelfLimitation"] = "false";
             manager.Login(user, 0);
             return user["ID"];
+        }
+
+        /// <summary>The check-code image: a new random code, kept in Session["CheckCode"], drawn as a PNG.</summary>
+        private static byte[] CheckCode(HttpContext context)
+        {
+            string code = new Manager().GenerateRandomPassword(4);
+            context.Session["CheckCode"] = code;
+            using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(64, 24))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image))
+            using (System.Drawing.Font font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 14f, System.Drawing.GraphicsUnit.Pixel))
+            using (MemoryStream png = new MemoryStream())
+            {
+                g.Clear(System.Drawing.Color.White);
+                g.DrawString(code, font, System.Drawing.Brushes.Black, 4, 3);
+                image.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                return png.ToArray();
+            }
         }
 
         /// <summary>Passwords are kept as the hex SHA-256 of their UTF-8 text.</summary>

@@ -6,6 +6,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Text;
 using System.Web;
+using System.Web.SessionState;
 using QuanoRen;
 using Xunit;
 
@@ -33,19 +34,23 @@ namespace Backend.Tests
             Root = Path.Combine(Path.GetTempPath(), "backend-test-" + Guid.NewGuid().ToString("N"));
             string schema = Path.Combine(Root, "App_Data", "schema");
             Directory.CreateDirectory(schema);
-            foreach (string file in Directory.GetFiles(Path.Combine(RepoRoot, "stubs", "site", "App_Data", "schema"), "*.sql"))
-                File.Copy(file, Path.Combine(schema, Path.GetFileName(file)));
+            File.Copy(Path.Combine(RepoRoot, "stubs", "site", "App_Data", "schema", "000_system.sql"), Path.Combine(schema, "000_system.sql"));
             foreach (string part in Directory.GetDirectories(RepoRoot, "0*"))
             {
                 string file = Path.Combine(part, "schema.sql");
-                if (File.Exists(file)) File.Copy(file, Path.Combine(schema, Path.GetFileName(part) + ".sql"));
+                if (File.Exists(file)) File.Copy(file, Path.Combine(schema, Path.GetFileName(part) + ".sql"), true);
             }
             Manager.SiteRoot = Root;
+            // one browser session for the whole site; direct calls between requests see it too
+            Session = new HttpSessionStateContainer(Guid.NewGuid().ToString("N"), new SessionStateItemCollection(), new HttpStaticObjectsCollection(),
+                20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
+            HttpContext.Current = NewContext(new FakeRequest("", null, null));
             new Manager().Logout();
             if (signIn) Assert.Equal(200, Call("Operation=Login", Form("Name", "admin", "Password", "admin")).Status);
         }
 
         public string Root { get; private set; }
+        public HttpSessionStateContainer Session { get; private set; }
         public Manager Manager { get { return new Manager(); } }
 
         public string MapPath(string path) { return Manager.MapPath(path); }
@@ -90,7 +95,7 @@ namespace Backend.Tests
         private Reply Send(string query, byte[] body, string contentType)
         {
             FakeRequest request = new FakeRequest(query, body, contentType);
-            HttpContext context = new HttpContext(request);
+            HttpContext context = NewContext(request);
             HttpContext previous = HttpContext.Current;
             HttpContext.Current = context;
             try
@@ -105,9 +110,17 @@ namespace Backend.Tests
             }
         }
 
+        private HttpContext NewContext(FakeRequest request)
+        {
+            HttpContext context = new HttpContext(request);
+            SessionStateUtility.AddHttpSessionStateToContext(context, Session);
+            return context;
+        }
+
         public void Dispose()
         {
             new Manager().Logout();
+            HttpContext.Current = null;
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
 
