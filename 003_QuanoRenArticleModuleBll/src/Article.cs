@@ -808,12 +808,12 @@ namespace QuanoRen.ArticleModule.Bll
                 }
             }
             // 类别名
-            if (item.ContainsKey("P2194_2_53"))
+            if (item.ContainsKey("P2194_2_53" + Lang))
             {
-                string categoryName = (string)item["P2194_2_53"];
+                string categoryName = (string)item["P2194_2_53" + Lang];
                 if (string.IsNullOrEmpty(categoryName))
                 {
-                    item["P2194_2_53"] = DBNull.Value;
+                    item["P2194_2_53" + Lang] = DBNull.Value;
                 }
             }
             // 类别页生成
@@ -867,12 +867,12 @@ namespace QuanoRen.ArticleModule.Bll
                 }
             }
             // 专题名
-            if (item.ContainsKey("P2194_2_134"))
+            if (item.ContainsKey("P2194_2_134" + Lang))
             {
-                string specialName = (string)item["P2194_2_134"];
+                string specialName = (string)item["P2194_2_134" + Lang];
                 if (string.IsNullOrEmpty(specialName))
                 {
-                    item["P2194_2_134"] = DBNull.Value;
+                    item["P2194_2_134" + Lang] = DBNull.Value;
                 }
             }
             // 专题页生成
@@ -1099,12 +1099,12 @@ namespace QuanoRen.ArticleModule.Bll
                 }
             }
             // 类别名
-            if (changes.ContainsKey("P2194_2_53"))
+            if (changes.ContainsKey("P2194_2_53" + Lang))
             {
-                string categoryName = (string)changes["P2194_2_53"];
+                string categoryName = (string)changes["P2194_2_53" + Lang];
                 if (string.IsNullOrEmpty(categoryName))
                 {
-                    changes["P2194_2_53"] = DBNull.Value;
+                    changes["P2194_2_53" + Lang] = DBNull.Value;
                 }
             }
             // 类别页生成
@@ -1158,12 +1158,12 @@ namespace QuanoRen.ArticleModule.Bll
                 }
             }
             // 专题名
-            if (changes.ContainsKey("P2194_2_134"))
+            if (changes.ContainsKey("P2194_2_134" + Lang))
             {
-                string specialName = (string)changes["P2194_2_134"];
+                string specialName = (string)changes["P2194_2_134" + Lang];
                 if (string.IsNullOrEmpty(specialName))
                 {
-                    changes["P2194_2_134"] = DBNull.Value;
+                    changes["P2194_2_134" + Lang] = DBNull.Value;
                 }
             }
             // 专题页生成
@@ -1387,9 +1387,9 @@ namespace QuanoRen.ArticleModule.Bll
             Dictionary<string, object> item = this.Dal.Get(id);
             string thumbnail = item["P2194_2_31"].ToString();
             if (thumbnail.StartsWith("/")
-                && File.Exists(Manager.MapPath(thumbnail)))
+                && System.IO.File.Exists(Manager.MapPath(thumbnail)))
             {
-                File.Delete(Manager.MapPath(thumbnail));
+                System.IO.File.Delete(Manager.MapPath(thumbnail));
             }
             SmartUpdate(id, false);
             this.Dal.Delete(id);
@@ -1615,9 +1615,9 @@ namespace QuanoRen.ArticleModule.Bll
                 string thumbnailOld = item["P2194_2_31"].ToString();
                 if (!thumbnailOld.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
                     && thumbnailOld.StartsWith("/")
-                    && File.Exists(Manager.MapPath(thumbnailOld)))
+                    && System.IO.File.Exists(Manager.MapPath(thumbnailOld)))
                 {
-                    File.Delete(Manager.MapPath(thumbnailOld));
+                    System.IO.File.Delete(Manager.MapPath(thumbnailOld));
                 }
                 // 增加水印
                 if (Convert.ToBoolean(request.QueryString["AddWaterMark"]))

@@ -636,9 +636,9 @@ namespace QuanoRen.ArticleModule.Bll
 
             Dictionary<string, object> item = Get(id);
             string Picture = item["P2194_1_9"].ToString();
-            if (Picture.StartsWith("/") && File.Exists(Manager.MapPath(Picture)))
+            if (Picture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(Picture)))
             {
-                File.Delete(Manager.MapPath(Picture));
+                System.IO.File.Delete(Manager.MapPath(Picture));
             }
 
             SmartUpdate(id);
@@ -820,9 +820,9 @@ namespace QuanoRen.ArticleModule.Bll
             {
                 Dictionary<string, object> item = Dal.Get(id);
                 string Picture = item["P2194_1_9"].ToString();
-                if (!Picture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && Picture.StartsWith("/") && File.Exists(Manager.MapPath(Picture)))
+                if (!Picture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && Picture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(Picture)))
                 {
-                    File.Delete(Manager.MapPath(Picture));
+                    System.IO.File.Delete(Manager.MapPath(Picture));
                 }
 
                 if (Convert.ToBoolean(request.QueryString["AddWaterMark"]))

@@ -17,7 +17,7 @@ namespace QuanoRen.ArticleModule.Bll
 
             string file = folder + "instance.config";
 
-            if (!File.Exists(file))
+            if (!System.IO.File.Exists(file))
             {
                 XmlDoc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\" ?><configuration></configuration>");
                 Save();

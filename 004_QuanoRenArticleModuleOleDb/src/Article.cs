@@ -8,6 +8,7 @@ namespace QuanoRen.ArticleModule.OleDb
 	using System.Text;
 	using System.Text.RegularExpressions;
 	using QuanoRen.ArticleModule.Dal;
+	using OleDbDataAdapter = QuanoRen.OleDbDataAdapter; // the Jet stand-in's adapter, not System.Data.OleDb's
 	#endregion
 
 	/// <summary>
@@ -451,7 +452,7 @@ namespace QuanoRen.ArticleModule.OleDb
 				if (regexMatch.Success)
 				{
 					whereClause.Remove(regexMatch.Index, regexMatch.Length);
-					if (regexMatch.Groups["v"].Value.ToLower() == "true" || regexMatch.Groups["v"].Value == "0")
+					if (regexMatch.Groups["v"].Value.ToLower() == "true" || regexMatch.Groups["v"].Value == "1")
 						whereClause.Insert(regexMatch.Index, "P2194_2_37>0");
 					else
 						whereClause.Insert(regexMatch.Index, "P2194_2_37=0");
@@ -461,7 +462,7 @@ namespace QuanoRen.ArticleModule.OleDb
 				if (regexMatch.Success)
 				{
 					whereClause.Remove(regexMatch.Index, regexMatch.Length);
-					if (regexMatch.Groups["v"].Value.ToLower() == "true" || regexMatch.Groups["v"].Value == "0")
+					if (regexMatch.Groups["v"].Value.ToLower() == "true" || regexMatch.Groups["v"].Value == "1")
 						whereClause.Insert(regexMatch.Index, "P2194_2_38>0");
 					else
 						whereClause.Insert(regexMatch.Index, "P2194_2_38=0");
@@ -645,7 +646,7 @@ namespace QuanoRen.ArticleModule.OleDb
 				if (regexMatch.Success)
 				{
 					whereClause.Remove(regexMatch.Index, regexMatch.Length);
-					if (regexMatch.Groups["v"].Value.ToLower() == "true" || regexMatch.Groups["v"].Value == "0")
+					if (regexMatch.Groups["v"].Value.ToLower() == "true" || regexMatch.Groups["v"].Value == "1")
 						whereClause.Insert(regexMatch.Index, "P2194_2_37>0");
 					else
 						whereClause.Insert(regexMatch.Index, "P2194_2_37=0");
@@ -655,7 +656,7 @@ namespace QuanoRen.ArticleModule.OleDb
 				if (regexMatch.Success)
 				{
 					whereClause.Remove(regexMatch.Index, regexMatch.Length);
-					if (regexMatch.Groups["v"].Value.ToLower() == "true" || regexMatch.Groups["v"].Value == "0")
+					if (regexMatch.Groups["v"].Value.ToLower() == "true" || regexMatch.Groups["v"].Value == "1")
 						whereClause.Insert(regexMatch.Index, "P2194_2_38>0");
 					else
 						whereClause.Insert(regexMatch.Index, "P2194_2_38=0");
@@ -946,6 +947,17 @@ namespace QuanoRen.ArticleModule.OleDb
 				Command.Parameters.Clear();
 				PrepareParameters(columns, parameters, item);
 				Command.CommandText = "INSERT INTO " + MapTable("O2194_4") + "(" + columns + ") VALUES(" + parameters + ")";
+				Command.ExecuteNonQuery();
+			}
+
+			public void Modify(int id, Dictionary<string, object> changes)
+			{
+				StringBuilder updateCommand = new StringBuilder("UPDATE " + MapTable("O2194_4") + " SET ");
+				Command.Parameters.Clear();
+				PrepareParameters(updateCommand, changes);
+				Command.Parameters.Add("@P2194_4_59", MapType("P2194_4_59")).Value = id;
+				updateCommand.Append(" WHERE " + MapColumn("P2194_4_59") + "=?");
+				Command.CommandText = updateCommand.ToString();
 				Command.ExecuteNonQuery();
 			}
 

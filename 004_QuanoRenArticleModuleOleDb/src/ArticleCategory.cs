@@ -4,9 +4,7 @@ using System.Data;
 using System.Data.OleDb;
 
 using QuanoRen.Base;
-using QuanoRen.Pub;
 using QuanoRen.ArticleModule.Dal;
-using QuanoRen.ArticleModule.Pub;
 
 using System.Text;
 using System.Text.RegularExpressions;
@@ -799,7 +797,7 @@ namespace QuanoRen.ArticleModule.OleDb
                 if (Matcher.Success)
                 {
                     strWhere.Remove(Matcher.Index, Matcher.Length);
-                    if (Matcher.Groups["v"].Value.ToLower() == "true" || Matcher.Groups["v"].Value == "0")
+                    if (Matcher.Groups["v"].Value.ToLower() == "true" || Matcher.Groups["v"].Value == "1")
                     {
                         strWhere.Insert(Matcher.Index, "P2194_1_5>0");
                     }
@@ -812,7 +810,7 @@ namespace QuanoRen.ArticleModule.OleDb
                 if (Matcher.Success)
                 {
                     strWhere.Remove(Matcher.Index, Matcher.Length);
-                    if (Matcher.Groups["v"].Value.ToLower() == "true" || Matcher.Groups["v"].Value == "0")
+                    if (Matcher.Groups["v"].Value.ToLower() == "true" || Matcher.Groups["v"].Value == "1")
                     {
                         strWhere.Insert(Matcher.Index, "P2194_1_6>0");
                     }
@@ -921,7 +919,7 @@ namespace QuanoRen.ArticleModule.OleDb
                 if (Matcher.Success)
                 {
                     strWhere.Remove(Matcher.Index, Matcher.Length);
-                    if (Matcher.Groups["v"].Value.ToLower() == "true" || Matcher.Groups["v"].Value == "0")
+                    if (Matcher.Groups["v"].Value.ToLower() == "true" || Matcher.Groups["v"].Value == "1")
                     {
                         strWhere.Insert(Matcher.Index, "P2194_1_5>0");
                     }
@@ -934,7 +932,7 @@ namespace QuanoRen.ArticleModule.OleDb
                 if (Matcher.Success)
                 {
                     strWhere.Remove(Matcher.Index, Matcher.Length);
-                    if (Matcher.Groups["v"].Value.ToLower() == "true" || Matcher.Groups["v"].Value == "0")
+                    if (Matcher.Groups["v"].Value.ToLower() == "true" || Matcher.Groups["v"].Value == "1")
                     {
                         strWhere.Insert(Matcher.Index, "P2194_1_6>0");
                     }

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Data;
-using QuanoRen.Modules;
 using System.Data.OleDb;
 using System.Data.Common;
 using QuanoRen.ArticleModule.Dal;
-using QuanoRen.Modules.OleDb;
 
 namespace QuanoRen.ArticleModule.OleDb
 {
@@ -50,6 +48,7 @@ namespace QuanoRen.ArticleModule.OleDb
             sb.Append("," + MapColumn("P2194_6_79"));
             sb.Append("," + MapColumn("P2194_6_80"));
             sb.Append("," + MapColumn("P2194_6_81"));
+            sb.Append("," + MapColumn("P2194_6_82"));
             sb.Append(" FROM " + MapTable("O2194_6"));
             if (id is Guid)
             {
@@ -82,6 +81,7 @@ namespace QuanoRen.ArticleModule.OleDb
             lst["P2194_6_79"] = DataReader[index++];
             lst["P2194_6_80"] = DataReader[index] == DBNull.Value ? Guid.Empty : DataReader[index]; index++;
             lst["P2194_6_81"] = DataReader[index++];
+            lst["P2194_6_82"] = DataReader[index++];
             DataReader.Close();
             return lst;
         }
@@ -139,6 +139,7 @@ namespace QuanoRen.ArticleModule.OleDb
             dt.Columns.Add("P2194_6_79", MapCSType("P2194_6_79"));
             dt.Columns.Add("P2194_6_80", MapCSType("P2194_6_80"));
             dt.Columns.Add("P2194_6_81", MapCSType("P2194_6_81"));
+            dt.Columns.Add("P2194_6_82", MapCSType("P2194_6_82"));
             dt.Columns.Add("P2194_6_84", MapCSType("P2194_6_84"));
             dt.Columns.Add("P2194_6_85", MapCSType("P2194_6_85"));
             Command.Parameters.Clear();
@@ -183,6 +184,7 @@ namespace QuanoRen.ArticleModule.OleDb
             columns.Append(",mc." + MapColumn("P2194_6_79"));
             columns.Append(",mc." + MapColumn("P2194_6_80"));
             columns.Append(",mc." + MapColumn("P2194_6_81"));
+            columns.Append(",mc." + MapColumn("P2194_6_82"));
             columns.Append(",m." + MapColumn("P2194_2_27"));
             columns.Append(",m." + MapColumn("P2194_2_30", Lang));
             columns.Append(" FROM " + MapTable("O2194_6") + " AS mc");
@@ -215,6 +217,7 @@ namespace QuanoRen.ArticleModule.OleDb
                 dr["P2194_6_79"] = DataReader[index++];
                 dr["P2194_6_80"] = DataReader[index] == DBNull.Value ? Guid.Empty : DataReader[index]; index++;
                 dr["P2194_6_81"] = DataReader[index++];
+                dr["P2194_6_82"] = DataReader[index++];
                 dr["P2194_6_84"] = DataReader[index++];
                 dr["P2194_6_85"] = DataReader[index++];
                 dt.Rows.Add(dr);

@@ -522,7 +522,7 @@ namespace QuanoRen.ArticleModule.OleDb
 		}
 
 
-bool Dal.IDalBase.CheckRight
+bool IDalBase.CheckRight
 {
 	get
 	{

@@ -951,11 +951,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     item["P1894_1_19"] = new Guid(guidStr);
             }
-            if (item.ContainsKey("P1894_1_43"))
+            if (item.ContainsKey("P1894_1_43" + Lang))
             {
-                string strVal = (string)item["P1894_1_43"];
+                string strVal = (string)item["P1894_1_43" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    item["P1894_1_43"] = DBNull.Value;
+                    item["P1894_1_43" + Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P1894_1_165"))
             {
@@ -989,11 +989,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     item["P1894_1_181"] = new Guid(guidStr);
             }
-            if (item.ContainsKey("P1894_1_182"))
+            if (item.ContainsKey("P1894_1_182" + Lang))
             {
-                string strVal = (string)item["P1894_1_182"];
+                string strVal = (string)item["P1894_1_182" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    item["P1894_1_182"] = DBNull.Value;
+                    item["P1894_1_182" + Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P1894_1_183"))
             {
@@ -1027,11 +1027,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     item["P1894_1_23"] = new Guid(guidStr);
             }
-            if (item.ContainsKey("P1894_1_45"))
+            if (item.ContainsKey("P1894_1_45" + Lang))
             {
-                string strVal = (string)item["P1894_1_45"];
+                string strVal = (string)item["P1894_1_45" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    item["P1894_1_45"] = DBNull.Value;
+                    item["P1894_1_45" + Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P1894_1_169"))
             {
@@ -1065,11 +1065,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     item["P1894_1_24"] = new Guid(guidStr);
             }
-            if (item.ContainsKey("P1894_1_60"))
+            if (item.ContainsKey("P1894_1_60" + Lang))
             {
-                string strVal = (string)item["P1894_1_60"];
+                string strVal = (string)item["P1894_1_60" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    item["P1894_1_60"] = DBNull.Value;
+                    item["P1894_1_60" + Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P1894_1_173"))
             {
@@ -1103,11 +1103,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     item["P1894_1_25"] = new Guid(guidStr);
             }
-            if (item.ContainsKey("P1894_1_62"))
+            if (item.ContainsKey("P1894_1_62" + Lang))
             {
-                string strVal = (string)item["P1894_1_62"];
+                string strVal = (string)item["P1894_1_62" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    item["P1894_1_62"] = DBNull.Value;
+                    item["P1894_1_62" + Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P1894_1_177"))
             {
@@ -1348,11 +1348,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     changes["P1894_1_19"] = new Guid(guidStr);
             }
-            if (changes.ContainsKey("P1894_1_43"))
+            if (changes.ContainsKey("P1894_1_43" + Lang))
             {
-                string strVal = (string)changes["P1894_1_43"];
+                string strVal = (string)changes["P1894_1_43" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    changes["P1894_1_43"] = DBNull.Value;
+                    changes["P1894_1_43" + Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P1894_1_165"))
             {
@@ -1386,11 +1386,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     changes["P1894_1_181"] = new Guid(guidStr);
             }
-            if (changes.ContainsKey("P1894_1_182"))
+            if (changes.ContainsKey("P1894_1_182" + Lang))
             {
-                string strVal = (string)changes["P1894_1_182"];
+                string strVal = (string)changes["P1894_1_182" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    changes["P1894_1_182"] = DBNull.Value;
+                    changes["P1894_1_182" + Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P1894_1_183"))
             {
@@ -1424,11 +1424,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     changes["P1894_1_23"] = new Guid(guidStr);
             }
-            if (changes.ContainsKey("P1894_1_45"))
+            if (changes.ContainsKey("P1894_1_45" + Lang))
             {
-                string strVal = (string)changes["P1894_1_45"];
+                string strVal = (string)changes["P1894_1_45" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    changes["P1894_1_45"] = DBNull.Value;
+                    changes["P1894_1_45" + Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P1894_1_169"))
             {
@@ -1462,11 +1462,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     changes["P1894_1_24"] = new Guid(guidStr);
             }
-            if (changes.ContainsKey("P1894_1_60"))
+            if (changes.ContainsKey("P1894_1_60" + Lang))
             {
-                string strVal = (string)changes["P1894_1_60"];
+                string strVal = (string)changes["P1894_1_60" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    changes["P1894_1_60"] = DBNull.Value;
+                    changes["P1894_1_60" + Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P1894_1_173"))
             {
@@ -1500,11 +1500,11 @@ namespace QuanoRen.DownModule.Bll
                 else
                     changes["P1894_1_25"] = new Guid(guidStr);
             }
-            if (changes.ContainsKey("P1894_1_62"))
+            if (changes.ContainsKey("P1894_1_62" + Lang))
             {
-                string strVal = (string)changes["P1894_1_62"];
+                string strVal = (string)changes["P1894_1_62" + Lang];
                 if (String.IsNullOrEmpty(strVal))
-                    changes["P1894_1_62"] = DBNull.Value;
+                    changes["P1894_1_62" + Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P1894_1_177"))
             {

@@ -166,7 +166,7 @@ namespace QuanoRen.DownModule.Bll {
             IDictionary<string, string> user = this.Manager.User;
             if (user != null) {
                 changes["P1894_16_178"] = user["Name"];
-                changes["P1894_16_179"] = new Guid(user["Name"]);
+                changes["P1894_16_179"] = new Guid(user["ID"]);
             }
             if (changes.ContainsKey("P1894_16_180")) {
                 changes["P1894_16_180"] = Convert.ToDateTime(changes["P1894_16_180"]);

@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Text.RegularExpressions;
 using System.Data;
 using QuanoRen.DownModule.Dal;
-using QuanoRen.Framework.DataElements;
 namespace QuanoRen.DownModule.OleDb
 {
 	public class Category : OleDbBase, ICategory, IDalBase

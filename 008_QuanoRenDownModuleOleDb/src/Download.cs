@@ -589,7 +589,7 @@ namespace QuanoRen.DownModule.OleDb
                 {
                     whereBuilder.Remove(m.Index, m.Length);
 
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         whereBuilder.Insert(m.Index, "P1894_1_48>0");
                     else
                         whereBuilder.Insert(m.Index, "P1894_1_48=0");
@@ -600,7 +600,7 @@ namespace QuanoRen.DownModule.OleDb
                 {
                     whereBuilder.Remove(m.Index, m.Length);
 
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         whereBuilder.Insert(m.Index, "P1894_1_49>0");
                     else
                         whereBuilder.Insert(m.Index, "P1894_1_49=0");
@@ -631,7 +631,7 @@ namespace QuanoRen.DownModule.OleDb
 
                     joinOtherTables += "(";
 
-                    whereOtherTables = joinOtherTables + " INNER JOIN " + MapTable("O1894_2") + " AS mc ON mc." + MapColumn("P1894_2_87") + "=m." + MapColumn("P1894_1_19") + ")";
+                    whereOtherTables = " INNER JOIN " + MapTable("O1894_2") + " AS mc ON mc." + MapColumn("P1894_2_87") + "=m." + MapColumn("P1894_1_19") + ")";
 
                     whereBuilder.Insert(m.Index,
                         "(mc." + MapColumn("P1894_2_88") + "=" + id +
@@ -871,7 +871,7 @@ namespace QuanoRen.DownModule.OleDb
                 {
                     whereBuilder.Remove(m.Index, m.Length);
 
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         whereBuilder.Insert(m.Index, "P1894_1_48>0");
                     else
                         whereBuilder.Insert(m.Index, "P1894_1_48=0");
@@ -882,7 +882,7 @@ namespace QuanoRen.DownModule.OleDb
                 {
                     whereBuilder.Remove(m.Index, m.Length);
 
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         whereBuilder.Insert(m.Index, "P1894_1_49>0");
                     else
                         whereBuilder.Insert(m.Index, "P1894_1_49=0");
@@ -913,7 +913,7 @@ namespace QuanoRen.DownModule.OleDb
 
                     joinOtherTables += "(";
 
-                    whereOtherTables = joinOtherTables + " INNER JOIN " + MapTable("O1894_2") + " AS mc ON mc." + MapColumn("P1894_2_87") + "=m." + MapColumn("P1894_1_19") + ")";
+                    whereOtherTables = " INNER JOIN " + MapTable("O1894_2") + " AS mc ON mc." + MapColumn("P1894_2_87") + "=m." + MapColumn("P1894_1_19") + ")";
 
                     whereBuilder.Insert(m.Index,
                         "(mc." + MapColumn("P1894_2_88") + "=" + id +
@@ -1244,7 +1244,7 @@ namespace QuanoRen.DownModule.OleDb
         }
 
         #region Inner Class
-        public class Tag : OleDbBase, ITag, IDalBase
+        public class Tag : OleDbBase, Dal.Download.ITag, IDalBase
         {
             #region 实现方法
 
@@ -1543,7 +1543,7 @@ namespace QuanoRen.DownModule.OleDb
             }
         }
 
-        public class Platform : OleDbBase, IPlatform, IDalBase
+        public class Platform : OleDbBase, Dal.Download.IPlatform, IDalBase
         {
             #region 实现方法
 
@@ -1811,7 +1811,7 @@ namespace QuanoRen.DownModule.OleDb
                     row["P1894_11_13"] = DataReader[i++];
                     row["P1894_11_14"] = DataReader[i++];
                     row["P1894_11_226"] = DataReader[i++];
-                    row["P1894_11_227"] = DataReader[i] == DBNull.Value ? DataReader[7] : DataReader[i]; i++;
+                    row["P1894_11_227"] = DataReader[i] == DBNull.Value ? DataReader[6] : DataReader[i]; i++;
                     row["P1894_11_228"] = DataReader[i++];
                     row["P1894_11_15"] = DataReader[i++];
                     row["P1894_11_16"] = DataReader[i++];

@@ -388,6 +388,6 @@ namespace QuanoRen.DownModule.OleDb
             Command.CommandText = "SELECT " + MapColumn("P1894_15_168") + " FROM " + MapTable("O1894_15") + " WHERE " + MapColumn("P1894_15_166") + "=?";
             return Convert.ToInt32(Command.ExecuteScalar());
         }
-        bool Dal.IDalBase.CheckRight { get { return base.CheckRight; } set { base.CheckRight = value; } }
+        bool IDalBase.CheckRight { get { return base.CheckRight; } set { base.CheckRight = value; } }
     }
 }

@@ -167,9 +167,9 @@ namespace QuanoRen.GuestBookModule.OleDb
             this.Command.Parameters.Clear();
 
             string title = null;
-            if (changes.ContainsKey("P2401_3_26"))
+            if (changes.ContainsKey("P2401_3_26" + this.Lang))
             {
-                this.Command.Parameters.Add("@P2401_1_34", this.MapType("P2401_1_34")).Value = changes["P2401_3_26"];
+                this.Command.Parameters.Add("@P2401_1_34", this.MapType("P2401_1_34")).Value = changes["P2401_3_26" + this.Lang];
                 title = this.MapColumn("P2401_1_34") + "=@P2401_1_34";
             }
 

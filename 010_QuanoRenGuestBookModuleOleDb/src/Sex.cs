@@ -85,9 +85,9 @@ record["P2401_2_20"] = DataReader[i++];
         {
             Command.Parameters.Clear();
 			String setGb1 = null;
-			if(changes.ContainsKey("P2401_2_20"))
+			if(changes.ContainsKey("P2401_2_20" + Lang))
 			{
-				Command.Parameters.Add("@P2401_1_32", MapType("P2401_1_32")).Value = changes["P2401_2_20"];
+				Command.Parameters.Add("@P2401_1_32", MapType("P2401_1_32")).Value = changes["P2401_2_20" + Lang];
 				setGb1 = MapColumn("P2401_1_32") + "=@P2401_1_32";
 			}
 			if(setGb1 != null)

@@ -7,7 +7,7 @@ namespace QuanoRen.MemberModule.Bll
     using QuanoRen;
     using QuanoRen.MemberModule.Dal;
 
-    public class Industry : DbObjectBase, IIndustry
+    public class Industry : DbObjectBase, QuanoRen.MemberModule.IIndustry
     {
         public Industry(int instanceID, string lang, bool checkRight, string database)
             : base(instanceID, lang, checkRight, database)

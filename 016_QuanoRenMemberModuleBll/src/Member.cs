@@ -789,7 +789,7 @@ namespace QuanoRen.MemberModule.Bll {
             this.CheckRight = false;
             DataTable dt = List(-1, -1, "P2086_1_13='" + (name ?? string.Empty).Replace("'", "''") + "'", null);
             if (dt.Rows.Count == 0) {
-                Exception err = new Exception("lang_user_exist");
+                Exception err = new Exception("lang_user_not_exist");
                 err.Data.Add("Namespace", "QuanoRen.MemberModule");
                 throw err;
             }
@@ -811,8 +811,10 @@ namespace QuanoRen.MemberModule.Bll {
             }
             HttpContext.Current.Session["CheckCode"] = null;
 
+            bool checkRight = this.CheckRight;
             this.CheckRight = false;
             DataTable dt = List(-1, -1, "P2086_1_13='" + name.Replace("'", "''") + "' AND P2086_1_16='" + Encrypt(passwordAnswer) + "'", null);
+            this.CheckRight = checkRight;
             if (dt.Rows.Count != 1) {
                 return string.Empty;
             }
@@ -838,13 +840,14 @@ namespace QuanoRen.MemberModule.Bll {
 
             DataTable dt = Dal.List(-1, -1, "P2086_1_13='" + name.Replace("'", "''") + "'", null);
             if (dt.Rows.Count != 1) {
-                Exception err = new Exception("lang_user_exist");
+                Exception err = new Exception("lang_user_not_exist");
                 err.Data.Add("Namespace", "QuanoRen.MemberModule");
                 throw err;
             }
             string password = this.Manager.GenerateRandomPassword(8);
             Dictionary<string, object> item = new Dictionary<string, object>();
             item["P2086_1_14"] = Encrypt(password);
+            Dal.CheckRight = false;
             Dal.Modify((int)dt.Rows[0]["P2086_1_11"], item);
             Dictionary<string, object> user = Dal.Get((int)dt.Rows[0]["P2086_1_11"]);
             StringBuilder body = null;

@@ -7,7 +7,7 @@ namespace QuanoRen.MemberModule.Bll
     using QuanoRen;
     using QuanoRen.MemberModule.Dal;
 
-    public class Region : DbObjectBase, IRegion
+    public class Region : DbObjectBase, QuanoRen.MemberModule.IRegion
     {
         public Region(int instanceID, string lang, bool checkRight, string database)
             : base(instanceID, lang, checkRight, database)

@@ -7,7 +7,7 @@ namespace QuanoRen.MemberModule.Bll
     using QuanoRen;
     using QuanoRen.MemberModule.Dal;
 
-    public class Sex : DbObjectBase, ISex
+    public class Sex : DbObjectBase, QuanoRen.MemberModule.ISex
     {
         public Sex(int instanceID, string lang, bool checkRight, string database)
             : base(instanceID, lang, checkRight, database)

@@ -9,7 +9,6 @@ using QuanoRen;
 using System.Data.SqlClient;
 using System.IO;
 using System.Xml.Serialization;
-using QuanoRen.Bll.Security;
 using QuanoRen.MovieModule.Dal;
 
 namespace QuanoRen.MovieModule.Bll

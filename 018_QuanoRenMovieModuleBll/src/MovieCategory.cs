@@ -1,4 +1,3 @@
-using QuanoRen.MovieModule.Interface;
 using System;
 using System.Collections.Generic;
 using System.Data;

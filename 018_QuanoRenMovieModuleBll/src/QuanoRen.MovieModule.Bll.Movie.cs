@@ -608,12 +608,12 @@ namespace QuanoRen.MovieModule.Bll
                 else
                     item["P1998_8_129"] = new Guid(categoryId);
             }
-            if (item.ContainsKey("P1998_8_156"))
+            if (item.ContainsKey("P1998_8_156" + Lang))
             {
-                string categoryName = (string)item["P1998_8_156"];
+                string categoryName = (string)item["P1998_8_156" + Lang];
                 if (string.IsNullOrEmpty(categoryName))
                 {
-                    item["P1998_8_156"] = DBNull.Value;
+                    item["P1998_8_156" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1998_8_224"))
@@ -656,12 +656,12 @@ namespace QuanoRen.MovieModule.Bll
                 else
                     item["P1998_8_130"] = new Guid(regionId);
             }
-            if (item.ContainsKey("P1998_8_158"))
+            if (item.ContainsKey("P1998_8_158" + Lang))
             {
-                string regionName = (string)item["P1998_8_158"];
+                string regionName = (string)item["P1998_8_158" + Lang];
                 if (string.IsNullOrEmpty(regionName))
                 {
-                    item["P1998_8_158"] = DBNull.Value;
+                    item["P1998_8_158" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1998_8_228"))
@@ -704,12 +704,12 @@ namespace QuanoRen.MovieModule.Bll
                 else
                     item["P1998_8_131"] = new Guid(languageId);
             }
-            if (item.ContainsKey("P1998_8_160"))
+            if (item.ContainsKey("P1998_8_160" + Lang))
             {
-                string languageName = (string)item["P1998_8_160"];
+                string languageName = (string)item["P1998_8_160" + Lang];
                 if (string.IsNullOrEmpty(languageName))
                 {
-                    item["P1998_8_160"] = DBNull.Value;
+                    item["P1998_8_160" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1998_8_236"))
@@ -752,12 +752,12 @@ namespace QuanoRen.MovieModule.Bll
                 else
                     item["P1998_8_145"] = new Guid(companyId);
             }
-            if (item.ContainsKey("P1998_8_170"))
+            if (item.ContainsKey("P1998_8_170" + Lang))
             {
-                string companyName = (string)item["P1998_8_170"];
+                string companyName = (string)item["P1998_8_170" + Lang];
                 if (string.IsNullOrEmpty(companyName))
                 {
-                    item["P1998_8_170"] = DBNull.Value;
+                    item["P1998_8_170" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1998_8_232"))
@@ -1039,12 +1039,12 @@ namespace QuanoRen.MovieModule.Bll
                 else
                     changes["P1998_8_129"] = new Guid(categoryId);
             }
-            if (changes.ContainsKey("P1998_8_156"))
+            if (changes.ContainsKey("P1998_8_156" + Lang))
             {
-                string categoryName = (string)changes["P1998_8_156"];
+                string categoryName = (string)changes["P1998_8_156" + Lang];
                 if (string.IsNullOrEmpty(categoryName))
                 {
-                    changes["P1998_8_156"] = DBNull.Value;
+                    changes["P1998_8_156" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1998_8_224"))
@@ -1087,12 +1087,12 @@ namespace QuanoRen.MovieModule.Bll
                 else
                     changes["P1998_8_130"] = new Guid(regionId);
             }
-            if (changes.ContainsKey("P1998_8_158"))
+            if (changes.ContainsKey("P1998_8_158" + Lang))
             {
-                string regionName = (string)changes["P1998_8_158"];
+                string regionName = (string)changes["P1998_8_158" + Lang];
                 if (string.IsNullOrEmpty(regionName))
                 {
-                    changes["P1998_8_158"] = DBNull.Value;
+                    changes["P1998_8_158" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1998_8_228"))
@@ -1135,12 +1135,12 @@ namespace QuanoRen.MovieModule.Bll
                 else
                     changes["P1998_8_131"] = new Guid(languageId);
             }
-            if (changes.ContainsKey("P1998_8_160"))
+            if (changes.ContainsKey("P1998_8_160" + Lang))
             {
-                string languageName = (string)changes["P1998_8_160"];
+                string languageName = (string)changes["P1998_8_160" + Lang];
                 if (string.IsNullOrEmpty(languageName))
                 {
-                    changes["P1998_8_160"] = DBNull.Value;
+                    changes["P1998_8_160" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1998_8_236"))
@@ -1183,12 +1183,12 @@ namespace QuanoRen.MovieModule.Bll
                 else
                     changes["P1998_8_145"] = new Guid(companyId);
             }
-            if (changes.ContainsKey("P1998_8_170"))
+            if (changes.ContainsKey("P1998_8_170" + Lang))
             {
-                string companyName = (string)changes["P1998_8_170"];
+                string companyName = (string)changes["P1998_8_170" + Lang];
                 if (string.IsNullOrEmpty(companyName))
                 {
-                    changes["P1998_8_170"] = DBNull.Value;
+                    changes["P1998_8_170" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1998_8_232"))

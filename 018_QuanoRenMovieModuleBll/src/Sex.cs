@@ -3,8 +3,6 @@ using System.Data;
 using System.Collections.Generic;
 using System.Web;
 using QuanoRen;
-using QuanoRen.Design;
-using QuanoRen.Bll;
 using QuanoRen.MovieModule.Dal;
 
 namespace QuanoRen.MovieModule.Bll

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using QuanoRen;
 using System.Data.SqlClient;
 using System.Xml.Serialization;
-using QuanoRen.Bll.Security;
 using QuanoRen.MovieModule.Dal;
 
 namespace QuanoRen.MovieModule.Bll

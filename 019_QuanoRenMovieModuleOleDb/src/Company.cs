@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using QuanoRen.Core;
-using QuanoRen.Dal;
 using System.Data.OleDb;
 using QuanoRen.MovieModule.Dal;
 using System.Text.RegularExpressions;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
-using QuanoRen.Framework.Data;
 using QuanoRen.MovieModule.Dal;
 using QuanoRen.MovieModule.Dal.Movie;
 using System.Data.OleDb;
@@ -113,6 +112,23 @@ namespace QuanoRen.MovieModule.OleDb
                 var valuesBuilder = new StringBuilder();
                 PrepareParameters(namesBuilder, valuesBuilder, item);
                 Command.CommandText = "INSERT INTO " + MapTable("O1998_11") + "(" + namesBuilder + ") VALUES(" + valuesBuilder + ")";
+                Command.ExecuteNonQuery();
+            }
+
+            /// <summary>
+            /// 修改带有指定内部id的Movie.Director对象
+            /// </summary>
+            /// <param name="id">内部id
+            /// <para/>Movie.Director对象内部id类型是<see cref="System.Int32"/>
+            /// </param>
+            /// <param name="changes">改变的对象数据</param>
+            public void Modify(int id, Dictionary<string, object> changes)
+            {
+                var sqlBuilder = new StringBuilder("UPDATE " + MapTable("O1998_11") + " SET ");
+                Command.Parameters.Clear();
+                PrepareParameters(sqlBuilder, changes);
+                Command.Parameters.Add("@P1998_11_111", MapType("P1998_11_111")).Value = id;
+                Command.CommandText = sqlBuilder + " WHERE " + MapColumn("P1998_11_111") + "=?";
                 Command.ExecuteNonQuery();
             }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
-using QuanoRen.Framework.Data;
 using QuanoRen.MovieModule.Dal;
 using QuanoRen.MovieModule.Dal.Movie;
 using System.Data.OleDb;
@@ -128,6 +127,8 @@ namespace QuanoRen.MovieModule.OleDb
                 item["P1998_10_107"] = DataReader[i++];
                 item["P1998_10_108"] = DataReader[i++];
                 item["P1998_10_106"] = DataReader[i++];
+                item["P1998_10_312"] = DataReader[i++];
+                item["P1998_10_311"] = DataReader[i++];
                 DataReader.Close();
                 return item;
             }

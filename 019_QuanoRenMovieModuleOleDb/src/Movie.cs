@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using QuanoRen.Framework.Data;
 using QuanoRen.MovieModule.Dal;
 using System.Data.OleDb;
 using System.Text.RegularExpressions;
@@ -610,7 +609,7 @@ namespace QuanoRen.MovieModule.OleDb
                 if (m1.Success)
                 {
                     condition1.Remove(m1.Index, m1.Length);
-                    if (m1.Groups["v"].Value.ToLower() == "true" || m1.Groups["v"].Value == "0")
+                    if (m1.Groups["v"].Value.ToLower() == "true" || m1.Groups["v"].Value == "1")
                     {
                         condition1.Insert(m1.Index, "P1998_8_140>0");
                     }
@@ -623,7 +622,7 @@ namespace QuanoRen.MovieModule.OleDb
                 if (m1.Success)
                 {
                     condition1.Remove(m1.Index, m1.Length);
-                    if (m1.Groups["v"].Value.ToLower() == "true" || m1.Groups["v"].Value == "0")
+                    if (m1.Groups["v"].Value.ToLower() == "true" || m1.Groups["v"].Value == "1")
                     {
                         condition1.Insert(m1.Index, "P1998_8_141>0");
                     }
@@ -902,7 +901,7 @@ namespace QuanoRen.MovieModule.OleDb
                 if (m1.Success)
                 {
                     condition1.Remove(m1.Index, m1.Length);
-                    if (m1.Groups["v"].Value.ToLower() == "true" || m1.Groups["v"].Value == "0")
+                    if (m1.Groups["v"].Value.ToLower() == "true" || m1.Groups["v"].Value == "1")
                     {
                         condition1.Insert(m1.Index, "P1998_8_140>0");
                     }
@@ -915,7 +914,7 @@ namespace QuanoRen.MovieModule.OleDb
                 if (m1.Success)
                 {
                     condition1.Remove(m1.Index, m1.Length);
-                    if (m1.Groups["v"].Value.ToLower() == "true" || m1.Groups["v"].Value == "0")
+                    if (m1.Groups["v"].Value.ToLower() == "true" || m1.Groups["v"].Value == "1")
                     {
                         condition1.Insert(m1.Index, "P1998_8_141>0");
                     }
@@ -1347,10 +1346,14 @@ namespace QuanoRen.MovieModule.OleDb
             {
                 sort = " ORDER BY 1 " + sort;
             }
-            StringBuilder Builder = new StringBuilder("SELECT");
+            else
+            {
+                sort = " ORDER BY 1 DESC";
+            }
+            StringBuilder Builder = new StringBuilder("SELECT DISTINCT");
             if (page > 0 && pageSize > 0)
                 Builder.Append(" TOP " + page * pageSize);
-            Builder.Append(" DISTINCT left(" + MapColumn("P1998_8_171") + ", 4) FROM " + MapTable("O1998_8") + " WHERE " + MapColumn("P1998_8_150") + " LIKE '%|" + Lang + "|%' AND len(" + MapColumn("P1998_8_171") + ") >= 4 ORDER BY 1 DESC");
+            Builder.Append(" left(" + MapColumn("P1998_8_171") + ", 4) FROM " + MapTable("O1998_8") + " WHERE " + MapColumn("P1998_8_150") + " LIKE '%|" + Lang + "|%' AND len(" + MapColumn("P1998_8_171") + ") >= 4" + sort);
             Command.CommandText = Builder.ToString();
             int counter = 0, pageCounter = 0;
             int start_recordIndex = (page - 1) * pageSize;

@@ -681,7 +681,7 @@ namespace QuanoRen.MovieModule.OleDb
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                     {
                         where.Insert(m.Index, "P1998_7_79>0");
                     }
@@ -695,7 +695,7 @@ namespace QuanoRen.MovieModule.OleDb
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                     {
                         where.Insert(m.Index, "P1998_7_80>0");
                     }

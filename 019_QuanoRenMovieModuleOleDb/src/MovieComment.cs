@@ -52,6 +52,7 @@ namespace QuanoRen.MovieModule.OleDb
             sqlBuilder.Append("," + MapColumn("P1998_16_202"));
             sqlBuilder.Append("," + MapColumn("P1998_16_203"));
             sqlBuilder.Append("," + MapColumn("P1998_16_204"));
+            sqlBuilder.Append("," + MapColumn("P1998_16_208"));
             sqlBuilder.Append(" FROM " + MapTable("O1998_16"));
             if (id is Guid)
             {
@@ -85,6 +86,7 @@ namespace QuanoRen.MovieModule.OleDb
             item["P1998_16_202"] = DataReader[i++];
             item["P1998_16_203"] = DataReader[i] == DBNull.Value ? Guid.Empty : DataReader[i]; i++;
             item["P1998_16_204"] = DataReader[i++];
+            item["P1998_16_208"] = DataReader[i++];
             DataReader.Close();
             return item;
         }
@@ -141,6 +143,7 @@ namespace QuanoRen.MovieModule.OleDb
             dt.Columns.Add("P1998_16_202", MapCSType("P1998_16_202"));
             dt.Columns.Add("P1998_16_203", MapCSType("P1998_16_203"));
             dt.Columns.Add("P1998_16_204", MapCSType("P1998_16_204"));
+            dt.Columns.Add("P1998_16_208", MapCSType("P1998_16_208"));
             dt.Columns.Add("P1998_16_206", MapCSType("P1998_16_206"));
             dt.Columns.Add("P1998_16_207", MapCSType("P1998_16_207"));
             Command.Parameters.Clear();
@@ -192,6 +195,7 @@ namespace QuanoRen.MovieModule.OleDb
             sqlBuilder.Append(",mc." + MapColumn("P1998_16_202"));
             sqlBuilder.Append(",mc." + MapColumn("P1998_16_203"));
             sqlBuilder.Append(",mc." + MapColumn("P1998_16_204"));
+            sqlBuilder.Append(",mc." + MapColumn("P1998_16_208"));
             sqlBuilder.Append(",m." + MapColumn("P1998_8_127"));
             sqlBuilder.Append(",m." + MapColumn("P1998_8_128", Lang));
             sqlBuilder.Append(" FROM " + MapTable("O1998_16") + " AS mc");
@@ -229,6 +233,7 @@ namespace QuanoRen.MovieModule.OleDb
                 row["P1998_16_202"] = DataReader[i++];
                 row["P1998_16_203"] = DataReader[i] == DBNull.Value ? Guid.Empty : DataReader[i]; i++;
                 row["P1998_16_204"] = DataReader[i++];
+                row["P1998_16_208"] = DataReader[i++];
                 row["P1998_16_206"] = DataReader[i++];
                 row["P1998_16_207"] = DataReader[i++];
                 dt.Rows.Add(row);

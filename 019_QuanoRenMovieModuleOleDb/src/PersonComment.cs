@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Data.Common;
 using QuanoRen.MovieModule.Dal;
-using QuanoRen.DAO;
 
 namespace QuanoRen.MovieModule.OleDb
 {
@@ -51,6 +50,7 @@ namespace QuanoRen.MovieModule.OleDb
 			cmd.Append("," + MapColumn("P1998_17_217"));
 			cmd.Append("," + MapColumn("P1998_17_218"));
 			cmd.Append("," + MapColumn("P1998_17_219"));
+			cmd.Append("," + MapColumn("P1998_17_223"));
 			cmd.Append(" FROM " + MapTable("O1998_17"));
 			if (id is Guid)
 			{
@@ -85,6 +85,7 @@ namespace QuanoRen.MovieModule.OleDb
 			temp["P1998_17_217"] = DataReader[i++];
 			temp["P1998_17_218"] = (DataReader[i] == System.DBNull.Value ? Guid.Empty : DataReader[i]); i++;
 			temp["P1998_17_219"] = DataReader[i++];
+			temp["P1998_17_223"] = DataReader[i++];
 			DataReader.Close();
 			return temp;
 		}
@@ -142,6 +143,7 @@ namespace QuanoRen.MovieModule.OleDb
 			temp.Columns.Add("P1998_17_217", MapCSType("P1998_17_217"));
 			temp.Columns.Add("P1998_17_218", MapCSType("P1998_17_218"));
 			temp.Columns.Add("P1998_17_219", MapCSType("P1998_17_219"));
+			temp.Columns.Add("P1998_17_223", MapCSType("P1998_17_223"));
 			temp.Columns.Add("P1998_17_221", MapCSType("P1998_17_221"));
 			temp.Columns.Add("P1998_17_222", MapCSType("P1998_17_222"));
 			this.Command.Parameters.Clear();
@@ -190,6 +192,7 @@ namespace QuanoRen.MovieModule.OleDb
 			cmd.Append(",sc." + MapColumn("P1998_17_217"));
 			cmd.Append(",sc." + MapColumn("P1998_17_218"));
 			cmd.Append(",sc." + MapColumn("P1998_17_219"));
+			cmd.Append(",sc." + MapColumn("P1998_17_223"));
 			cmd.Append(",s." + MapColumn("P1998_5_38"));
 			cmd.Append(",s." + MapColumn("P1998_5_42", Lang));
 			cmd.Append(" FROM " + MapTable("O1998_17") + " AS sc");
@@ -227,6 +230,7 @@ namespace QuanoRen.MovieModule.OleDb
 				row["P1998_17_217"] = DataReader[k++];
 				row["P1998_17_218"] = (DataReader[k] == System.DBNull.Value ? Guid.Empty : DataReader[k]); k++;
 				row["P1998_17_219"] = DataReader[k++];
+				row["P1998_17_223"] = DataReader[k++];
 				row["P1998_17_221"] = DataReader[k++];
 				row["P1998_17_222"] = DataReader[k++];
 				temp.Rows.Add(row);

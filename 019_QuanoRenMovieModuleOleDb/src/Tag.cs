@@ -1,10 +1,10 @@
+using System.Data.OleDb;
 namespace QuanoRen.MovieModule.OleDb
 {
     using QuanoRen.MovieModule.Dal;
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Data.OleDb;
     using System.Text;
     using System.Text.RegularExpressions;
 

@@ -780,11 +780,11 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             string categoryName;
-            if (item.ContainsKey("P1999_6_104"))
+            if (item.ContainsKey("P1999_6_104" + this.Lang))
             {
-                categoryName = (string)item["P1999_6_104"];
+                categoryName = (string)item["P1999_6_104" + this.Lang];
                 if (string.IsNullOrEmpty(categoryName))
-                    item["P1999_6_104"] = DBNull.Value;
+                    item["P1999_6_104" + this.Lang] = DBNull.Value;
             }
 
             string categoryPageGenerate;
@@ -829,11 +829,11 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             string regionName;
-            if (item.ContainsKey("P1999_6_106"))
+            if (item.ContainsKey("P1999_6_106" + this.Lang))
             {
-                regionName = (string)item["P1999_6_106"];
+                regionName = (string)item["P1999_6_106" + this.Lang];
                 if (string.IsNullOrEmpty(regionName))
-                    item["P1999_6_106"] = DBNull.Value;
+                    item["P1999_6_106" + this.Lang] = DBNull.Value;
             }
 
             string regionPageGenerate;
@@ -878,11 +878,11 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             string languageName;
-            if (item.ContainsKey("P1999_6_108"))
+            if (item.ContainsKey("P1999_6_108" + this.Lang))
             {
-                languageName = (string)item["P1999_6_108"];
+                languageName = (string)item["P1999_6_108" + this.Lang];
                 if (string.IsNullOrEmpty(languageName))
-                    item["P1999_6_108"] = DBNull.Value;
+                    item["P1999_6_108" + this.Lang] = DBNull.Value;
             }
 
             string languagePageGenerate;
@@ -927,11 +927,11 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             string companyName;
-            if (item.ContainsKey("P1999_6_110"))
+            if (item.ContainsKey("P1999_6_110" + this.Lang))
             {
-                companyName = (string)item["P1999_6_110"];
+                companyName = (string)item["P1999_6_110" + this.Lang];
                 if (string.IsNullOrEmpty(companyName))
-                    item["P1999_6_110"] = DBNull.Value;
+                    item["P1999_6_110" + this.Lang] = DBNull.Value;
             }
 
             string companyPageGenerate;
@@ -1159,11 +1159,11 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             string categoryName;
-            if (changes.ContainsKey("P1999_6_104"))
+            if (changes.ContainsKey("P1999_6_104" + this.Lang))
             {
-                categoryName = (string)changes["P1999_6_104"];
+                categoryName = (string)changes["P1999_6_104" + this.Lang];
                 if (string.IsNullOrEmpty(categoryName))
-                    changes["P1999_6_104"] = DBNull.Value;
+                    changes["P1999_6_104" + this.Lang] = DBNull.Value;
             }
 
             string categoryPageGenerate;
@@ -1208,11 +1208,11 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             string regionName;
-            if (changes.ContainsKey("P1999_6_106"))
+            if (changes.ContainsKey("P1999_6_106" + this.Lang))
             {
-                regionName = (string)changes["P1999_6_106"];
+                regionName = (string)changes["P1999_6_106" + this.Lang];
                 if (string.IsNullOrEmpty(regionName))
-                    changes["P1999_6_106"] = DBNull.Value;
+                    changes["P1999_6_106" + this.Lang] = DBNull.Value;
             }
 
             string regionPageGenerate;
@@ -1257,11 +1257,11 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             string languageName;
-            if (changes.ContainsKey("P1999_6_108"))
+            if (changes.ContainsKey("P1999_6_108" + this.Lang))
             {
-                languageName = (string)changes["P1999_6_108"];
+                languageName = (string)changes["P1999_6_108" + this.Lang];
                 if (string.IsNullOrEmpty(languageName))
-                    changes["P1999_6_108"] = DBNull.Value;
+                    changes["P1999_6_108" + this.Lang] = DBNull.Value;
             }
 
             string languagePageGenerate;
@@ -1306,11 +1306,11 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             string companyName;
-            if (changes.ContainsKey("P1999_6_110"))
+            if (changes.ContainsKey("P1999_6_110" + this.Lang))
             {
-                companyName = (string)changes["P1999_6_110"];
+                companyName = (string)changes["P1999_6_110" + this.Lang];
                 if (string.IsNullOrEmpty(companyName))
-                    changes["P1999_6_110"] = DBNull.Value;
+                    changes["P1999_6_110" + this.Lang] = DBNull.Value;
             }
 
             string companyPageGenerate;

@@ -950,7 +950,7 @@ namespace QuanoRen.MusicModule.Bll
             if (!isLast)
             {
                 string uploadFolderVirtualPath = this.Manager.GetDataPath(InstanceID, Lang)
-                    + "movie_category/";
+                    + "album_category/";
 
                 this.Manager.MakeSureFolderExist(this.Manager.MapPath(uploadFolderVirtualPath));
 

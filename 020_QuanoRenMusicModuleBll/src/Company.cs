@@ -8,7 +8,7 @@ namespace QuanoRen.MusicModule.Bll
     using QuanoRen;
     using QuanoRen.MusicModule.Dal;
 
-    public class Company : DbObjectBase, ICompany
+    public class Company : DbObjectBase, QuanoRen.MusicModule.ICompany
     {
         public Company(int instanceID, string lang, bool checkRight, string database)
             :base(instanceID, lang, checkRight, database)

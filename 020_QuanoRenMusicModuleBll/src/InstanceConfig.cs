@@ -3,7 +3,6 @@ using System.IO;
 using System.Web;
 using System.Xml;
 using System.Collections.Generic;
-using QuanoRen.MusicModule.IDal;
 using QuanoRen;
 
 namespace QuanoRen.MusicModule.Bll

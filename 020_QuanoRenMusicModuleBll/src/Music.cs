@@ -805,11 +805,11 @@ namespace QuanoRen.MusicModule.Bll
                 else
                     item["P1999_10_173"] = new Guid(value);
             }
-            if (item.ContainsKey("P1999_10_202"))//曲目分类名称
+            if (item.ContainsKey("P1999_10_202" + this.Lang))//曲目分类名称
             {
-                string value = (string)item["P1999_10_202"];
+                string value = (string)item["P1999_10_202" + this.Lang];
                 if(string.IsNullOrEmpty(value))
-                    item["P1999_10_202"] = DBNull.Value;
+                    item["P1999_10_202" + this.Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P1999_10_335"))//曲目分类页面生成方式
             {
@@ -843,11 +843,11 @@ namespace QuanoRen.MusicModule.Bll
                 else
                     item["P1999_10_175"] = new Guid(value);
             }
-            if (item.ContainsKey("P1999_10_204"))//曲目地区名称
+            if (item.ContainsKey("P1999_10_204" + this.Lang))//曲目地区名称
             {
-                string value = (string)item["P1999_10_204"];
+                string value = (string)item["P1999_10_204" + this.Lang];
                 if(string.IsNullOrEmpty(value))
-                    item["P1999_10_204"] = DBNull.Value;
+                    item["P1999_10_204" + this.Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P1999_10_339"))//曲目地区页面生成方式
             {
@@ -881,11 +881,11 @@ namespace QuanoRen.MusicModule.Bll
                 else
                     item["P1999_10_176"] = new Guid(value);
             }
-            if (item.ContainsKey("P1999_10_206"))//曲目语言名称
+            if (item.ContainsKey("P1999_10_206" + this.Lang))//曲目语言名称
             {
-                string value = (string)item["P1999_10_206"];
+                string value = (string)item["P1999_10_206" + this.Lang];
                 if(string.IsNullOrEmpty(value))
-                    item["P1999_10_206"] = DBNull.Value;
+                    item["P1999_10_206" + this.Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P1999_10_343"))//曲目语言页面生成方式
             {
@@ -1145,11 +1145,11 @@ namespace QuanoRen.MusicModule.Bll
                 else
                     changes["P1999_10_173"] = new Guid(value);
             }
-            if (changes.ContainsKey("P1999_10_202"))//曲目分类名称
+            if (changes.ContainsKey("P1999_10_202" + this.Lang))//曲目分类名称
             {
-                string value = (string)changes["P1999_10_202"];
+                string value = (string)changes["P1999_10_202" + this.Lang];
                 if(string.IsNullOrEmpty(value))
-                    changes["P1999_10_202"] = DBNull.Value;
+                    changes["P1999_10_202" + this.Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P1999_10_335"))//曲目分类页面生成方式
             {
@@ -1183,11 +1183,11 @@ namespace QuanoRen.MusicModule.Bll
                 else
                     changes["P1999_10_175"] = new Guid(value);
             }
-            if (changes.ContainsKey("P1999_10_204"))//曲目地区名称
+            if (changes.ContainsKey("P1999_10_204" + this.Lang))//曲目地区名称
             {
-                string value = (string)changes["P1999_10_204"];
+                string value = (string)changes["P1999_10_204" + this.Lang];
                 if(string.IsNullOrEmpty(value))
-                    changes["P1999_10_204"] = DBNull.Value;
+                    changes["P1999_10_204" + this.Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P1999_10_339"))//曲目地区页面生成方式
             {
@@ -1221,11 +1221,11 @@ namespace QuanoRen.MusicModule.Bll
                 else
                     changes["P1999_10_176"] = new Guid(value);
             }
-            if (changes.ContainsKey("P1999_10_206"))//曲目语言名称
+            if (changes.ContainsKey("P1999_10_206" + this.Lang))//曲目语言名称
             {
-                string value = (string)changes["P1999_10_206"];
+                string value = (string)changes["P1999_10_206" + this.Lang];
                 if(string.IsNullOrEmpty(value))
-                    changes["P1999_10_206"] = DBNull.Value;
+                    changes["P1999_10_206" + this.Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P1999_10_343"))//曲目语言页面生成方式
             {

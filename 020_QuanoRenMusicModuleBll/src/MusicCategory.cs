@@ -490,7 +490,7 @@ namespace QuanoRen.MusicModule.Bll
 
             if (!isLast)
             {
-                string folder = Manager.GetDataPath(InstanceID,Lang) + "movie_category/";
+                string folder = Manager.GetDataPath(InstanceID,Lang) + "music_category/";
                 Manager.MakeSureFolderExist(Manager.MapPath(folder));
                 if (Convert.ToBoolean(Request.QueryString["UploadFileNameBySystem"]))
                     uploadFile = folder  + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile) ;

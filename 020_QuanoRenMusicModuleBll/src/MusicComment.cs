@@ -7,7 +7,7 @@ namespace QuanoRen.MusicModule.Bll
     using QuanoRen;
     using QuanoRen.MusicModule.Dal;
 
-    public class MusicComment : DbObjectBase, IMusicComment
+    public class MusicComment : DbObjectBase, QuanoRen.MusicModule.IMusicComment
     {
         public MusicComment(int instanceID, string lang, bool checkRight, string database)
             :base(instanceID, lang, checkRight, database)

@@ -534,7 +534,7 @@ namespace QuanoRen.MusicModule.Bll
 			{			
 				base.SmartUpdate("Region", item["P1999_5_362"], item["P1999_5_363"], item["P1999_5_360"], item["P1999_5_361"], false);
 
-				using (Bll.IRegion region = (Bll.IRegion) Manager.CreateObject("Region", InstanceID, Lang, false))
+				using (IRegion region = (IRegion) Manager.CreateObject("Region", InstanceID, Lang, false))
 				{
 					Dictionary<string, object> parent = region.Get(item["P1999_5_362"]);
 					while(!Guid.Empty.Equals(parent["P1999_2_16"]))

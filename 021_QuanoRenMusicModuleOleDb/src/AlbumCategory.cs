@@ -684,7 +684,7 @@ namespace QuanoRen.MusicModule.OleDb
                 if (m.Success)
                 {
                     commandText.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                     {
                         commandText.Insert(m.Index, "P1999_14_222>0");
                     }
@@ -700,7 +700,7 @@ namespace QuanoRen.MusicModule.OleDb
                 if (m.Success)
                 {
                     commandText.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                     {
                         commandText.Insert(m.Index, "P1999_14_223>0");
                     }

@@ -48,6 +48,7 @@ namespace QuanoRen.MusicModule.OleDb
             sb.Append("," + MapColumn("P1999_21_312"));
             sb.Append("," + MapColumn("P1999_21_313"));
             sb.Append("," + MapColumn("P1999_21_314"));
+            sb.Append("," + MapColumn("P1999_21_315"));
 
             sb.Append(" FROM " + MapTable("O1999_21"));
 
@@ -88,6 +89,7 @@ namespace QuanoRen.MusicModule.OleDb
             item["P1999_21_312"] = DataReader[i++];
             item["P1999_21_313"] = DataReader[i] == DBNull.Value ? Guid.Empty : DataReader[i]; i++;
             item["P1999_21_314"] = DataReader[i++];
+            item["P1999_21_315"] = DataReader[i++];
 
             DataReader.Close();
             return item;
@@ -162,6 +164,7 @@ namespace QuanoRen.MusicModule.OleDb
             dTable.Columns.Add("P1999_21_312", MapCSType("P1999_21_312"));
             dTable.Columns.Add("P1999_21_313", MapCSType("P1999_21_313"));
             dTable.Columns.Add("P1999_21_314", MapCSType("P1999_21_314"));
+            dTable.Columns.Add("P1999_21_315", MapCSType("P1999_21_315"));
             dTable.Columns.Add("P1999_21_317", MapCSType("P1999_21_317"));
             dTable.Columns.Add("P1999_21_318", MapCSType("P1999_21_318"));
 
@@ -221,6 +224,7 @@ namespace QuanoRen.MusicModule.OleDb
             sb.Append(",mc." + MapColumn("P1999_21_312"));
             sb.Append(",mc." + MapColumn("P1999_21_313"));
             sb.Append(",mc." + MapColumn("P1999_21_314"));
+            sb.Append(",mc." + MapColumn("P1999_21_315"));
 
             sb.Append(",m." + MapColumn("P1999_6_75"));
             sb.Append(",m." + MapColumn("P1999_6_76", Lang));
@@ -259,6 +263,7 @@ namespace QuanoRen.MusicModule.OleDb
                 row["P1999_21_312"] = DataReader[i++];
                 row["P1999_21_313"] = DataReader[i] == DBNull.Value ? Guid.Empty : DataReader[i]; i++;
                 row["P1999_21_314"] = DataReader[i++];
+                row["P1999_21_315"] = DataReader[i++];
                 row["P1999_21_317"] = DataReader[i++];
                 row["P1999_21_318"] = DataReader[i++];
                 dTable.Rows.Add(row);

@@ -478,7 +478,7 @@ namespace QuanoRen.MusicModule.OleDb
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         where.Insert(m.Index, "P1999_10_187>0");
                     else where.Insert(m.Index, "P1999_10_187=0");
                 }
@@ -488,7 +488,7 @@ namespace QuanoRen.MusicModule.OleDb
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         where.Insert(m.Index, "P1999_10_188>0");
                     else where.Insert(m.Index, "P1999_10_188=0");
                 }
@@ -734,7 +734,7 @@ namespace QuanoRen.MusicModule.OleDb
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         where.Insert(m.Index, "P1999_10_187>0");
                     else where.Insert(m.Index, "P1999_10_187=0");
                 }
@@ -744,7 +744,7 @@ namespace QuanoRen.MusicModule.OleDb
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         where.Insert(m.Index, "P1999_10_188>0");
                     else where.Insert(m.Index, "P1999_10_188=0");
                 }
@@ -1048,7 +1048,7 @@ namespace QuanoRen.MusicModule.OleDb
 
         #endregion
 
-        private static string BuildFilterSort(string sort)
+        internal static string BuildFilterSort(string sort)
         {
             if (string.IsNullOrEmpty(sort)) return " ORDER BY 7 DESC";
             string order = sort.Replace("UsedTimes", "7").Replace("HitCount", "6");

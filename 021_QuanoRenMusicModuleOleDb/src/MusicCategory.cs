@@ -807,7 +807,7 @@ namespace QuanoRen.MusicModule.OleDb {
                 if (m.Success) {
                     conditionSql.Remove(m.Index, m.Length);
 
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0") {
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1") {
                         conditionSql.Insert(m.Index, "P1999_9_138>0");
                     } else {
                         conditionSql.Insert(m.Index, "P1999_9_138=0");
@@ -817,7 +817,7 @@ namespace QuanoRen.MusicModule.OleDb {
                 if (m.Success) {
                     conditionSql.Remove(m.Index, m.Length);
 
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0") {
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1") {
                         conditionSql.Insert(m.Index, "P1999_9_139>0");
                     } else {
                         conditionSql.Insert(m.Index, "P1999_9_139=0");

@@ -43,6 +43,7 @@ namespace QuanoRen.MusicModule.OleDb
             c.Append("," + MapColumn("P1999_22_327"));
             c.Append("," + MapColumn("P1999_22_328"));
             c.Append("," + MapColumn("P1999_22_329"));
+            c.Append("," + MapColumn("P1999_22_330"));
             c.Append(" FROM " + MapTable("O1999_22"));
             if (id is Guid)
             {
@@ -76,6 +77,7 @@ namespace QuanoRen.MusicModule.OleDb
             n["P1999_22_327"] = DataReader[i++];
             n["P1999_22_328"] = DataReader[i] == DBNull.Value ? Guid.Empty : DataReader[i]; i++;
             n["P1999_22_329"] = DataReader[i++];
+            n["P1999_22_330"] = DataReader[i++];
             DataReader.Close();
             return n;
         }
@@ -133,6 +135,7 @@ namespace QuanoRen.MusicModule.OleDb
             dt.Columns.Add("P1999_22_327", MapCSType("P1999_22_327"));
             dt.Columns.Add("P1999_22_328", MapCSType("P1999_22_328"));
             dt.Columns.Add("P1999_22_329", MapCSType("P1999_22_329"));
+            dt.Columns.Add("P1999_22_330", MapCSType("P1999_22_330"));
             dt.Columns.Add("P1999_22_332", MapCSType("P1999_22_332"));
             dt.Columns.Add("P1999_22_333", MapCSType("P1999_22_333"));
             Command.Parameters.Clear();
@@ -185,6 +188,7 @@ namespace QuanoRen.MusicModule.OleDb
             cmdText.Append(",sc." + MapColumn("P1999_22_327"));
             cmdText.Append(",sc." + MapColumn("P1999_22_328"));
             cmdText.Append(",sc." + MapColumn("P1999_22_329"));
+            cmdText.Append(",sc." + MapColumn("P1999_22_330"));
             cmdText.Append(",s." + MapColumn("P1999_5_30"));
             cmdText.Append(",s." + MapColumn("P1999_5_34",Lang));
             cmdText.Append(" FROM " + MapTable("O1999_22") + " AS sc");
@@ -221,6 +225,7 @@ namespace QuanoRen.MusicModule.OleDb
                 r["P1999_22_327"] = DataReader[i++];
                 r["P1999_22_328"] = DataReader[i] == DBNull.Value ? Guid.Empty : DataReader[i]; i++;
                 r["P1999_22_329"] = DataReader[i++];
+                r["P1999_22_330"] = DataReader[i++];
                 r["P1999_22_332"] = DataReader[i++];
                 r["P1999_22_333"] = DataReader[i++];
                 dt.Rows.Add(r);

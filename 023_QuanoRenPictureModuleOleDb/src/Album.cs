@@ -1057,6 +1057,17 @@ namespace QuanoRen.PictureModule.OleDb
 				this.Command.ExecuteNonQuery();
 			}
 
+			public void Modify(int id, Dictionary<string, object> changes)
+			{
+				StringBuilder builder = new StringBuilder("UPDATE " + MapTable("O2218_15") + " SET ");
+				this.Command.Parameters.Clear();
+				this.PrepareParameters(builder, changes);
+				this.Command.Parameters.Add("@P2218_15_118", MapType("P2218_15_118")).Value = id;
+				builder.Append(" WHERE " + MapColumn("P2218_15_118") + "=?");
+				this.Command.CommandText = builder.ToString();
+				this.Command.ExecuteNonQuery();
+			}
+
 			public void Delete(int id)
 			{
 				this.Command.CommandText = "DELETE FROM " + MapTable("O2218_15") + " WHERE " + MapColumn("P2218_15_118") + "=?";
@@ -1334,6 +1345,17 @@ namespace QuanoRen.PictureModule.OleDb
 				StringBuilder values = new StringBuilder();
 				this.PrepareParameters(columns, values, item);
 				this.Command.CommandText = "INSERT INTO " + MapTable("O2218_2") + "(" + columns + ") VALUES(" + values + ")";
+				this.Command.ExecuteNonQuery();
+			}
+
+			public void Modify(int id, Dictionary<string, object> changes)
+			{
+				StringBuilder builder = new StringBuilder("UPDATE " + MapTable("O2218_2") + " SET ");
+				this.Command.Parameters.Clear();
+				this.PrepareParameters(builder, changes);
+				this.Command.Parameters.Add("@P2218_2_78", MapType("P2218_2_78")).Value = id;
+				builder.Append(" WHERE " + MapColumn("P2218_2_78") + "=?");
+				this.Command.CommandText = builder.ToString();
 				this.Command.ExecuteNonQuery();
 			}
 

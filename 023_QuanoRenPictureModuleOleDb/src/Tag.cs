@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Data;
 using System.Data.OleDb;
 using QuanoRen;
-using QuanoRen.User.Dal;
 using QuanoRen.PictureModule.Dal;
 
 namespace QuanoRen.PictureModule.OleDb

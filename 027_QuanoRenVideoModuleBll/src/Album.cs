@@ -705,12 +705,12 @@ namespace QuanoRen.VideoModule.Bll
                 else
                     item["P1989_6_98"] = new Guid(s);
             }
-            if (item.ContainsKey("P1989_6_125")) // CategoryName
+            if (item.ContainsKey("P1989_6_125" + Lang)) // CategoryName
             {
-                string s = (string)item["P1989_6_125"];
+                string s = (string)item["P1989_6_125" + Lang];
                 if (string.IsNullOrEmpty(s))
                 {
-                    item["P1989_6_125"] = DBNull.Value;
+                    item["P1989_6_125" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1989_6_337")) // CategoryPageGenerate
@@ -755,12 +755,12 @@ namespace QuanoRen.VideoModule.Bll
                 else
                     item["P1989_6_99"] = new Guid(s);
             }
-            if (item.ContainsKey("P1989_6_127")) // RegionName
+            if (item.ContainsKey("P1989_6_127" + Lang)) // RegionName
             {
-                string s = (string)item["P1989_6_127"];
+                string s = (string)item["P1989_6_127" + Lang];
                 if (string.IsNullOrEmpty(s))
                 {
-                    item["P1989_6_127"] = DBNull.Value;
+                    item["P1989_6_127" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1989_6_341")) // RegionPageGenerate
@@ -805,12 +805,12 @@ namespace QuanoRen.VideoModule.Bll
                 else
                     item["P1989_6_100"] = new Guid(s);
             }
-            if (item.ContainsKey("P1989_6_129")) // LanguageName
+            if (item.ContainsKey("P1989_6_129" + Lang)) // LanguageName
             {
-                string s = (string)item["P1989_6_129"];
+                string s = (string)item["P1989_6_129" + Lang];
                 if (string.IsNullOrEmpty(s))
                 {
-                    item["P1989_6_129"] = DBNull.Value;
+                    item["P1989_6_129" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1989_6_345")) // LanguagePageGenerate
@@ -855,12 +855,12 @@ namespace QuanoRen.VideoModule.Bll
                 else
                     item["P1989_6_101"] = new Guid(s);
             }
-            if (item.ContainsKey("P1989_6_131")) // CompanyName
+            if (item.ContainsKey("P1989_6_131" + Lang)) // CompanyName
             {
-                string s = (string)item["P1989_6_131"];
+                string s = (string)item["P1989_6_131" + Lang];
                 if (string.IsNullOrEmpty(s))
                 {
-                    item["P1989_6_131"] = DBNull.Value;
+                    item["P1989_6_131" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1989_6_349")) // CompanyPageGenerate
@@ -1097,12 +1097,12 @@ namespace QuanoRen.VideoModule.Bll
                 else
                     changes["P1989_6_98"] = new Guid(s);
             }
-            if (changes.ContainsKey("P1989_6_125")) // CategoryName
+            if (changes.ContainsKey("P1989_6_125" + Lang)) // CategoryName
             {
-                string s = (string)changes["P1989_6_125"];
+                string s = (string)changes["P1989_6_125" + Lang];
                 if (string.IsNullOrEmpty(s))
                 {
-                    changes["P1989_6_125"] = DBNull.Value;
+                    changes["P1989_6_125" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1989_6_337")) // CategoryPageGenerate
@@ -1147,12 +1147,12 @@ namespace QuanoRen.VideoModule.Bll
                 else
                     changes["P1989_6_99"] = new Guid(s);
             }
-            if (changes.ContainsKey("P1989_6_127")) // RegionName
+            if (changes.ContainsKey("P1989_6_127" + Lang)) // RegionName
             {
-                string s = (string)changes["P1989_6_127"];
+                string s = (string)changes["P1989_6_127" + Lang];
                 if (string.IsNullOrEmpty(s))
                 {
-                    changes["P1989_6_127"] = DBNull.Value;
+                    changes["P1989_6_127" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1989_6_341")) // RegionPageGenerate
@@ -1197,12 +1197,12 @@ namespace QuanoRen.VideoModule.Bll
                 else
                     changes["P1989_6_100"] = new Guid(s);
             }
-            if (changes.ContainsKey("P1989_6_129")) // LanguageName
+            if (changes.ContainsKey("P1989_6_129" + Lang)) // LanguageName
             {
-                string s = (string)changes["P1989_6_129"];
+                string s = (string)changes["P1989_6_129" + Lang];
                 if (string.IsNullOrEmpty(s))
                 {
-                    changes["P1989_6_129"] = DBNull.Value;
+                    changes["P1989_6_129" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1989_6_345")) // LanguagePageGenerate
@@ -1247,12 +1247,12 @@ namespace QuanoRen.VideoModule.Bll
                 else
                     changes["P1989_6_101"] = new Guid(s);
             }
-            if (changes.ContainsKey("P1989_6_131")) // CompanyName
+            if (changes.ContainsKey("P1989_6_131" + Lang)) // CompanyName
             {
-                string s = (string)changes["P1989_6_131"];
+                string s = (string)changes["P1989_6_131" + Lang];
                 if (string.IsNullOrEmpty(s))
                 {
-                    changes["P1989_6_131"] = DBNull.Value;
+                    changes["P1989_6_131" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1989_6_349")) // CompanyPageGenerate

@@ -600,7 +600,7 @@ if(tmp != null)
 
 
             Dictionary<string, object> item = new Dictionary<string, object>();
-            item["P1989_9_366"] = true;
+            item["P1989_14_373"] = true;
 
             ((IDalBase) Dal).Modify(id, item);
 
@@ -617,7 +617,7 @@ if(tmp != null)
 
 
             Dictionary<string, object> item = new Dictionary<string, object>();
-            item["P1989_9_366"] = false;
+            item["P1989_14_373"] = false;
 
             ((IDalBase) Dal).Modify(id, item);
 
@@ -634,7 +634,7 @@ if(tmp != null)
 
 
             Dictionary<string, object> item = new Dictionary<string, object>();
-            item["P1989_9_150"] = true;
+            item["P1989_14_235"] = true;
 
             ((IDalBase) Dal).Modify(id, item);
 
@@ -651,7 +651,7 @@ if(tmp != null)
 
 
             Dictionary<string, object> item = new Dictionary<string, object>();
-            item["P1989_9_150"] = false;
+            item["P1989_14_235"] = false;
 
             ((IDalBase) Dal).Modify(id, item);
 
@@ -668,7 +668,7 @@ if(tmp != null)
 
 
             Dictionary<string, object> item = new Dictionary<string, object>();
-            item["P1989_9_151"] = true;
+            item["P1989_14_236"] = true;
 
             ((IDalBase) Dal).Modify(id, item);
 
@@ -685,7 +685,7 @@ if(tmp != null)
 
 
             Dictionary<string, object> item = new Dictionary<string, object>();
-            item["P1989_9_151"] = false;
+            item["P1989_14_236"] = false;
 
             ((IDalBase) Dal).Modify(id, item);
 
@@ -754,7 +754,7 @@ if(tmp != null)
             int id = Convert.ToInt32(request.QueryString["ID"]);
             if (!isLast)
             {
-                string folder = Manager.GetDataPath(InstanceID, Lang) + "movie_category/";
+                string folder = Manager.GetDataPath(InstanceID, Lang) + "album_category/";
                 Manager.MakeSureFolderExist(Manager.MapPath(folder));
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                 {

@@ -8,7 +8,7 @@ namespace QuanoRen.VideoModule.Bll
 {
     public partial class Person
     {
-        public class Tag : DbObjectBase, ITag
+        public class Tag : DbObjectBase, QuanoRen.VideoModule.Person.ITag
         {
             /// <summary>
             /// constructor

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
+using QuanoRen.VideoModule.Interface;
 
 namespace QuanoRen.VideoModule.Bll
 {
@@ -440,19 +441,19 @@ namespace QuanoRen.VideoModule.Bll
             else { item["P1989_10_176"] = Guid.NewGuid(); }
             if (item.ContainsKey("P1989_10_296")) { string value = (string)(item["P1989_10_296"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_296"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_179")) { string value = item["P1989_10_179"].ToString(); if (value == String.Empty || value == Guid.Empty.ToString()) { item["P1989_10_179"] = DBNull.Value; } else { item["P1989_10_179"] = new Guid(value); } }
-            if (item.ContainsKey("P1989_10_205")) { string value = (string)(item["P1989_10_205"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_205"] = DBNull.Value; } }
+            if (item.ContainsKey("P1989_10_205" + Lang)) { string value = (string)(item["P1989_10_205" + Lang]); if (String.IsNullOrEmpty(value)) { item["P1989_10_205" + Lang] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_297")) { string value = (string)(item["P1989_10_297"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_297"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_298")) { string value = (string)(item["P1989_10_298"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_298"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_299")) { string value = (string)(item["P1989_10_299"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_299"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_300")) { string value = (string)(item["P1989_10_300"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_300"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_180")) { string value = item["P1989_10_180"].ToString(); if (value == String.Empty || value == Guid.Empty.ToString()) { item["P1989_10_180"] = DBNull.Value; } else { item["P1989_10_180"] = new Guid(value); } }
-            if (item.ContainsKey("P1989_10_207")) { string value = (string)(item["P1989_10_207"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_207"] = DBNull.Value; } }
+            if (item.ContainsKey("P1989_10_207" + Lang)) { string value = (string)(item["P1989_10_207" + Lang]); if (String.IsNullOrEmpty(value)) { item["P1989_10_207" + Lang] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_301")) { string value = (string)(item["P1989_10_301"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_301"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_302")) { string value = (string)(item["P1989_10_302"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_302"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_303")) { string value = (string)(item["P1989_10_303"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_303"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_304")) { string value = (string)(item["P1989_10_304"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_304"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_181")) { string value = item["P1989_10_181"].ToString(); if (value == String.Empty || value == Guid.Empty.ToString()) { item["P1989_10_181"] = DBNull.Value; } else { item["P1989_10_181"] = new Guid(value); } }
-            if (item.ContainsKey("P1989_10_209")) { string value = (string)(item["P1989_10_209"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_209"] = DBNull.Value; } }
+            if (item.ContainsKey("P1989_10_209" + Lang)) { string value = (string)(item["P1989_10_209" + Lang]); if (String.IsNullOrEmpty(value)) { item["P1989_10_209" + Lang] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_305")) { string value = (string)(item["P1989_10_305"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_305"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_306")) { string value = (string)(item["P1989_10_306"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_306"] = DBNull.Value; } }
             if (item.ContainsKey("P1989_10_307")) { string value = (string)(item["P1989_10_307"]); if (String.IsNullOrEmpty(value)) { item["P1989_10_307"] = DBNull.Value; } }
@@ -532,19 +533,19 @@ namespace QuanoRen.VideoModule.Bll
 
             if (changes.ContainsKey("P1989_10_296")) { string value = (string)(changes["P1989_10_296"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_296"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_179")) { string value = changes["P1989_10_179"].ToString(); if (value == String.Empty || value == Guid.Empty.ToString()) { changes["P1989_10_179"] = DBNull.Value; } else { changes["P1989_10_179"] = new Guid(value); } }
-            if (changes.ContainsKey("P1989_10_205")) { string value = (string)(changes["P1989_10_205"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_205"] = DBNull.Value; } }
+            if (changes.ContainsKey("P1989_10_205" + Lang)) { string value = (string)(changes["P1989_10_205" + Lang]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_205" + Lang] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_297")) { string value = (string)(changes["P1989_10_297"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_297"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_298")) { string value = (string)(changes["P1989_10_298"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_298"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_299")) { string value = (string)(changes["P1989_10_299"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_299"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_300")) { string value = (string)(changes["P1989_10_300"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_300"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_180")) { string value = changes["P1989_10_180"].ToString(); if (value == String.Empty || value == Guid.Empty.ToString()) { changes["P1989_10_180"] = DBNull.Value; } else { changes["P1989_10_180"] = new Guid(value); } }
-            if (changes.ContainsKey("P1989_10_207")) { string value = (string)(changes["P1989_10_207"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_207"] = DBNull.Value; } }
+            if (changes.ContainsKey("P1989_10_207" + Lang)) { string value = (string)(changes["P1989_10_207" + Lang]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_207" + Lang] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_301")) { string value = (string)(changes["P1989_10_301"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_301"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_302")) { string value = (string)(changes["P1989_10_302"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_302"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_303")) { string value = (string)(changes["P1989_10_303"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_303"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_304")) { string value = (string)(changes["P1989_10_304"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_304"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_181")) { string value = changes["P1989_10_181"].ToString(); if (value == String.Empty || value == Guid.Empty.ToString()) { changes["P1989_10_181"] = DBNull.Value; } else { changes["P1989_10_181"] = new Guid(value); } }
-            if (changes.ContainsKey("P1989_10_209")) { string value = (string)(changes["P1989_10_209"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_209"] = DBNull.Value; } }
+            if (changes.ContainsKey("P1989_10_209" + Lang)) { string value = (string)(changes["P1989_10_209" + Lang]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_209" + Lang] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_305")) { string value = (string)(changes["P1989_10_305"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_305"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_306")) { string value = (string)(changes["P1989_10_306"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_306"] = DBNull.Value; } }
             if (changes.ContainsKey("P1989_10_307")) { string value = (string)(changes["P1989_10_307"]); if (String.IsNullOrEmpty(value)) { changes["P1989_10_307"] = DBNull.Value; } }

@@ -462,7 +462,7 @@ namespace QuanoRen.VideoModule.Bll
             int id = Convert.ToInt32(request.QueryString["ID"]);
             if (!isLast)
             {
-                string dir = Manager.GetDataPath(InstanceID, Lang) + "movie_category/";
+                string dir = Manager.GetDataPath(InstanceID, Lang) + "video_category/";
                 Manager.MakeSureFolderExist(Manager.MapPath(dir));
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                     uploadFile = dir + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);

@@ -753,18 +753,18 @@ namespace QuanoRen.VideoModule.OleDb
             if (from == to)
                 return;
             Command.Parameters.Clear();
-            Command.Parameters.Add("@P1989_5_34", MapType("P1989_5_34"));
-            Command.CommandText = "SELECT " + MapColumn("P1989_5_49") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_34") + "=?";
-            Command.Parameters["@P1989_5_34"].Value = to;
+            Command.Parameters.Add("@P1989_5_35", MapType("P1989_5_35"));
+            Command.CommandText = "SELECT " + MapColumn("P1989_5_49") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_35") + "=?";
+            Command.Parameters["@P1989_5_35"].Value = to;
             int toIndex = Convert.ToInt32(Command.ExecuteScalar());
-            Command.CommandText = "SELECT " + MapColumn("P1989_5_49") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_34") + "=?";
-            Command.Parameters["@P1989_5_34"].Value = from;
+            Command.CommandText = "SELECT " + MapColumn("P1989_5_49") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_35") + "=?";
+            Command.Parameters["@P1989_5_35"].Value = from;
             int fromIndex = Convert.ToInt32(Command.ExecuteScalar());
             if (fromIndex > toIndex)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + MapColumn("P1989_5_49") + "+1 WHERE " + MapColumn("P1989_5_49") + ">=" + toIndex + " AND " + MapColumn("P1989_5_49") + " < " + fromIndex;
                 Command.ExecuteNonQuery();
-                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + toIndex + " WHERE " + MapColumn("P1989_5_34") + "=?";
+                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + toIndex + " WHERE " + MapColumn("P1989_5_35") + "=?";
             }
             else if (fromIndex == toIndex)
             {
@@ -774,7 +774,7 @@ namespace QuanoRen.VideoModule.OleDb
             {
                 Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + MapColumn("P1989_5_49") + "-1 WHERE " + MapColumn("P1989_5_49") + "<=" + toIndex + " AND " + MapColumn("P1989_5_49") + " > " + fromIndex;
                 Command.ExecuteNonQuery();
-                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + toIndex + " WHERE " + MapColumn("P1989_5_34") + "=?";
+                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + toIndex + " WHERE " + MapColumn("P1989_5_35") + "=?";
             }
             Command.ExecuteNonQuery();
         }
@@ -784,18 +784,18 @@ namespace QuanoRen.VideoModule.OleDb
             if (from == to)
                 return;
             Command.Parameters.Clear();
-            Command.Parameters.Add("@P1989_5_34", MapType("P1989_5_34"));
-            Command.CommandText = "SELECT " + MapColumn("P1989_5_50") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_34") + "=?";
-            Command.Parameters["@P1989_5_34"].Value = to;
+            Command.Parameters.Add("@P1989_5_35", MapType("P1989_5_35"));
+            Command.CommandText = "SELECT " + MapColumn("P1989_5_50") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_35") + "=?";
+            Command.Parameters["@P1989_5_35"].Value = to;
             int toIndex = Convert.ToInt32(Command.ExecuteScalar());
-            Command.CommandText = "SELECT " + MapColumn("P1989_5_50") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_34") + "=?";
-            Command.Parameters["@P1989_5_34"].Value = from;
+            Command.CommandText = "SELECT " + MapColumn("P1989_5_50") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_35") + "=?";
+            Command.Parameters["@P1989_5_35"].Value = from;
             int fromIndex = Convert.ToInt32(Command.ExecuteScalar());
             if (fromIndex > toIndex)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + MapColumn("P1989_5_50") + "+1 WHERE " + MapColumn("P1989_5_50") + ">=" + toIndex + " AND " + MapColumn("P1989_5_50") + " < " + fromIndex;
                 Command.ExecuteNonQuery();
-                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + toIndex + " WHERE " + MapColumn("P1989_5_34") + "=?";
+                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + toIndex + " WHERE " + MapColumn("P1989_5_35") + "=?";
             }
             else if (fromIndex == toIndex)
             {
@@ -805,7 +805,7 @@ namespace QuanoRen.VideoModule.OleDb
             {
                 Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + MapColumn("P1989_5_50") + "-1 WHERE " + MapColumn("P1989_5_50") + "<=" + toIndex + " AND " + MapColumn("P1989_5_50") + " > " + fromIndex;
                 Command.ExecuteNonQuery();
-                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + toIndex + " WHERE " + MapColumn("P1989_5_34") + "=?";
+                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + toIndex + " WHERE " + MapColumn("P1989_5_35") + "=?";
             }
             Command.ExecuteNonQuery();
         }

@@ -248,7 +248,7 @@ namespace QuanoRen.VideoModule.OleDb
 		}
 		#endregion
 		#region IDalBase Members
-		bool Dal.IDalBase.CheckRight{get{return base.CheckRight;}set{base.CheckRight=value;}}
+		bool IDalBase.CheckRight{get{return base.CheckRight;}set{base.CheckRight=value;}}
 		#endregion
 	}
 }

@@ -7,7 +7,6 @@ namespace QuanoRen.VideoModule.OleDb
 	using System.Text;
 	using System.Text.RegularExpressions;
 
-	using QuanoRen.Internal;
 	using QuanoRen.VideoModule.Dal;
 
 	public class VideoCategory : OleDbBase, IVideoCategory, IDalBase

@@ -558,10 +558,10 @@ namespace QuanoRen.PictureModule.Bll
                 if (value == string.Empty || value == Guid.Empty.ToString()) item["P2218_1_105"] = DBNull.Value;
                 else item["P2218_1_105"] = new Guid(value);
             }
-            if (item.ContainsKey("P2218_1_110"))
+            if (item.ContainsKey("P2218_1_110" + Lang))
             {
-                value = (string)item["P2218_1_110"];
-                if (string.IsNullOrEmpty(value)) item["P2218_1_110"] = DBNull.Value;
+                value = (string)item["P2218_1_110" + Lang];
+                if (string.IsNullOrEmpty(value)) item["P2218_1_110" + Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P2218_1_283"))
             {
@@ -724,10 +724,10 @@ namespace QuanoRen.PictureModule.Bll
                 if (value == string.Empty || value == Guid.Empty.ToString()) changes["P2218_1_105"] = DBNull.Value;
                 else changes["P2218_1_105"] = new Guid(value);
             }
-            if (changes.ContainsKey("P2218_1_110"))
+            if (changes.ContainsKey("P2218_1_110" + Lang))
             {
-                value = (string)changes["P2218_1_110"];
-                if (string.IsNullOrEmpty(value)) changes["P2218_1_110"] = DBNull.Value;
+                value = (string)changes["P2218_1_110" + Lang];
+                if (string.IsNullOrEmpty(value)) changes["P2218_1_110" + Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P2218_1_283"))
             {

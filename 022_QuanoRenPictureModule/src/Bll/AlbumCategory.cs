@@ -684,7 +684,7 @@ namespace QuanoRen.PictureModule.Bll
 
             if (!isLast)
             {
-                string path = Manager.GetDataPath(InstanceID, Lang) + "movie_category/";
+                string path = Manager.GetDataPath(InstanceID, Lang) + "album_category/";
                 Manager.MakeSureFolderExist(Manager.MapPath(path));
 
                 //按要求修改路径

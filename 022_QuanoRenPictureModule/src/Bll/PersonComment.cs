@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Web;
-using QuanoRen.PictureModule.Interface;
 
 
 namespace QuanoRen.PictureModule.Bll

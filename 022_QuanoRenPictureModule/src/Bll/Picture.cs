@@ -591,11 +591,11 @@ namespace QuanoRen.PictureModule.Bll
                 else
                     item["P2218_4_150"] = new Guid((string)categoryId);
             }
-            if (item.ContainsKey("P2218_4_173")) //CategoryName
+            if (item.ContainsKey("P2218_4_173" + Lang)) //CategoryName
             {
-                string categoryName = (string)item["P2218_4_173"];
+                string categoryName = (string)item["P2218_4_173" + Lang];
                 if (string.IsNullOrEmpty(categoryName))
-                    item["P2218_4_173"] = DBNull.Value;
+                    item["P2218_4_173" + Lang] = DBNull.Value;
             }
             if (item.ContainsKey("P2218_4_265")) //CategoryPageGenerate
             {
@@ -806,11 +806,11 @@ namespace QuanoRen.PictureModule.Bll
                 else
                     changes["P2218_4_150"] = new Guid((string)categoryId);
             }
-            if (changes.ContainsKey("P2218_4_173")) //CategoryName
+            if (changes.ContainsKey("P2218_4_173" + Lang)) //CategoryName
             {
-                string categoryName = (string)changes["P2218_4_173"];
+                string categoryName = (string)changes["P2218_4_173" + Lang];
                 if (string.IsNullOrEmpty(categoryName))
-                    changes["P2218_4_173"] = DBNull.Value;
+                    changes["P2218_4_173" + Lang] = DBNull.Value;
             }
             if (changes.ContainsKey("P2218_4_265")) //CategoryPageGenerate
             {
@@ -1167,7 +1167,7 @@ namespace QuanoRen.PictureModule.Bll
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
             Dictionary<string, string> instanceSettings = null;
-            using (InstanceConfig manager = new InstanceConfig(InstanceID, Lang, false))
+            using (InstanceConfig manager = new InstanceConfig(InstanceID, Lang, false, null))
             {
                 instanceSettings = manager.GetBasicSettings();
             }
@@ -1225,7 +1225,7 @@ namespace QuanoRen.PictureModule.Bll
             if (!isLast)
             {
                 Dictionary<string, string> instanceSettings = null;
-                using (InstanceConfig manager = new InstanceConfig(InstanceID, Lang, false))
+                using (InstanceConfig manager = new InstanceConfig(InstanceID, Lang, false, null))
                 {
                     instanceSettings = manager.GetBasicSettings();
                 }
@@ -1308,7 +1308,7 @@ namespace QuanoRen.PictureModule.Bll
             }
             int w = 0, h = 0;
             Dictionary<string, string> instanceSettings = null;
-            using (InstanceConfig manager = new InstanceConfig(InstanceID, Lang, false))
+            using (InstanceConfig manager = new InstanceConfig(InstanceID, Lang, false, null))
             {
                 instanceSettings = manager.GetBasicSettings();
                 w = Convert.ToInt32(instanceSettings["P2218_9_2"]); //ThumbnailWidth

@@ -594,7 +594,7 @@ namespace QuanoRen.PictureModule.Bll
                 this.ValidateRight("Display", createdBy);
             }
             Dictionary<string, object> temp = new Dictionary<string, object>();
-            temp["P2218_7_324"] = true;
+            temp["P2218_3_317"] = true;
             this.Dal.Modify(id, temp);
             this.SmartUpdate(id);
         }
@@ -608,7 +608,7 @@ namespace QuanoRen.PictureModule.Bll
                 this.ValidateRight("UnDisplay", createdBy);
             }
             Dictionary<string, object> temp = new Dictionary<string, object>();
-            temp["P2218_7_324"] = false;
+            temp["P2218_3_317"] = false;
             this.Dal.Modify(id, temp);
             this.SmartUpdate(id);
         }
@@ -622,7 +622,7 @@ namespace QuanoRen.PictureModule.Bll
                 this.ValidateRight("Recommend", createdBy);
             }
             Dictionary<string, object> temp = new Dictionary<string, object>();
-            temp["P2218_7_210"] = true;
+            temp["P2218_3_137"] = true;
             this.Dal.Modify(id, temp);
             this.SmartUpdate(id);
         }
@@ -636,7 +636,7 @@ namespace QuanoRen.PictureModule.Bll
                 this.ValidateRight("UnRecommend", createdBy);
             }
             Dictionary<string, object> temp = new Dictionary<string, object>();
-            temp["P2218_7_210"] = false;
+            temp["P2218_3_137"] = false;
             this.Dal.Modify(id, temp);
             this.SmartUpdate(id);
         }
@@ -650,7 +650,7 @@ namespace QuanoRen.PictureModule.Bll
                 this.ValidateRight("Hold", createdBy);
             }
             Dictionary<string, object> temp = new Dictionary<string, object>();
-            temp["P2218_7_211"] = true;
+            temp["P2218_3_138"] = true;
             this.Dal.Modify(id, temp);
             this.SmartUpdate(id);
         }
@@ -664,7 +664,7 @@ namespace QuanoRen.PictureModule.Bll
                 this.ValidateRight("UnHold", createdBy);
             }
             Dictionary<string, object> temp = new Dictionary<string, object>();
-            temp["P2218_7_211"] = false;
+            temp["P2218_3_138"] = false;
             this.Dal.Modify(id, temp);
             this.SmartUpdate(id);
         }
@@ -724,7 +724,7 @@ namespace QuanoRen.PictureModule.Bll
             int id = Convert.ToInt32(request.QueryString["ID"]);
             if (!isLast)
             {
-                string dataPath = Manager.GetDataPath(this.InstanceID, this.Lang) + "movie_category/";
+                string dataPath = Manager.GetDataPath(this.InstanceID, this.Lang) + "picture_category/";
                 Manager.MakeSureFolderExist(Manager.MapPath(dataPath));
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                 {

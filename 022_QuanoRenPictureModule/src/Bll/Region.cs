@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Web;
 
-using Nortefen.Composition;
 
 using QuanoRen;
-using QuanoRen.Resource;
 using QuanoRen.PictureModule;
 using QuanoRen.PictureModule.Dal;
 

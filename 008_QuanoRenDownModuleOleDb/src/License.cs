@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Data;
+using QuanoRen.DownModule.Dal;
+
+namespace QuanoRen.DownModule.OleDb
+{
+    public class License : OleDbBase, ILicense, IDalBase
+    {
+        public int GetInnerIDFromGuid(Guid guid)
+        {
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1894_8_150", MapType("P1894_8_150")).Value = guid;
+            Command.CommandText = "SELECT " + MapColumn("P1894_8_151") + " FROM " + MapTable("O1894_8") + " WHERE " + MapColumn("P1894_8_150") + "=?";
+            object value = Command.ExecuteScalar();
+            if (value == null) return 0;
+            return (int)value;
+        }
+
+        public Guid GetGuidFromInnerID(object id)
+        {
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1894_8_151", MapType("P1894_8_151")).Value = id;
+            Command.CommandText = "SELECT " + MapColumn("P1894_8_150") + " FROM " + MapTable("O1894_8") + " WHERE " + MapColumn("P1894_8_151") + "=?";
+            object value = Command.ExecuteScalar();
+            if (value == null) return Guid.Empty;
+            return (Guid)value;
+        }
+
+        public Dictionary<string, object> Get(object id)
+        {
+            Dictionary<string, object> item = new Dictionary<string, object>();
+            StringBuilder query = new StringBuilder("SELECT TOP 1");
+            query.Append(" " + MapColumn("P1894_8_150"));
+            query.Append("," + MapColumn("P1894_8_151"));
+            query.Append("," + MapColumn("P1894_8_152", Lang));
+            query.Append("," + MapColumn("P1894_8_206"));
+            query.Append("," + MapColumn("P1894_8_207"));
+            query.Append("," + MapColumn("P1894_8_208"));
+            query.Append("," + MapColumn("P1894_8_209"));
+            query.Append(" FROM " + MapTable("O1894_8"));
+            bool found = false;
+            if (id is string)
+            {
+                Command.CommandText = query + " WHERE " + MapColumn("P1894_8_208") + "=?";
+                Command.Parameters.Clear();
+                Command.Parameters.Add("@P1894_8_208", MapType("P1894_8_208")).Value = id;
+                DataReader = Command.ExecuteReader();
+                if (DataReader.HasRows)
+                    found = true;
+                else
+                {
+                    DataReader.Close();
+                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                        id = new Guid(id.ToString());
+                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                        return null;
+                }
+            }
+            if (!found)
+            {
+                if (id is Guid)
+                {
+                    query.Append(" WHERE " + MapColumn("P1894_8_150") + "=?");
+                    Command.Parameters.Clear();
+                    Command.Parameters.Add("@P1894_8_150", MapType("P1894_8_150")).Value = id;
+                }
+                else
+                {
+                    query.Append(" WHERE " + MapColumn("P1894_8_151") + "=?");
+                    Command.Parameters.Clear();
+                    Command.Parameters.Add("@P1894_8_151", MapType("P1894_8_151")).Value = id;
+                }
+                Command.CommandText = query.ToString();
+                DataReader = Command.ExecuteReader();
+                if (!DataReader.HasRows)
+                {
+                    DataReader.Close();
+                    return null;
+                }
+            }
+            DataReader.Read();
+            int i = 0;
+            item["P1894_8_150"] = DataReader[i++];
+            item["P1894_8_151"] = DataReader[i++];
+            item["P1894_8_152"] = DataReader[i++];
+            item["P1894_8_206"] = DataReader[i++];
+            item["P1894_8_207"] = DataReader[i++];
+            item["P1894_8_208"] = DataReader[i] == DBNull.Value ? DataReader[1] : DataReader[i]; i++;
+            item["P1894_8_209"] = DataReader[i++];
+            DataReader.Close();
+            return item;
+        }
+
+        public void Add(Dictionary<string, object> item)
+        {
+            Command.Parameters.Clear();
+            item.Add("P1894_8_153", "|" + Lang + "|");
+            StringBuilder columns = new StringBuilder();
+            StringBuilder values = new StringBuilder();
+            PrepareParameters(columns, values, item);
+            Command.CommandText = "INSERT INTO " + MapTable("O1894_8") + "(" + columns + ") VALUES(" + values + ")";
+            Command.ExecuteNonQuery();
+        }
+
+        public void Modify(int id, Dictionary<string, object> changes)
+        {
+            // the downloads hold a copy of the name and page settings
+            Guid guid = GetGuidFromInnerID(id);
+            Command.Parameters.Clear();
+            string set = null;
+            if (changes.ContainsKey("P1894_8_152" + Lang))
+            {
+                Command.Parameters.Add("@P1894_1_45", MapType("P1894_1_45")).Value = changes["P1894_8_152" + Lang];
+                set = MapColumn("P1894_1_45", Lang) + "=?";
+            }
+            if (changes.ContainsKey("P1894_8_206"))
+            {
+                Command.Parameters.Add("@P1894_1_169", MapType("P1894_1_169")).Value = changes["P1894_8_206"];
+                if (set != null) set += ",";
+                set += MapColumn("P1894_1_169") + "=?";
+            }
+            if (changes.ContainsKey("P1894_8_207"))
+            {
+                Command.Parameters.Add("@P1894_1_170", MapType("P1894_1_170")).Value = changes["P1894_8_207"];
+                if (set != null) set += ",";
+                set += MapColumn("P1894_1_170") + "=?";
+            }
+            if (changes.ContainsKey("P1894_8_208"))
+            {
+                Command.Parameters.Add("@P1894_1_171", MapType("P1894_1_171")).Value = changes["P1894_8_208"];
+                if (set != null) set += ",";
+                set += MapColumn("P1894_1_171") + "=?";
+            }
+            if (changes.ContainsKey("P1894_8_209"))
+            {
+                Command.Parameters.Add("@P1894_1_172", MapType("P1894_1_172")).Value = changes["P1894_8_209"];
+                if (set != null) set += ",";
+                set += MapColumn("P1894_1_172") + "=?";
+            }
+            if (set != null)
+            {
+                Command.Parameters.Add("@P1894_1_23", MapType("P1894_1_23")).Value = guid;
+                Command.CommandText = "UPDATE " + MapTable("O1894_1") + " SET " + set + " WHERE " + MapColumn("P1894_1_23") + "=?";
+                Command.ExecuteNonQuery();
+            }
+
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1894_8_151", MapType("P1894_8_151")).Value = id;
+            Command.CommandText = "SELECT " + MapColumn("P1894_8_153") + " FROM " + MapTable("O1894_8") + " WHERE " + MapColumn("P1894_8_151") + "=?";
+            string langs = Command.ExecuteScalar().ToString();
+            if (!langs.Contains("|" + Lang + "|")) changes.Add("P1894_8_153", langs + Lang + "|");
+            StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1894_8") + " SET ");
+            Command.Parameters.Clear();
+            PrepareParameters(sb, changes);
+            Command.Parameters.Add("@P1894_8_151", MapType("P1894_8_151")).Value = id;
+            Command.CommandText = sb + " WHERE " + MapColumn("P1894_8_151") + "=?";
+            Command.ExecuteNonQuery();
+        }
+
+        public void Delete(int id)
+        {
+            Command.CommandText = "DELETE FROM " + MapTable("O1894_8") + " WHERE " + MapColumn("P1894_8_151") + "=?";
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1894_8_151", MapType("P1894_8_151")).Value = id;
+            Command.ExecuteNonQuery();
+        }
+
+        public DataTable List(int page, int pageSize, string condition, string sort)
+        {
+            DataTable items = new DataTable();
+            items.Columns.Add("P1894_8_150", MapCSType("P1894_8_150"));
+            items.Columns.Add("P1894_8_151", MapCSType("P1894_8_151"));
+            items.Columns.Add("P1894_8_152", MapCSType("P1894_8_152"));
+            items.Columns.Add("P1894_8_206", MapCSType("P1894_8_206"));
+            items.Columns.Add("P1894_8_207", MapCSType("P1894_8_207"));
+            items.Columns.Add("P1894_8_208", MapCSType("P1894_8_208"));
+            items.Columns.Add("P1894_8_209", MapCSType("P1894_8_209"));
+            Command.Parameters.Clear();
+            StringBuilder cnd = new StringBuilder();
+            if (!string.IsNullOrEmpty(condition))
+            {
+                cnd.Append(" WHERE P1894_8_153 LIKE '%|" + Lang + "|%' AND ");
+                cnd.Append("(" + condition + ")");
+                ParseCondition(cnd, "");
+            }
+            else
+                cnd.Append(" WHERE " + MapColumn("P1894_8_153") + " LIKE '%|" + Lang + "|%'");
+            if (!string.IsNullOrEmpty(sort))
+                sort = " ORDER BY " + ParseSort(sort, "");
+            else
+                sort = " ORDER BY " + MapColumn("P1894_8_151") + " DESC";
+
+            StringBuilder query = new StringBuilder("SELECT");
+            if (page > 0 && pageSize > 0)
+                query.Append(" TOP " + page * pageSize);
+            query.Append(" " + MapColumn("P1894_8_150"));
+            query.Append("," + MapColumn("P1894_8_151"));
+            query.Append("," + MapColumn("P1894_8_152", Lang));
+            query.Append("," + MapColumn("P1894_8_206"));
+            query.Append("," + MapColumn("P1894_8_207"));
+            query.Append("," + MapColumn("P1894_8_208"));
+            query.Append("," + MapColumn("P1894_8_209"));
+            query.Append(" FROM " + MapTable("O1894_8"));
+            query.Append(cnd + sort);
+            Command.CommandText = query.ToString();
+
+            int listIndex = 0;
+            int readCount = 0;
+            int offset = (page - 1) * pageSize;
+            DataReader = Command.ExecuteReader();
+            while (DataReader.Read())
+            {
+                if (pageSize != -1)
+                {
+                    if (listIndex < offset)
+                    {
+                        listIndex++;
+                        continue;
+                    }
+                    if (readCount == pageSize)
+                        break;
+                }
+                DataRow row = items.NewRow();
+                int i = 0;
+                row["P1894_8_150"] = DataReader[i++];
+                row["P1894_8_151"] = DataReader[i++];
+                row["P1894_8_152"] = DataReader[i++];
+                row["P1894_8_206"] = DataReader[i++];
+                row["P1894_8_207"] = DataReader[i++];
+                row["P1894_8_208"] = DataReader[i] == DBNull.Value ? DataReader[1] : DataReader[i]; i++;
+                row["P1894_8_209"] = DataReader[i++];
+                items.Rows.Add(row);
+                readCount++;
+            }
+            DataReader.Close();
+            return items;
+        }
+
+        public int GetRecordCount(string condition)
+        {
+            Command.Parameters.Clear();
+            StringBuilder cnd = new StringBuilder();
+            if (!string.IsNullOrEmpty(condition))
+            {
+                cnd.Append(" WHERE P1894_8_153 LIKE '%|" + Lang + "|%' AND ");
+                cnd.Append("(" + condition + ")");
+                ParseCondition(cnd, "");
+            }
+            else
+                cnd.Append(" WHERE " + MapColumn("P1894_8_153") + " LIKE '%|" + Lang + "|%'");
+            Command.CommandText = "SELECT COUNT(*) FROM " + MapTable("O1894_8") + cnd;
+            return Convert.ToInt32(Command.ExecuteScalar());
+        }
+
+        bool IDalBase.CheckRight
+        {
+            get { return base.CheckRight; }
+            set { base.CheckRight = value; }
+        }
+    }
+}
