@@ -202,6 +202,7 @@ namespace QuanoRen
             SqliteFunction.RegisterFunction(typeof(DateAddFunction));
             SqliteFunction.RegisterFunction(typeof(LeftFunction));
             SqliteFunction.RegisterFunction(typeof(RightFunction));
+            SqliteFunction.RegisterFunction(typeof(CStrFunction));
         }
 
         public static void Init() { }
@@ -388,6 +389,15 @@ namespace QuanoRen
                 string s = args[0].ToString();
                 int n = Math.Max(0, Math.Min(s.Length, Convert.ToInt32(args[1])));
                 return s.Substring(s.Length - n);
+            }
+        }
+
+        [SqliteFunction(Name = "CSTR", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private class CStrFunction : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                return args[0] == null || args[0] is DBNull ? (object)DBNull.Value : Convert.ToString(args[0], CultureInfo.InvariantCulture);
             }
         }
 

@@ -84,6 +84,11 @@ namespace QuanoRen
             return "/data/" + instanceID + "/" + (string.IsNullOrEmpty(lang) ? "" : lang + "/");
         }
 
+        public string GetDataPath(int instanceID)
+        {
+            return GetDataPath(instanceID, null);
+        }
+
         /// <summary>Virtual folder of a module's shared files.</summary>
         public string GetModulePath(string moduleNamespace)
         {

@@ -1,4 +1,4 @@
-// Stand-in: the host's system objects, created at instance 0 ("Module.Object", "Module.Dictionary"
+// Stand-in: the host's system objects, created at instance 0 ("Module.Object", "Module.Operation", "Module.Dictionary"
 // and "Dictionary", "Privilege", "Utility", "Player", "Rewrite", "Payment", "InstanceConfig"), with
 // only the members the parts call, working on the system tables (stubs/site/App_Data/schema).
 using System;
@@ -29,6 +29,7 @@ namespace QuanoRen.SystemModule
     public interface IRewrite : IDisposable
     {
         DataTable List(int page, int pageSize, string condition, string sort);
+        void Add(Dictionary<string, object> item);
         void Delete(int id);
     }
 
@@ -47,6 +48,11 @@ namespace QuanoRen.SystemModule
 namespace QuanoRen.SystemModule.Module
 {
     public interface IObject : IDisposable
+    {
+        DataTable List(int page, int pageSize, Dictionary<string, object> parameters, string sort);
+    }
+
+    public interface IOperation : IDisposable
     {
         DataTable List(int page, int pageSize, Dictionary<string, object> parameters, string sort);
     }
@@ -123,6 +129,16 @@ namespace QuanoRen.SystemModule.Bll
             if (CheckRight) ValidateRight("Delete", Guid.Empty);
             Manager.Execute("DELETE FROM O2131_45 WHERE P2131_45_375=?", id);
         }
+
+        /// <summary>A rewrite rule from its column ids and values.</summary>
+        public void Add(Dictionary<string, object> item)
+        {
+            if (CheckRight) ValidateRight("Add", Guid.Empty);
+            List<string> columns = new List<string>(item.Keys);
+            List<object> values = new List<object>(item.Values);
+            Manager.Execute("INSERT INTO O2131_45 (" + string.Join(",", columns.ToArray()) + ") VALUES ("
+                + string.Join(",", columns.ConvertAll(c => "?").ToArray()) + ")", values.ToArray());
+        }
     }
 
     /// <summary>Billing: the payment methods only. Nothing here marks anything paid.</summary>
@@ -160,7 +176,10 @@ namespace QuanoRen.SystemModule.Bll
         public class Object : SystemTable, QuanoRen.SystemModule.Module.IObject
         {
             public Object(int instanceID, string lang, bool checkRight, string database)
-                : base(instanceID, lang, checkRight, "O2131_6") { }
+                : this(instanceID, lang, checkRight, database, "O2131_6") { }
+
+            protected Object(int instanceID, string lang, bool checkRight, string database, string table)
+                : base(instanceID, lang, checkRight, table) { }
 
             /// <summary>Rows whose columns equal the given values.</summary>
             public DataTable List(int page, int pageSize, Dictionary<string, object> parameters, string sort)
@@ -174,6 +193,13 @@ namespace QuanoRen.SystemModule.Bll
                 }
                 return List(page, pageSize, string.Join(" AND ", terms.ToArray()), sort, values.ToArray());
             }
+        }
+
+        /// <summary>The operations of the module objects (O2131_8), which the privilege rows grant.</summary>
+        public class Operation : Object, QuanoRen.SystemModule.Module.IOperation
+        {
+            public Operation(int instanceID, string lang, bool checkRight, string database)
+                : base(instanceID, lang, checkRight, database, "O2131_8") { }
         }
 
         public class Dictionary : Bll.Dictionary
