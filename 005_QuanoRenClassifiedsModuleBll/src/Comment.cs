@@ -188,23 +188,23 @@ namespace QuanoRen.ClassifiedsModule.Bll {
             if (!(item["P2616_4_92"] is Guid)) item["P2616_4_92"] = new Guid(item["P2616_4_92"].ToString());
 
             //获取创建者信息
-            if (item.ContainsKey("P2616_1_37") && !string.IsNullOrEmpty((string)item["P2616_1_37"])) {
+            if (item.ContainsKey("P2616_4_100") && !string.IsNullOrEmpty((string)item["P2616_4_100"])) {
                 //类型检查与转换
-                item["P2616_1_37"] = new Guid(item["P2616_1_37"].ToString());
+                item["P2616_4_100"] = new Guid(item["P2616_4_100"].ToString());
             }
             else {
                 Dictionary<string, string> user = Manager.User;
                 if (user != null) {
-                    item["P2616_1_38"] = user["Name"];
-                    item["P2616_1_37"] = new Guid(user["ID"]);
+                    item["P2616_4_101"] = user["Name"];
+                    item["P2616_4_100"] = new Guid(user["ID"]);
                 }
             }
 
             //添加时间
-            if (item.ContainsKey("P2616_1_39")) item["P2616_1_39"] = Convert.ToDateTime(item["P2616_1_39"]);
-            else item["P2616_1_39"] = DateTime.Now;
+            if (item.ContainsKey("P2616_4_102")) item["P2616_4_102"] = Convert.ToDateTime(item["P2616_4_102"]);
+            else item["P2616_4_102"] = DateTime.Now;
             //添加IP
-            item["P2616_1_40"] = HttpContext.Current.Request.UserHostAddress;
+            item["P2616_4_98"] = HttpContext.Current.Request.UserHostAddress;
 
             this.Dal.Add(item);
             return (Guid)item["P2616_4_90"];

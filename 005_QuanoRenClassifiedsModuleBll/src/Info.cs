@@ -417,12 +417,12 @@ namespace QuanoRen.ClassifiedsModule.Bll
                 }
             }
 
-            if (item.ContainsKey("P2616_1_7"))
+            if (item.ContainsKey("P2616_1_7" + this.Lang))
             {
-                string value = ((String)item["P2616_1_7"]);
+                string value = ((String)item["P2616_1_7" + this.Lang]);
                 if (String.IsNullOrEmpty(value))
                 {
-                    item["P2616_1_7"] = DBNull.Value;
+                    item["P2616_1_7" + this.Lang] = DBNull.Value;
                 }
             }
 
@@ -475,12 +475,12 @@ namespace QuanoRen.ClassifiedsModule.Bll
                 }
             }
 
-            if (item.ContainsKey("P2616_1_14"))
+            if (item.ContainsKey("P2616_1_14" + this.Lang))
             {
-                string value = ((String)item["P2616_1_14"]);
+                string value = ((String)item["P2616_1_14" + this.Lang]);
                 if (String.IsNullOrEmpty(value))
                 {
-                    item["P2616_1_14"] = DBNull.Value;
+                    item["P2616_1_14" + this.Lang] = DBNull.Value;
                 }
             }
 
@@ -682,12 +682,12 @@ namespace QuanoRen.ClassifiedsModule.Bll
                 }
             }
 
-            if (changes.ContainsKey("P2616_1_7"))
+            if (changes.ContainsKey("P2616_1_7" + this.Lang))
             {
-                string value = ((String)changes["P2616_1_7"]);
+                string value = ((String)changes["P2616_1_7" + this.Lang]);
                 if (String.IsNullOrEmpty(value))
                 {
-                    changes["P2616_1_7"] = DBNull.Value;
+                    changes["P2616_1_7" + this.Lang] = DBNull.Value;
                 }
             }
 
@@ -740,12 +740,12 @@ namespace QuanoRen.ClassifiedsModule.Bll
                 }
             }
 
-            if (changes.ContainsKey("P2616_1_14"))
+            if (changes.ContainsKey("P2616_1_14" + this.Lang))
             {
-                string value = ((String)changes["P2616_1_14"]);
+                string value = ((String)changes["P2616_1_14" + this.Lang]);
                 if (String.IsNullOrEmpty(value))
                 {
-                    changes["P2616_1_14"] = DBNull.Value;
+                    changes["P2616_1_14" + this.Lang] = DBNull.Value;
                 }
             }
 

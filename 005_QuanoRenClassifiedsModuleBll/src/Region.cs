@@ -7,7 +7,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
     using System.Web;
     using QuanoRen.ClassifiedsModule.Dal;
     #endregion
-    public class Region : DbObjectBase, IRegion
+    public class Region : DbObjectBase, QuanoRen.ClassifiedsModule.IRegion
     {
         #region Constructors
         public Region(int instanceID, string lang, bool checkRight, string database)

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Text;
 using System.Text.RegularExpressions;
-using QuanoRen.ClassifiedsModule.Core;
 using QuanoRen.ClassifiedsModule.Dal;
 namespace QuanoRen.ClassifiedsModule.OleDb
 {
@@ -640,7 +639,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 				if(m.Success)
 				{
 					sql.Remove(m.Index,m.Length);
-					if(m.Groups["v"].Value.ToLower()=="true" || m.Groups["v"].Value=="0")
+					if(m.Groups["v"].Value.ToLower()=="true" || m.Groups["v"].Value=="1")
 						sql.Insert(m.Index,"P2616_3_77>0");
 					else
 						sql.Insert(m.Index,"P2616_3_77=0");
@@ -649,7 +648,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 				if(m.Success)
 				{
 					sql.Remove(m.Index,m.Length);
-					if(m.Groups["v"].Value.ToLower()=="true" || m.Groups["v"].Value=="0")
+					if(m.Groups["v"].Value.ToLower()=="true" || m.Groups["v"].Value=="1")
 						sql.Insert(m.Index,"P2616_3_78>0");
 					else
 						sql.Insert(m.Index,"P2616_3_78=0");
@@ -756,7 +755,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 				if(m.Success)
 				{
 					sql.Remove(m.Index,m.Length);
-					if(m.Groups["v"].Value.ToLower()=="true" || m.Groups["v"].Value=="0")
+					if(m.Groups["v"].Value.ToLower()=="true" || m.Groups["v"].Value=="1")
 						sql.Insert(m.Index,"P2616_3_77>0");
 					else
 						sql.Insert(m.Index,"P2616_3_77=0");
@@ -765,7 +764,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 				if(m.Success)
 				{
 					sql.Remove(m.Index,m.Length);
-					if(m.Groups["v"].Value.ToLower()=="true" || m.Groups["v"].Value=="0")
+					if(m.Groups["v"].Value.ToLower()=="true" || m.Groups["v"].Value=="1")
 						sql.Insert(m.Index,"P2616_3_78>0");
 					else
 						sql.Insert(m.Index,"P2616_3_78=0");

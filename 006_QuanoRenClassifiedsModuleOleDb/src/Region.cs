@@ -8,10 +8,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb {
 	using System.Data;
 	using System.Data.OleDb;
 	using QuanoRen.Base;
-	using QuanoRen.Attributes;
-	using QuanoRen.Cache;
 	using QuanoRen.ClassifiedsModule.Dal;
-	using QuanoRen.ClassifiedsModule.Entity;
 
 	/// <Summary>
 	/// 分类的OleDb数据访问类。

@@ -742,11 +742,11 @@ namespace QuanoRen.LinkModule.Bll
                 SmartUpdate(id);
             }
         }
-        private ICategory Dal
+        private QuanoRen.LinkModule.Dal.ICategory Dal
         {
             get
             {
-                return (ICategory)this.DalBase;
+                return (QuanoRen.LinkModule.Dal.ICategory)this.DalBase;
             }
         }
     }

@@ -389,7 +389,7 @@ namespace QuanoRen.LinkModule.Bll
             if (!justObject) {
                 if (!Convert.IsDBNull(link["P1884_1_101"])) {
                     base.SmartUpdate("Category", link["P1884_1_101"], link["P1884_1_102"], link["P1884_1_99"], link["P1884_1_100"], false);
-                    using (Category.ICategory category = (Category.ICategory)Manager.CreateObject("Category", InstanceID, Lang, false)) {
+                    using (ICategory category = (ICategory)Manager.CreateObject("Category", InstanceID, Lang, false)) {
                         Dictionary<string, object> i = category.Get(link["P1884_1_101"]);
                         while (!object.Equals(i["P1884_2_53"], Guid.Empty)) {
                             i = category.Get(i["P1884_2_53"]);
@@ -400,7 +400,7 @@ namespace QuanoRen.LinkModule.Bll
 
                 if (!Convert.IsDBNull(link["P1884_1_105"])) {
                     base.SmartUpdate("Region", link["P1884_1_105"], link["P1884_1_106"], link["P1884_1_103"], link["P1884_1_104"], false);
-                    using (Region.IRegion region = (Region.IRegion)Manager.CreateObject("Region", InstanceID, Lang, false)) {
+                    using (IRegion region = (IRegion)Manager.CreateObject("Region", InstanceID, Lang, false)) {
                         Dictionary<string, object> r = region.Get(link["P1884_1_105"]);
                         while (!object.Equals(r["P1884_3_65"], Guid.Empty)) {
                             r = region.Get(r["P1884_3_65"]);
@@ -468,10 +468,10 @@ namespace QuanoRen.LinkModule.Bll
                     item["P1884_1_3"] = new Guid(_3);
                 }
             }
-            if (item.ContainsKey("P1884_1_36")) {
-                string _36 = (string)item["P1884_1_36"];
+            if (item.ContainsKey("P1884_1_36" + Lang)) {
+                string _36 = (string)item["P1884_1_36" + Lang];
                 if (_36 == null || _36 == string.Empty) {
-                    item["P1884_1_36"] = DBNull.Value;
+                    item["P1884_1_36" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1884_1_99")) {
@@ -506,10 +506,10 @@ namespace QuanoRen.LinkModule.Bll
                     item["P1884_1_22"] = new Guid(_22);
                 }
             }
-            if (item.ContainsKey("P1884_1_38")) {
-                string _38 = (string)item["P1884_1_38"];
+            if (item.ContainsKey("P1884_1_38" + Lang)) {
+                string _38 = (string)item["P1884_1_38" + Lang];
                 if (_38 == null || _38 == string.Empty) {
-                    item["P1884_1_38"] = DBNull.Value;
+                    item["P1884_1_38" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1884_1_103")) {
@@ -554,10 +554,10 @@ namespace QuanoRen.LinkModule.Bll
                     item["P1884_1_31"] = DBNull.Value;
                 }
             }
-            if (item.ContainsKey("P1884_1_34")) {
-                string _34 = (string)item["P1884_1_34"];
+            if (item.ContainsKey("P1884_1_34" + Lang)) {
+                string _34 = (string)item["P1884_1_34" + Lang];
                 if (_34 == null || _34 == string.Empty) {
-                    item["P1884_1_34"] = DBNull.Value;
+                    item["P1884_1_34" + Lang] = DBNull.Value;
                 }
             }
             if (item.ContainsKey("P1884_1_40" + Lang)) {
@@ -658,10 +658,10 @@ namespace QuanoRen.LinkModule.Bll
                     changes["P1884_1_3"] = new Guid(_3);
                 }
             }
-            if (changes.ContainsKey("P1884_1_36")) {
-                string _36 = (string)changes["P1884_1_36"];
+            if (changes.ContainsKey("P1884_1_36" + Lang)) {
+                string _36 = (string)changes["P1884_1_36" + Lang];
                 if (_36 == null || _36 == string.Empty) {
-                    changes["P1884_1_36"] = DBNull.Value;
+                    changes["P1884_1_36" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1884_1_99")) {
@@ -696,10 +696,10 @@ namespace QuanoRen.LinkModule.Bll
                     changes["P1884_1_22"] = new Guid(_22);
                 }
             }
-            if (changes.ContainsKey("P1884_1_38")) {
-                string _38 = (string)changes["P1884_1_38"];
+            if (changes.ContainsKey("P1884_1_38" + Lang)) {
+                string _38 = (string)changes["P1884_1_38" + Lang];
                 if (_38 == null || _38 == string.Empty) {
-                    changes["P1884_1_38"] = DBNull.Value;
+                    changes["P1884_1_38" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1884_1_103")) {
@@ -744,10 +744,10 @@ namespace QuanoRen.LinkModule.Bll
                     changes["P1884_1_31"] = DBNull.Value;
                 }
             }
-            if (changes.ContainsKey("P1884_1_34")) {
-                string _34 = (string)changes["P1884_1_34"];
+            if (changes.ContainsKey("P1884_1_34" + Lang)) {
+                string _34 = (string)changes["P1884_1_34" + Lang];
                 if (_34 == null || _34 == string.Empty) {
-                    changes["P1884_1_34"] = DBNull.Value;
+                    changes["P1884_1_34" + Lang] = DBNull.Value;
                 }
             }
             if (changes.ContainsKey("P1884_1_40" + Lang)) {

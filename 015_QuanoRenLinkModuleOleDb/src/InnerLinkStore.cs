@@ -4,14 +4,94 @@ using System.Data;
 using System.Data.OleDb;
 using System.Text;
 using System.Text.RegularExpressions;
-using QuanoRen.Base;
 using QuanoRen.LinkModule.Dal;
 
 namespace QuanoRen.LinkModule.OleDb
 {
-    public class InnerLinkStore : OleDbBase, IIn, IDalBase
+    public class In : OleDbBase, IIn, IDalBase
     {
         #region IIn 成员
+
+        public int GetInnerIDFromGuid(Guid guid)
+        {
+            Command.CommandText = "SELECT " + MapColumn("P1884_4_71") + " FROM " + MapTable("O1884_4") + " WHERE " + MapColumn("P1884_4_70") + "=?";
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1884_4_70", MapType("P1884_4_70")).Value = guid;
+
+            object id = Command.ExecuteScalar();
+            return id == null ? 0 : (int)id;
+        }
+
+        public Guid GetGuidFromInnerID(object id)
+        {
+            Command.CommandText = "SELECT " + MapColumn("P1884_4_70") + " FROM " + MapTable("O1884_4") + " WHERE " + MapColumn("P1884_4_71") + "=?";
+            Command.Parameters.Clear();
+            Command.Parameters.Add("@P1884_4_71", MapType("P1884_4_71")).Value = id;
+
+            object guid = Command.ExecuteScalar();
+            return guid == null ? Guid.Empty : (Guid)guid;
+        }
+
+        public Dictionary<string, object> Get(object id)
+        {
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            StringBuilder sb = new StringBuilder("SELECT TOP 1");
+            sb.Append(" " + MapColumn("P1884_4_70"));
+            sb.Append("," + MapColumn("P1884_4_71"));
+            sb.Append("," + MapColumn("P1884_4_72"));
+            sb.Append("," + MapColumn("P1884_4_73"));
+            sb.Append("," + MapColumn("P1884_4_74"));
+            sb.Append(" FROM " + MapTable("O1884_4"));
+            Command.Parameters.Clear();
+            if (id is Guid)
+            {
+                sb.Append(" WHERE " + MapColumn("P1884_4_70") + "=?");
+                Command.Parameters.Add("@P1884_4_70", MapType("P1884_4_70")).Value = id;
+            }
+            else
+            {
+                sb.Append(" WHERE " + MapColumn("P1884_4_71") + "=?");
+                Command.Parameters.Add("@P1884_4_71", MapType("P1884_4_71")).Value = id;
+            }
+            Command.CommandText = sb.ToString();
+
+            DataReader = Command.ExecuteReader();
+            if (!DataReader.Read())
+            {
+                DataReader.Close();
+                return null;
+            }
+            int i = 0;
+            data["P1884_4_70"] = DataReader[i++];
+            data["P1884_4_71"] = DataReader[i++];
+            data["P1884_4_72"] = DataReader[i++];
+            data["P1884_4_73"] = DataReader[i++];
+            data["P1884_4_74"] = DataReader[i++];
+            DataReader.Close();
+
+            return data;
+        }
+
+        public void Add(Dictionary<string, object> item)
+        {
+            StringBuilder columns = new StringBuilder(), values = new StringBuilder();
+            Command.Parameters.Clear();
+            PrepareParameters(columns, values, item);
+            Command.CommandText = "INSERT INTO " + MapTable("O1884_4") + "(" + columns + ") VALUES(" + values + ")";
+
+            Command.ExecuteNonQuery();
+        }
+
+        public void Modify(int id, Dictionary<string, object> changes)
+        {
+            StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1884_4") + " SET ");
+            Command.Parameters.Clear();
+            PrepareParameters(sb, changes);
+            Command.Parameters.Add("@P1884_4_71", MapType("P1884_4_71")).Value = id;
+            Command.CommandText = sb + " WHERE " + MapColumn("P1884_4_71") + "=?";
+
+            Command.ExecuteNonQuery();
+        }
 
         public void Delete(int id)
         {

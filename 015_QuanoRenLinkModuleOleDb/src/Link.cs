@@ -80,6 +80,16 @@ namespace QuanoRen.LinkModule.OleDb
     Command.ExecuteNonQuery();
    }
 
+   public void Modify(int id, Dictionary<string, object> changes)
+   {
+    Command.Parameters.Clear();
+    StringBuilder sql = new StringBuilder("UPDATE " + MapTable("O1884_7") + " SET ");
+    PrepareParameters(sql, changes);
+    Command.Parameters.Add("@" + "P1884_7_44", MapType("P1884_7_44")).Value = id;
+    Command.CommandText = sql + " WHERE " + MapColumn("P1884_7_44") + "=?";
+    Command.ExecuteNonQuery();
+   }
+
    public void Delete(int id)
    {
     Command.CommandText = "DELETE FROM " + MapTable("O1884_7") + " WHERE " + MapColumn("P1884_7_44") + "=?";
@@ -716,7 +726,7 @@ namespace QuanoRen.LinkModule.OleDb
     if (match.Success)
     {
      where.Remove(match.Index, match.Length);
-     if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0")
+     if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1")
      {
       where.Insert(match.Index, "P1884_1_16>0");
      }
@@ -729,7 +739,7 @@ namespace QuanoRen.LinkModule.OleDb
     if (match.Success)
     {
      where.Remove(match.Index, match.Length);
-     if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0")
+     if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1")
      {
       where.Insert(match.Index, "P1884_1_17>0");
      }
@@ -950,7 +960,7 @@ namespace QuanoRen.LinkModule.OleDb
     if (match.Success)
     {
      where.Remove(match.Index, match.Length);
-     if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0")
+     if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1")
      {
       where.Insert(match.Index, "P1884_1_16>0");
      }
@@ -963,7 +973,7 @@ namespace QuanoRen.LinkModule.OleDb
     if (match.Success)
     {
      where.Remove(match.Index, match.Length);
-     if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0")
+     if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1")
      {
       where.Insert(match.Index, "P1884_1_17>0");
      }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 using QuanoRen.LinkModule.Dal;
 
@@ -5,6 +6,99 @@ namespace QuanoRen.LinkModule.OleDb
 {
     public class Out : OleDbBase, IOut
     {
+        public int GetInnerIDFromGuid(System.Guid guid)
+        {
+            this.Command.CommandText = "SELECT "
+                + this.MapColumn("P1884_5_81")
+                + " FROM "
+                + this.MapTable("O1884_5")
+                + " WHERE "
+                + this.MapColumn("P1884_5_80")
+                + "=?";
+            this.Command.Parameters.Clear();
+            this.Command.Parameters.Add("@P1884_5_80", this.MapType("P1884_5_80")).Value = guid;
+            object id = this.Command.ExecuteScalar();
+            return id == null ? 0 : (int)id;
+        }
+
+        public System.Guid GetGuidFromInnerID(object id)
+        {
+            this.Command.CommandText = "SELECT "
+                + this.MapColumn("P1884_5_80")
+                + " FROM "
+                + this.MapTable("O1884_5")
+                + " WHERE "
+                + this.MapColumn("P1884_5_81")
+                + "=?";
+            this.Command.Parameters.Clear();
+            this.Command.Parameters.Add("@P1884_5_81", this.MapType("P1884_5_81")).Value = id;
+            object guid = this.Command.ExecuteScalar();
+            return guid == null ? System.Guid.Empty : (System.Guid)guid;
+        }
+
+        public Dictionary<string, object> Get(object id)
+        {
+            System.Text.StringBuilder sql = new System.Text.StringBuilder("SELECT TOP 1");
+            sql.Append(" " + this.MapColumn("P1884_5_80"));
+            sql.Append("," + this.MapColumn("P1884_5_81"));
+            sql.Append("," + this.MapColumn("P1884_5_82"));
+            sql.Append("," + this.MapColumn("P1884_5_83"));
+            sql.Append("," + this.MapColumn("P1884_5_84"));
+            sql.Append(" FROM " + this.MapTable("O1884_5"));
+            this.Command.Parameters.Clear();
+            if (id is System.Guid)
+            {
+                sql.Append(" WHERE " + this.MapColumn("P1884_5_80") + "=?");
+                this.Command.Parameters.Add("@P1884_5_80", this.MapType("P1884_5_80")).Value = id;
+            }
+            else
+            {
+                sql.Append(" WHERE " + this.MapColumn("P1884_5_81") + "=?");
+                this.Command.Parameters.Add("@P1884_5_81", this.MapType("P1884_5_81")).Value = id;
+            }
+            this.Command.CommandText = sql.ToString();
+            this.DataReader = this.Command.ExecuteReader();
+            if (!this.DataReader.Read())
+            {
+                this.DataReader.Close();
+                return null;
+            }
+            Dictionary<string, object> item = new Dictionary<string, object>();
+            int ii = 0;
+            item["P1884_5_80"] = this.DataReader[ii++];
+            item["P1884_5_81"] = this.DataReader[ii++];
+            item["P1884_5_82"] = this.DataReader[ii++];
+            item["P1884_5_83"] = this.DataReader[ii++];
+            item["P1884_5_84"] = this.DataReader[ii++];
+            this.DataReader.Close();
+            return item;
+        }
+
+        public void Add(Dictionary<string, object> item)
+        {
+            System.Text.StringBuilder columns = new System.Text.StringBuilder();
+            System.Text.StringBuilder values = new System.Text.StringBuilder();
+            this.Command.Parameters.Clear();
+            this.PrepareParameters(columns, values, item);
+            this.Command.CommandText = "INSERT INTO "
+                + this.MapTable("O1884_5")
+                + "(" + columns + ") VALUES(" + values + ")";
+            this.Command.ExecuteNonQuery();
+        }
+
+        public void Modify(int id, Dictionary<string, object> changes)
+        {
+            System.Text.StringBuilder sql = new System.Text.StringBuilder("UPDATE " + this.MapTable("O1884_5") + " SET ");
+            this.Command.Parameters.Clear();
+            this.PrepareParameters(sql, changes);
+            this.Command.Parameters.Add("@P1884_5_81", this.MapType("P1884_5_81")).Value = id;
+            this.Command.CommandText = sql
+                + " WHERE "
+                + this.MapColumn("P1884_5_81")
+                + "=?";
+            this.Command.ExecuteNonQuery();
+        }
+
         public void Delete(int id)
         {
             this.Command.CommandText = "DELETE FROM "

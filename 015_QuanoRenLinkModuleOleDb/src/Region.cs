@@ -4,7 +4,6 @@ using System.Text;
 using System.Data;
 using System.Data.OleDb;
 using System.Text.RegularExpressions;
-using QuanoRen.ModuleCommon;
 
 namespace QuanoRen.LinkModule.OleDb
 {

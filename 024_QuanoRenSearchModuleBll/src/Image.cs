@@ -104,7 +104,7 @@ namespace QuanoRen.SearchModule.Bll
                 dr["P2084_2_8"] = ps[3].Substring(2);
                 dr["P2084_2_9"] = ps[4].Substring(2);
                 dr["P2084_2_10"] = ps[5].Substring(3);
-                dr["P2084_2_11"] = ps[0].Substring(7);
+                dr["P2084_2_11"] = ps[9].Substring(6);
                 dr["P2084_2_12"] = ps[10].Substring(5);
                 dr["P2084_2_13"] = ps[11].Substring(5);
                 // The file extension is the part after the last "."; with no dot, LastIndexOf

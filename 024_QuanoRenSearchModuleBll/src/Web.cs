@@ -40,7 +40,7 @@ namespace QuanoRen.SearchModule.Bll
             // "start" is the zero-based result offset, e.g. page 2 with pageSize 10 gives
             // start=10.
             string url = "http://www.google.com.hk/search?q=" + HttpUtility.UrlEncode(condition)
-                + "&hl=ug&start=" + (page - 1) * pageSize + "&sa=N&lr=&newwindow=1";
+                + "&hl=ug&start=" + Math.Max(page - 1, 0) * pageSize + "&sa=N&lr=&newwindow=1";
 
             string result = null;
             try

@@ -8,7 +8,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Web;
 using QuanoRen;
-using QuanoRen.Design;
 using QuanoRen.ShopModule;
 
 public class Card : DbObjectBase, ICard

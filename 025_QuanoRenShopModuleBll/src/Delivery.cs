@@ -399,8 +399,8 @@ namespace QuanoRen.ShopModule.Bll
             Dictionary<string, string> user = this.Manager.User;
             if (user != null)
             {
-                item["P1896_2_52"] = user["Name"];
-                item["P1896_2_53"] = new Guid(user["ID"]);
+                item["P1896_14_281"] = user["Name"];
+                item["P1896_14_282"] = new Guid(user["ID"]);
             }
 
             this.Dal.Add(item);

@@ -5,7 +5,6 @@ using System.Data;
 
 using QuanoRen;
 using QuanoRen.ShopModule.Bll;
-using QuanoRen.ShopModule.Interface;
 
 namespace QuanoRen.ShopModule.Bll
 {

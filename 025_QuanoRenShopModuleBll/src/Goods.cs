@@ -940,7 +940,7 @@ namespace QuanoRen.ShopModule.Bll
                     // 递归修改祖辈类别
                     using (IGoodsCategory categoryManager = (IGoodsCategory)base.Manager.CreateObject("GoodsCategory", base.InstanceID, base.Lang, false))
                     {
-                        Dictionary<string, object> category = categoryManager.Get(item["P1896_2_417"]);
+                        Dictionary<string, object> category = categoryManager.Get(item["P1896_2_27"]);
 
                         while (!object.Equals(category["P1896_6_113"], Guid.Empty))
                         {
@@ -2988,7 +2988,7 @@ namespace QuanoRen.ShopModule.Bll
         /// <summary>
         /// GoodsTag记录操作类
         /// </summary>
-        public class Tag : DbObjectBase, ITag
+        public class Tag : DbObjectBase, QuanoRen.ShopModule.Goods.ITag
         {
             /// <summary>
             /// 构造函数
@@ -3285,7 +3285,7 @@ namespace QuanoRen.ShopModule.Bll
 
         #region Spec
 
-        public class Spec : DbObjectBase, ISpec
+        public class Spec : DbObjectBase, QuanoRen.ShopModule.Goods.ISpec
         {
             /// <summary>
             /// 构造函数

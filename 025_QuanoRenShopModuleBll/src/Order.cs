@@ -930,7 +930,7 @@ namespace QuanoRen.ShopModule.Bll
 			Dictionary<string, object> order = Dal.Get(id);
 
 			// 获取收款方式
-			using (IPayment payment = (IPayment)Manager.CreateObject("Payment", 0, this.Lang, false))
+			using (QuanoRen.SystemModule.IPayment payment = (QuanoRen.SystemModule.IPayment)Manager.CreateObject("Payment", 0, this.Lang, false))
 			{
 				payment.Get(payment.GetInnerIDFromGuid((Guid)order["P1896_13_182"]));
 			}
@@ -967,7 +967,7 @@ namespace QuanoRen.ShopModule.Bll
 						// 记录扣费
 						string kind = "";
 						// 获取字典中预存款支付的记录
-						using (IDictionary dictionary = (IDictionary)Manager.CreateObject("Dictionary", 0, this.Lang, false))
+						using (IDictionary dictionary = (IDictionary)Manager.CreateObject("Module.Dictionary", 0, this.Lang, false))
 						{
 							Dictionary<string, object> record = dictionary.Get("QuanoRen.ShopModule", "lang_pay_by_deposit");
 							if (record != null)
@@ -1454,11 +1454,11 @@ namespace QuanoRen.ShopModule.Bll
 						if (!object.Equals(part["P1896_18_403"], Guid.Empty))
 						{
 							// 如果配件规格ID存在
-							using (ISpec specDal = (ISpec)Manager.CreateObject("Goods.Spec", InstanceID, Lang, false))
+							using (QuanoRen.ShopModule.Goods.ISpec specDal = (QuanoRen.ShopModule.Goods.ISpec)Manager.CreateObject("Goods.Spec", InstanceID, Lang, false))
 							{
-								int id1 = specDal.GetInnerIDFromGuid((Guid)order1["P1896_18_403"]);
+								int id1 = specDal.GetInnerIDFromGuid((Guid)part["P1896_18_403"]);
 								Dictionary<string, object> spec = specDal.Get(id1);
-								changes["P1896_2_31"] = Convert.ToInt32(spec["P1896_24_102"]) - amount;		// 修改规格上的库存数量
+								changes["P1896_24_102"] = Convert.ToInt32(spec["P1896_24_102"]) - amount;		// 修改规格上的库存数量
 								specDal.Modify(id1, changes);
 							}
 						}
@@ -1466,7 +1466,7 @@ namespace QuanoRen.ShopModule.Bll
 						{
 							using (IGoods goodsDal = (IGoods)Manager.CreateObject("Goods", InstanceID, Lang, false))
 							{
-								int id2 = goodsDal.GetInnerIDFromGuid((Guid)order1["P1896_18_409"]);
+								int id2 = goodsDal.GetInnerIDFromGuid((Guid)part["P1896_18_409"]);
 								Dictionary<string, object> goodsItem = goodsDal.Get(id2);
 								changes["P1896_2_31"] = Convert.ToInt32(goodsItem["P1896_2_31"]) - amount;		// 修改商品上的库存数量
 								goodsDal.Modify(id2, changes);
@@ -1478,11 +1478,11 @@ namespace QuanoRen.ShopModule.Bll
 						if (!object.Equals(order1["P1896_30_223"], Guid.Empty))
 						{
 						
-						using (ISpec specDal = (ISpec)Manager.CreateObject("Goods.Spec", InstanceID, Lang, false))
+						using (QuanoRen.ShopModule.Goods.ISpec specDal = (QuanoRen.ShopModule.Goods.ISpec)Manager.CreateObject("Goods.Spec", InstanceID, Lang, false))
 						{
 							int id3 = specDal.GetInnerIDFromGuid((Guid)order1["P1896_30_223"]);
 							Dictionary<string, object> spec = specDal.Get(id3);
-							changes["P1896_2_31"] = Convert.ToInt32(spec["P1896_24_102"]) - amount;		// 修改规格上的库存数量
+							changes["P1896_24_102"] = Convert.ToInt32(spec["P1896_24_102"]) - amount;		// 修改规格上的库存数量
 							specDal.Modify(id3, changes);
 						}
 					}
@@ -1576,11 +1576,11 @@ namespace QuanoRen.ShopModule.Bll
 						if (!object.Equals(part["P1896_18_403"], Guid.Empty))
 						{
 							// 如果配件规格ID存在
-							using (ISpec specDal = (ISpec)Manager.CreateObject("Goods.Spec", InstanceID, Lang, false))
+							using (QuanoRen.ShopModule.Goods.ISpec specDal = (QuanoRen.ShopModule.Goods.ISpec)Manager.CreateObject("Goods.Spec", InstanceID, Lang, false))
 							{
-								int innerId = specDal.GetInnerIDFromGuid((Guid)order1["P1896_18_403"]);
+								int innerId = specDal.GetInnerIDFromGuid((Guid)part["P1896_18_403"]);
 								Dictionary<string, object> spec = specDal.Get(innerId);
-								changes["P1896_2_31"] = Convert.ToInt32(spec["P1896_24_102"]) + amount;		// 修改规格上的库存数量
+								changes["P1896_24_102"] = Convert.ToInt32(spec["P1896_24_102"]) + amount;		// 修改规格上的库存数量
 								specDal.Modify(innerId, changes);
 							}
 						}
@@ -1588,7 +1588,7 @@ namespace QuanoRen.ShopModule.Bll
 						{
 							using (IGoods goodsDal = (IGoods)Manager.CreateObject("Goods", InstanceID, Lang, false))
 							{
-								int innerId = goodsDal.GetInnerIDFromGuid((Guid)order1["P1896_18_409"]);
+								int innerId = goodsDal.GetInnerIDFromGuid((Guid)part["P1896_18_409"]);
 								Dictionary<string, object> goodsItem = goodsDal.Get(innerId);
 								changes["P1896_2_31"] = Convert.ToInt32(goodsItem["P1896_2_31"]) + amount;		// 修改商品上的库存数量
 								goodsDal.Modify(innerId, changes);
@@ -1600,11 +1600,11 @@ namespace QuanoRen.ShopModule.Bll
 						if (!object.Equals(order1["P1896_30_223"], Guid.Empty))
 						{
 
-							using (ISpec specDal = (ISpec)Manager.CreateObject("Goods.Spec", InstanceID, Lang, false))
+							using (QuanoRen.ShopModule.Goods.ISpec specDal = (QuanoRen.ShopModule.Goods.ISpec)Manager.CreateObject("Goods.Spec", InstanceID, Lang, false))
 							{
 								int innerId = specDal.GetInnerIDFromGuid((Guid)order1["P1896_30_223"]);
 								Dictionary<string, object> spec = specDal.Get(innerId);
-								changes["P1896_2_31"] = Convert.ToInt32(spec["P1896_24_102"]) + amount;		// 修改规格上的库存数量
+								changes["P1896_24_102"] = Convert.ToInt32(spec["P1896_24_102"]) + amount;		// 修改规格上的库存数量
 								specDal.Modify(innerId, changes);
 							}
 						}

@@ -432,8 +432,8 @@ namespace QuanoRen.ShopModule.Bll
             public const string Amount = "P1896_19_320";
             public const string Time = "P1896_19_321";
             public const string Memo = "P1896_19_322";
-            public const string Creator = "P1896_2_52";
-            public const string CreatorID = "P1896_2_53";
+            public const string Creator = "P1896_19_323";
+            public const string CreatorID = "P1896_19_324";
         }
     }
 }

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using QuanoRen.WebControls;
 using System.Data;
 
-using QuanoRen.Design;
-using QuanoRen.Data;
 using QuanoRen.ShopModule.Dal;
-using QuanoRen.Service;
 using QuanoRen;
 namespace QuanoRen.ShopModule.Bll{
 		public class Refund : DbObjectBase
@@ -249,8 +245,8 @@ namespace QuanoRen.ShopModule.Bll{
 					Dictionary<string, string> user = Manager.User;
 					if (user != null)
 					{
-						item["P1896_2_52"] = user["Name"];
-						item["P1896_2_53"] = new Guid(user["ID"]);
+						item["P1896_20_344"] = user["Name"];
+						item["P1896_20_345"] = new Guid(user["ID"]);
 					}
 					this.Dal.Add(item);
 					return (Guid) item["P1896_20_328"];

@@ -270,8 +270,8 @@ namespace QuanoRen.ShopModule.Bll
             Dictionary<string, string> ua = base.Manager.User;
             if (ua != null)
             {
-                item["P1896_2_52"] = ua["Name"];
-                item["P1896_2_53"] = new Guid(ua["ID"]);
+                item["P1896_21_364"] = ua["Name"];
+                item["P1896_21_365"] = new Guid(ua["ID"]);
             }
 
             //其它的自定义字段免去非空验证

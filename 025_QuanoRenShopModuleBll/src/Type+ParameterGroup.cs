@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QuanoRen;
 using QuanoRen.ShopModule.Bll;
 using System.Data;
-using QuanoRen.ShopModule.Interface;
 using System.Web;
 
 namespace QuanoRen.ShopModule.Bll

@@ -102,7 +102,8 @@ namespace QuanoRen.ShopModule.OleDb
 
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P1896_2_31", MapType("P1896_2_31")).Value = count;
-			Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + MapColumn("P1896_2_31") + "=?";
+			Command.Parameters.Add("@P1896_2_24", MapType("P1896_2_24")).Value = item["P1896_12_257"];
+			Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + MapColumn("P1896_2_31") + "=? WHERE " + MapColumn("P1896_2_24") + "=?";
 			Command.ExecuteNonQuery();
 		}
 

@@ -102,6 +102,21 @@ namespace QuanoRen.ShopModule.OleDb
             }
 
             /// <summary>
+            /// به روز کردن مشخصات
+            /// </summary>
+            /// <param name="id">شماره</param>
+            /// <param name="changes">تغییرات</param>
+            public void Modify(int id, Dictionary<string, object> changes)
+            {
+                StringBuilder commandText = new StringBuilder("UPDATE " + MapTable("O1896_5") + " SET ");
+                Command.Parameters.Clear();
+                PrepareParameters(commandText, changes);
+                Command.Parameters.Add("@P1896_5_78", MapType("P1896_5_78")).Value = id;
+                Command.CommandText = commandText + " WHERE " + MapColumn("P1896_5_78") + "=?";
+                Command.ExecuteNonQuery();
+            }
+
+            /// <summary>
             /// پاک کردن مشخصات رشته
             /// </summary>
             /// <param name="id">شماره رشته</param>
@@ -287,6 +302,7 @@ namespace QuanoRen.ShopModule.OleDb
 				commandText.Append(",t."+MapColumn("P1896_10_438"));
 				commandText.Append(",t."+MapColumn("P1896_10_246"));
 				commandText.Append(",COUNT(*)");
+				commandText.Append(",t."+MapColumn("P1896_10_244"));
                 commandText.Append(" FROM " + MapTable("O1896_5") + " AS vtr INNER JOIN " + MapTable("O1896_10") + " AS t ON t."+MapColumn("P1896_10_243")+"=vtr."+MapColumn("P1896_5_80"));
                 commandText.Append(" GROUP BY vtr."+MapColumn("P1896_5_80")+",t."+MapColumn("P1896_10_245", Lang)+",t."+MapColumn("P1896_10_435")+",t."+MapColumn("P1896_10_436")+",t."+MapColumn("P1896_10_437")+",t."+MapColumn("P1896_10_438")+",t."+MapColumn("P1896_10_246")+",t."+MapColumn("P1896_10_244"));
 				commandText.Append(sort);

@@ -286,7 +286,7 @@ namespace QuanoRen.ShopModule.OleDb
                     DataTable results = new DataTable();
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1896_18_409", MapType("P1896_18_409")).Value = guid;
-                    Command.CommandText = "SELECT " + MapColumn("P1896_18_401") + "," + MapColumn("P1896_2_30", Lang) + " FROM " + MapTable("O1896_18") + " WHERE " + MapColumn("P1896_18_409") + "=? AND " + MapColumn("P1896_18_403") + " IS NOT NULL";
+                    Command.CommandText = "SELECT " + MapColumn("P1896_18_401") + "," + MapColumn("P1896_18_411", Lang) + " FROM " + MapTable("O1896_18") + " WHERE " + MapColumn("P1896_18_409") + "=? AND " + MapColumn("P1896_18_403") + " IS NOT NULL";
                     adapter.Fill(results);
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1896_18_411", MapType("P1896_18_411"));
@@ -572,7 +572,7 @@ namespace QuanoRen.ShopModule.OleDb
                 if (matchTag.Success)
                 {
                     conditionBuilder.Remove(matchTag.Index, matchTag.Length);
-                    if (matchTag.Groups["v"].Value.ToLower() == "true" || matchTag.Groups["v"].Value == "0")
+                    if (matchTag.Groups["v"].Value.ToLower() == "true" || matchTag.Groups["v"].Value == "1")
                         conditionBuilder.Insert(matchTag.Index, "P1896_2_59>0");
                     else
                         conditionBuilder.Insert(matchTag.Index, "P1896_2_59=0");
@@ -581,7 +581,7 @@ namespace QuanoRen.ShopModule.OleDb
                 if (matchTag.Success)
                 {
                     conditionBuilder.Remove(matchTag.Index, matchTag.Length);
-                    if (matchTag.Groups["v"].Value.ToLower() == "true" || matchTag.Groups["v"].Value == "0")
+                    if (matchTag.Groups["v"].Value.ToLower() == "true" || matchTag.Groups["v"].Value == "1")
                         conditionBuilder.Insert(matchTag.Index, "P1896_2_60>0");
                     else
                         conditionBuilder.Insert(matchTag.Index, "P1896_2_60=0");
@@ -799,7 +799,7 @@ namespace QuanoRen.ShopModule.OleDb
                 if (matchTag.Success)
                 {
                     conditionBuilder.Remove(matchTag.Index, matchTag.Length);
-                    if (matchTag.Groups["v"].Value.ToLower() == "true" || matchTag.Groups["v"].Value == "0")
+                    if (matchTag.Groups["v"].Value.ToLower() == "true" || matchTag.Groups["v"].Value == "1")
                         conditionBuilder.Insert(matchTag.Index, "P1896_2_59>0");
                     else
                         conditionBuilder.Insert(matchTag.Index, "P1896_2_59=0");
@@ -808,7 +808,7 @@ namespace QuanoRen.ShopModule.OleDb
                 if (matchTag.Success)
                 {
                     conditionBuilder.Remove(matchTag.Index, matchTag.Length);
-                    if (matchTag.Groups["v"].Value.ToLower() == "true" || matchTag.Groups["v"].Value == "0")
+                    if (matchTag.Groups["v"].Value.ToLower() == "true" || matchTag.Groups["v"].Value == "1")
                         conditionBuilder.Insert(matchTag.Index, "P1896_2_60>0");
                     else
                         conditionBuilder.Insert(matchTag.Index, "P1896_2_60=0");

@@ -610,7 +610,7 @@ namespace QuanoRen.ShopModule.OleDb
                 if (match.Success)
                 {
                     sb.Remove(match.Index, match.Length);
-                    if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0")
+                    if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1")
                     {
                         sb.Insert(match.Index, "P1896_6_116>0");
                     }
@@ -623,7 +623,7 @@ namespace QuanoRen.ShopModule.OleDb
                 if (match.Success)
                 {
                     sb.Remove(match.Index, match.Length);
-                    if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0")
+                    if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1")
                     {
                         sb.Insert(match.Index, "P1896_6_117>0");
                     }

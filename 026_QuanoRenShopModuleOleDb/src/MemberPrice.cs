@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Text;
 using QuanoRen.Base;
-using QuanoRen.Kernel;
 using QuanoRen.ShopModule.Dal;
 
 
@@ -120,7 +119,7 @@ namespace QuanoRen.ShopModule.OleDb
                 Dictionary<string, object> recordValues = new Dictionary<string, object>();
                 recordValues["P1896_28_413"] = Guid.NewGuid();
                 recordValues["P1896_28_415"] = goodsID;
-                recordValues["P1896_28_416"] = goodsSpecID;
+                recordValues["P1896_28_416"] = goodsSpecID == Guid.Empty ? (object)DBNull.Value : goodsSpecID;
                 recordValues["P1896_28_417"] = roleInnerID;
                 recordValues["P1896_28_418"] = price;
 

@@ -1,28 +1,11 @@
 using System;
 using System.Data;
 using QuanoRen.Base;
-using QuanoRen.Base.Caching;
-using QuanoRen.Base.Clients;
-using QuanoRen.Base.Common;
-using QuanoRen.Base.Config;
-using QuanoRen.Base.Contents.Local;
-using QuanoRen.Base.Contents.Multilanguage;
-using QuanoRen.Base.Loger;
-using QuanoRen.Base.Membership.Remote;
-using QuanoRen.Base.Modules;
-using QuanoRen.Base.PublicFramework;
 using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Text;
-using ILBOS = QuanoRen.Base.BusinessObjects;
-using ILBohooks = QuanoRen.Base.BOHooks;
-using QuanoRen.Base.Users;
 using System.Security.Cryptography;
 using System.Security.Permissions;
-using Resources;
-using QuanoRen.Base.Security;
-using QuanoRen.Base.Security.Membership.Local;
-using QuanoRen.Base.Security.WebFirewall.Local;
 
 namespace QuanoRen.ShopModule.OleDb
 {

@@ -280,7 +280,7 @@ namespace QuanoRen.ShopModule.OleDb {
                     item["P1896_7_135"] = maxOrder;
                 }
 
-                item["P1896_23_129"] = "|" + Lang + "|";
+                item["P1896_7_136"] = "|" + Lang + "|";
 
                 StringBuilder fields = new StringBuilder();
                 StringBuilder tags = new StringBuilder();
@@ -511,7 +511,7 @@ namespace QuanoRen.ShopModule.OleDb {
                         item["P1896_8_141"] = maxOrder;
                     }
 
-                    item["P1896_23_129"] = "|" + Lang + "|";
+                    item["P1896_8_142"] = "|" + Lang + "|";
 
                     StringBuilder fields = new StringBuilder();
                     StringBuilder tags = new StringBuilder();
@@ -744,7 +744,7 @@ namespace QuanoRen.ShopModule.OleDb {
                     item["P1896_31_147"] = maxOrder;
                 }
 
-                item["P1896_23_129"] = "|" + Lang + "|";
+                item["P1896_31_148"] = "|" + Lang + "|";
 
                 StringBuilder fields = new StringBuilder();
                 StringBuilder tags = new StringBuilder();
@@ -972,7 +972,7 @@ namespace QuanoRen.ShopModule.OleDb {
                         item["P1896_32_153"] = maxOrder;
                     }
 
-                    item["P1896_23_129"] = "|" + Lang + "|";
+                    item["P1896_32_154"] = "|" + Lang + "|";
 
                     StringBuilder fields = new StringBuilder();
                     StringBuilder tags = new StringBuilder();

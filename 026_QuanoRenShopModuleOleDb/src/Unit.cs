@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using QuanoRen.Py.Dal;
 using System.Text;
 using QuanoRen.ShopModule.Dal;
 

@@ -1,0 +1,17 @@
+-- Classifieds module tables (language-dependent columns once per site language: en, zh).
+-- O2616_1 info: 2 guid, 3 id, 6 region guid, 7 region name, 10, 9, 12, 11 region page generate, template, id, extension,
+--   13-18 category guid, name, page generate, template, id, extension, 19 title, 20 style, 21 contact name, 22 QQ,
+--   23 email, 24 phone, 25 mobile, 26 thumbnail, 27 picture, 28 content, 30 expires, 31 refreshed, 32 hits,
+--   33 recommend order, 34 hold order, 35 checked, 36 deleted, 37-40 creator id, name, time, IP, 41-44 updater id, name,
+--   time, IP, 45-49 page generate, template, id, extension, url, 50-51 meta keywords, description, 52 languages.
+CREATE TABLE O2616_1 (P2616_1_2 GUID, P2616_1_3 COUNTER, P2616_1_6 GUID, P2616_1_7en TEXT, P2616_1_7zh TEXT, P2616_1_9 TEXT, P2616_1_10 TEXT, P2616_1_11 TEXT, P2616_1_12 TEXT, P2616_1_13 GUID, P2616_1_14en TEXT, P2616_1_14zh TEXT, P2616_1_15 TEXT, P2616_1_16 TEXT, P2616_1_17 TEXT, P2616_1_18 TEXT, P2616_1_19en TEXT, P2616_1_19zh TEXT, P2616_1_20 TEXT, P2616_1_21en TEXT, P2616_1_21zh TEXT, P2616_1_22 TEXT, P2616_1_23 TEXT, P2616_1_24 TEXT, P2616_1_25 TEXT, P2616_1_26 TEXT, P2616_1_27 TEXT, P2616_1_28en MEMO, P2616_1_28zh MEMO, P2616_1_30 DATETIME, P2616_1_31 DATETIME, P2616_1_32 INTEGER DEFAULT 0, P2616_1_33 INTEGER DEFAULT 0, P2616_1_34 INTEGER DEFAULT 0, P2616_1_35 BIT DEFAULT 0, P2616_1_36 BIT DEFAULT 0, P2616_1_37 GUID, P2616_1_38 TEXT, P2616_1_39 DATETIME, P2616_1_40 TEXT, P2616_1_41 GUID, P2616_1_42 TEXT, P2616_1_43 DATETIME, P2616_1_44 TEXT, P2616_1_45 TEXT, P2616_1_46 TEXT, P2616_1_47 TEXT, P2616_1_48 TEXT, P2616_1_49 TEXT, P2616_1_50en TEXT, P2616_1_50zh TEXT, P2616_1_51en TEXT, P2616_1_51zh TEXT, P2616_1_52 TEXT);
+-- O2616_2 region: 53 guid, 54 id, 55 name, 56 parent guid, 57-61 page generate, template, id, extension, url, 62 order,
+--   63 parent path, 64 languages.
+CREATE TABLE O2616_2 (P2616_2_53 GUID, P2616_2_54 COUNTER, P2616_2_55en TEXT, P2616_2_55zh TEXT, P2616_2_56 GUID, P2616_2_57 TEXT, P2616_2_58 TEXT, P2616_2_59 TEXT, P2616_2_60 TEXT, P2616_2_61 TEXT, P2616_2_62 INTEGER DEFAULT 0, P2616_2_63 TEXT, P2616_2_64 TEXT);
+-- O2616_3 category: 65 guid, 66 id, 73 parent guid, 74 name, 75 picture, 76 description, 77 recommend order, 78 hold order,
+--   79 displayed, 80-84 page generate, template, id, extension, url, 85-86 meta keywords, description, 87 order,
+--   88 parent path, 89 languages, 122 style.
+CREATE TABLE O2616_3 (P2616_3_65 GUID, P2616_3_66 COUNTER, P2616_3_73 GUID, P2616_3_74en TEXT, P2616_3_74zh TEXT, P2616_3_75en TEXT, P2616_3_75zh TEXT, P2616_3_76en MEMO, P2616_3_76zh MEMO, P2616_3_77 INTEGER DEFAULT 0, P2616_3_78 INTEGER DEFAULT 0, P2616_3_79 BIT DEFAULT 0, P2616_3_80 TEXT, P2616_3_81 TEXT, P2616_3_82 TEXT, P2616_3_83 TEXT, P2616_3_84 TEXT, P2616_3_85en TEXT, P2616_3_85zh TEXT, P2616_3_86en TEXT, P2616_3_86zh TEXT, P2616_3_87 INTEGER DEFAULT 0, P2616_3_88 TEXT, P2616_3_89 TEXT, P2616_3_122 TEXT);
+-- O2616_4 comment: 90 guid, 91 id, 92 info guid, 93 name, 94 QQ, 95 email, 96 phone, 97 mobile, 98 creator IP, 99 content,
+--   100-102 creator id, name, time, 103-106 replier id, name, reply, reply time, 107 checked, 108 languages.
+CREATE TABLE O2616_4 (P2616_4_90 GUID, P2616_4_91 COUNTER, P2616_4_92 GUID, P2616_4_93 TEXT, P2616_4_94 TEXT, P2616_4_95 TEXT, P2616_4_96 TEXT, P2616_4_97 TEXT, P2616_4_98 TEXT, P2616_4_99 MEMO, P2616_4_100 GUID, P2616_4_101 TEXT, P2616_4_102 DATETIME, P2616_4_103 GUID, P2616_4_104 TEXT, P2616_4_105 MEMO, P2616_4_106 DATETIME, P2616_4_107 BIT DEFAULT 0, P2616_4_108 TEXT);
