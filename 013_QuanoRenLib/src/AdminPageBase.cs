@@ -1,8 +1,5 @@
 using System;
 using System.Data;
-using QuanoRen.SystemModule.Instance;
-using QuanoRen.SystemModule.Language;
-using QuanoRen.Util;
 
 namespace QuanoRen.Lib {
     /// <summary>

@@ -4,7 +4,6 @@ using System.Data;
 using System.Text;
 using QuanoRen.SystemModule;
 using QuanoRen.SystemModule.Module;
-using QuanoRen.Util;
 
 namespace QuanoRen.Lib.SystemModule.Privilege {
     public class List : AdminPageBase {
