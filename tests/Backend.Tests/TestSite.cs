@@ -31,6 +31,7 @@ namespace Backend.Tests
 
         public TestSite(bool signIn)
         {
+            UserAgent = "curl/7.88";
             Root = Path.Combine(Path.GetTempPath(), "backend-test-" + Guid.NewGuid().ToString("N"));
             string schema = Path.Combine(Root, "App_Data", "schema");
             Directory.CreateDirectory(schema);
@@ -51,6 +52,9 @@ namespace Backend.Tests
 
         public string Root { get; private set; }
         public HttpSessionStateContainer Session { get; private set; }
+
+        /// <summary>The User-Agent the calls send, as curl does.</summary>
+        public string UserAgent { get; set; }
         public Manager Manager { get { return new Manager(); } }
 
         public string MapPath(string path) { return Manager.MapPath(path); }
@@ -95,6 +99,7 @@ namespace Backend.Tests
         private Reply Send(string query, byte[] body, string contentType)
         {
             FakeRequest request = new FakeRequest(query, body, contentType);
+            request.UserAgent = UserAgent;
             HttpContext context = NewContext(request);
             HttpContext previous = HttpContext.Current;
             HttpContext.Current = context;
@@ -153,6 +158,7 @@ namespace Backend.Tests
         private readonly byte[] _body;
         private readonly string _contentType;
         private readonly MemoryStream _output = new MemoryStream();
+        public string UserAgent;
 
         public FakeRequest(string query, byte[] body, string contentType)
         {
@@ -184,7 +190,7 @@ namespace Backend.Tests
             if (index == HeaderContentType) return _contentType;
             if (index == HeaderContentLength) return _body == null ? null : _body.Length.ToString();
             if (index == HeaderHost) return "localhost:8080";
-            if (index == HeaderUserAgent) return "curl/7.88";
+            if (index == HeaderUserAgent) return UserAgent;
             return null;
         }
 
