@@ -863,6 +863,8 @@ namespace QuanoRen.HostModule.Bll
                 xnHostServerSettings = XmlDoc.CreateElement("HostServerSettings");
                 XmlDoc.DocumentElement.AppendChild(xnHostServerSettings);
             }
+            // the servers listen on the port set before this change, also when the port is not among the changes
+            if (xnHostServerSettings.SelectSingleNode("Port") != null) port = xnHostServerSettings.SelectSingleNode("Port").InnerText;
 
             if (value.ContainsKey("P1900_1_11"))
             {

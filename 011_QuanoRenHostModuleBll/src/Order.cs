@@ -1343,10 +1343,10 @@ namespace QuanoRen.HostModule.Bll
                         {
 
                             string where = null;
-                            IPAddress[] addresses = Dns.GetHostAddresses(HttpContext.Current.Request.ServerVariables["HTTP_HOST"]);
+                            IPAddress[] addresses = Dns.GetHostAddresses(HttpContext.Current.Request.ServerVariables["HTTP_HOST"].Split(':')[0]);
                             foreach (IPAddress address in addresses)
                             {
-                                if (where != null) where += " AND ";
+                                if (where != null) where += " OR ";
                                 where += "P1900_2_35='" + address.ToString() + "'";
                             }
                             dt = server.List(1, 1, where, null);
@@ -1396,16 +1396,16 @@ namespace QuanoRen.HostModule.Bll
 
                 config.Dispose();
 
-                //如果修改的项目类别为主机，重新核算服务器已使用和应付金额
+                //如果修改的项目类别为主机，重新核算服务器已使用和应付金额（服务器与应用程序池在上面才分配，须重新读取）
                 if (object.Equals(item["P1900_10_195"], "Host"))
                 {
-                    this.Dal.CalcServerHostCount((Guid)item["P1900_10_211"]);
-                    this.Dal.CalcAppPoolHostCount((Guid)item["P1900_10_212"]);
+                    this.Dal.CalcServerHostCount((Guid)this.Dal.Get(id)["P1900_10_211"]);
+                    this.Dal.CalcAppPoolHostCount((Guid)this.Dal.Get(id)["P1900_10_212"]);
                 }
                 else if (object.Equals(item["P1900_10_195"], "AutoSite"))
                 {
-                    this.Dal.CalcServerHostCount((Guid)drHost["P1900_10_211"]);
-                    this.Dal.CalcAppPoolHostCount((Guid)drHost["P1900_10_212"]);
+                    this.Dal.CalcServerHostCount((Guid)this.Dal.Get((int)drHost["P1900_10_189"])["P1900_10_211"]);
+                    this.Dal.CalcAppPoolHostCount((Guid)this.Dal.Get((int)drHost["P1900_10_189"])["P1900_10_212"]);
                 }
             }
 
@@ -2039,10 +2039,10 @@ namespace QuanoRen.HostModule.Bll
                         using (IServer server = (IServer)this.Manager.CreateObject("Server", this.InstanceID, this.Lang, false))
                         {
                             string where = null;
-                            IPAddress[] addresses = Dns.GetHostAddresses(HttpContext.Current.Request.ServerVariables["HTTP_HOST"]);
+                            IPAddress[] addresses = Dns.GetHostAddresses(HttpContext.Current.Request.ServerVariables["HTTP_HOST"].Split(':')[0]);
                             foreach (IPAddress address in addresses)
                             {
-                                if (where != null) where += " AND ";
+                                if (where != null) where += " OR ";
                                 where += "P1900_2_35='" + address.ToString() + "'";
                             }
                             dt = server.List(1, 1, where, null);

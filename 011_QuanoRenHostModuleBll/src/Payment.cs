@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using QuanoRen.HostModule.Dal;
-using QuanoRen.MemberModule.Bll.Manager;
 
 namespace QuanoRen.HostModule.Bll
 {

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Web;
 using System.Xml.XPath;
-using QuanoRen.Member;
 using QuanoRen.MemberModule.Dal;
 
 namespace QuanoRen.HostModule.Bll

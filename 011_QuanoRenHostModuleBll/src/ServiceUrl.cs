@@ -23,6 +23,7 @@ namespace QuanoRen.HostModule.Bll
             object returnValue = null;
             using (InstanceConfig config = new InstanceConfig(this.InstanceID, this.Lang, false, null))
             {
+                config.GetHostServerSettings();
                 string ip = string.Empty;
                 if (context.Request.UserHostAddress == "127.0.0.1")
                 {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using QuanoRen.HostModule.Dal;
-using QuanoRen.HostModule.Dal.OleDb;
 
 namespace QuanoRen.HostModule.OleDb
 {

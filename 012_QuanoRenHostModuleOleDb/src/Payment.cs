@@ -11,7 +11,7 @@ namespace QuanoRen.HostModule.OleDb
     /// <summary>
     /// پرداخت‌های ارسالی
     /// </summary>
-	public class Payment : OleDbBase, QuanoRen.HostModule.Dal.IPayment, QuanoRen.HostModule.Dal.IDalBase
+	public class Payment : OleDbBase, QuanoRen.HostModule.Dal.IPayment, QuanoRen.IDalBase
 	{
 
 		public int GetInnerIDFromGuid(Guid guid)
@@ -303,7 +303,7 @@ namespace QuanoRen.HostModule.OleDb
 
 		}
 
-		bool QuanoRen.HostModule.Dal.IDalBase.CheckRight
+		bool QuanoRen.IDalBase.CheckRight
 		{
 			get
 			{

@@ -274,8 +274,9 @@ namespace QuanoRen.HostModule.OleDb
         {
             Guid guid = GetGuidFromInnerID(id);
 
-            Command.CommandText = "DELETE FROM " + MapTable("O1900_7") + " WHERE " + MapColumn("P1900_7_144") + "=?";
+            Command.CommandText = "DELETE FROM " + MapTable("O1900_7") + " WHERE " + MapColumn("P1900_7_143") + "=? OR " + MapColumn("P1900_7_144") + "=?";
             Command.Parameters.Clear();
+            Command.Parameters.Add("@P1900_8_96", MapType("P1900_8_96")).Value = guid;
             Command.Parameters.Add("@P1900_8_96", MapType("P1900_8_96")).Value = guid;
             Command.ExecuteNonQuery();
 

@@ -185,7 +185,7 @@ namespace QuanoRen.HostModule.OleDb {
                 Command.CommandText = "SELECT " + MapColumn("P1900_5_84", Lang) + " FROM " + MapTable("O1900_5") + " WHERE " + MapColumn("P1900_5_82") + "=?";
                 string oldvalue = Command.ExecuteScalar().ToString();
                 if (!oldvalue.Equals(changes["P1900_5_84" + Lang])) {
-                    Command.Parameters.Insert(0, new OleDbParameter("@P1900_5_84", OleDbType.VarWChar));
+                    Command.Parameters.Insert(0, new QuanoRen.OleDbParameter("@P1900_5_84", OleDbType.VarWChar));
                     Command.Parameters[0].Value = changes["P1900_5_84" + Lang];
                     Command.CommandText = "UPDATE " + MapTable("O1900_8") + " SET " + MapColumn("P1900_8_139", Lang) + "=? WHERE " + MapColumn("P1900_8_138") + "=?";
                     Command.ExecuteNonQuery();
@@ -513,8 +513,28 @@ namespace QuanoRen.HostModule.OleDb {
             Command.Parameters.Clear();
             StringBuilder filter = new StringBuilder();
             if (!string.IsNullOrEmpty(condition)) {
+                Match m = null;
                 filter.Append(" WHERE P1900_5_93 LIKE '%|" + Lang + "|%' AND ");
                 filter.Append("(" + condition +")");
+
+                m = Regex.Match(filter.ToString(), @"(?<=(^|\s|\())P1900_5_94\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))",RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                if (m.Success) {
+                    filter.Remove(m.Index,m.Length);
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1") {
+                        filter.Insert(m.Index,"P1900_5_89>0");
+                    } else {
+                        filter.Insert(m.Index, "P1900_5_89=0");
+                    }
+                }
+                m = Regex.Match(filter.ToString(), @"(?<=(^|\s|\())P1900_5_95\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))",RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                if (m.Success) {
+                    filter.Remove(m.Index,m.Length);
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1") {
+                        filter.Insert(m.Index,"P1900_5_90>0");
+                    } else {
+                        filter.Insert(m.Index, "P1900_5_90=0");
+                    }
+                }
 
                 this.ParseCondition(filter, "");
             } else {

@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Text;
 
 using QuanoRen.HostModule.Dal;
-using QuanoRen.HostModule.Model;
 
 namespace QuanoRen.HostModule.OleDb
 {
