@@ -344,12 +344,12 @@ namespace Backend.Tests
 
                 // without the agent's token the service answers nothing
                 Assert.Equal("", Ok(site, "ServiceUrl&Operation=ListExpiredHost&LastTime=2000-01-01"));
-                using (QuanoRen.HostModule.Bll.ServiceUrl serviceUrl = (QuanoRen.HostModule.Bll.ServiceUrl)site.Manager.CreateObject("ServiceUrl", 6, "en", true))
-                {
-                    Assert.Equal(1, serviceUrl.ListExpiredHost(DateTime.Now.AddYears(-1)).Rows.Count);
-                    serviceUrl.DeleteFromIIS(id);
-                    Assert.Equal(0, serviceUrl.ListExpiredHost(DateTime.Now.AddYears(-1)).Rows.Count);
-                }
+                // the agent sends its token as the User-Agent
+                site.UserAgent = server.Token();
+                string lastTime = "&LastTime=" + DateTime.Now.AddYears(-1).ToString("yyyy-MM-dd");
+                Assert.Contains("<P1900_10_", Ok(site, "ServiceUrl&Operation=ListExpiredHost" + lastTime));
+                Ok(site, "ServiceUrl&Operation=DeleteFromIIS&ID=" + id);
+                Assert.DoesNotContain("<P1900_10_", Ok(site, "ServiceUrl&Operation=ListExpiredHost" + lastTime));
             }
         }
     }
