@@ -74,7 +74,6 @@ namespace QuanoRen
         public string MapPath(string path)
         {
             if (string.IsNullOrEmpty(path)) return SiteRoot;
-            if (Path.IsPathRooted(path) && File.Exists(path) || Directory.Exists(path) && path.StartsWith(SiteRoot)) return path;
             return Path.Combine(SiteRoot, path.Replace('\\', '/').TrimStart('~', '/'));
         }
 
