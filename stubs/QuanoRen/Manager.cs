@@ -185,11 +185,8 @@ namespace QuanoRen
         {
             using (SqliteConnection connection = Database.Open())
             {
-                OleDbCommand command = new OleDbCommand(connection);
-                command.CommandText = sql;
-                foreach (object value in values) command.Parameters.Add("@p", System.Data.OleDb.OleDbType.Variant).Value = value;
                 DataTable table = new DataTable();
-                new OleDbDataAdapter(command).Fill(table);
+                new OleDbDataAdapter(NewCommand(connection, sql, values)).Fill(table);
                 return table;
             }
         }
@@ -198,11 +195,16 @@ namespace QuanoRen
         {
             using (SqliteConnection connection = Database.Open())
             {
-                OleDbCommand command = new OleDbCommand(connection);
-                command.CommandText = sql;
-                foreach (object value in values) command.Parameters.Add("@p", System.Data.OleDb.OleDbType.Variant).Value = value;
-                return command.ExecuteNonQuery();
+                return NewCommand(connection, sql, values).ExecuteNonQuery();
             }
+        }
+
+        private static OleDbCommand NewCommand(SqliteConnection connection, string sql, object[] values)
+        {
+            OleDbCommand command = new OleDbCommand(connection);
+            command.CommandText = sql;
+            foreach (object value in values) command.Parameters.Add("@p", System.Data.OleDb.OleDbType.Variant).Value = value;
+            return command;
         }
 
         #endregion

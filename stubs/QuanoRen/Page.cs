@@ -20,6 +20,12 @@ namespace QuanoRen
             return manager.Channels.Select("P2131_3_56=0")[0];
         }
 
+        /// <summary>The language the page itself is shown in: ?PageLang=, else the channel's default.</summary>
+        public static string PageLang(System.Web.HttpRequest request, DataRow channel)
+        {
+            return string.IsNullOrEmpty(request.QueryString["PageLang"]) ? channel["P2131_9_145"].ToString() : request.QueryString["PageLang"];
+        }
+
         public static string BuildUrl(object instanceID, string page)
         {
             return "/" + page + ".aspx" + (instanceID == null ? "" : "?InstanceID=" + instanceID);
@@ -42,10 +48,9 @@ namespace QuanoRen
         public DataRow SystemChannel { get { return TemplateContext.SystemChannelOf(_manager); } }
         public int InstanceID { get { return Convert.ToInt32(Channel["P2131_3_56"]); } }
 
-        /// <summary>The language the page itself is shown in: ?PageLang=, else the channel's default.</summary>
         public string PageLang
         {
-            get { return string.IsNullOrEmpty(Request.QueryString["PageLang"]) ? Channel["P2131_9_145"].ToString() : Request.QueryString["PageLang"]; }
+            get { return TemplateContext.PageLang(Request, Channel); }
         }
 
         public string BuildUrl(object instanceID, string page) { return TemplateContext.BuildUrl(instanceID, page); }
@@ -69,7 +74,7 @@ namespace QuanoRen
 
         public string PageLang
         {
-            get { return string.IsNullOrEmpty(Request.QueryString["PageLang"]) ? Channel["P2131_9_145"].ToString() : Request.QueryString["PageLang"]; }
+            get { return TemplateContext.PageLang(Request, Channel); }
         }
 
         public string BuildUrl(object instanceID, string page) { return TemplateContext.BuildUrl(instanceID, page); }
