@@ -1,6 +1,7 @@
 -- Stand-in: the host's system tables with the sample site's rows: one channel, two languages
 -- (en, zh), one instance per module (instance 0 is the system), an admin user (admin / admin)
--- in a role flagged administrator, which the stand-in's right check grants everything.
+-- in a role flagged administrator, which the stand-in's right check grants everything, and one player
+-- (an .asx play list) for the media modules' pack files.
 CREATE TABLE O2131_1 (P2131_1_1 GUID, P2131_1_2 TEXT, P2131_1_3 TEXT, P2131_1_4 GUID, P2131_1_5 BIT);
 CREATE TABLE O2131_2 (P2131_2_20 GUID, P2131_2_21 TEXT, P2131_2_22 BIT);
 CREATE TABLE O2131_3 (P2131_3_55 GUID, P2131_3_56 INTEGER, P2131_3_58 TEXT, P2131_3_59 GUID, P2131_3_60 GUID);
@@ -50,6 +51,7 @@ INSERT INTO O2131_3 VALUES ('00000003-0000-0000-0000-00000000000b', 11, 'Picture
 INSERT INTO O2131_3 VALUES ('00000003-0000-0000-0000-00000000000c', 12, 'Search', '00000005-0000-0000-0000-00000000000c', '00000009-0000-0000-0000-000000000001');
 INSERT INTO O2131_3 VALUES ('00000003-0000-0000-0000-00000000000d', 13, 'Shop', '00000005-0000-0000-0000-00000000000d', '00000009-0000-0000-0000-000000000001');
 INSERT INTO O2131_3 VALUES ('00000003-0000-0000-0000-00000000000e', 14, 'Video', '00000005-0000-0000-0000-00000000000e', '00000009-0000-0000-0000-000000000001');
+INSERT INTO O2131_35 (P2131_35_327, P2131_35_329, P2131_35_331, P2131_35_332) VALUES ('00000035-0000-0000-0000-000000000001', 'Windows Media', '<asx version="3.0"><entry><title>{#Name#}</title><ref href="{#URL#}" /></entry></asx>', 'asx');
 INSERT INTO O2131_40 (P2131_40_337, P2131_40_338, P2131_40_339) VALUES ('QuanoRen.HostModule', 'lang_pay_by_deposit', 'Paid by deposit');
 INSERT INTO O2131_40 (P2131_40_337, P2131_40_338, P2131_40_339) VALUES ('QuanoRen.HostModule', 'lang_refund_to_deposit', 'Refunded to deposit');
 INSERT INTO O2131_40 (P2131_40_337, P2131_40_338, P2131_40_339) VALUES ('QuanoRen.ShopModule', 'lang_pay_by_deposit', 'Paid by deposit');
