@@ -310,6 +310,7 @@ namespace QuanoRen
         private static readonly Regex Top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s+(\d+)\s", RegexOptions.IgnoreCase);
         private static readonly Regex DateLiteral = new Regex(@"#([^#']+)#");
         private static readonly Regex Literal = new Regex(@"'(?:[^']|'')*'");
+        private static readonly Regex Plus = new Regex(@"^\s*\+|\+\s*$");
         private static readonly Regex Marker = new Regex(@"@[A-Za-z_]\w*");
         private static readonly Regex JetCall = new Regex(@"\b(Left|Right)\s*\(", RegexOptions.IgnoreCase);
         private static readonly Regex GuidLiteral = new Regex(@"(?<![\w-])\{?([0-9A-Fa-f]{8}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{12})\}?(?![\w-])");
@@ -332,15 +333,13 @@ namespace QuanoRen
             int last = 0;
             foreach (Match literal in Literal.Matches(sql))
             {
-                sb.Append(TranslateCode(sql.Substring(last, literal.Index - last)));
+                // Jet joins strings with +; SQLite with ||: a + outside the literals, next to one
+                sb.Append(Plus.Replace(TranslateCode(sql.Substring(last, literal.Index - last)), " || "));
                 sb.Append(literal.Value);
                 last = literal.Index + literal.Length;
             }
-            sb.Append(TranslateCode(sql.Substring(last)));
+            sb.Append(Plus.Replace(TranslateCode(sql.Substring(last)), " || "));
             sql = sb.ToString();
-            // Jet joins strings with +; SQLite with ||
-            sql = Regex.Replace(sql, @"('(?:[^']|'')*')\s*\+", "$1 ||");
-            sql = Regex.Replace(sql, @"\+\s*(?=')", "|| ");
             // SELECT TOP n ... → SELECT ... LIMIT n at the end of that SELECT
             Match top;
             while ((top = Top.Match(sql)).Success)

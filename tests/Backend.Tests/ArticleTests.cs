@@ -128,17 +128,18 @@ namespace Backend.Tests
             using (TestSite site = new TestSite())
             {
                 string article = Do(site, "Article", "Add", "Title", "T");
-                string t1 = Do(site, "Tag", "Add", "Name", "csharp"), t2 = Do(site, "Tag", "Add", "Name", "mono");
+                string t1 = Do(site, "Tag", "Add", "Name", "csharp"), t2 = Do(site, "Tag", "Add", "Name", "+mo+no+");
                 int i1 = int.Parse(Do(site, "Tag", "GetInnerIDFromGuid&ID=" + t1));
                 int i2 = int.Parse(Do(site, "Tag", "GetInnerIDFromGuid&ID=" + t2));
                 Do(site, "Tag", "Modify&ID=" + i1, "Name", "C#");
                 Do(site, "Tag", "IncrementHitCount&ID=" + i1);
                 Assert.Equal("1", Do(site, "Tag", "GetHitCount&ID=" + i1));
-                Assert.Equal(new[] { "mono", "C#" }, Col(site, "Tag", "P2194_5_68"));
+                Assert.Equal(new[] { "+mo+no+", "C#" }, Col(site, "Tag", "P2194_5_68"));
+                Assert.Equal(new[] { "+mo+no+" }, Col(site, "Tag", "P2194_5_68", "P2194_5_68='+mo+no+'"));
 
                 Do(site, "Article.Tag", "Add", "ArticleID", article, "TagID", t1);
                 Do(site, "Article.Tag", "Add", "ArticleID", article, "TagID", t2);
-                Assert.Equal(new[] { "mono", "C#" }, Col(site, "Article.Tag", "P2194_4_62"));
+                Assert.Equal(new[] { "+mo+no+", "C#" }, Col(site, "Article.Tag", "P2194_4_62"));
                 using (QuanoRen.ArticleModule.Article.ITag links = (QuanoRen.ArticleModule.Article.ITag)site.Manager.CreateObject("Article.Tag", 2, "en", true))
                 {
                     DataRow[] cloud = links.FilterList(-1, -1, null).Select("P2194_4_62='C#'");

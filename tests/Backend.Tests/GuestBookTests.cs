@@ -37,7 +37,8 @@ namespace Backend.Tests
             using (TestSite site = new TestSite())
             {
                 int first = InnerID(site, "GuestBook", Add(site, "GuestBook", "Name", "Tom", "Subject", "Hi", "Content", "<b>hello</b>", "IsChecked", "false", "Private", "false"));
-                int second = InnerID(site, "GuestBook", Add(site, "GuestBook", "Name", "Ann", "Subject", "Yo", "Content", "second", "IsChecked", "false"));
+                int second = InnerID(site, "GuestBook", Add(site, "GuestBook", "Name", "Ann", "Subject", "Yo", "Content", "second"));
+                Assert.Contains("Yo", Ok(site.Call(GB + "GuestBook&Operation=List&Condition=P2401_1_16=false")));
                 Assert.Equal("127.0.0.1", Message(site, first)["P2401_1_13"]);
 
                 Ok(site.Call(GB + "GuestBook&Operation=Modify&ID=" + first, TestSite.Form("Subject", "Hi there", "Reply", "Thanks")));
