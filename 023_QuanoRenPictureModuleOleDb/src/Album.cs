@@ -614,14 +614,14 @@ namespace QuanoRen.PictureModule.OleDb
 				if (match.Success)
 				{
 					builder.Remove(match.Index, match.Length);
-					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0") builder.Insert(match.Index, "P2218_1_96>0");
+					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1") builder.Insert(match.Index, "P2218_1_96>0");
 					else builder.Insert(match.Index, "P2218_1_96=0");
 				}
 				match = Regex.Match(builder.ToString(), @"(?<=(^|\s|\())P2218_1_107\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 				if (match.Success)
 				{
 					builder.Remove(match.Index, match.Length);
-					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0") builder.Insert(match.Index, "P2218_1_97>0");
+					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1") builder.Insert(match.Index, "P2218_1_97>0");
 					else builder.Insert(match.Index, "P2218_1_97=0");
 				}
 				this.ParseCondition(builder, "a");
@@ -781,14 +781,14 @@ namespace QuanoRen.PictureModule.OleDb
 				if (match.Success)
 				{
 					builder.Remove(match.Index, match.Length);
-					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0") builder.Insert(match.Index, "P2218_1_96>0");
+					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1") builder.Insert(match.Index, "P2218_1_96>0");
 					else builder.Insert(match.Index, "P2218_1_96=0");
 				}
 				match = Regex.Match(builder.ToString(), @"(?<=(^|\s|\())P2218_1_107\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 				if (match.Success)
 				{
 					builder.Remove(match.Index, match.Length);
-					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "0") builder.Insert(match.Index, "P2218_1_97>0");
+					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1") builder.Insert(match.Index, "P2218_1_97>0");
 					else builder.Insert(match.Index, "P2218_1_97=0");
 				}
 				this.ParseCondition(builder, "a");

@@ -551,7 +551,7 @@ namespace QuanoRen.PictureModule.OleDb {
                 if (m.Success) {
 
                     strWhere.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         strWhere.Insert(m.Index, "P2218_7_203>0");
                     else
                         strWhere.Insert(m.Index, "P2218_7_203=0");
@@ -560,7 +560,7 @@ namespace QuanoRen.PictureModule.OleDb {
                 m = Regex.Match(strWhere.ToString(), @"(?<=(^|\s|\())P2218_7_211\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 if (m.Success) {
                     strWhere.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         strWhere.Insert(m.Index, "P2218_7_204>0");
                     else
                         strWhere.Insert(m.Index, "P2218_7_204=0");

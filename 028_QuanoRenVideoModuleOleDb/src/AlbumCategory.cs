@@ -665,7 +665,7 @@ namespace QuanoRen.VideoModule.OleDb
 				if (m.Success)
 				{
 					sql_where.Remove(m.Index, m.Length);
-					if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+					if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
 					{
 				    	sql_where.Insert(m.Index, "P1989_14_228>0");	
 					}
@@ -678,7 +678,7 @@ namespace QuanoRen.VideoModule.OleDb
 				if (m.Success)
 				{
 					sql_where.Remove(m.Index, m.Length);
-					if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+					if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
 					{
 				    	sql_where.Insert(m.Index, "P1989_14_229>0");	
 					}

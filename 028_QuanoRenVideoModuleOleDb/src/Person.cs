@@ -878,7 +878,7 @@ namespace QuanoRen.VideoModule.OleDb
                 if (m.Success)
                 {
                     _condition.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         _condition.Insert(m.Index,
                                           "P1989_5_49>0");
                     else
@@ -891,7 +891,7 @@ namespace QuanoRen.VideoModule.OleDb
                 if (m.Success)
                 {
                     _condition.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         _condition.Insert(m.Index,
                                           "P1989_5_50>0");
                     else
@@ -1096,7 +1096,7 @@ namespace QuanoRen.VideoModule.OleDb
                 if (m.Success)
                 {
                     _condition.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         _condition.Insert(m.Index,
                                           "P1989_5_49>0");
                     else
@@ -1109,7 +1109,7 @@ namespace QuanoRen.VideoModule.OleDb
                 if (m.Success)
                 {
                     _condition.Remove(m.Index, m.Length);
-                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "0")
+                    if (m.Groups["v"].Value.ToLower() == "true" || m.Groups["v"].Value == "1")
                         _condition.Insert(m.Index,
                                           "P1989_5_50>0");
                     else

@@ -167,6 +167,8 @@ namespace Backend.Tests
                     int other = Id(site, obj, Add(site, obj, "Name", "Other"));
                     foreach (string op in new[] { "Check", "Recommend", "Hold", "Recycle", "Recover", "IncrementHitCount", "IncrementUp", "IncrementDown" })
                         Ok(site, obj + "&Operation=" + op + "&ID=" + id);
+                    string plain = Body(site, obj + "&Operation=List&Condition=" + (obj == "Album" ? "P2218_1_106" : "P2218_13_64") + "=0");
+                    Assert.True(plain.Contains("Other") && !plain.Contains(obj == "Album" ? "Journey" : "Anna"), plain);
                     Ok(site, obj + "&Operation=MoveRecommend&From=" + other + "&To=" + id);
                     foreach (string op in new[] { "GetHitCount", "GetUp", "GetDown" })
                         Assert.Equal("1", Body(site, obj + "&Operation=" + op + "&ID=" + id));
@@ -218,7 +220,7 @@ namespace Backend.Tests
                 string asia = Add(site, "Region", "Name", "Asia"), europe = Add(site, "Region", "Name", "Europe");
                 Add(site, "Region", "Name", "China", "ParentID", asia);
                 Ok(site, "Region&Operation=Move&From=" + Id(site, "Region", europe) + "&To=" + Id(site, "Region", asia));
-                Assert.Contains("China", Body(site, "Region&Operation=List"));
+                Assert.Matches("(?s)Europe.*Asia", Body(site, "Region&Operation=List"));
                 string lang = Add(site, "Language", "Name", "Uyghur"), sex = Add(site, "Sex", "Name", "Female");
                 string person = Add(site, "Person", "Name", "Ann", "LanguageID", lang, "LanguageName", "Uyghur", "SexID", sex, "SexName", "Female");
                 Ok(site, "Language&Operation=Modify&ID=" + Id(site, "Language", lang), "Name", "Uighur");

@@ -5,7 +5,6 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using Mono.Data.Sqlite;
 using QuanoRen;
 using QuanoRen.VideoModule;
 using Bll = QuanoRen.VideoModule.Bll;
@@ -21,6 +20,9 @@ namespace Backend.Tests
         public void Dispose() { site.Dispose(); }
 
         private const string V = "InstanceID=14&Lang=en&Object=";
+
+        /// <summary>The sample site's player: an .asx play list naming the video and its address.</summary>
+        private const string Player = "00000035-0000-0000-0000-000000000001";
 
         private static string Ok(Reply r)
         {
@@ -48,24 +50,13 @@ namespace Backend.Tests
 
         private static T Obj<T>(string name) => (T)new Manager().CreateObject(name, 14, "en", true);
 
-        /// <summary>A system player whose pack template names the video and its address.</summary>
-        private static Guid AddPlayer()
-        {
-            Guid id = Guid.NewGuid();
-            using (SqliteConnection c = Database.Open())
-            using (SqliteCommand cmd = new SqliteCommand("INSERT INTO O2131_35 (P2131_35_327, P2131_35_331, P2131_35_332) VALUES ('" + id + "', '{#Name#} at {#URL#}', 'asx')", c))
-                cmd.ExecuteNonQuery();
-            return id;
-        }
-
         [Fact]
         public void ManageVideos()
         {
-            Guid player = AddPlayer();
-            string g = Add("Video", "Name", "Alpha", "URL", "/data/14/play/a.flv", "NeedPack", "true", "PlayerID", player.ToString(), "CategoryName", "");
+            string g = Add("Video", "Name", "Alpha", "URL", "/data/14/play/a.flv", "NeedPack", "true", "PlayerID", Player, "CategoryName", "");
             int first = Inner("Video", g);
             string pack = site.MapPath("/cache/pack/14/en/" + first + ".asx");
-            Assert.Equal("Alpha at /data/14/play/a.flv", File.ReadAllText(pack));
+            Assert.Equal("<asx version=\"3.0\"><entry><title>Alpha</title><ref href=\"/data/14/play/a.flv\" /></entry></asx>", File.ReadAllText(pack));
             int second = Inner("Video", Add("Video", "Name", "Beta"));
             Do("Video", "Modify&ID=" + first, Form("Name", "Alpha Prime", "RegionName", ""));
             // empty names are stored as NULL, in the language's column
@@ -79,7 +70,9 @@ namespace Backend.Tests
             Do("Video", "MoveRecommend&From=" + second + "&To=" + first);
             string list = List("Video", "&Condition=P1989_10_200=true&Sort=P1989_10_190");
             Assert.True(list.IndexOf("Beta") < list.IndexOf("Alpha Prime"), list);
-            Do("Video", "MoveHold&From=" + first + "&To=" + first);
+            Do("Video", "Hold&ID=" + first + "|" + second);
+            Do("Video", "MoveHold&From=" + second + "&To=" + first);
+            Assert.Matches("(?s)Beta.*Alpha Prime", List("Video", "&Condition=P1989_10_201=1&Sort=P1989_10_191"));
 
             foreach (string op in new[] { "IncrementHitCount", "IncrementHitCount", "IncrementUp", "IncrementDown", "IncrementError" })
                 Do("Video", op + "&ID=" + first);
@@ -100,7 +93,6 @@ namespace Backend.Tests
         [Fact]
         public void UploadVideoFiles()
         {
-            Guid player = AddPlayer();
             int id = Inner("Video", Add("Video", "Name", "Clip", "URL", "/old.flv"));
             string q = V + "Video&ID=" + id + "&Operation=";
             Ok(site.Upload(q + "UploadPicture&MakeThumbnail=true", "File", "p.png", Png(40)));
@@ -109,7 +101,7 @@ namespace Backend.Tests
                 Assert.Equal(100, thumb.Width);
             Ok(site.Upload(q + "UploadThumbnail", "File", "t.png", Png(20)));
             Ok(site.Upload(q + "UploadForDownload", "File", "d.zip", new byte[] { 1, 2 }));
-            Do("Video", "Modify&ID=" + id, Form("NeedPack", "true", "PlayerID", player.ToString()));
+            Do("Video", "Modify&ID=" + id, Form("NeedPack", "true", "PlayerID", Player));
             Ok(site.Upload(q + "UploadForPlay", "File", "c.flv", new byte[] { 3 }));
             Dictionary<string, object> video = Obj<Bll.Video>("Video").Get(id);
             Assert.Equal("/data/14/video/small/t.png", video["P1989_10_184"]);
@@ -185,6 +177,7 @@ namespace Backend.Tests
             int p2 = Inner("Person", Add("Person", "Name", "Bob"));
             Add("Person.Tag", "PersonID", ann, "TagID", tag);
             Assert.Contains("rock", List("Person.Tag", "&Condition=P1989_17_73=" + ann));
+            Assert.Contains("Bob", List("Person", "&Condition=P1989_5_58=0"));
             Do("Person", "Recommend&ID=" + p1 + "|" + p2);
             Do("Person", "MoveRecommend&From=" + p2 + "&To=" + p1);
             list = List("Person", "&Sort=P1989_5_49");
@@ -239,7 +232,7 @@ namespace Backend.Tests
         [Fact]
         public void CommentOnVideosAlbumsAndPeople()
         {
-            string[][] owners = { new[] { "Video", "VideoID" }, new[] { "Album", "AlbumID" }, new[] { "Person", "PersonID" } };
+            string[][] owners = { new[] { "Video", "VideoID", "P1989_18_262" }, new[] { "Album", "AlbumID", "P1989_19_277" }, new[] { "Person", "PersonID", "P1989_20_292" } };
             foreach (string[] owner in owners)
             {
                 string target = Add(owner[0], "Name", "Thing");
@@ -249,8 +242,9 @@ namespace Backend.Tests
                 int id = (int)bll.GetType().GetMethod("GetInnerIDFromGuid").Invoke(bll, new object[] { comment });
                 Do(obj, "Modify&ID=" + id, Form("Content", "very nice"));
                 Do(obj, "Check&ID=" + id);
-                Assert.Contains("very nice", List(obj));
+                Assert.Contains("very nice", List(obj, "&Condition=" + owner[2] + "=1"));
                 Do(obj, "UnCheck&ID=" + id);
+                Assert.DoesNotContain("very nice", List(obj, "&Condition=" + owner[2] + "=1"));
                 Do(obj, "Delete&ID=" + id);
                 Assert.DoesNotContain("very nice", List(obj));
             }
