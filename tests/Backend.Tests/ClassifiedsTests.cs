@@ -30,6 +30,8 @@ namespace Backend.Tests
             return r.Body;
         }
 
+        private static bool InOrder(string text, string first, string second) { int i = text.IndexOf(first); return i >= 0 && i < text.IndexOf(second); }
+
         [Fact]
         public void ManageInfos()
         {
@@ -61,10 +63,10 @@ namespace Backend.Tests
                 Assert.True(recommended.IndexOf("Second") >= 0 && recommended.IndexOf("Second") < recommended.IndexOf("Blue bike"), recommended);
                 Ok(site, "Info&Operation=MoveRecommend&From=" + first + "&To=" + second);
                 recommended = Ok(site, "Info&Operation=List&Condition=P2616_1_114=true&Sort=P2616_1_33 ASC");
-                Assert.True(recommended.IndexOf("Blue bike") < recommended.IndexOf("Second"), recommended);
+                Assert.True(InOrder(recommended, "Blue bike", "Second"), recommended);
                 Ok(site, "Info&Operation=MoveHold&From=" + first + "&To=" + second);
                 string held = Ok(site, "Info&Operation=List&Condition=P2616_1_115=1&Sort=P2616_1_34 ASC");
-                Assert.True(held.IndexOf("Blue bike") < held.IndexOf("Second"), held);
+                Assert.True(InOrder(held, "Blue bike", "Second"), held);
                 Ok(site, "Info&Operation=UnRecommend&ID=" + first);
                 Ok(site, "Info&Operation=UnHold&ID=" + first);
                 Assert.DoesNotContain("Blue bike", Ok(site, "Info&Operation=List&Condition=P2616_1_114=1"));
@@ -116,7 +118,7 @@ namespace Backend.Tests
                 Ok(site, "Category&Operation=Modify&ID=" + other, "Name", "Work");
                 Ok(site, "Category&Operation=Move&From=" + other + "&To=" + p);
                 string list = Ok(site, "Category&Operation=List");
-                Assert.True(list.IndexOf("Work") < list.IndexOf("Vehicles"), list);
+                Assert.True(InOrder(list, "Work", "Vehicles"), list);
 
                 Ok(site, "Category&Operation=Display&ID=" + other);
                 Assert.Contains("Work", Ok(site, "Category&Operation=List&Condition=P2616_3_79=true"));

@@ -91,7 +91,7 @@ namespace Backend.Tests
             Ok("Goods", "CreateAllThumbnail");
             string listed = Ok("Goods", "List");
             Assert.Equal(new[] { "Clever phone" }, Col(listed, "P1896_2_30"));
-            Assert.True(File.Exists(site.MapPath(Col(listed, "P1896_2_42")[0])) && File.Exists(site.MapPath(Col(listed, "P1896_2_43")[0])), listed);
+            using (Image t = Image.FromFile(site.MapPath(Col(listed, "P1896_2_43")[0]))) Assert.Equal(new Size(100, 90), t.Size); // was 40x30
         }
 
         [Fact]
