@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using Mono.Data.Sqlite;
 using QuanoRen;
 using MB = QuanoRen.MovieModule.Bll;
 using Xunit;
@@ -86,7 +85,9 @@ namespace Backend.Tests
                 Op(site, "Movie:MoveRecommend&From=" + second + "&To=" + first);
                 string list = List(site, "Movie", "&Condition=P1998_8_151=true&Sort=P1998_8_140");
                 Assert.True(list.IndexOf("Beta") < list.IndexOf("Alpha Prime"), list);
-                Op(site, "Movie:MoveHold&From=" + first + "&To=" + first);
+                Op(site, "Movie:Hold&ID=" + first + "|" + second);
+                Op(site, "Movie:MoveHold&From=" + second + "&To=" + first);
+                Assert.Matches("(?s)Beta.*Alpha Prime", List(site, "Movie", "&Condition=P1998_8_152=true&Sort=P1998_8_141"));
 
                 foreach (string op in new[] { "IncrementHitCount", "IncrementHitCount", "IncrementUp", "IncrementDown" })
                     Op(site, "Movie:" + op + "&ID=" + first);
@@ -132,12 +133,10 @@ namespace Backend.Tests
             using (TestSite site = new TestSite())
             {
                 string player = "00000035-0000-0000-0000-000000000001";
-                using (SqliteConnection c = Database.Open())
-                    new SqliteCommand("INSERT INTO O2131_35 (P2131_35_327, P2131_35_331, P2131_35_332) VALUES ('" + player + "', '<asx>{#Name#} {#URL#}</asx>', 'asx')", c).ExecuteNonQuery();
                 string movie = Add(site, "Movie", "Name", "Film");
                 int url = Inner(site, "Movie.Url", Add(site, "Movie.Url", "MovieID", movie, "PlayerID", player, "Name", "Part 1",
                     "URL", "http://example.org/1.wmv", "NeedPack", "true", "Download", ""));
-                Assert.Equal("<asx>Part 1 http://example.org/1.wmv</asx>", File.ReadAllText(site.MapPath("/cache/pack/9/en/" + url + ".asx")));
+                Assert.Equal("<asx version=\"3.0\"><entry><title>Part 1</title><ref href=\"http://example.org/1.wmv\" /></entry></asx>", File.ReadAllText(site.MapPath("/cache/pack/9/en/" + url + ".asx")));
                 Op(site, "Movie.Url:Modify&ID=" + url, "Name", "Part One");
                 Op(site, "Movie.Url:IncrementError&ID=" + url);
                 Assert.Equal("1", Op(site, "Movie.Url:GetError&ID=" + url));
@@ -245,20 +244,22 @@ namespace Backend.Tests
                 foreach (string op in new[] { "UnDisplay", "Display", "Recommend", "UnRecommend", "Hold", "UnHold" })
                     Op(site, "MovieCategory:" + op + "&ID=" + top);
                 Op(site, "MovieCategory:Move&From=" + sub + "&To=" + top);
-                Op(site, "MovieCategory:MoveRecommend&From=" + sub + "&To=" + sub);
                 string list = List(site, "MovieCategory", "&Condition=P1998_7_86=1");
                 Assert.True(list.Contains("Second") && !list.Contains("Top"), list);
+                Op(site, "MovieCategory:Recommend&ID=" + top);
+                Op(site, "MovieCategory:MoveRecommend&From=" + top + "&To=" + sub);
+                Assert.Matches("(?s)Top.*Second", List(site, "MovieCategory", "&Condition=P1998_7_86=1&Sort=P1998_7_79"));
                 Up(site, "MovieCategory:UploadPicture&ID=" + top, "top.png", Png(5));
                 Assert.Contains("/top.png", List(site, "MovieCategory"));
 
                 string asia = Add(site, "Region", "Name", "Asia");
                 int china = Inner(site, "Region", Add(site, "Region", "Name", "China", "ParentID", asia));
                 Op(site, "Region:Move&From=" + china + "&To=" + Inner(site, "Region", Add(site, "Region", "Name", "Europe")));
-                Assert.Contains("China", List(site, "Region"));
+                Assert.Matches("(?s)Europe.*China", List(site, "Region"));
 
                 int web = Inner(site, "UrlCategory", Add(site, "UrlCategory", "Name", "Web", "UrlPrefix", "http://"));
                 Op(site, "UrlCategory:Move&From=" + Inner(site, "UrlCategory", Add(site, "UrlCategory", "Name", "Ftp", "UrlPrefix", "ftp://")) + "&To=" + web);
-                Assert.Contains("Ftp", List(site, "UrlCategory"));
+                Assert.Matches("(?s)Ftp.*Web", List(site, "UrlCategory"));
 
                 int company = Inner(site, "Company", Add(site, "Company", "Name", "Studio", "FoundedDate", "1990-01-02", "Phone", "123"));
                 Up(site, "Company:UploadLogo&ID=" + company, "logo.png", Png(5));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
-using Mono.Data.Sqlite;
 using QuanoRen;
 using Xunit;
 
@@ -85,17 +84,10 @@ namespace Backend.Tests
         [Fact]
         public void Songs_UploadAndPackFiles()
         {
-            Guid player = Guid.NewGuid();
-            using (SqliteConnection db = Database.Open())
-            using (SqliteCommand cmd = db.CreateCommand())
-            {
-                cmd.CommandText = "INSERT INTO O2131_35 (P2131_35_327, P2131_35_329, P2131_35_331, P2131_35_332) VALUES ('"
-                    + player + "', 'm3u', '#{#Name#} {#URL#}', 'm3u')";
-                cmd.ExecuteNonQuery();
-            }
-            Ok("Music", "Add", "", "Name", "Song", "URL", "http://x/a.mp3", "NeedPack", "true", "PlayerID", player.ToString());
-            string pack = site.MapPath("/cache/pack/10/en/1.m3u");
-            Assert.Equal("#Song http://x/a.mp3", File.ReadAllText(pack));
+            string player = "00000035-0000-0000-0000-000000000001";
+            Ok("Music", "Add", "", "Name", "Song", "URL", "http://x/a.mp3", "NeedPack", "true", "PlayerID", player);
+            string pack = site.MapPath("/cache/pack/10/en/1.asx");
+            Assert.Equal("<asx version=\"3.0\"><entry><title>Song</title><ref href=\"http://x/a.mp3\" /></entry></asx>", File.ReadAllText(pack));
             Ok("Music", "CreateAllPackFile");
             Assert.False(File.Exists(pack));
             Invoke("Music", "Get", 1);
@@ -131,9 +123,9 @@ namespace Backend.Tests
         }
 
         [Theory]
-        [InlineData("Album", "P1999_6_", "75", "99", "82")]
-        [InlineData("Person", "P1999_5_", "30", "53", "37")]
-        public void AlbumsAndPeople_AreManaged(string obj, string p, string id, string recommended, string thumbnail)
+        [InlineData("Album", "P1999_6_", "75", "99", "82", "88")]
+        [InlineData("Person", "P1999_5_", "30", "53", "37", "43")]
+        public void AlbumsAndPeople_AreManaged(string obj, string p, string id, string recommended, string thumbnail, string order)
         {
             string guid = Ok(obj, "Add", "", "Name", "First", "IsRecommended", "true").Body;
             Ok(obj, "Add", "", "Name", "Second", "IsRecommended", "true");
@@ -145,6 +137,7 @@ namespace Backend.Tests
             Assert.Equal("2", Value(List(obj, p + recommended + "=true"), p + id));
             Ok(obj, "Recommend", "&ID=1");
             Ok(obj, "MoveRecommend", "&From=1&To=2");
+            Assert.Equal("1", Value(Ok(obj, "List", "&Sort=" + p + order), p + id));
             Ok(obj, "Replace", "", "Property", "Name", "From", "First", "To", "Top");
             Assert.Contains("Top One", List(obj, p + id + "=1").Body);
 
@@ -160,9 +153,9 @@ namespace Backend.Tests
         }
 
         [Theory]
-        [InlineData("Lyric", "P1999_16_237", "P1999_16_253")]
-        [InlineData("Title", "P1999_17_259", "P1999_17_276")]
-        public void LyricsAndTitles_AreManaged(string obj, string id, string recommended)
+        [InlineData("Lyric", "P1999_16_237", "P1999_16_253", "P1999_16_246")]
+        [InlineData("Title", "P1999_17_259", "P1999_17_276", "P1999_17_268")]
+        public void LyricsAndTitles_AreManaged(string obj, string id, string recommended, string order)
         {
             string music = Ok("Music", "Add", "", "Name", "Song").Body;
             Ok(obj, "Add", "", "Name", "Words", "MusicID", music, "Content", "la la", "IsRecommended", "true");
@@ -172,24 +165,26 @@ namespace Backend.Tests
                 Ok(obj, op, "&ID=1");
             Assert.Equal("1", Ok(obj, "GetError", "&ID=1").Body);
             Assert.Equal("1", Value(List(obj, recommended + "=1"), id));
+            Ok(obj, "Recommend", "&ID=2");
             Ok(obj, "MoveRecommend", "&From=1&To=2");
-            Assert.Contains("Words2", Ok(obj, "List").Body);
+            Assert.Matches("(?s)More.*Words2", Ok(obj, "List", "&Sort=" + order).Body);
             Ok(obj, "Delete", "&ID=1");
             Assert.Equal(1, Rows(Ok(obj, "List")));
         }
 
         [Theory]
-        [InlineData("MusicCategory", "P1999_9_", "134", "405", "music_category")]
-        [InlineData("AlbumCategory", "P1999_14_", "218", "412", "album_category")]
-        public void Categories_AreManaged(string obj, string p, string id, string display, string folder)
+        [InlineData("MusicCategory", "P1999_9_", "134", "405", "music_category", "142 138 139")]
+        [InlineData("AlbumCategory", "P1999_14_", "218", "412", "album_category", "226 222 223")]
+        public void Categories_AreManaged(string obj, string p, string id, string display, string folder, string orders)
         {
-            string parent = Ok(obj, "Add", "", "Name", "Rock").Body;
-            Ok(obj, "Add", "", "Name", "Jazz", "ParentID", parent);
+            string parent = Ok(obj, "Add", "", "Name", "Rock", "IsRecommended", "true", "IsHeld", "true").Body;
+            Ok(obj, "Add", "", "Name", "Jazz", "ParentID", parent, "IsRecommended", "true", "IsHeld", "true");
             Ok(obj, "Modify", "&ID=1", "Name", "Rock2");
             Ok(obj, "Display", "&ID=1");
             Assert.Equal("1", Value(List(obj, p + display + "=true"), p + id));
             Ok(obj, "UnDisplay", "&ID=1");
             foreach (string op in new[] { "Move", "MoveRecommend", "MoveHold" }) Ok(obj, op, "&From=2&To=1");
+            foreach (string order in orders.Split(' ')) Assert.Equal("2", Value(Ok(obj, "List", "&Sort=" + p + order), p + id));
             Assert.Equal("/data/10/en/" + folder + "/p.png", Upload(obj, "UploadPicture", "&ID=1", "p.png"));
             Ok(obj, "Delete", "&ID=2");
             Assert.Contains("Rock2", Ok(obj, "List").Body);
@@ -206,7 +201,7 @@ namespace Backend.Tests
             Assert.Equal("East", Value(Ok("Music", "List"), "P1999_10_204"));
             Ok("Region", "Move", "&From=2&To=3");
             Ok("Region", "Delete", "&ID=1");
-            Assert.Equal("Europe", Value(Ok("Region", "List"), "P1999_2_17"));
+            Assert.Matches("(?s)Europe.*China", Ok("Region", "List").Body);
 
             foreach (string obj in new[] { "Company", "Language", "Sex", "Tag" })
             {
