@@ -656,7 +656,7 @@ namespace QuanoRen.AdModule.Bll
                                         function Post()
                                         {
 	                                        _ajax.Post("""
-											+ Manager.GetWebPath() + "nortefen.aspx?Lang=" + Lang + "&Object=Position&Operation=GenerateCacheFile&ID=" + id + @""", null, XmlHttpCallBack);
+											+ Manager.GetWebPath() + "nortefen.aspx?InstanceID=" + InstanceID + "&Lang=" + Lang + "&Object=Position&Operation=GenerateCacheFile&ID=" + id + @""", null, XmlHttpCallBack);
                                         }
                                         var d1 = new Date(""" + expireMinDateTime.ToString("yyyy/MM/dd") + @""");
                                         var d2 = new Date();

@@ -258,7 +258,7 @@ namespace QuanoRen.AdModule.Bll
                 foreach (string file in files)
                 {
                     string name = DstDir + file.Substring(SrcDir.Length);
-                    Manager.MakeSureFolderExist(name.Substring(0, name.LastIndexOf('\\')));
+                    Manager.MakeSureFolderExist(Path.GetDirectoryName(name));
                     File.Copy(file, name);
                 }
             }

@@ -26,11 +26,12 @@ namespace Backend.Tests
             return r.Body;
         }
 
-        private static string AddAd(TestSite site, string positionID, string title)
+        private static string AddAd(TestSite site, string positionID, string title, bool flags = true)
         {
-            Reply r = site.Call(Ad + "Ad&Operation=Add", TestSite.Form("PositionID", positionID, "Title", title, "URL", "http://example.org/" + title,
-                "Width", "0", "Height", "0", "StartTime", DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss"), "EndTime", "",
-                "Charge", "true", "IsChecked", "true", "IsDeleted", "false"));
+            var form = TestSite.Form("PositionID", positionID, "Title", title, "URL", "http://example.org/" + title,
+                "Width", "0", "Height", "0", "StartTime", DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss"), "EndTime", "");
+            if (flags) form.Add(TestSite.Form("Charge", "true", "IsChecked", "true", "IsDeleted", "false")); // else the columns' defaults
+            Reply r = site.Call(Ad + "Ad&Operation=Add", form);
             Assert.True(r.Status == 200, r.ToString());
             return r.Body;
         }
@@ -49,7 +50,7 @@ namespace Backend.Tests
             {
                 string position = AddPosition(site, AddType(site));
                 int first = InnerID(site, "Ad", AddAd(site, position, "first"));
-                int second = InnerID(site, "Ad", AddAd(site, position, "second"));
+                int second = InnerID(site, "Ad", AddAd(site, position, "second", false));
                 Assert.Equal(200, site.Call(Ad + "Ad&Operation=Modify&ID=" + first, TestSite.Form("Title", "renamed")).Status);
                 Assert.Equal(200, site.Call(Ad + "Ad&Operation=Move&From=" + second + "&To=" + first).Status);
                 string list = site.Call(Ad + "Ad&Operation=List&Page=1&PageSize=10").Body;
@@ -58,8 +59,10 @@ namespace Backend.Tests
                 Assert.Equal(200, site.Call(Ad + "Ad&Operation=Recycle&ID=" + first).Status);
                 Assert.DoesNotContain("renamed", site.Call(Ad + "Ad&Operation=List&Condition=P1651_5_40=false").Body);
                 Assert.Equal(200, site.Call(Ad + "Ad&Operation=Recover&ID=" + first).Status);
-                Assert.Contains("renamed", site.Call(Ad + "Ad&Operation=List&Condition=P1651_5_40=false").Body);
-                Assert.Equal(200, site.Call(Ad + "Ad&Operation=Check&ID=" + first).Status);
+                Assert.Matches("(?s)second.*renamed", site.Call(Ad + "Ad&Operation=List&Condition=P1651_5_40=false").Body);
+                Assert.Contains("second", site.Call(Ad + "Ad&Operation=List&Condition=P1651_5_39=false").Body);
+                Assert.Equal(200, site.Call(Ad + "Ad&Operation=Check&ID=" + second).Status);
+                Assert.Contains("second", site.Call(Ad + "Ad&Operation=List&Condition=P1651_5_39=true").Body);
 
                 Assert.Equal(200, site.Call(Ad + "Ad&Operation=Delete&ID=" + first + "|" + second).Status);
                 Assert.DoesNotContain("<P1651_5_29>", site.Call(Ad + "Ad&Operation=List").Body);
@@ -80,7 +83,8 @@ namespace Backend.Tests
 
                 Reply marked = site.Upload(Ad + "Ad&Operation=UploadImage&AddWaterMark=true&ID=" + id, "Image", "marked.png", png);
                 Assert.Equal(200, marked.Status);
-                Assert.NotEqual(png, File.ReadAllBytes(site.MapPath(marked.Body)));
+                using (System.Drawing.Bitmap mark = new System.Drawing.Bitmap(site.MapPath(marked.Body))) // drawn in the bottom right corner
+                    Assert.Contains(System.Linq.Enumerable.Range(0, 300), i => mark.GetPixel(39 - i % 20, 29 - i / 20).ToArgb() != System.Drawing.Color.Navy.ToArgb());
                 Assert.False(File.Exists(site.MapPath(plain.Body)));
                 Assert.Contains("/data/1/ad/marked.png", site.Call(Ad + "Ad&Operation=List").Body);
             }
@@ -94,6 +98,9 @@ namespace Backend.Tests
                 string type = AddType(site);
                 int id = InnerID(site, "Position", AddPosition(site, type));
                 Assert.Equal(200, site.Call(Ad + "Position&Operation=Modify&ID=" + id, TestSite.Form("Name", "Side")).Status);
+                Reply zh = site.Call("InstanceID=1&Lang=zh&Object=Position&Operation=Add", TestSite.Form("TypeID", type, "Name", "Zh")); // the type has en files only
+                Assert.True(zh.Status == 200, zh.ToString());
+                Assert.Equal(200, site.Call("InstanceID=1&Lang=zh&Object=Position&Operation=Modify&ID=" + InnerID(site, "Position", zh.Body), TestSite.Form("Name", "Zh2")).Status);
                 Assert.Contains("<P1651_4_13>Side</P1651_4_13>", site.Call(Ad + "Position&Operation=List").Body);
                 Assert.Equal(200, site.Upload(Ad + "Position&Operation=UploadSketchMap&ID=" + id, "File", "sketch.png", Png()).Status);
                 Reply image = site.Upload(Ad + "Position&Operation=UploadImage&ID=" + id, "File", "image.png", Png());
@@ -118,11 +125,14 @@ namespace Backend.Tests
             {
                 string position = AddPosition(site, AddType(site));
                 int id = InnerID(site, "Position", position);
-                AddAd(site, position, "shown");
+                int ad = InnerID(site, "Ad", AddAd(site, position, "shown"));
+                Assert.Equal(200, site.Call(Ad + "Ad&Operation=Modify&ID=" + ad, TestSite.Form("EndTime", DateTime.Now.AddDays(2).ToString("yyyy-MM-dd HH:mm:ss"))).Status);
                 Assert.Equal(200, site.Call(Ad + "Position&Operation=GenerateCacheFile&ID=" + position).Status);
                 string script = File.ReadAllText(site.MapPath("/cache/ad/1_en_" + id + ".js"));
                 Assert.Contains(">shown</a>" + id, script);
                 Assert.Contains("Action=Ad&InstanceID=1&Lang=en&ID=", script);
+                Reply refresh = site.Call(Regex.Match(script, "nortefen.aspx\\?([^\"]*Object=Position[^\"]*)").Groups[1].Value); // the link before the ad expires
+                Assert.True(refresh.Status == 200, refresh.ToString());
                 Assert.Equal("<ads>shown</ads>", File.ReadAllText(site.MapPath("/cache/ad/1_en_" + id + "_data.xml")));
             }
         }
@@ -133,7 +143,7 @@ namespace Backend.Tests
             using (TestSite site = new TestSite())
             {
                 string position = AddPosition(site, AddType(site));
-                AddAd(site, position, "clicked");
+                Assert.Equal(200, site.Call(Ad + "Ad&Operation=Check&ID=" + InnerID(site, "Ad", AddAd(site, position, "clicked", false))).Status);
                 string script = File.ReadAllText(site.MapPath("/cache/ad/1_en_" + InnerID(site, "Position", position) + ".js"));
                 string link = Regex.Match(script, "nortefen.aspx\\?([^\"]+)").Groups[1].Value;
                 Reply hit = site.Call(link);
