@@ -1345,6 +1345,8 @@ namespace QuanoRen.HostModule.Bll
                         string url = "http://" + drHost["P1900_2_35"] + ":" + port + "/?Object=Config&Operation=SetBasicSettings";
                         SendToServer(url, param);
                     }
+                    // every server was sent the old password's token; later calls use the new one
+                    _oldPassword = null;
                 }
             }
 
@@ -1476,7 +1478,6 @@ namespace QuanoRen.HostModule.Bll
             if (this._oldPassword != null)
             {
                 pwd = _oldPassword;
-                _oldPassword = null;
 
             }
             else

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
@@ -106,11 +107,18 @@ namespace Backend.Tests
                 string product = AddProduct(site, "basic", "Host"), other = AddProduct(site, "mail", "Host");
                 int id = Id(site, "Product", "P1900_8_96=" + product), otherID = Id(site, "Product", "P1900_8_96=" + other);
                 Ok(site, "Product&Operation=Modify&ID=" + id, "Name", "basic plan", "CategoryID", child, "CategoryInnerID", childID.ToString());
-                foreach (string op in "Recycle Recover Check UnCheck Recommend UnRecommend Hold UnHold IncrementHitCount".Split(' '))
-                    Ok(site, "Product&Operation=" + op + "&ID=" + id);
+                // pair, flag, id's recommend and hold weights, move: set on both, the other moved before id (weight 1 to 2), cleared on the other; the flag lists id alone
+                foreach (string op in new[] { "Recycle Recover 135 0 0", "Check UnCheck 132 0 0", "Recommend UnRecommend 122 2 0 MoveRecommend", "Hold UnHold 123 2 2 MoveHold" })
+                {
+                    string[] p = op.Split(' ');
+                    Ok(site, "Product&Operation=" + p[0] + "&ID=" + id + "|" + otherID);
+                    if (p.Length > 5) Ok(site, "Product&Operation=" + p[5] + "&From=" + otherID + "&To=" + id);
+                    Ok(site, "Product&Operation=" + p[1] + "&ID=" + otherID);
+                    Assert.Equal(id + " " + p[3] + " " + p[4], string.Join(" ", Regex.Matches(Ok(site, "Product&Operation=List&Condition=P1900_8_" + p[2] + "%3Dtrue"),
+                        @"<P1900_8_(?:97|117|118)>(\d+)<").Cast<Match>().Select(m => m.Groups[1].Value)));
+                }
+                Ok(site, "Product&Operation=IncrementHitCount&ID=" + id);
                 Assert.Equal("1", Ok(site, "Product&Operation=GetHitCount&ID=" + id));
-                Ok(site, "Product&Operation=MoveRecommend&From=" + id + "&To=" + otherID);
-                Ok(site, "Product&Operation=MoveHold&From=" + id + "&To=" + otherID);
                 Ok(site, "Product&Operation=Replace", "Property", "Name", "From", "plan", "To", "package");
                 Assert.Contains("basic package", Ok(site, "Product&Operation=List&Condition=" + Uri.EscapeDataString("P1900_8_100=" + child)));
                 foreach (string op in "Picture Thumbnail WebSite".Split(' '))
@@ -315,9 +323,12 @@ namespace Backend.Tests
                 Ok(site, "Order&Operation=Add", "Member", "bob", "MemberID", Guid.NewGuid().ToString());
                 Assert.Contains("<p1900_9_175>true<", Ok(site, "Order&Operation=List").ToLowerInvariant());
 
-                // sent to every server, on the port set before (not among these changes)
+                // sent to every server, on the port set before (not among these changes), each with the old password's token
+                Ok(site, "Server&Operation=Add", "Name", "web2", "IP", "127.0.0.1");
+                string oldToken = server.Token();
                 Ok(site, "InstanceConfig&Operation=SetHostServerSettings", "Password", "secret", "ServiceUrl", "agent.example.org");
                 Assert.Equal("secret", server.Settings["P1900_1_12"]);
+                Assert.Equal(new[] { oldToken, oldToken }, server.Calls.FindAll(c => c.Key == "Config SetBasicSettings").ConvertAll(c => c.Value));
                 Assert.Contains(@"agent\.example\.org", site.Call("InstanceID=0&Lang=en&Object=Rewrite&Operation=List").Body);
 
                 Reply thumbnail = site.Upload(Host + "InstanceConfig&Operation=UploadProductDefaultThumbnail", "Thumbnail", "d.png", Png());
