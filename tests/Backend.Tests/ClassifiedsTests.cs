@@ -30,8 +30,6 @@ namespace Backend.Tests
             return r.Body;
         }
 
-        private static bool InOrder(string text, string first, string second) { int i = text.IndexOf(first); return i >= 0 && i < text.IndexOf(second); }
-
         [Fact]
         public void ManageInfos()
         {
@@ -60,13 +58,13 @@ namespace Backend.Tests
                 Ok(site, "Info&Operation=Recommend&ID=" + first);
                 Ok(site, "Info&Operation=Hold&ID=" + first);
                 string recommended = Ok(site, "Info&Operation=List&Condition=P2616_1_114=1&Sort=P2616_1_33 ASC");
-                Assert.True(recommended.IndexOf("Second") >= 0 && recommended.IndexOf("Second") < recommended.IndexOf("Blue bike"), recommended);
+                Assert.True(TestSite.InOrder(recommended, "Second", "Blue bike"), recommended);
                 Ok(site, "Info&Operation=MoveRecommend&From=" + first + "&To=" + second);
                 recommended = Ok(site, "Info&Operation=List&Condition=P2616_1_114=true&Sort=P2616_1_33 ASC");
-                Assert.True(InOrder(recommended, "Blue bike", "Second"), recommended);
+                Assert.True(TestSite.InOrder(recommended, "Blue bike", "Second"), recommended);
                 Ok(site, "Info&Operation=MoveHold&From=" + first + "&To=" + second);
                 string held = Ok(site, "Info&Operation=List&Condition=P2616_1_115=1&Sort=P2616_1_34 ASC");
-                Assert.True(InOrder(held, "Blue bike", "Second"), held);
+                Assert.True(TestSite.InOrder(held, "Blue bike", "Second"), held);
                 Ok(site, "Info&Operation=UnRecommend&ID=" + first);
                 Ok(site, "Info&Operation=UnHold&ID=" + first);
                 Assert.DoesNotContain("Blue bike", Ok(site, "Info&Operation=List&Condition=P2616_1_114=1"));
@@ -118,7 +116,7 @@ namespace Backend.Tests
                 Ok(site, "Category&Operation=Modify&ID=" + other, "Name", "Work");
                 Ok(site, "Category&Operation=Move&From=" + other + "&To=" + p);
                 string list = Ok(site, "Category&Operation=List");
-                Assert.True(InOrder(list, "Work", "Vehicles"), list);
+                Assert.True(TestSite.InOrder(list, "Work", "Vehicles"), list);
 
                 Ok(site, "Category&Operation=Display&ID=" + other);
                 Assert.Contains("Work", Ok(site, "Category&Operation=List&Condition=P2616_3_79=true"));
@@ -129,9 +127,9 @@ namespace Backend.Tests
                 Ok(site, "Category&Operation=MoveRecommend&From=" + other + "&To=" + child);
                 Ok(site, "Category&Operation=MoveHold&From=" + other + "&To=" + child);
                 list = Ok(site, "Category&Operation=List&Condition=P2616_3_109=1&Sort=P2616_3_77 ASC");
-                Assert.True(list.IndexOf("Work") >= 0 && list.IndexOf("Work") < list.IndexOf("Cars"), list);
+                Assert.True(TestSite.InOrder(list, "Work", "Cars"), list);
                 list = Ok(site, "Category&Operation=List&Condition=P2616_3_110=1&Sort=P2616_3_78 ASC");
-                Assert.True(list.IndexOf("Work") >= 0 && list.IndexOf("Work") < list.IndexOf("Cars"), list);
+                Assert.True(TestSite.InOrder(list, "Work", "Cars"), list);
                 Ok(site, "Category&Operation=UnRecommend&ID=" + other);
                 Ok(site, "Category&Operation=UnHold&ID=" + other);
                 Assert.DoesNotContain("Work", Ok(site, "Category&Operation=List&Condition=P2616_3_109=1"));
@@ -162,7 +160,7 @@ namespace Backend.Tests
                 Ok(site, "Region&Operation=Modify&ID=" + south, "Name", "Deep south");
                 Ok(site, "Region&Operation=Move&From=" + south + "&To=" + n);
                 string list = Ok(site, "Region&Operation=List");
-                Assert.True(list.IndexOf("Deep south") >= 0 && list.IndexOf("Deep south") < list.IndexOf("North"), list);
+                Assert.True(TestSite.InOrder(list, "Deep south", "North"), list);
                 Assert.Contains("<P2616_2_63>0." + n + "." + city + "</P2616_2_63>", list);
                 // a new parent carries the subtree along
                 Ok(site, "Region&Operation=Modify&ID=" + city, "ParentID", southGuid);

@@ -48,8 +48,6 @@ namespace Backend.Tests
             Ok(site.Call(Link + obj + "&Operation=" + operation + "&" + query));
         }
 
-        private static bool InOrder(string text, string first, string second) { int i = text.IndexOf(first); return i >= 0 && i < text.IndexOf(second); }
-
         [Fact]
         public void ManageLinks()
         {
@@ -72,10 +70,10 @@ namespace Backend.Tests
                 foreach (string order in new[] { "Recommend:16", "Hold:17" })
                 {
                     string sort = "P1884_1_" + order.Split(':')[1] + " ASC";
-                    Assert.True(InOrder(List(site, "Link", null, sort), "beta", "renamed"));
+                    Assert.True(TestSite.InOrder(List(site, "Link", null, sort), "beta", "renamed"));
                     Op(site, "Link", "Move" + order.Split(':')[0], "From=" + a + "&To=" + b);
                     string list = List(site, "Link", null, sort);
-                    Assert.True(InOrder(list, "renamed", "beta"), list);
+                    Assert.True(TestSite.InOrder(list, "renamed", "beta"), list);
                 }
 
                 Assert.Equal("True", Ok(site.Call(Link + "Link&Operation=Exists", TestSite.Form("URL", "http://a.example.org/"))));
@@ -187,7 +185,7 @@ namespace Backend.Tests
                     Ok(site.Call(Link + obj + "&Operation=Modify&ID=" + other, TestSite.Form("Name", "renamed")));
                     Op(site, obj, "Move", "From=" + other + "&To=" + top);
                     string list = List(site, obj);
-                    Assert.True(InOrder(list, "renamed", ">top<"), list);
+                    Assert.True(TestSite.InOrder(list, "renamed", ">top<"), list);
 
                     Op(site, obj, "Delete", "ID=" + top);
                     list = List(site, obj);

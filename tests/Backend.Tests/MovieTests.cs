@@ -132,9 +132,8 @@ namespace Backend.Tests
         {
             using (TestSite site = new TestSite())
             {
-                string player = "00000035-0000-0000-0000-000000000001";
                 string movie = Add(site, "Movie", "Name", "Film");
-                int url = Inner(site, "Movie.Url", Add(site, "Movie.Url", "MovieID", movie, "PlayerID", player, "Name", "Part 1",
+                int url = Inner(site, "Movie.Url", Add(site, "Movie.Url", "MovieID", movie, "PlayerID", TestSite.SamplePlayer, "Name", "Part 1",
                     "URL", "http://example.org/1.wmv", "NeedPack", "true", "Download", ""));
                 Assert.Equal("<asx version=\"3.0\"><entry><title>Part 1</title><ref href=\"http://example.org/1.wmv\" /></entry></asx>", File.ReadAllText(site.MapPath("/cache/pack/9/en/" + url + ".asx")));
                 Op(site, "Movie.Url:Modify&ID=" + url, "Name", "Part One");
@@ -197,7 +196,7 @@ namespace Backend.Tests
                     Op(site, "Person:" + op + "&ID=" + first + "|" + second);
                 Op(site, "Person:MoveRecommend&From=" + second + "&To=" + first);
                 string list = List(site, "Person", "&Condition=P1998_5_61=1&Sort=P1998_5_51");
-                Assert.True(list.IndexOf("Bobby") >= 0 && list.IndexOf("Bobby") < list.IndexOf("Ann"), list);
+                Assert.True(TestSite.InOrder(list, "Bobby", "Ann"), list);
                 Op(site, "Person:UnRecommend&ID=" + second);
                 Assert.DoesNotContain("Bobby", List(site, "Person", "&Condition=P1998_5_61=true"));
 

@@ -84,8 +84,7 @@ namespace Backend.Tests
         [Fact]
         public void Songs_UploadAndPackFiles()
         {
-            string player = "00000035-0000-0000-0000-000000000001";
-            Ok("Music", "Add", "", "Name", "Song", "URL", "http://x/a.mp3", "NeedPack", "true", "PlayerID", player);
+            Ok("Music", "Add", "", "Name", "Song", "URL", "http://x/a.mp3", "NeedPack", "true", "PlayerID", TestSite.SamplePlayer);
             string pack = site.MapPath("/cache/pack/10/en/1.asx");
             Assert.Equal("<asx version=\"3.0\"><entry><title>Song</title><ref href=\"http://x/a.mp3\" /></entry></asx>", File.ReadAllText(pack));
             Ok("Music", "CreateAllPackFile");

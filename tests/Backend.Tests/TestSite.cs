@@ -18,6 +18,9 @@ namespace Backend.Tests
     {
         public static readonly string RepoRoot = FindRepoRoot();
 
+        /// <summary>The sample site's player (000_system.sql): an .asx play list naming the item and its address.</summary>
+        public const string SamplePlayer = "00000035-0000-0000-0000-000000000001";
+
         static TestSite()
         {
             // the site's web.config sets requestValidationMode 2.0 (the admin posts templates and code); the test host reads no web.config
@@ -58,6 +61,13 @@ namespace Backend.Tests
         public Manager Manager { get { return new Manager(); } }
 
         public string MapPath(string path) { return Manager.MapPath(path); }
+
+        /// <summary>True where first stands in text, before second.</summary>
+        public static bool InOrder(string text, string first, string second)
+        {
+            int i = text.IndexOf(first);
+            return i >= 0 && i < text.IndexOf(second);
+        }
 
         public static NameValueCollection Form(params string[] pairs)
         {

@@ -21,9 +21,6 @@ namespace Backend.Tests
 
         private const string V = "InstanceID=14&Lang=en&Object=";
 
-        /// <summary>The sample site's player: an .asx play list naming the video and its address.</summary>
-        private const string Player = "00000035-0000-0000-0000-000000000001";
-
         private static string Ok(Reply r)
         {
             Assert.True(r.Status == 200, r.ToString());
@@ -53,7 +50,7 @@ namespace Backend.Tests
         [Fact]
         public void ManageVideos()
         {
-            string g = Add("Video", "Name", "Alpha", "URL", "/data/14/play/a.flv", "NeedPack", "true", "PlayerID", Player, "CategoryName", "");
+            string g = Add("Video", "Name", "Alpha", "URL", "/data/14/play/a.flv", "NeedPack", "true", "PlayerID", TestSite.SamplePlayer, "CategoryName", "");
             int first = Inner("Video", g);
             string pack = site.MapPath("/cache/pack/14/en/" + first + ".asx");
             Assert.Equal("<asx version=\"3.0\"><entry><title>Alpha</title><ref href=\"/data/14/play/a.flv\" /></entry></asx>", File.ReadAllText(pack));
@@ -101,7 +98,7 @@ namespace Backend.Tests
                 Assert.Equal(100, thumb.Width);
             Ok(site.Upload(q + "UploadThumbnail", "File", "t.png", Png(20)));
             Ok(site.Upload(q + "UploadForDownload", "File", "d.zip", new byte[] { 1, 2 }));
-            Do("Video", "Modify&ID=" + id, Form("NeedPack", "true", "PlayerID", Player));
+            Do("Video", "Modify&ID=" + id, Form("NeedPack", "true", "PlayerID", TestSite.SamplePlayer));
             Ok(site.Upload(q + "UploadForPlay", "File", "c.flv", new byte[] { 3 }));
             Dictionary<string, object> video = Obj<Bll.Video>("Video").Get(id);
             Assert.Equal("/data/14/video/small/t.png", video["P1989_10_184"]);
