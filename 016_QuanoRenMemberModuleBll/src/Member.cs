@@ -18,11 +18,26 @@ namespace QuanoRen.MemberModule.Bll {
             if (operation == "Add" || operation == "Register") {
                 Dictionary<string, object> item = new Dictionary<string, object>();
                 string temp = null;
-                item["P2086_1_13"] = context.Request.Form["Name"];
-                item["P2086_1_14"] = context.Request.Form["Password"];
-                item["P2086_1_15"] = context.Request.Form["PasswordQuestion"];
-                item["P2086_1_16"] = context.Request.Form["PasswordAnswer"];
-                item["P2086_1_27"] = context.Request.Form["Email"];
+                temp = context.Request.Form["Name"];
+                if (!(temp == null)) {
+                    item["P2086_1_13"] = temp;
+                }
+                temp = context.Request.Form["Password"];
+                if (!(temp == null)) {
+                    item["P2086_1_14"] = temp;
+                }
+                temp = context.Request.Form["PasswordQuestion"];
+                if (!(temp == null)) {
+                    item["P2086_1_15"] = temp;
+                }
+                temp = context.Request.Form["PasswordAnswer"];
+                if (!(temp == null)) {
+                    item["P2086_1_16"] = temp;
+                }
+                temp = context.Request.Form["Email"];
+                if (!(temp == null)) {
+                    item["P2086_1_27"] = temp;
+                }
 
                 temp = context.Request.Form["ID"];
                 if (!(temp == null)) {

@@ -166,6 +166,7 @@ namespace Backend.Tests
                 string ann = AddMember(site, "ann");
                 Assert.Contains("lang_user_exist", site.Call(Q + "Member&Operation=Add", TestSite.Form("Name", "bob", "Password", "p", "Email", "new@x.org")).Body);
                 Assert.Contains("lang_user_email_exist", site.Call(Q + "Member&Operation=Add", TestSite.Form("Name", "cid", "Password", "p", "Email", "bob@x.org")).Body);
+                Assert.Contains("lang_enter_user_name", site.Call(Q + "Member&Operation=Add", TestSite.Form("Password", "p", "Email", "cid@x.org")).Body);
                 string id = Text(site.Call(Q + "Member&Operation=GetInnerIDFromGuid&ID=" + ann));
                 Assert.Contains("lang_user_exist", site.Call(Q + "Member&Operation=Modify&ID=" + id, TestSite.Form("Name", "bob")).Body);
                 site.Manager.Logout();
