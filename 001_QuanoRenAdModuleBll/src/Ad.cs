@@ -464,7 +464,7 @@ namespace QuanoRen.AdModule.Bll
                 item["P1651_5_44"] = _user["Name"];
                 item["P1651_5_45"] = new Guid(_user["ID"]);
             }
-            if (item.ContainsKey("P1651_5_46"))
+            if (item.ContainsKey("P1651_5_46") && item["P1651_5_46"].ToString() != string.Empty)
             {
                 item["P1651_5_46"] = Convert.ToDateTime(item["P1651_5_46"]);
             }
@@ -549,7 +549,7 @@ namespace QuanoRen.AdModule.Bll
 
             Dictionary<string, object> data = this.Dal.Get(id);
             string image = data["P1651_5_32"].ToString();
-            if (image.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(image)))
+            if (image.StartsWith("/") && IsInAdUploadDir(image) && System.IO.File.Exists(Manager.MapPath(image)))
             {
                 System.IO.File.Delete(Manager.MapPath(image));
             }
@@ -730,7 +730,7 @@ namespace QuanoRen.AdModule.Bll
         {
             if (this.CheckRight)
             {
-                ValidateRight("UploadImage", Guid.Empty);
+                ValidateRight("UploadImage", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -753,7 +753,7 @@ namespace QuanoRen.AdModule.Bll
                 Dictionary<string, object> adData = this.Dal.Get(id);
                 string oldFile = adData["P1651_5_32"].ToString();
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
-                    && oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                    && oldFile.StartsWith("/") && IsInAdUploadDir(oldFile) && File.Exists(Manager.MapPath(oldFile)))
                 {
                     File.Delete(Manager.MapPath(oldFile));
                 }
@@ -775,6 +775,19 @@ namespace QuanoRen.AdModule.Bll
                     p.GenerateCacheFile(posID);
                 }
             }
+        }
+
+        /// <summary>
+        /// 判断路径是否位于广告上传目录中
+        /// </summary>
+        /// <param name="path"></param>
+        /// <returns></returns>
+        private bool IsInAdUploadDir(string path)
+        {
+            string dir = Path.GetFullPath(Manager.MapPath(Manager.GetDataPath(InstanceID, null) + "ad/"));
+            dir = dir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(Manager.MapPath(path));
+            return full.StartsWith(dir, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
