@@ -339,10 +339,10 @@ namespace QuanoRen.AdModule.Bll
 				foreach (DataRow l in Manager.Languages.Rows)
 				{
 					mediaFilePath = r["P1651_4_18" + l["P2131_4_65"]].ToString();	//形象图片
-					if (mediaFilePath.StartsWith("/") && File.Exists(Manager.MapPath(mediaFilePath)))
+					if (mediaFilePath.StartsWith("/") && IsInDataFolder(Manager.GetDataPath(InstanceID, l["P2131_4_65"].ToString()) + "position/image/", mediaFilePath) && File.Exists(Manager.MapPath(mediaFilePath)))
 						File.Delete(Manager.MapPath(mediaFilePath));
 					mediaFilePath = r["P1651_4_16" + l["P2131_4_65"]].ToString();	//样式图片
-					if (mediaFilePath.StartsWith("/") && File.Exists(Manager.MapPath(mediaFilePath)))
+					if (mediaFilePath.StartsWith("/") && IsInDataFolder(Manager.GetDataPath(InstanceID, l["P2131_4_65"].ToString()) + "position/sketch_map/", mediaFilePath) && File.Exists(Manager.MapPath(mediaFilePath)))
 						File.Delete(Manager.MapPath(mediaFilePath));
 					string cacheFilePath = Manager.MapPath(cachePath + InstanceID + "_" + l["P2131_4_65"] + "_" + id + ".js");
 					if (File.Exists(cacheFilePath))
@@ -362,7 +362,7 @@ namespace QuanoRen.AdModule.Bll
 				foreach (DataRow a in ads.Rows)
 				{
 					mediaFilePath = a["P1651_5_32"].ToString();
-					if (mediaFilePath.StartsWith("/") && File.Exists(Manager.MapPath(mediaFilePath)))
+					if (mediaFilePath.StartsWith("/") && IsInDataFolder(Manager.GetDataPath(InstanceID, null) + "ad/", mediaFilePath) && File.Exists(Manager.MapPath(mediaFilePath)))
 						File.Delete(Manager.MapPath(mediaFilePath));
 				}
 			}
@@ -387,7 +387,7 @@ namespace QuanoRen.AdModule.Bll
 		public void UploadSketchMap(string fieldName, ref string uploadFile, bool isLast)
 		{
 			if (CheckRight)
-				ValidateRight("UploadSketchMap", Guid.Empty);
+				ValidateRight("UploadSketchMap", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 
 			HttpRequest request = HttpContext.Current.Request;
 			int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -401,13 +401,13 @@ namespace QuanoRen.AdModule.Bll
 				if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
 					uploadFile = dataPath + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
 				else
-					uploadFile = CombineUploadPath(dataPath, uploadFile);
+					uploadFile = CombineUploadPath(dataPath, Path.GetFileName(uploadFile));
 				return;
 			}
 
 			Dictionary<string, object> position = Dal.Get(id);
 			string tempFile = position["P1651_4_16"].ToString();
-			if (!tempFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && tempFile.StartsWith("/") && File.Exists(Manager.MapPath(tempFile)))
+			if (!tempFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && tempFile.StartsWith("/") && IsInDataFolder(Manager.GetDataPath(InstanceID, Lang) + "position/sketch_map/", tempFile) && File.Exists(Manager.MapPath(tempFile)))
 				File.Delete(Manager.MapPath(tempFile));
 			if (Convert.ToBoolean(request.QueryString["AddWaterMark"]))
 			{
@@ -423,7 +423,7 @@ namespace QuanoRen.AdModule.Bll
 		public void UploadImage(string fieldName, ref string uploadFile, bool isLast)
 		{
 			if (CheckRight)
-				ValidateRight("UploadSketchMap", Guid.Empty);
+				ValidateRight("UploadSketchMap", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 
 			HttpRequest request = HttpContext.Current.Request;
 			int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -437,13 +437,13 @@ namespace QuanoRen.AdModule.Bll
 				if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
 					uploadFile = dataPath + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
 				else
-					uploadFile = CombineUploadPath(dataPath, uploadFile);
+					uploadFile = CombineUploadPath(dataPath, Path.GetFileName(uploadFile));
 				return;
 			}
 
 			Dictionary<string, object> position = Dal.Get(id);
 			string tempFile = position["P1651_4_18"].ToString();
-			if (!tempFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && tempFile.StartsWith("/") && File.Exists(Manager.MapPath(tempFile)))
+			if (!tempFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && tempFile.StartsWith("/") && IsInDataFolder(Manager.GetDataPath(InstanceID, Lang) + "position/image/", tempFile) && File.Exists(Manager.MapPath(tempFile)))
 				File.Delete(Manager.MapPath(tempFile));
 			if (Convert.ToBoolean(request.QueryString["AddWaterMark"]))
 			{
@@ -644,7 +644,7 @@ namespace QuanoRen.AdModule.Bll
 
 				if (i == 1)
 				{
-					//如果显示的广告有过期时间，则附加JS代码在过期前自动重新生成缓存
+					//如果显示的广告有过期时间，则附加JS代码在过期后自动重新生成缓存
 					DateTime expireMinDateTime = DateTime.MaxValue;
 					foreach (DataRow showedAd in showedAds)
 					{
@@ -658,9 +658,9 @@ namespace QuanoRen.AdModule.Bll
 	                                        _ajax.Post("""
 											+ Manager.GetWebPath() + "nortefen.aspx?InstanceID=" + InstanceID + "&Lang=" + Lang + "&Object=Position&Operation=GenerateCacheFile&ID=" + id + @""", null, XmlHttpCallBack);
                                         }
-                                        var d1 = new Date(""" + expireMinDateTime.ToString("yyyy/MM/dd") + @""");
+                                        var d1 = new Date(""" + expireMinDateTime.ToString("yyyy/MM/dd HH:mm:ss") + @""");
                                         var d2 = new Date();
-                                        if(d1 > d2)
+                                        if(d1 <= d2)
                                         {
 	                                        if(window.addEventListener)
 		                                        window.addEventListener(""load"", Post, false); 
@@ -691,6 +691,14 @@ namespace QuanoRen.AdModule.Bll
 			if (!target.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
 				throw new Exception("lang_header_param");
 			return dataPath + fileName;
+		}
+
+		private bool IsInDataFolder(string dataPath, string filePath)
+		{
+			string baseFolder = Path.GetFullPath(Manager.MapPath(dataPath));
+			if (!baseFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
+				baseFolder += Path.DirectorySeparatorChar;
+			return Path.GetFullPath(Manager.MapPath(filePath)).StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase);
 		}
 
 		private QuanoRen.AdModule.Dal.IPosition Dal
