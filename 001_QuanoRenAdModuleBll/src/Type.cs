@@ -253,6 +253,13 @@ namespace QuanoRen.AdModule.Bll
             if (lang != null && lang != this.Lang)
             {
                 string DstDir = Manager.MapPath(Manager.GetModulePath("QuanoRen.AdModule") + "common/" + this.Lang + "/type/" + innerID);
+                int newID = Convert.ToInt32(innerID);
+                while (Directory.Exists(DstDir))
+                {//当前语言下此内码已被其他类型占用,换用新内码
+                    newID++;
+                    innerID = newID.ToString();
+                    DstDir = Manager.MapPath(Manager.GetModulePath("QuanoRen.AdModule") + "common/" + this.Lang + "/type/" + innerID);
+                }
                 List<string> files = new List<string>();
                 FindAllFile(files, SrcDir);
                 foreach (string file in files)
@@ -690,7 +697,7 @@ namespace QuanoRen.AdModule.Bll
                 }
                 else
                 {
-                    uploadFile = virtualPath + uploadFile;
+                    uploadFile = virtualPath + Path.GetFileName(uploadFile);
                 }
             }
         }
@@ -799,8 +806,9 @@ namespace QuanoRen.AdModule.Bll
                 {
                     ValidateRight("DeleteFile", System.Guid.Empty);
                 }
+                string root = Manager.MapPath(Manager.GetModulePath("QuanoRen.AdModule") + "common/" + this.Lang + "/type/" + typeID);
                 string path = Manager.MapPath(Manager.GetModulePath("QuanoRen.AdModule") + "common/" + this.Lang + "/type/" + typeID + "/" + folderName + "/" + fileName);
-                if (!File.Exists(path))
+                if (!IsInside(root, path) || !File.Exists(path))
 				{
 					Exception ex = new Exception("lang_ad_type_path_cant_find");
 					ex.Data.Add("Namespace", "QuanoRen.AdModule");
@@ -845,8 +853,9 @@ namespace QuanoRen.AdModule.Bll
                 {
                     ValidateRight("DeleteFolder", System.Guid.Empty);
                 }
+                string root = Manager.MapPath(Manager.GetModulePath("QuanoRen.AdModule") + "common/" + this.Lang + "/type/" + typeID);
                 string path = Manager.MapPath(Manager.GetModulePath("QuanoRen.AdModule") + "common/" + this.Lang + "/type/" + typeID + "/" + folderName);
-                if (!Directory.Exists(path))
+                if (!IsInside(root, path) || !Directory.Exists(path))
                 {
                     Exception ex = new Exception("lang_ad_type_path_cant_find");
                     ex.Data.Add("Namespace", "QuanoRen.AdModule");
@@ -888,7 +897,7 @@ namespace QuanoRen.AdModule.Bll
                 {
                     string parent = Manager.GetModulePath("QuanoRen.AdModule") + "common/" + this.Lang + "/type/" + typeID;
                     string path = Path.Combine(parent, folderName == null ? "" : folderName.TrimStart('/'));
-                    if (!Directory.Exists(Manager.MapPath(path)))
+                    if (!IsInside(Manager.MapPath(parent), Manager.MapPath(path)) || !Directory.Exists(Manager.MapPath(path)))
                     {
                         Exception ex = new Exception("lang_ad_type_path_cant_find");
                         ex.Data.Add("Namespace", "QuanoRen.AdModule");
@@ -902,9 +911,16 @@ namespace QuanoRen.AdModule.Bll
                     }
                     else
                     {
-                        uploadFile = path + "/" + uploadFile;
+                        uploadFile = path + "/" + Path.GetFileName(uploadFile);
                     }
                 }
+            }
+
+            private static bool IsInside(string root, string path)
+            {
+                string fullRoot = Path.GetFullPath(root).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+                string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+                return fullPath.StartsWith(fullRoot, StringComparison.OrdinalIgnoreCase);
             }
         }
     }
