@@ -123,7 +123,7 @@ namespace QuanoRen.AdModule.OleDb
 			Command.Parameters.Add("@P1651_5_29", MapType("P1651_5_29")).Value = id;
 
 			Command.CommandText = "SELECT " + MapColumn("P1651_5_42") + " FROM " + MapTable("O1651_5") + " WHERE " + MapColumn("P1651_5_29") + "=?";
-			string s = Command.ExecuteScalar().ToString();
+			string s = Convert.ToString(Command.ExecuteScalar());
 			if (!s.Contains("|" + Lang + "|"))
 				changes.Add("P1651_5_42", s + Lang + "|");
 
@@ -293,10 +293,12 @@ namespace QuanoRen.AdModule.OleDb
 			Command.Parameters.Clear();
 			StringBuilder sbCondtion = new StringBuilder();
 			if (!string.IsNullOrEmpty(condition)) {
-                sbCondtion.Append(" WHERE P1651_5_42 LIKE '%|" + Lang + "|%' AND ");
+				sbCondtion.Append(" WHERE ");
+				if (!string.IsNullOrEmpty(Lang))
+                    sbCondtion.Append("P1651_5_42 LIKE '%|" + Lang + "|%' AND ");
 				sbCondtion.Append("(" + condition + ")");
 				ParseCondition(sbCondtion, "");
-			} else
+			} else if (!string.IsNullOrEmpty(Lang))
 				sbCondtion.Append(" WHERE " + MapColumn("P1651_5_42") + " LIKE '%|" + Lang + "|%'");
 
 			Command.CommandText = "SELECT COUNT(*) FROM " + MapTable("O1651_5") + sbCondtion;
