@@ -129,7 +129,7 @@ public class Position:OleDbBase,IPosition
 		Command.Parameters.Add("@P1651_4_11", MapType("P1651_4_11")).Value = id;
 		Command.CommandText = "SELECT " + MapColumn("P1651_4_24") + " FROM " + MapTable("O1651_4") +
 			" WHERE " + MapColumn("P1651_4_11") + "=?";
-		string langs = Command.ExecuteScalar().ToString();
+		string langs = Convert.ToString(Command.ExecuteScalar());
 		if (!langs.Contains("|" + this.Lang + "|"))
 		{
 			changes.Add("P1651_4_24",langs + this.Lang + "|");
@@ -302,11 +302,15 @@ public class Position:OleDbBase,IPosition
 		StringBuilder cond = new StringBuilder();
 		if (!string.IsNullOrEmpty(condition))
 		{
-			cond.Append(" WHERE P1651_4_24 LIKE '%|" + EscapeLiteral(Lang) + "|%' AND ");
+			cond.Append(" WHERE ");
+			if (!string.IsNullOrEmpty(Lang))
+			{
+				cond.Append("P1651_4_24 LIKE '%|" + EscapeLiteral(Lang) + "|%' AND ");
+			}
 			cond.Append("(" + condition + ")");
 			ParseCondition(cond);
 		}
-		else
+		else if (!string.IsNullOrEmpty(Lang))
 		{
 			cond.Append(" WHERE "+MapColumn("P1651_4_24")+" LIKE '%|" + EscapeLiteral(Lang) + "|%'");
 		}
