@@ -182,7 +182,7 @@ namespace QuanoRen.ArticleModule.Bll
             Dictionary<string, object> item = DalBase.Get(id);
 
             string uploadFile = item["P2194_8_118"].ToString();
-            if (uploadFile.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(uploadFile)))
+            if (uploadFile.StartsWith("/") && IsInUploadFolder(uploadFile) && System.IO.File.Exists(Manager.MapPath(uploadFile)))
                 System.IO.File.Delete(Manager.MapPath(uploadFile));
 
 
@@ -207,7 +207,7 @@ namespace QuanoRen.ArticleModule.Bll
         public void Upload(string fieldName, ref string uploadFile, bool isLast)
         {
             if (CheckRight)
-                ValidateRight("Upload", Guid.Empty);
+                ValidateRight("Upload", DalBase.GetGuidFromInnerID(Convert.ToInt32(System.Web.HttpContext.Current.Request.QueryString["ID"])));
 
 
             System.Web.HttpRequest request = System.Web.HttpContext.Current.Request;
@@ -234,13 +234,24 @@ namespace QuanoRen.ArticleModule.Bll
             {
                 Dictionary<string, object> item = DalBase.Get(id);
                 string fileStored = item["P2194_8_118"].ToString();
-                if (!fileStored.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && fileStored.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(fileStored)))
+                if (!fileStored.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && fileStored.StartsWith("/") && IsInUploadFolder(fileStored) && System.IO.File.Exists(Manager.MapPath(fileStored)))
                     System.IO.File.Delete(Manager.MapPath(fileStored));
 
                 Dictionary<string, object> changes = new Dictionary<string, object>();
                 changes["P2194_8_118"] = uploadFile;
                 DalBase.Modify(id, changes);
             }
+        }
+
+        private bool IsInUploadFolder(string path)
+        {
+            Dictionary<string, string> basicSettings = null;
+            using (InstanceConfig instanceConfig = new InstanceConfig(this.InstanceID, Lang, false, null))
+            {
+                basicSettings = instanceConfig.GetBasicSettings();
+            }
+            string uploadFolder = Path.GetFullPath(Manager.MapPath(basicSettings["P2194_7_115"].ToString().TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(path)).StartsWith(uploadFolder, StringComparison.OrdinalIgnoreCase);
         }
 
         #endregion
