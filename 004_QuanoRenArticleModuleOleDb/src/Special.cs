@@ -52,9 +52,9 @@ namespace QuanoRen.ArticleModule.OleDb{
                 DataReader=Command.ExecuteReader();
                 if(!DataReader.HasRows){
                     DataReader.Close();
-                    if(System.Text.RegularExpressions.Regex.IsMatch(id.ToString(),@"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if(System.Text.RegularExpressions.Regex.IsMatch(id.ToString(),@"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id=new Guid(id.ToString());
-                    else if(!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(),@"\d+"))
+                    else if(!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(),@"^\d+$"))
                         return null;
                 }else found=true;
             }
@@ -142,7 +142,7 @@ public void Modify(int id, Dictionary<string, object> changes)
                 Command.Parameters.Clear();
                 Command.Parameters.Add( "@P2194_9_117" , MapType("P2194_9_117")).Value=id;
                 Command.CommandText="SELECT "+MapColumn("P2194_9_128")+" FROM "+MapTable("O2194_9")+" WHERE "+MapColumn("P2194_9_117")+"=?"; 
-                string langs=Command.ExecuteScalar().ToString();
+                string langs=Convert.ToString(Command.ExecuteScalar());
                 if(!langs.Contains("|"+Lang+"|"))
                     changes.Add("P2194_9_128",langs+Lang+"|");
                 System.Text.StringBuilder sql=new System.Text.StringBuilder("UPDATE " + MapTable("O2194_9") + " SET ");
@@ -211,7 +211,7 @@ public void Modify(int id, Dictionary<string, object> changes)
             int s = (page - 1) * pageSize;
             DataReader = Command.ExecuteReader();
             while (DataReader.Read()) {
-                if (pageSize != -1) {
+                if (page != -1 && pageSize != -1) {
                     if (ii < s) {
                         ii += 1;
                         continue;
