@@ -65,9 +65,9 @@ namespace QuanoRen.ArticleModule.OleDb
 				{
 					DataReader.Close();
 
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id = new Guid(id.ToString());
-					else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
 						return null;
 				}
 			}
@@ -177,7 +177,7 @@ namespace QuanoRen.ArticleModule.OleDb
 					" FROM " + MapTable("O2194_5") +
 					" WHERE " + MapColumn("P2194_5_67") + "=" + id;
 
-				string tagValue = Command.ExecuteScalar().ToString();
+				string tagValue = Convert.ToString(Command.ExecuteScalar());
 				if (tagValue == "")
 					tagValue = id.ToString();
 
@@ -295,7 +295,7 @@ namespace QuanoRen.ArticleModule.OleDb
 				"SELECT " + MapColumn("P2194_5_70") +
 				" FROM " + MapTable("O2194_5") +
 				" WHERE " + MapColumn("P2194_5_67") + "=?";
-			string lang = Command.ExecuteScalar().ToString();
+			string lang = Convert.ToString(Command.ExecuteScalar());
 			if (!lang.Contains("|" + Lang + "|"))
 				changes.Add("P2194_5_70", lang + Lang + "|");
 
@@ -321,7 +321,7 @@ namespace QuanoRen.ArticleModule.OleDb
 				"SELECT TOP 1 " + MapColumn("P2194_5_108") +
 				" FROM " + MapTable("O2194_5") +
 				" WHERE " + MapColumn("P2194_5_67") + "=" + id;
-			string tagValue = Command.ExecuteScalar().ToString();
+			string tagValue = Convert.ToString(Command.ExecuteScalar());
 			if (tagValue == "") tagValue = id.ToString();
 
 			OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter();
@@ -370,11 +370,11 @@ namespace QuanoRen.ArticleModule.OleDb
 						tagStrings4 = "|";
 					}
 
-					tagValues += tags1[i] + "|";
-					tagStrings1 += tags2[i] + "|";
-					tagStrings2 += tags3[i] + "|";
+					tagValues += (i < tags1.Length ? tags1[i] : "") + "|";
+					tagStrings1 += (i < tags2.Length ? tags2[i] : "") + "|";
+					tagStrings2 += (i < tags3.Length ? tags3[i] : "") + "|";
 					tagStrings3 += tags4[i] + "|";
-					tagStrings4 += tags5[i] + "|";
+					tagStrings4 += (i < tags5.Length ? tags5[i] : "") + "|";
 				}
 
 				Command.Parameters[0].Value = tagValues == null ? (object)DBNull.Value : (object)tagValues;
