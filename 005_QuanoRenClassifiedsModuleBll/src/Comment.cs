@@ -178,6 +178,10 @@ namespace QuanoRen.ClassifiedsModule.Bll {
         public Guid Add(Dictionary<string, object> item) {
             if (this.CheckRight) {
                 this.ValidateRight("Add", Guid.Empty);
+                //时间、回复者由有修改权限者设定，审核状态由有审核权限者设定
+                if (item.ContainsKey("P2616_4_102") || item.ContainsKey("P2616_4_103") || item.ContainsKey("P2616_4_104")) this.ValidateRight("Modify", Guid.Empty);
+                string isChecked = item.ContainsKey("P2616_4_107") ? Convert.ToString(item["P2616_4_107"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase)) this.ValidateRight("Check", Guid.Empty);
             }
 
             //给有默认值的字段补值
@@ -188,7 +192,7 @@ namespace QuanoRen.ClassifiedsModule.Bll {
             if (!(item["P2616_4_92"] is Guid)) item["P2616_4_92"] = new Guid(item["P2616_4_92"].ToString());
 
             //获取创建者信息
-            if (item.ContainsKey("P2616_4_100") && !string.IsNullOrEmpty((string)item["P2616_4_100"])) {
+            if (Manager.User == null && item.ContainsKey("P2616_4_100") && !string.IsNullOrEmpty((string)item["P2616_4_100"])) {
                 //类型检查与转换
                 item["P2616_4_100"] = new Guid(item["P2616_4_100"].ToString());
             }
@@ -201,7 +205,7 @@ namespace QuanoRen.ClassifiedsModule.Bll {
             }
 
             //添加时间
-            if (item.ContainsKey("P2616_4_102")) item["P2616_4_102"] = Convert.ToDateTime(item["P2616_4_102"]);
+            if (item.ContainsKey("P2616_4_102") && Convert.ToString(item["P2616_4_102"]) != string.Empty) item["P2616_4_102"] = Convert.ToDateTime(item["P2616_4_102"]);
             else item["P2616_4_102"] = DateTime.Now;
             //添加IP
             item["P2616_4_98"] = HttpContext.Current.Request.UserHostAddress;
@@ -217,6 +221,9 @@ namespace QuanoRen.ClassifiedsModule.Bll {
             if (this.CheckRight) {
                 Guid guid = this.Dal.GetGuidFromInnerID(id);
                 this.ValidateRight("Modify", guid);
+                //审核状态由有审核权限者设定
+                string isChecked = changes.ContainsKey("P2616_4_107") ? Convert.ToString(changes["P2616_4_107"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase)) this.ValidateRight("Check", guid);
             }
 
             this.Dal.Modify(id, changes);
