@@ -128,6 +128,15 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 				Command.CommandText = sql + " WHERE " + MapColumn("P2616_1_47") + "=?";
 				Command.Parameters.Clear();
 				Command.Parameters.Add("@P2616_1_47", MapType("P2616_1_47")).Value = id;
+				if (CheckRight)
+				{
+					Dictionary<string, string> user = Manager.User;
+					if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+					{
+						Command.CommandText += " AND " + MapColumn("P2616_1_37") + "=?";
+						Command.Parameters.Add("@P2616_1_37", MapType("P2616_1_37")).Value = new Guid(user["ID"]);
+					}
+				}
 				DataReader = Command.ExecuteReader();
 
 				if (DataReader.HasRows)
@@ -135,9 +144,9 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 				else
 				{
 					DataReader.Close();
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id = new Guid(id.ToString());
-					else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
 						return null;
 				}
 
@@ -300,7 +309,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 			Command.Parameters.Clear();
             Command.Parameters.Add("@P2616_1_3", MapType("P2616_1_3")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P2616_1_52") + " FROM " + MapTable("O2616_1") + " WHERE " + MapColumn("P2616_1_3") + "=?";
-			string modified = Command.ExecuteScalar().ToString();
+			string modified = Convert.ToString(Command.ExecuteScalar());
 
 			if (!modified.Contains("|" + Lang + "|"))
 				changes.Add("P2616_1_52", modified + Lang + "|");
@@ -409,7 +418,9 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 			else
 				if (fromRecommendOrder == toRecommendOrder)
 				{
-					Command.CommandText = "UPDATE " + MapTable("O2616_1") + " SET " + MapColumn("P2616_1_33") + "=" + MapColumn("P2616_1_33") + "+1 WHERE " + MapColumn("P2616_1_33") + ">=" + toRecommendOrder;
+					Command.CommandText = "UPDATE " + MapTable("O2616_1") + " SET " + MapColumn("P2616_1_33") + "=" + MapColumn("P2616_1_33") + "+1 WHERE " + MapColumn("P2616_1_33") + ">" + toRecommendOrder;
+					Command.ExecuteNonQuery();
+					Command.CommandText = "UPDATE " + MapTable("O2616_1") + " SET " + MapColumn("P2616_1_33") + "=" + (toRecommendOrder + 1) + " WHERE " + MapColumn("P2616_1_3") + "=?";
 					Command.ExecuteNonQuery();
 				}
 			else
@@ -444,7 +455,9 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 			else
 				if (fromHoldOrder == toHoldOrder)
 				{
-					Command.CommandText = "UPDATE " + MapTable("O2616_1") + " SET " + MapColumn("P2616_1_34") + "=" + MapColumn("P2616_1_34") + "+1 WHERE " + MapColumn("P2616_1_34") + ">=" + toHoldOrder;
+					Command.CommandText = "UPDATE " + MapTable("O2616_1") + " SET " + MapColumn("P2616_1_34") + "=" + MapColumn("P2616_1_34") + "+1 WHERE " + MapColumn("P2616_1_34") + ">" + toHoldOrder;
+					Command.ExecuteNonQuery();
+					Command.CommandText = "UPDATE " + MapTable("O2616_1") + " SET " + MapColumn("P2616_1_34") + "=" + (toHoldOrder + 1) + " WHERE " + MapColumn("P2616_1_3") + "=?";
 					Command.ExecuteNonQuery();
 				}
 			else
