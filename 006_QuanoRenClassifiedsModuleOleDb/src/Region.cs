@@ -72,9 +72,9 @@ namespace QuanoRen.ClassifiedsModule.OleDb {
 				else {
 					DataReader.Close();
 					// 尝试解析为Guid或ID
-					if(Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if(Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id = new Guid(id.ToString());
-					else if(! Regex.IsMatch(id.ToString(), @"\d+"))
+					else if(! Regex.IsMatch(id.ToString(), @"^\d+$"))
 						return null;
 				}
 			}
@@ -219,7 +219,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb {
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P2616_2_54", MapType("P2616_2_54")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P2616_2_64") + " FROM " + MapTable("O2616_2") + " WHERE " + MapColumn("P2616_2_54") + "=?";
-			string publishedLangs = Command.ExecuteScalar().ToString();
+			string publishedLangs = Convert.ToString(Command.ExecuteScalar());
 			if(! publishedLangs.Contains("|" + Lang + "|"))
 				changes.Add("P2616_2_64", publishedLangs + Lang + "|");		
 		
@@ -252,7 +252,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb {
 				}
 				string oldChain = oldParentChain + "." + id;
 				string newChain = changes["P2616_2_63"] + "." + id;
-				Command.CommandText = "UPDATE " + MapTable("O2616_2") + " SET " + MapColumn("P2616_2_63") + "='" + newChain + "' + Right(" + MapColumn("P2616_2_63") + ",Len(" + MapColumn("P2616_2_63") + ") - " + oldChain.Length + ") WHERE " + MapColumn("P2616_2_63") + " LIKE '" + oldChain + "%'";
+				Command.CommandText = "UPDATE " + MapTable("O2616_2") + " SET " + MapColumn("P2616_2_63") + "='" + newChain + "' + Right(" + MapColumn("P2616_2_63") + ",Len(" + MapColumn("P2616_2_63") + ") - " + oldChain.Length + ") WHERE " + MapColumn("P2616_2_63") + "='" + oldChain + "' OR " + MapColumn("P2616_2_63") + " LIKE '" + oldChain + ".%'";
 				Command.ExecuteNonQuery();
 			}
 			
@@ -341,7 +341,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb {
 			// 3. 更新子项的链路字符串
 			string oldChainID = PIDChainT + "." + priorityT;
 			string newChainID = newPIDChainT + "." + priorityT;
-			Command.CommandText = "UPDATE " + MapTable("O2616_2") + " SET " + MapColumn("P2616_2_63") + "='" + newChainID + "' + Right(" + MapColumn("P2616_2_63") + ",Len(" + MapColumn("P2616_2_63") + ") - " + oldChainID.Length + ") WHERE " + MapColumn("P2616_2_63") + " LIKE '" + oldChainID + "%'";
+			Command.CommandText = "UPDATE " + MapTable("O2616_2") + " SET " + MapColumn("P2616_2_63") + "='" + newChainID + "' + Right(" + MapColumn("P2616_2_63") + ",Len(" + MapColumn("P2616_2_63") + ") - " + oldChainID.Length + ") WHERE " + MapColumn("P2616_2_63") + "='" + oldChainID + "' OR " + MapColumn("P2616_2_63") + " LIKE '" + oldChainID + ".%'";
 			Command.ExecuteNonQuery();
 			
 			// 4. 更新链路表
