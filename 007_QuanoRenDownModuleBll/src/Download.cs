@@ -1309,7 +1309,7 @@ namespace QuanoRen.DownModule.Bll
                 item["P1894_1_36"] = new Guid(user["ID"]);
             }
 
-            if (item.ContainsKey("P1894_1_37"))
+            if (item.ContainsKey("P1894_1_37") && Convert.ToString(item["P1894_1_37"]) != string.Empty)
                 item["P1894_1_37"] = Convert.ToDateTime(item["P1894_1_37"]);
             else
                 item["P1894_1_37"] = DateTime.Now;
@@ -1723,15 +1723,20 @@ namespace QuanoRen.DownModule.Bll
             }
 
             Dictionary<string, object> item = Get(id);
+            Dictionary<string, string> configs = null;
+            using (InstanceConfig ic = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                configs = ic.GetBasicSettings();
+            }
 
             string thumbnail = item["P1894_1_35"].ToString();
-            if (thumbnail.StartsWith("/") && File.Exists(Manager.MapPath(thumbnail)))
+            if (IsUploadedFile(Manager, thumbnail, configs["P1894_13_7"]) && File.Exists(Manager.MapPath(thumbnail)))
             {
                 File.Delete(Manager.MapPath(thumbnail));
             }
 
             string picture = item["P1894_1_34"].ToString();
-            if (picture.StartsWith("/") && File.Exists(Manager.MapPath(picture)))
+            if (IsUploadedFile(Manager, picture, configs["P1894_13_5"]) && File.Exists(Manager.MapPath(picture)))
             {
                 File.Delete(Manager.MapPath(picture));
             }
@@ -1916,6 +1921,15 @@ namespace QuanoRen.DownModule.Bll
 
         #region 扩展接口
 
+        /// <summary>
+        /// 是否为上传目录 folder 下的站内文件：只删除上传的文件，以防止其它文件被删除
+        /// </summary>
+        private static bool IsUploadedFile(Manager manager, string file, string folder)
+        {
+            string root = Path.GetFullPath(manager.MapPath(folder.TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return file.StartsWith("/") && Path.GetFullPath(manager.MapPath(file)).StartsWith(root, StringComparison.InvariantCultureIgnoreCase);
+        }
+
         private bool ThumbnailCallback()
         {
             return false;
@@ -1925,7 +1939,7 @@ namespace QuanoRen.DownModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -1955,7 +1969,7 @@ namespace QuanoRen.DownModule.Bll
                 Dictionary<string, object> item = Dal.Get(id);
                 string oldFile = item["P1894_1_34"].ToString();
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) &&
-                    oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                    IsUploadedFile(Manager, oldFile, configs["P1894_13_5"]) && File.Exists(Manager.MapPath(oldFile)))
                 {
                     File.Delete(Manager.MapPath(oldFile));
                 }
@@ -1979,7 +1993,7 @@ namespace QuanoRen.DownModule.Bll
 
                     oldFile = item["P1894_1_35"].ToString();
                     if (!oldFile.Equals(smallFolder + fileName, StringComparison.InvariantCultureIgnoreCase) &&
-                        oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                        IsUploadedFile(Manager, oldFile, smallFolder) && File.Exists(Manager.MapPath(oldFile)))
                     {
                         File.Delete(Manager.MapPath(oldFile));
                     }
@@ -2003,20 +2017,19 @@ namespace QuanoRen.DownModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
+            Dictionary<string, string> configs = null;
+            using (InstanceConfig ic = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                configs = ic.GetBasicSettings();
+            }
             
             if (!isLast)
             {
-                Dictionary<string, string> configs = null;
-                using (InstanceConfig ic = new InstanceConfig(InstanceID, Lang, false, null))
-                {
-                    configs = ic.GetBasicSettings();
-                }
-
                 string uploadFolder = configs["P1894_13_7"].ToString().TrimEnd('/') + '/';
                 Manager.MakeSureFolderExist(Manager.MapPath(uploadFolder));
 
@@ -2035,7 +2048,7 @@ namespace QuanoRen.DownModule.Bll
                 string oldFile = item["P1894_1_35"].ToString();
 
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) &&
-                    oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                    IsUploadedFile(Manager, oldFile, configs["P1894_13_7"]) && File.Exists(Manager.MapPath(oldFile)))
                 {
                     File.Delete(Manager.MapPath(oldFile));
                 }
@@ -2145,13 +2158,14 @@ namespace QuanoRen.DownModule.Bll
                             Dal.Modify(id, item);
                         }
 
-                        Image original = Image.FromFile(Manager.MapPath(picture));
-                        ImageFormat format = original.RawFormat;
-                        Image.GetThumbnailImageAbort callback = new
-                            Image.GetThumbnailImageAbort(ThumbnailCallback);
-                        Image thumb = original.GetThumbnailImage(width, height, callback, IntPtr.Zero);
-                        thumb.Save(Manager.MapPath(thumbnail), format);
-                        original.Dispose();
+                        using (Image original = Image.FromFile(Manager.MapPath(picture)))
+                        {
+                            ImageFormat format = original.RawFormat;
+                            Image.GetThumbnailImageAbort callback = new
+                                Image.GetThumbnailImageAbort(ThumbnailCallback);
+                            using (Image thumb = original.GetThumbnailImage(width, height, callback, IntPtr.Zero))
+                                thumb.Save(Manager.MapPath(thumbnail), format);
+                        }
                     }
                 }
             }
@@ -2463,20 +2477,19 @@ namespace QuanoRen.DownModule.Bll
             {
                 if (CheckRight)
                 {
-                    ValidateRight("UploadForDownload", Guid.Empty);
+                    ValidateRight("UploadForDownload", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
                 }
 
                 HttpRequest request = HttpContext.Current.Request;
                 int id = Convert.ToInt32(request.QueryString["ID"]);
+                Dictionary<string, string> configs = null;
+                using (InstanceConfig ic = new InstanceConfig(InstanceID, Lang, false, null))
+                {
+                    configs = ic.GetBasicSettings();
+                }
 
                 if (!isLast)
                 {
-                    Dictionary<string, string> configs = null;
-                    using (InstanceConfig ic = new InstanceConfig(InstanceID, Lang, false, null))
-                    {
-                        configs = ic.GetBasicSettings();
-                    }
-
                     string uploadFolder = configs["P1894_13_1"].ToString().TrimEnd('/') + '/';
                     Manager.MakeSureFolderExist(Manager.MapPath(uploadFolder));
 
@@ -2494,7 +2507,7 @@ namespace QuanoRen.DownModule.Bll
                     Dictionary<string, object> item = Dal.Get(id);
                     string oldFile = item["P1894_4_82"].ToString();
                     if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) &&
-                        oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                        IsUploadedFile(Manager, oldFile, configs["P1894_13_1"]) && File.Exists(Manager.MapPath(oldFile)))
                     {
                         File.Delete(Manager.MapPath(oldFile));
                     }
