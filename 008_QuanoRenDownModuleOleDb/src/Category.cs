@@ -79,11 +79,11 @@ namespace QuanoRen.DownModule.OleDb
 				if (!found)
 				{
 					DataReader.Close();
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 					{
 						id = new Guid(id.ToString());
 					}
-					else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
 					{
 						return null;
 					}
@@ -298,7 +298,7 @@ namespace QuanoRen.DownModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P1894_2_88", MapType("P1894_2_88")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P1894_2_98") + " FROM " + MapTable("O1894_2") + " WHERE " + MapColumn("P1894_2_88") + "=?";
-			string where = Command.ExecuteScalar().ToString();
+			string where = Convert.ToString(Command.ExecuteScalar());
 			if (!where.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P1894_2_98", where + Lang + "|");
@@ -341,7 +341,7 @@ namespace QuanoRen.DownModule.OleDb
 
 				string sNewParentEdge = oOldParentEdge + "." + id;
 				string sNewEdge = changes["P1894_2_97"] + "." + id;
-				Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_97") + "='" + sNewEdge + "' + Right(" + MapColumn("P1894_2_97") + ",Len(" + MapColumn("P1894_2_97") + ") - " + sNewParentEdge.Length + ") WHERE " + MapColumn("P1894_2_97") + " LIKE '" + sNewParentEdge + "%'";
+				Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_97") + "='" + sNewEdge + "' + Right(" + MapColumn("P1894_2_97") + ",Len(" + MapColumn("P1894_2_97") + ") - " + sNewParentEdge.Length + ") WHERE " + MapColumn("P1894_2_97") + "='" + sNewParentEdge + "' OR " + MapColumn("P1894_2_97") + " LIKE '" + sNewParentEdge + ".%'";
 				Command.ExecuteNonQuery();
 			}
 
@@ -471,7 +471,7 @@ namespace QuanoRen.DownModule.OleDb
 			}
 			string sOldNewEdge = oOldParentEdge + "." + oNewInnerID;
 			string sNewNewEdge = newParentEdge + "." + oNewInnerID;
-			Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_97") + "='" + sNewNewEdge + "' + Right(" + MapColumn("P1894_2_97") + ",Len(" + MapColumn("P1894_2_97") + ") - " + sOldNewEdge.Length + ") WHERE " + MapColumn("P1894_2_97") + " LIKE '" + sOldNewEdge + "%'";
+			Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_97") + "='" + sNewNewEdge + "' + Right(" + MapColumn("P1894_2_97") + ",Len(" + MapColumn("P1894_2_97") + ") - " + sOldNewEdge.Length + ") WHERE " + MapColumn("P1894_2_97") + "='" + sOldNewEdge + "' OR " + MapColumn("P1894_2_97") + " LIKE '" + sOldNewEdge + ".%'";
 			Command.ExecuteNonQuery();
 
 			Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_89") + "=?," + MapColumn("P1894_2_97") + "='" + newParentEdge + "' WHERE " + MapColumn("P1894_2_88") + "=?";
@@ -532,7 +532,9 @@ namespace QuanoRen.DownModule.OleDb
 			}
 			else if (nOldRecommend == nNewRecommend)
 			{
-				Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_94") + "=" + MapColumn("P1894_2_94") + "+1 WHERE " + MapColumn("P1894_2_94") + ">=" + nNewRecommend;
+				Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_94") + "=" + MapColumn("P1894_2_94") + "+1 WHERE " + MapColumn("P1894_2_94") + ">" + nNewRecommend;
+				Command.ExecuteNonQuery();
+				Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_94") + "=" + (nNewRecommend + 1) + " WHERE " + MapColumn("P1894_2_88") + "=?";
 				Command.ExecuteNonQuery();
 			}
 			else
@@ -571,7 +573,9 @@ namespace QuanoRen.DownModule.OleDb
 			}
 			else if (nOldHold == nNewHold)
 			{
-				Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_95") + "=" + MapColumn("P1894_2_95") + "+1 WHERE " + MapColumn("P1894_2_95") + ">=" + nNewHold;
+				Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_95") + "=" + MapColumn("P1894_2_95") + "+1 WHERE " + MapColumn("P1894_2_95") + ">" + nNewHold;
+				Command.ExecuteNonQuery();
+				Command.CommandText = "UPDATE " + MapTable("O1894_2") + " SET " + MapColumn("P1894_2_95") + "=" + (nNewHold + 1) + " WHERE " + MapColumn("P1894_2_88") + "=?";
 				Command.ExecuteNonQuery();
 			}
 			else
