@@ -77,11 +77,11 @@ namespace QuanoRen.DownModule.OleDb
                 {
                     // بستن پرس و جوی اول
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -188,7 +188,7 @@ namespace QuanoRen.DownModule.OleDb
             if (Command.Parameters.Count > 0)
             {
                 Command.CommandText = "SELECT TOP 1 " + MapColumn("P1894_7_220") + " FROM " + MapTable("O1894_7") + " WHERE " + MapColumn("P1894_7_146") + "=" + id;
-                string id2 = Command.ExecuteScalar().ToString();
+                string id2 = Convert.ToString(Command.ExecuteScalar());
                 if (id2 == "")
                 {
                     id2 = id.ToString();
@@ -326,7 +326,7 @@ namespace QuanoRen.DownModule.OleDb
             Command.Parameters.Add("@P1894_7_146", MapType("P1894_7_146")).Value = id;
             // خواندن پارامتر های فعلی
             Command.CommandText = "SELECT " + MapColumn("P1894_7_149") + " FROM " + MapTable("O1894_7") + " WHERE " + MapColumn("P1894_7_146") + "=?";
-            string name = Command.ExecuteScalar().ToString();
+            string name = Convert.ToString(Command.ExecuteScalar());
             if (!name.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1894_7_149", name + Lang + "|");
@@ -394,11 +394,11 @@ namespace QuanoRen.DownModule.OleDb
                         _4 = "|";
                         _5 = "|";
                     }
-                    _1 += arr1[i] + "|";
-                    _2 += arr2[i] + "|";
-                    _3 += arr3[i] + "|";
+                    _1 += (i < arr1.Length ? arr1[i] : "") + "|";
+                    _2 += (i < arr2.Length ? arr2[i] : "") + "|";
+                    _3 += (i < arr3.Length ? arr3[i] : "") + "|";
                     _4 += arr4[i] + "|";
-                    _5 += arr5[i] + "|";
+                    _5 += (i < arr5.Length ? arr5[i] : "") + "|";
                 }
                 Command.Parameters[0].Value = _1 == null ? DBNull.Value : (object)_1;
                 Command.Parameters[1].Value = _2 == null ? DBNull.Value : (object)_2;
