@@ -58,9 +58,9 @@ namespace QuanoRen.DownModule.OleDb
                 {
                     DataReader.Close();
                     // 第二次尝试作为GUID或ID处理
-                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new System.Guid(id.ToString());
-                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\d+$"))
                         return null;
                 }
             }
@@ -156,7 +156,7 @@ namespace QuanoRen.DownModule.OleDb
             if (Command.Parameters.Count > 0)
             {
                 Command.CommandText = "SELECT TOP 1 " + MapColumn("P1894_15_204") + " FROM " + MapTable("O1894_15") + " WHERE " + MapColumn("P1894_15_166") + "=" + id;
-                string tagName = Command.ExecuteScalar().ToString();
+                string tagName = Convert.ToString(Command.ExecuteScalar());
                 if (tagName == "") tagName = id.ToString();
                 OleDbDataAdapter adapter = new OleDbDataAdapter();
                 adapter.SelectCommand = Command;
@@ -214,7 +214,7 @@ namespace QuanoRen.DownModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1894_15_166", MapType("P1894_15_166")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1894_15_169") + " FROM " + MapTable("O1894_15") + " WHERE " + MapColumn("P1894_15_166") + "=?";
-            string strLangs = Command.ExecuteScalar().ToString();
+            string strLangs = Convert.ToString(Command.ExecuteScalar());
             if (!strLangs.Contains("|" + Lang + "|")) changes.Add("P1894_15_169", strLangs + Lang + "|");
             StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1894_15") + " SET ");
             Command.Parameters.Clear();
@@ -260,11 +260,11 @@ namespace QuanoRen.DownModule.OleDb
                 {
                     if (sa_ara[i] == tagName) continue;
                     if (tags_ara == null) { tags_eng = "|"; tags_sch = "|"; tags_rus = "|"; tags_ara = "|"; tags_urd = "|"; }
-                    tags_eng += sa_eng[i] + "|";
-                    tags_sch += sa_sch[i] + "|";
-                    tags_rus += sa_rus[i] + "|";
+                    tags_eng += (i < sa_eng.Length ? sa_eng[i] : "") + "|";
+                    tags_sch += (i < sa_sch.Length ? sa_sch[i] : "") + "|";
+                    tags_rus += (i < sa_rus.Length ? sa_rus[i] : "") + "|";
                     tags_ara += sa_ara[i] + "|";
-                    tags_urd += sa_urd[i] + "|";
+                    tags_urd += (i < sa_urd.Length ? sa_urd[i] : "") + "|";
                 }
                 Command.Parameters[0].Value = tags_eng == null ? (object)DBNull.Value : tags_eng;
                 Command.Parameters[1].Value = tags_sch == null ? (object)DBNull.Value : tags_sch;
