@@ -169,7 +169,7 @@ namespace QuanoRen.DownModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1894_5_138", MapType("P1894_5_138")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1894_5_143") + " FROM " + MapTable("O1894_5") + " WHERE " + MapColumn("P1894_5_138") + "=?";
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + Lang + "|"))
                 changes.Add("P1894_5_143", lang + Lang + "|");
             if (changes.ContainsKey("P1894_5_139"))
@@ -207,7 +207,7 @@ namespace QuanoRen.DownModule.OleDb
                 string oldFullPath = parentPath + "." + id;
                 string newFullPath = changes["P1894_5_142"] + "." + id;
                 Command.CommandText = "UPDATE " + MapTable("O1894_5") + " SET " + MapColumn("P1894_5_142") + "='" + newFullPath +
-                    "' + Right(" + MapColumn("P1894_5_142") + ",Len(" + MapColumn("P1894_5_142") + ") - " + oldFullPath.Length + ") WHERE " + MapColumn("P1894_5_142") + " LIKE '" + oldFullPath + "%'";
+                    "' + Right(" + MapColumn("P1894_5_142") + ",Len(" + MapColumn("P1894_5_142") + ") - " + oldFullPath.Length + ") WHERE " + MapColumn("P1894_5_142") + "='" + oldFullPath + "' OR " + MapColumn("P1894_5_142") + " LIKE '" + oldFullPath + ".%'";
                 Command.ExecuteNonQuery();
             }
             StringBuilder this_command = new StringBuilder("UPDATE " + MapTable("O1894_5") + " SET ");
@@ -293,7 +293,7 @@ namespace QuanoRen.DownModule.OleDb
             string oldFullPath = parentPath + "." + newParentId;
             string newFullPath = path + "." + newParentId;
             Command.CommandText = "UPDATE " + MapTable("O1894_5") + " SET " + MapColumn("P1894_5_142") + "='" + newFullPath +
-                "' + Right(" + MapColumn("P1894_5_142") + ",Len(" + MapColumn("P1894_5_142") + ") - " + oldFullPath.Length + ") WHERE " + MapColumn("P1894_5_142") + " LIKE '" + oldFullPath + "%'";
+                "' + Right(" + MapColumn("P1894_5_142") + ",Len(" + MapColumn("P1894_5_142") + ") - " + oldFullPath.Length + ") WHERE " + MapColumn("P1894_5_142") + "='" + oldFullPath + "' OR " + MapColumn("P1894_5_142") + " LIKE '" + oldFullPath + ".%'";
             Command.ExecuteNonQuery();
             Command.CommandText = "UPDATE " + MapTable("O1894_5") + " SET " + MapColumn("P1894_5_139") + "=?," + MapColumn("P1894_5_142") + "='" + path +
                 "' WHERE " + MapColumn("P1894_5_138") + "=?";
@@ -380,7 +380,7 @@ namespace QuanoRen.DownModule.OleDb
             DataReader = Command.ExecuteReader();
             while (DataReader.Read())
             {
-                if (pageSize != -1)
+                if (page != -1 && pageSize != -1)
                 {
                     if (readedCount < offset)
                     {
