@@ -279,7 +279,15 @@ namespace QuanoRen.GuestBookModule.Bll
         public Guid Add(Dictionary<string, object> item)
         {
             if (CheckRight)
+            {
                 ValidateRight("Add", Guid.Empty);
+                // 地址、时间、回复者由有修改权限者设定，审核状态由有审核权限者设定
+                if (item.ContainsKey("P2401_1_13") || item.ContainsKey("P2401_1_8") || item.ContainsKey("P2401_1_10"))
+                    ValidateRight("Modify", Guid.Empty);
+                string isChecked = item.ContainsKey("P2401_1_16") ? Convert.ToString(item["P2401_1_16"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase))
+                    ValidateRight("Check", Guid.Empty);
+            }
             if ((!item.ContainsKey("P2401_1_1")) || (item["P2401_1_1"].ToString() == string.Empty))
             {
                 // 创建新Guid
@@ -385,7 +393,7 @@ namespace QuanoRen.GuestBookModule.Bll
 					item["P2401_1_37"] = DBNull.Value;
 				}
             }
-            if (item.ContainsKey("P2401_1_8"))
+            if (item.ContainsKey("P2401_1_8") && Convert.ToString(item["P2401_1_8"]) != string.Empty)
             {
                 item["P2401_1_8"] = Convert.ToDateTime(item["P2401_1_8"]);
             }
@@ -414,6 +422,10 @@ namespace QuanoRen.GuestBookModule.Bll
             {
                 Guid guid = Dal.GetGuidFromInnerID(id);
                 ValidateRight("Modify", guid);
+                // 审核状态由有审核权限者设定
+                string isChecked = changes.ContainsKey("P2401_1_16") ? Convert.ToString(changes["P2401_1_16"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase))
+                    ValidateRight("Check", guid);
             }
             #region 参数处理
             if(changes.ContainsKey("P2401_1_35"))
