@@ -196,7 +196,7 @@ namespace QuanoRen.GuestBookModule.OleDb
             this.Command.Parameters.Clear();
             this.Command.Parameters.Add("@P2401_3_24", this.MapType("P2401_3_24")).Value = id;
             this.Command.CommandText = "SELECT " + this.MapColumn("P2401_3_29") + " FROM " + this.MapTable("O2401_3") + " WHERE " + this.MapColumn("P2401_3_24") + "=@P2401_3_24";
-            string languages = this.Command.ExecuteScalar().ToString();
+            string languages = Convert.ToString(this.Command.ExecuteScalar());
             if (!languages.Contains("|" + this.Lang + "|"))
             {
                 changes.Add("P2401_3_29", languages + this.Lang + "|");
@@ -241,7 +241,7 @@ namespace QuanoRen.GuestBookModule.OleDb
 
                 string oldPath = oldParentPath + "." + id;
                 string newPath = changes["P2401_3_28"] + "." + id;
-                this.Command.CommandText = "UPDATE " + this.MapTable("O2401_3") + " SET " + this.MapColumn("P2401_3_28") + "='" + newPath + "' + Right(" + this.MapColumn("P2401_3_28") + ",Len(" + this.MapColumn("P2401_3_28") + ") - " + oldPath.Length + ") WHERE " + this.MapColumn("P2401_3_28") + " LIKE '" + oldPath + "%'";
+                this.Command.CommandText = "UPDATE " + this.MapTable("O2401_3") + " SET " + this.MapColumn("P2401_3_28") + "='" + newPath + "' + Right(" + this.MapColumn("P2401_3_28") + ",Len(" + this.MapColumn("P2401_3_28") + ") - " + oldPath.Length + ") WHERE " + this.MapColumn("P2401_3_28") + "='" + oldPath + "' OR " + this.MapColumn("P2401_3_28") + " LIKE '" + oldPath + ".%'";
                 this.Command.ExecuteNonQuery();
             }
 
@@ -344,7 +344,7 @@ namespace QuanoRen.GuestBookModule.OleDb
 
             string oldPath = oldParentPath + "." + id;
             string newPath = newParentPath + "." + id;
-            this.Command.CommandText = "UPDATE " + this.MapTable("O2401_3") + " SET " + this.MapColumn("P2401_3_28") + "='" + newPath + "' + Right(" + this.MapColumn("P2401_3_28") + ",Len(" + this.MapColumn("P2401_3_28") + ") - " + oldPath.Length + ") WHERE " + this.MapColumn("P2401_3_28") + " LIKE '" + oldPath + "%'";
+            this.Command.CommandText = "UPDATE " + this.MapTable("O2401_3") + " SET " + this.MapColumn("P2401_3_28") + "='" + newPath + "' + Right(" + this.MapColumn("P2401_3_28") + ",Len(" + this.MapColumn("P2401_3_28") + ") - " + oldPath.Length + ") WHERE " + this.MapColumn("P2401_3_28") + "='" + oldPath + "' OR " + this.MapColumn("P2401_3_28") + " LIKE '" + oldPath + ".%'";
             this.Command.ExecuteNonQuery();
 
             this.Command.CommandText = "UPDATE " + this.MapTable("O2401_3") + " SET " + this.MapColumn("P2401_3_25") + "=@P2401_3_25," + this.MapColumn("P2401_3_28") + "='" + newParentPath + "' WHERE " + this.MapColumn("P2401_3_24") + "=@P2401_3_24";
