@@ -100,7 +100,7 @@ record["P2401_2_20"] = DataReader[i++];
             Command.Parameters.Clear();
 			Command.Parameters.Add("@P2401_2_19", MapType("P2401_2_19")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P2401_2_21") + " FROM " + MapTable("O2401_2") + " WHERE " + MapColumn("P2401_2_19") + "=@P2401_2_19";
-			String lang = Command.ExecuteScalar().ToString();
+			String lang = Convert.ToString(Command.ExecuteScalar());
 			if(!lang.Contains('|'+Lang+'|'))
 				changes.Add("P2401_2_21",(lang+Lang+'|'));
             StringBuilder sql = new StringBuilder("UPDATE " + MapTable("O2401_2") + " SET ");
