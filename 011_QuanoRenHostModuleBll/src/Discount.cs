@@ -120,6 +120,10 @@ namespace QuanoRen.HostModule.Bll
 
 
 
+			if (CheckRight)
+			{
+				ValidateRight("Add", Guid.Empty);
+			}
 			DalBase.Add(item);
 			return (Guid)item["P1900_4_72"];
 		}
@@ -127,6 +131,11 @@ namespace QuanoRen.HostModule.Bll
 		public void Modify(int id, Dictionary<string, object> changes)
 		{
 
+			if (CheckRight)
+			{
+				Guid guid = DalBase.GetGuidFromInnerID(id);
+				ValidateRight("Modify", guid);
+			}
 			DalBase.Modify(id, changes);
 		}
 
@@ -142,6 +151,11 @@ namespace QuanoRen.HostModule.Bll
 		public void Delete(int id)
 		{
 
+			if (CheckRight)
+			{
+				Guid guid = DalBase.GetGuidFromInnerID(id);
+				ValidateRight("Delete", guid);
+			}
 			DalBase.Delete(id);
 		}
 
