@@ -473,6 +473,24 @@ namespace QuanoRen.HostModule.Bll
                     ((XmlNode)xn).InnerText = value["P1900_1_3"];
                 }
             }
+            // 订单缩略图文件夹
+            if (value.ContainsKey("P1900_1_4"))
+            {
+                xn = xnBasicSettings.SelectSingleNode("ProductThumbnailFolder");
+                if (xn == null)
+                {
+                    xn = XmlDoc.CreateElement("ProductThumbnailFolder");
+                    xnBasicSettings.AppendChild((XmlNode)xn);
+                }
+                if (string.IsNullOrEmpty(value["P1900_1_4"]))
+                {
+                    xnBasicSettings.RemoveChild((XmlNode)xn);
+                }
+                else
+                {
+                    ((XmlNode)xn).InnerText = value["P1900_1_4"];
+                }
+            }
             // 订单的图片
             if (value.ContainsKey("P1900_1_5"))
             {
@@ -1378,7 +1396,12 @@ namespace QuanoRen.HostModule.Bll
                 }
                 else
                 {
-                    uploadFile = destFolder + uploadFile;
+                    uploadFile = destFolder + Path.GetFileName(uploadFile);
+                    string ext = Path.GetExtension(uploadFile).ToLowerInvariant();
+                    if (ext != ".jpg" && ext != ".jpeg" && ext != ".gif" && ext != ".png" && ext != ".bmp")
+                    {
+                        throw new Exception("lang_header_param");
+                    }
                 }
                 return;
             }
