@@ -321,7 +321,7 @@ namespace QuanoRen.HostModule.Bll
 
             Dictionary<string, object> item = this.Get(id);
             string picture = item["P1900_5_86"].ToString();
-            if (picture.StartsWith("/") && File.Exists(this.Manager.MapPath(picture)))
+            if (picture.StartsWith("/") && IsInPictureFolder(picture) && File.Exists(this.Manager.MapPath(picture)))
             {
                 File.Delete(this.Manager.MapPath(picture));
             } 
@@ -363,7 +363,7 @@ namespace QuanoRen.HostModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadPicture", Guid.Empty);
+                this.ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -379,7 +379,7 @@ namespace QuanoRen.HostModule.Bll
                 }
                 else
                 {
-                    uploadFile = path + uploadFile;
+                    uploadFile = path + Path.GetFileName(uploadFile);
                 }
             }
             else
@@ -388,7 +388,7 @@ namespace QuanoRen.HostModule.Bll
                 string oldPicture = item["P1900_5_86"].ToString();
 
                 if (!oldPicture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
-                    && oldPicture.StartsWith("/") &&
+                    && oldPicture.StartsWith("/") && IsInPictureFolder(oldPicture) &&
                     File.Exists(this.Manager.MapPath(oldPicture)))
                 {
                     File.Delete(this.Manager.MapPath(oldPicture));
@@ -403,6 +403,13 @@ namespace QuanoRen.HostModule.Bll
                 this.Dal.Modify(id, modify);
                 this.SmartUpdate(id);
             }
+        }
+
+        private bool IsInPictureFolder(string picture)
+        {
+            string pictureFolder = Path.GetFullPath(this.Manager.MapPath(this.Manager.GetDataPath(this.InstanceID, this.Lang) +
+                "product_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(this.Manager.MapPath(picture)).StartsWith(pictureFolder, StringComparison.OrdinalIgnoreCase);
         }
 
         private QuanoRen.HostModule.Dal.IProductCategory Dal
