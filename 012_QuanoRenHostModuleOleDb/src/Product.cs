@@ -217,7 +217,7 @@ namespace QuanoRen.HostModule.OleDb
             Command.Parameters.Add("@P1900_8_97", MapType("P1900_8_97")).Value = id;
 
             Command.CommandText = "SELECT " + MapColumn("P1900_8_121") + " FROM " + MapTable("O1900_8") + " WHERE " + MapColumn("P1900_8_97") + "=?";
-            string LangArray = Command.ExecuteScalar().ToString();
+            string LangArray = Convert.ToString(Command.ExecuteScalar());
             if (!LangArray.Contains("|" + Lang + "|"))
                 changes.Add("P1900_8_121", LangArray + Lang + "|"); //添加当前语言到可用语言数组
 
@@ -314,8 +314,12 @@ namespace QuanoRen.HostModule.OleDb
             }
             else if (Index_From == Index_To)
             {
-                // TargetIndex 起的后移
-                Command.CommandText = "UPDATE " + MapTable("O1900_8") + " SET " + MapColumn("P1900_8_117") + "=" + MapColumn("P1900_8_117") + "+1 WHERE " + MapColumn("P1900_8_117") + ">=" + Index_To;
+                // TargetIndex 以上的后移
+                Command.CommandText = "UPDATE " + MapTable("O1900_8") + " SET " + MapColumn("P1900_8_117") + "=" + MapColumn("P1900_8_117") + "+1 WHERE " + MapColumn("P1900_8_117") + ">" + Index_To;
+                Command.ExecuteNonQuery();
+
+                // 将当前项目调整至 TargetIndex+1
+                Command.CommandText = "UPDATE " + MapTable("O1900_8") + " SET " + MapColumn("P1900_8_117") + "=" + (Index_To + 1) + " WHERE " + MapColumn("P1900_8_97") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -358,8 +362,12 @@ namespace QuanoRen.HostModule.OleDb
             }
             else if (Index_From == Index_To)
             {
-                // TargetIndex 起的后移
-                Command.CommandText = "UPDATE " + MapTable("O1900_8") + " SET " + MapColumn("P1900_8_118") + "=" + MapColumn("P1900_8_118") + "+1 WHERE " + MapColumn("P1900_8_118") + ">=" + Index_To;
+                // TargetIndex 以上的后移
+                Command.CommandText = "UPDATE " + MapTable("O1900_8") + " SET " + MapColumn("P1900_8_118") + "=" + MapColumn("P1900_8_118") + "+1 WHERE " + MapColumn("P1900_8_118") + ">" + Index_To;
+                Command.ExecuteNonQuery();
+
+                // 将当前项目调整至 TargetIndex+1
+                Command.CommandText = "UPDATE " + MapTable("O1900_8") + " SET " + MapColumn("P1900_8_118") + "=" + (Index_To + 1) + " WHERE " + MapColumn("P1900_8_97") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
