@@ -627,7 +627,7 @@ namespace QuanoRen.LinkModule.Bll
                 item["P1884_1_7"] = new Guid(user["ID"]);
             }
 
-            if (item.ContainsKey("P1884_1_8"))
+            if (item.ContainsKey("P1884_1_8") && Convert.ToString(item["P1884_1_8"]) != string.Empty)
                 item["P1884_1_8"] = Convert.ToDateTime(item["P1884_1_8"]);
             else
                 item["P1884_1_8"] = DateTime.Now;
@@ -833,7 +833,7 @@ namespace QuanoRen.LinkModule.Bll
             string logo = link["P1884_1_6"].ToString();
             if (logo.StartsWith("/")) {
                 string file = Manager.MapPath(logo);
-                if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
+                if (IsInLogoFolder(logo) && System.IO.File.Exists(file)) System.IO.File.Delete(file);
             }
             SmartUpdate(id, false);
             Dal.Delete(id);
@@ -980,7 +980,7 @@ namespace QuanoRen.LinkModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadLogo", Guid.Empty);
+                ValidateRight("UploadLogo", Dal.GetGuidFromInnerID(Convert.ToInt32(System.Web.HttpContext.Current.Request.QueryString["ID"])));
             }
             System.Web.HttpRequest r = System.Web.HttpContext.Current.Request;
             int id = Convert.ToInt32(r.QueryString["ID"]);
@@ -996,7 +996,7 @@ namespace QuanoRen.LinkModule.Bll
                 Dictionary<string, object> link = Dal.Get(id);
                 string oldFile = link["P1884_1_6"].ToString();
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
-                    && oldFile.StartsWith("/")) {
+                    && oldFile.StartsWith("/") && IsInLogoFolder(oldFile)) {
                     if (System.IO.File.Exists(Manager.MapPath(oldFile))) {
                         System.IO.File.Delete(Manager.MapPath(oldFile));
                     }
@@ -1006,6 +1006,12 @@ namespace QuanoRen.LinkModule.Bll
                 Dal.Modify(id, item);
                 SmartUpdate(id, false);
             }
+        }
+
+        private bool IsInLogoFolder(string logo)
+        {
+            string logoFolder = System.IO.Path.GetFullPath(Manager.MapPath(Manager.GetDataPath(InstanceID) + "logo/")).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
+            return System.IO.Path.GetFullPath(Manager.MapPath(logo)).StartsWith(logoFolder, StringComparison.OrdinalIgnoreCase);
         }
 
         public void IncrementIn(string referrer)
