@@ -82,11 +82,11 @@ namespace QuanoRen.LinkModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -307,7 +307,7 @@ namespace QuanoRen.LinkModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1884_2_52", MapType("P1884_2_52")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1884_2_62") + " FROM " + MapTable("O1884_2") + " WHERE " + MapColumn("P1884_2_52") + "=?";
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + this.Lang + "|"))
             {
                 changes.Add("P1884_2_62", lang + this.Lang + "|");
@@ -347,7 +347,7 @@ namespace QuanoRen.LinkModule.OleDb
                 }
                 string oldPath = parentPath + "." + id;
                 string newPath = changes["P1884_2_61"] + "." + id;
-                Command.CommandText = "UPDATE " + MapTable("O1884_2") + " SET " + MapColumn("P1884_2_61") + "='" + newPath + "' + Right(" + MapColumn("P1884_2_61") + ",Len(" + MapColumn("P1884_2_61") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1884_2_61") + " LIKE '" + oldPath + "%'";
+                Command.CommandText = "UPDATE " + MapTable("O1884_2") + " SET " + MapColumn("P1884_2_61") + "='" + newPath + "' + Right(" + MapColumn("P1884_2_61") + ",Len(" + MapColumn("P1884_2_61") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1884_2_61") + "='" + oldPath + "' OR " + MapColumn("P1884_2_61") + " LIKE '" + oldPath + ".%'";
                 Command.ExecuteNonQuery();
             }
             if (changes.ContainsKey("P1884_2_56"))
@@ -476,7 +476,8 @@ namespace QuanoRen.LinkModule.OleDb
                 + MapColumn("P1884_2_61") + ",Len("
                 + MapColumn("P1884_2_61") + ") - "
                 + oldPath.Length + ") WHERE "
-                + MapColumn("P1884_2_61") + " LIKE '" + oldPath + "%'";
+                + MapColumn("P1884_2_61") + "='" + oldPath + "' OR "
+                + MapColumn("P1884_2_61") + " LIKE '" + oldPath + ".%'";
             Command.ExecuteNonQuery();
             Command.CommandText = "UPDATE " + MapTable("O1884_2")
                 + " SET " + MapColumn("P1884_2_53") + "=?,"
@@ -564,7 +565,12 @@ namespace QuanoRen.LinkModule.OleDb
                 Command.CommandText = "UPDATE " + MapTable("O1884_2")
                     + " SET " + MapColumn("P1884_2_58")
                     + "=" + MapColumn("P1884_2_58") + "+1 WHERE "
-                    + MapColumn("P1884_2_58") + ">=" + toP;
+                    + MapColumn("P1884_2_58") + ">" + toP;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1884_2")
+                    + " SET " + MapColumn("P1884_2_58")
+                    + "=" + (toP + 1) + " WHERE "
+                    + MapColumn("P1884_2_52") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -619,7 +625,12 @@ namespace QuanoRen.LinkModule.OleDb
                 Command.CommandText = "UPDATE " + MapTable("O1884_2")
                     + " SET " + MapColumn("P1884_2_59")
                     + "=" + MapColumn("P1884_2_59") + "+1 WHERE "
-                    + MapColumn("P1884_2_59") + ">=" + toP;
+                    + MapColumn("P1884_2_59") + ">" + toP;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1884_2")
+                    + " SET " + MapColumn("P1884_2_59")
+                    + "=" + (toP + 1) + " WHERE "
+                    + MapColumn("P1884_2_52") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
