@@ -92,11 +92,11 @@ namespace QuanoRen.LinkModule.OleDb
                 {
                     DataReader.Close();
 
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -288,7 +288,7 @@ namespace QuanoRen.LinkModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1884_3_64", MapType("P1884_3_64")).Value = id;
             Command.CommandText = ("SELECT " + MapColumn("P1884_3_69") + " FROM " + MapTable("O1884_3") + " WHERE " + MapColumn("P1884_3_64") + "=?");
-            string existedLangs = Command.ExecuteScalar().ToString();
+            string existedLangs = Convert.ToString(Command.ExecuteScalar());
             if (!existedLangs.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1884_3_69", existedLangs + Lang + "|");
@@ -333,7 +333,7 @@ namespace QuanoRen.LinkModule.OleDb
 
                 string sourcePath = targetPath + "." + id;//根路径
                 string targetRootPath = changes["P1884_3_68"] + "." + id;//目标根路径
-                Command.CommandText = ("UPDATE " + MapTable("O1884_3") + " SET " + MapColumn("P1884_3_68") + "='" + targetRootPath + "' + Right(" + MapColumn("P1884_3_68") + ",Len(" + MapColumn("P1884_3_68") + ") - " + sourcePath.Length + ") WHERE " + MapColumn("P1884_3_68") + " LIKE '" + sourcePath + "%'");
+                Command.CommandText = ("UPDATE " + MapTable("O1884_3") + " SET " + MapColumn("P1884_3_68") + "='" + targetRootPath + "' + Right(" + MapColumn("P1884_3_68") + ",Len(" + MapColumn("P1884_3_68") + ") - " + sourcePath.Length + ") WHERE " + MapColumn("P1884_3_68") + "='" + sourcePath + "' OR " + MapColumn("P1884_3_68") + " LIKE '" + sourcePath + ".%'");
                 Command.ExecuteNonQuery();
             }
 
@@ -431,7 +431,7 @@ namespace QuanoRen.LinkModule.OleDb
             }
             string oldPath = oldRootPath + "." + from;
             string newPath = path + "." + from;
-            Command.CommandText = ("UPDATE " + MapTable("O1884_3") + " SET " + MapColumn("P1884_3_68") + "='" + newPath + "' + Right(" + MapColumn("P1884_3_68") + ",Len(" + MapColumn("P1884_3_68") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1884_3_68") + " LIKE '" + oldPath + "%'");
+            Command.CommandText = ("UPDATE " + MapTable("O1884_3") + " SET " + MapColumn("P1884_3_68") + "='" + newPath + "' + Right(" + MapColumn("P1884_3_68") + ",Len(" + MapColumn("P1884_3_68") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1884_3_68") + "='" + oldPath + "' OR " + MapColumn("P1884_3_68") + " LIKE '" + oldPath + ".%'");
             Command.ExecuteNonQuery();
 
             Command.CommandText = ("UPDATE " + MapTable("O1884_3") + " SET " + MapColumn("P1884_3_65") + "=?," + MapColumn("P1884_3_68") + "='" + path + "' WHERE " + MapColumn("P1884_3_64") + "=?");
