@@ -63,11 +63,11 @@ namespace QuanoRen.LinkModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -181,7 +181,7 @@ namespace QuanoRen.LinkModule.OleDb
             if (Command.Parameters.Count > 0)
             {
                 Command.CommandText = "SELECT TOP 1 " + MapColumn("P1884_6_120") + " FROM " + MapTable("O1884_6") + " WHERE " + MapColumn("P1884_6_91") + "=" + id;
-                string strTagName = Command.ExecuteScalar().ToString();
+                string strTagName = Convert.ToString(Command.ExecuteScalar());
                 if (strTagName == "")
                 {
                     strTagName = id.ToString();
@@ -328,7 +328,7 @@ namespace QuanoRen.LinkModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1884_6_91", MapType("P1884_6_91")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1884_6_94") + " FROM " + MapTable("O1884_6") + " WHERE " + MapColumn("P1884_6_91") + "=?";
-            string strLang = Command.ExecuteScalar().ToString();
+            string strLang = Convert.ToString(Command.ExecuteScalar());
             if (!strLang.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1884_6_94", strLang + Lang + "|");
@@ -402,11 +402,11 @@ namespace QuanoRen.LinkModule.OleDb
                             strTagList = "|";
                             strWeight = "|";
                         }
-                        strTag += sarrTag[i] + "|";
-                        strTitle += sarrTitle[i] + "|";
-                        strLink += sarrLink[i] + "|";
+                        strTag += (i < sarrTag.Length ? sarrTag[i] : "") + "|";
+                        strTitle += (i < sarrTitle.Length ? sarrTitle[i] : "") + "|";
+                        strLink += (i < sarrLink.Length ? sarrLink[i] : "") + "|";
                         strTagList += sarrTagList[i] + "|";
-                        strWeight += sarrWeight[i] + "|";
+                        strWeight += (i < sarrWeight.Length ? sarrWeight[i] : "") + "|";
                     }
                 }
                 Command.Parameters[0].Value = strTag == null ? DBNull.Value : (object)strTag;
