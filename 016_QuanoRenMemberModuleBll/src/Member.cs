@@ -44,7 +44,7 @@ namespace QuanoRen.MemberModule.Bll {
                     item["P2086_1_10"] = temp;
                 }
                 temp = context.Request.Form["RoleID"];
-                if (!(temp == null)) {
+                if (!(temp == null) && operation == "Add") {
                     item["P2086_1_12"] = temp;
                 }
                 temp = context.Request.Form["RealName"];
@@ -112,11 +112,11 @@ namespace QuanoRen.MemberModule.Bll {
                     item["P2086_1_33"] = temp;
                 }
                 temp = context.Request.Form["IsChecked"];
-                if (!(temp == null)) {
+                if (!(temp == null) && operation == "Add") {
                     item["P2086_1_38"] = temp;
                 }
                 temp = context.Request.Form["IsLocked"];
-                if (!(temp == null)) {
+                if (!(temp == null) && operation == "Add") {
                     item["P2086_1_39"] = temp;
                 }
                 temp = context.Request.Form["IsDeleted"];
