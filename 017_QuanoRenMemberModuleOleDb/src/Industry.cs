@@ -156,7 +156,7 @@ namespace QuanoRen.MemberModule.OleDb
             base.Command.Parameters.Add("@P2086_4_51", base.MapType("P2086_4_51")).Value = id;
 
             base.Command.CommandText = "SELECT " + base.MapColumn("P2086_4_56") + " FROM " + base.MapTable("O2086_4") + " WHERE " + base.MapColumn("P2086_4_51") + "=?";
-            string content = base.Command.ExecuteScalar().ToString();
+            string content = Convert.ToString(base.Command.ExecuteScalar());
             if (!content.Contains("|" + base.Lang + "|"))
                 changes.Add("P2086_4_56", content + base.Lang + "|");
 
@@ -196,7 +196,7 @@ namespace QuanoRen.MemberModule.OleDb
                 string old = oldPos + "." + id;
                 string now = changes["P2086_4_55"] + "." + id;
                 base.Command.CommandText = "UPDATE " + base.MapTable("O2086_4") + " SET " + base.MapColumn("P2086_4_55") + "='" + now
-                    + "' + Right(" + base.MapColumn("P2086_4_55") + ",Len(" + base.MapColumn("P2086_4_55") + ") - " + old.Length + ") WHERE " + base.MapColumn("P2086_4_55") + " LIKE '" + old + "%'";
+                    + "' + Right(" + base.MapColumn("P2086_4_55") + ",Len(" + base.MapColumn("P2086_4_55") + ") - " + old.Length + ") WHERE " + base.MapColumn("P2086_4_55") + "='" + old + "' OR " + base.MapColumn("P2086_4_55") + " LIKE '" + old + ".%'";
                 base.Command.ExecuteNonQuery();
             }
 
@@ -289,7 +289,7 @@ namespace QuanoRen.MemberModule.OleDb
             string old = oldPos + "." + fromId;
             string now = newPos + "." + fromId;
             base.Command.CommandText = "UPDATE " + base.MapTable("O2086_4") + " SET " + base.MapColumn("P2086_4_55") + "='" + now
-                + "' + Right(" + base.MapColumn("P2086_4_55") + ",Len(" + base.MapColumn("P2086_4_55") + ") - " + old.Length + ") WHERE " + base.MapColumn("P2086_4_55") + " LIKE '" + old + "%'";
+                + "' + Right(" + base.MapColumn("P2086_4_55") + ",Len(" + base.MapColumn("P2086_4_55") + ") - " + old.Length + ") WHERE " + base.MapColumn("P2086_4_55") + "='" + old + "' OR " + base.MapColumn("P2086_4_55") + " LIKE '" + old + ".%'";
             base.Command.ExecuteNonQuery();
 
             base.Command.CommandText = "UPDATE " + base.MapTable("O2086_4") + " SET " + base.MapColumn("P2086_4_52") + "=?," + base.MapColumn("P2086_4_55") + "='" + newPos + "' WHERE " + base.MapColumn("P2086_4_51") + "=?";
