@@ -72,16 +72,27 @@ namespace QuanoRen.MemberModule.OleDb
             bool found = false;
             if (id is String)
             {
-                Command.CommandText = query + " WHERE " + MapColumn("P2086_1_95") + "=?";
+                String nameQuery = query + " WHERE " + MapColumn("P2086_1_95") + "=?";
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P2086_1_95", MapType("P2086_1_95")).Value = id;
+                if (CheckRight)
+                {
+                    Dictionary<string, string> user = Manager.User;
+                    if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+                    {
+                        nameQuery += " AND (" + MapColumn("P2086_1_10") + "=? OR " + MapColumn("P2086_1_17") + "=?)";
+                        Command.Parameters.Add("@P2086_1_10", MapType("P2086_1_10")).Value = new Guid(user["ID"]);
+                        Command.Parameters.Add("@P2086_1_17", MapType("P2086_1_17")).Value = new Guid(user["ID"]);
+                    }
+                }
+                Command.CommandText = nameQuery;
                 DataReader = Command.ExecuteReader();
                 if (!DataReader.HasRows)
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     { id = new Guid(id.ToString()); }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     { return null; }
                 }
                 else
@@ -181,7 +192,7 @@ namespace QuanoRen.MemberModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P2086_1_11", MapType("P2086_1_11")).Value = id;
             Command.CommandText = String.Format("SELECT {0} FROM {1} WHERE {2}=?", MapColumn("P2086_1_41"), MapTable("O2086_1"), MapColumn("P2086_1_11"));
-            String lingual = Command.ExecuteScalar().ToString();
+            String lingual = Convert.ToString(Command.ExecuteScalar());
             if (!lingual.Contains("|" + Lang + "|"))
             {
                 changes.Add("P2086_1_41", lingual + Lang + "|");
