@@ -406,7 +406,7 @@ namespace QuanoRen.MovieModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadLogo", Guid.Empty);
+                ValidateRight("UploadLogo", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -432,7 +432,8 @@ namespace QuanoRen.MovieModule.Bll
 
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    if (oldFile.StartsWith("/"))
+                    string logoFolder = Manager.GetDataPath(InstanceID, null) + "company/";
+                    if (oldFile.Equals(logoFolder + Path.GetFileName(oldFile), StringComparison.InvariantCultureIgnoreCase) && Path.GetFileName(oldFile) != string.Empty)
                     {
                         if (File.Exists(Manager.MapPath(oldFile)))
                         {
