@@ -528,7 +528,7 @@ namespace QuanoRen.MovieModule.Bll
                 }
                 else
                 {
-                    uploadFile = folder + uploadFile;
+                    uploadFile = folder + GetThumbnailFileName(uploadFile);
                 }
             }
             else
@@ -568,7 +568,7 @@ namespace QuanoRen.MovieModule.Bll
                 }
                 else
                 {
-                    uploadFile = folder + uploadFile;
+                    uploadFile = folder + GetThumbnailFileName(uploadFile);
                 }
             }
             else
@@ -590,6 +590,15 @@ namespace QuanoRen.MovieModule.Bll
             }
         }
 
+
+        private static string GetThumbnailFileName(string name)
+        {
+            string fileName = Path.GetFileName(name.Replace('\\', '/').Substring(name.Replace('\\', '/').LastIndexOf('/') + 1));
+            string ext = Path.GetExtension(fileName).ToLowerInvariant();
+            if (string.IsNullOrEmpty(fileName) || (ext != ".jpg" && ext != ".jpeg" && ext != ".gif" && ext != ".png" && ext != ".bmp"))
+                throw new Exception("lang_header_param");
+            return fileName;
+        }
 
         public void Save()
         {
