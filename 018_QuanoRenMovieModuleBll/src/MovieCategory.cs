@@ -465,7 +465,8 @@ namespace QuanoRen.MovieModule.Bll
 
             Dictionary<string, object> changes = Get(id);
             string filePath = changes["P1998_7_78"].ToString();
-            if (filePath.StartsWith("/") && File.Exists(Manager.MapPath(filePath)))
+            string pictureDir = Manager.GetDataPath(InstanceID, Lang) + "movie_category/";
+            if (filePath.StartsWith("/") && filePath.StartsWith(pictureDir, StringComparison.InvariantCultureIgnoreCase) && !filePath.Contains("..") && File.Exists(Manager.MapPath(filePath)))
             {
                 File.Delete(Manager.MapPath(filePath));
             }
@@ -592,7 +593,7 @@ namespace QuanoRen.MovieModule.Bll
         public void UploadPicture(string fieldName, ref string uploadFile, bool isLast)
         {
             if (CheckRight)
-            { ValidateRight("UploadPicture", Guid.Empty); }
+            { ValidateRight("UploadPicture", ((IDalBase)Dal).GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"]))); }
 
             HttpRequest request = HttpContext.Current.Request;
 
@@ -615,7 +616,7 @@ namespace QuanoRen.MovieModule.Bll
             {
                 Dictionary<string, object> changes = ((IDalBase)Dal).Get(id);
                 string filePath = changes["P1998_7_78"].ToString();
-                if (!filePath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && filePath.StartsWith("/") && File.Exists(Manager.MapPath(filePath)))
+                if (!filePath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && filePath.StartsWith(Manager.GetDataPath(InstanceID, Lang) + "movie_category/", StringComparison.InvariantCultureIgnoreCase) && !filePath.Contains("..") && File.Exists(Manager.MapPath(filePath)))
                 {
                     File.Delete(Manager.MapPath(filePath));
                 }
