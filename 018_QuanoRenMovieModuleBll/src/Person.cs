@@ -1140,7 +1140,7 @@ namespace QuanoRen.MovieModule.Bll
             }
 
             //_CreateTime
-            if (item.ContainsKey("P1998_5_46"))
+            if (item.ContainsKey("P1998_5_46") && item["P1998_5_46"] != null && item["P1998_5_46"].ToString() != string.Empty)
             {
                 item["P1998_5_46"] = Convert.ToDateTime(item["P1998_5_46"]);
             }
@@ -1511,17 +1511,22 @@ namespace QuanoRen.MovieModule.Bll
             }
 
             Dictionary<string, object> person = Get(id);
+            Dictionary<string, string> basicSettings = null;
+            using (InstanceConfig config = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                basicSettings = config.GetBasicSettings();
+            }
 
             //Picture
             string uploadFile = person["P1998_5_44"].ToString();
-            if (uploadFile.StartsWith("/") && File.Exists(Manager.MapPath(uploadFile)))
+            if (uploadFile.StartsWith("/") && IsInFolder(uploadFile, basicSettings["P1998_1_13"]) && File.Exists(Manager.MapPath(uploadFile)))
             {
                 File.Delete(Manager.MapPath(uploadFile));
             }
 
             //Thumbnail
             uploadFile = person["P1998_5_45"].ToString();
-            if (uploadFile.StartsWith("/") && File.Exists(Manager.MapPath(uploadFile)))
+            if (uploadFile.StartsWith("/") && IsInFolder(uploadFile, basicSettings["P1998_1_12"]) && File.Exists(Manager.MapPath(uploadFile)))
             {
                 File.Delete(Manager.MapPath(uploadFile));
             }
@@ -1726,7 +1731,7 @@ namespace QuanoRen.MovieModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -1750,7 +1755,7 @@ namespace QuanoRen.MovieModule.Bll
                 }
                 else
                 {
-                    uploadFile = savePath + uploadFile;
+                    uploadFile = savePath + Path.GetFileName(uploadFile);
                 }                                                 
             }
             else
@@ -1760,7 +1765,7 @@ namespace QuanoRen.MovieModule.Bll
                 //delete old Picture
                 string path;
                 path = oldItem["P1998_5_44"].ToString();
-                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && IsInFolder(path, basicSettings["P1998_1_13"]) && File.Exists(Manager.MapPath(path)))
                 {
                     File.Delete(Manager.MapPath(path));
                 }             
@@ -1789,7 +1794,7 @@ namespace QuanoRen.MovieModule.Bll
 
                         //delete old Thumbnail
                         path = oldItem["P1998_5_45"].ToString();
-                        if (!path.Equals(savePath + fileName, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+                        if (!path.Equals(savePath + fileName, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && IsInFolder(path, savePath) && File.Exists(Manager.MapPath(path)))
                         {
                             File.Delete(Manager.MapPath(path));
                         }
@@ -1817,20 +1822,19 @@ namespace QuanoRen.MovieModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
+            Dictionary<string, string> basicSettings = null;
+            using (InstanceConfig config = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                basicSettings = config.GetBasicSettings();
+            }
 
             if (!isLast)
             {
-                Dictionary<string, string> basicSettings = null;
-                using (InstanceConfig config = new InstanceConfig(InstanceID, Lang, false, null))
-                {
-                    basicSettings = config.GetBasicSettings();
-                }
-
                 string savePath = basicSettings["P1998_1_12"].ToString().TrimEnd('/') + "/";
                 Manager.MakeSureFolderExist(Manager.MapPath(savePath));
 
@@ -1841,7 +1845,7 @@ namespace QuanoRen.MovieModule.Bll
                 }
                 else
                 {
-                    uploadFile = savePath + uploadFile;
+                    uploadFile = savePath + Path.GetFileName(uploadFile);
                 }               
             }
             else
@@ -1851,7 +1855,7 @@ namespace QuanoRen.MovieModule.Bll
                 //delete old Thumbnail
                 string path;
                 path = oldItem["P1998_5_45"].ToString();
-                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && IsInFolder(path, basicSettings["P1998_1_12"]) && File.Exists(Manager.MapPath(path)))
                 {
                     File.Delete(Manager.MapPath(path));
                 }
@@ -1869,6 +1873,11 @@ namespace QuanoRen.MovieModule.Bll
                 Dal.Modify(id, changes);
                 SmartUpdate(id, false);
             }
+        }
+
+        private static bool IsInFolder(string path, string folder)
+        {
+            return path.StartsWith(folder.TrimEnd('/') + "/", StringComparison.InvariantCultureIgnoreCase) && !path.Contains("..");
         }
         #endregion upload method
 
@@ -1961,14 +1970,17 @@ namespace QuanoRen.MovieModule.Bll
                         Dal.Modify(id, changes);
                     }
 
-                    System.Drawing.Image img = System.Drawing.Image.FromFile(Manager.MapPath(picturePath));
+                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(Manager.MapPath(picturePath)))
+                    {
                     ImageFormat format = img.RawFormat;
                     // 定义缩略图的大小.
                     Image.GetThumbnailImageAbort dummyCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                    Image pThumb = img.GetThumbnailImage(width, height, dummyCallBack, IntPtr.Zero);
-
+                    using (Image pThumb = img.GetThumbnailImage(width, height, dummyCallBack, IntPtr.Zero))
+                    {
                     pThumb.Save(Manager.MapPath(thumbnailPath), format);
+                    }
                     img.Dispose();                    
+                    }
                 }
             }
         }
