@@ -188,6 +188,18 @@ namespace QuanoRen.MovieModule.Bll
             if (CheckRight)
             {
                 ValidateRight("Add", Guid.Empty);
+                string isChecked = item.ContainsKey("P1998_17_223") ? Convert.ToString(item["P1998_17_223"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase))
+                {
+                    ValidateRight("Check", Guid.Empty);
+                }
+            }
+            //重写创建人信息
+            Dictionary<string, string> creator = Manager.User;
+            if (creator != null)
+            {
+                item["P1998_17_214"] = creator["Name"];
+                item["P1998_17_215"] = new Guid(creator["ID"]);
             }
             //处理ID
             if (!item.ContainsKey("P1998_17_209") || item["P1998_17_209"].ToString() == String.Empty)
@@ -245,6 +257,11 @@ namespace QuanoRen.MovieModule.Bll
             {
                 Guid creatorID = this.Dal.GetGuidFromInnerID(id);
                 ValidateRight("Modify", creatorID);
+                string isChecked = changes.ContainsKey("P1998_17_223") ? Convert.ToString(changes["P1998_17_223"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase))
+                {
+                    ValidateRight("Check", creatorID);
+                }
             }
             //处理所有的ID RelationField类型为global的将视为Guid，其它为int。
             if (changes.ContainsKey("P1998_17_212"))
