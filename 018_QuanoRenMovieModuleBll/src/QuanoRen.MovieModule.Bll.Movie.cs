@@ -992,7 +992,7 @@ namespace QuanoRen.MovieModule.Bll
                 item["P1998_8_167"] = user["Name"];
                 item["P1998_8_137"] = new Guid(user["ID"]);
             }
-            if (item.ContainsKey("P1998_8_135"))
+            if (item.ContainsKey("P1998_8_135") && item["P1998_8_135"] != null && item["P1998_8_135"].ToString() != string.Empty)
             {
                 item["P1998_8_135"] = Convert.ToDateTime(item["P1998_8_135"]);
             }
@@ -1447,11 +1447,16 @@ namespace QuanoRen.MovieModule.Bll
 
             Dictionary<string, object> item = Get(id);
             #region حذف فایل های مرتبط
+            Dictionary<string, string> dic = null;
+            using (InstanceConfig cfg = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                dic = cfg.GetBasicSettings();
+            }
             string pic = item["P1998_8_134"].ToString();
-            if (pic.StartsWith("/") && File.Exists(Manager.MapPath(pic)))   //حذف فایلی که در کارگزار است
+            if (pic.StartsWith("/") && IsUnderFolder(Manager, pic, dic["P1998_1_10"]) && File.Exists(Manager.MapPath(pic)))   //حذف فایلی که در کارگزار است
                 File.Delete(Manager.MapPath(pic));
             pic = item["P1998_8_133"].ToString();
-            if (pic.StartsWith("/") && File.Exists(Manager.MapPath(pic)))   //حذف فایلی که در کارگزار است
+            if (pic.StartsWith("/") && IsUnderFolder(Manager, pic, dic["P1998_1_11"]) && File.Exists(Manager.MapPath(pic)))   //حذف فایلی که در کارگزار است
                 File.Delete(Manager.MapPath(pic));
             #endregion
 
@@ -1699,6 +1704,12 @@ namespace QuanoRen.MovieModule.Bll
 			return false;
 		}
 
+		private static bool IsUnderFolder(Manager manager, string file, string folder)
+		{
+			string root = Path.GetFullPath(manager.MapPath(folder.TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			return Path.GetFullPath(manager.MapPath(file)).StartsWith(root, StringComparison.InvariantCultureIgnoreCase);
+		}
+
 		/// <summary>
 		/// بارگذاری تصویر محصول
 		/// </summary>
@@ -1710,7 +1721,7 @@ namespace QuanoRen.MovieModule.Bll
             #region Sample Code (Auto Generated)
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest HttpRequest = System.Web.HttpContext.Current.Request;
             int id = Convert.ToInt32(HttpRequest.QueryString["ID"]);
@@ -1736,7 +1747,7 @@ namespace QuanoRen.MovieModule.Bll
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
                 {
 					//در صورتی که محل فایل کنونی در کارگزار باشد باید این فایل یشین حذف گردد.
-					if (oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+					if (oldFile.StartsWith("/") && IsUnderFolder(Manager, oldFile, dic["P1998_1_11"]) && File.Exists(Manager.MapPath(oldFile)))
                         File.Delete(Manager.MapPath(oldFile));
                 }
 
@@ -1765,7 +1776,7 @@ namespace QuanoRen.MovieModule.Bll
                     oldFile = item["P1998_8_134"].ToString();
                     if (!oldFile.Equals(sysFolder + thumbnailFilename, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        if (oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                        if (oldFile.StartsWith("/") && IsUnderFolder(Manager, oldFile, sysFolder) && File.Exists(Manager.MapPath(oldFile)))
                             File.Delete(Manager.MapPath(oldFile));
                     }
 
@@ -1801,17 +1812,17 @@ namespace QuanoRen.MovieModule.Bll
             #region Sample Code (Auto Generated)
             if (CheckRight)
             {
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = System.Web.HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
+            Dictionary<string, string> dic = null;
+            using (InstanceConfig cfg = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                dic = cfg.GetBasicSettings();
+            }
             if (!isLast)
             {
-                Dictionary<string, string> dic = null;
-                using (InstanceConfig cfg = new InstanceConfig(InstanceID, Lang, false, null))
-                {
-                    dic = cfg.GetBasicSettings();
-                }
                 string sysFolder = dic["P1998_1_10"].ToString().TrimEnd('/') + "/";
                 Manager.MakeSureFolderExist(Manager.MapPath(sysFolder));
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
@@ -1827,7 +1838,7 @@ namespace QuanoRen.MovieModule.Bll
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
                 {
 					//در صورتی که محل فایل کنونی در کارگزار باشد باید این فایل یشین حذف گردد.
-					if (oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+					if (oldFile.StartsWith("/") && IsUnderFolder(Manager, oldFile, dic["P1998_1_10"]) && File.Exists(Manager.MapPath(oldFile)))
                         File.Delete(Manager.MapPath(oldFile));
                 }
 
@@ -1979,13 +1990,13 @@ namespace QuanoRen.MovieModule.Bll
                             changes["P1998_8_134"] = thumbnail;
                             this.Dal.Modify(id, changes);
                         }
-                        Image image = Image.FromFile(Manager.MapPath(pic));
-                        System.Drawing.Imaging.ImageFormat format = image.RawFormat;
-                        Image.GetThumbnailImageAbort myCallback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                        Image thumb = image.GetThumbnailImage(width, height, myCallback, IntPtr.Zero);
-
-                        thumb.Save(Manager.MapPath(thumbnail), format);
-                        image.Dispose();
+                        using (Image image = Image.FromFile(Manager.MapPath(pic)))
+                        {
+                            System.Drawing.Imaging.ImageFormat format = image.RawFormat;
+                            Image.GetThumbnailImageAbort myCallback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                            using (Image thumb = image.GetThumbnailImage(width, height, myCallback, IntPtr.Zero))
+                                thumb.Save(Manager.MapPath(thumbnail), format);
+                        }
                     }
                 }
             }
@@ -2748,17 +2759,17 @@ namespace QuanoRen.MovieModule.Bll
 				#region Sample Code (Auto Generated)
 				if (CheckRight)
 				{
-					ValidateRight("UploadForPlay", Guid.Empty);
+					ValidateRight("UploadForPlay", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 				}
 				HttpRequest request = System.Web.HttpContext.Current.Request;
 				int id = Convert.ToInt32(request.QueryString["ID"]);
+				Dictionary<string, string> dic = null;
+				using (InstanceConfig cfg = new InstanceConfig(InstanceID, Lang, false, null))
+				{
+					dic = cfg.GetBasicSettings();
+				}
 				if (!isLast)
 				{
-					Dictionary<string, string> dic = null;
-					using (InstanceConfig cfg = new InstanceConfig(InstanceID, Lang, false, null))
-					{
-						dic = cfg.GetBasicSettings();
-					}
 					string sysFolder = dic["P1998_1_2"].ToString().TrimEnd('/') + "/";
 					Manager.MakeSureFolderExist(Manager.MapPath(sysFolder));
 					if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
@@ -2774,19 +2785,17 @@ namespace QuanoRen.MovieModule.Bll
 					string oldFile = item["P1998_10_102"].ToString();
 					if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
 					{
-						if (oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))   //حذف فایلی که در کارگزار است
-						{
+						if (oldFile.StartsWith("/") && IsUnderFolder(Manager, oldFile, dic["P1998_1_2"]) && File.Exists(Manager.MapPath(oldFile)))   //حذف فایلی که در کارگزار است
 							File.Delete(Manager.MapPath(oldFile));
-							#region For Pack
-							oldFile = item["P1998_10_104"].ToString();
-							if (oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))   //حذف فایلی که در کارگزار است
-								File.Delete(Manager.MapPath(oldFile));
-							if (Convert.ToBoolean(item["P1998_10_105"]) && !Guid.Empty.Equals(item["P1998_10_100"]))
-							{
-								packUrl = CreatePackFile(id, item["P1998_10_101"].ToString(), uploadFile, (Guid)item["P1998_10_100"]);
-							}
-							#endregion LAB: For Pack
+						#region For Pack
+						oldFile = item["P1998_10_104"].ToString();
+						if (oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))   //حذف فایلی که در کارگزار است
+							File.Delete(Manager.MapPath(oldFile));
+						if (Convert.ToBoolean(item["P1998_10_105"]) && !Guid.Empty.Equals(item["P1998_10_100"]))
+						{
+							packUrl = CreatePackFile(id, item["P1998_10_101"].ToString(), uploadFile, (Guid)item["P1998_10_100"]);
 						}
+						#endregion LAB: For Pack
 					}
 
 					#region بروزرسانی در پایگاه داده
@@ -2814,17 +2823,17 @@ namespace QuanoRen.MovieModule.Bll
 				#region Sample Code (Auto Generated)
 				if (CheckRight)
 				{
-					ValidateRight("UploadForDownload", Guid.Empty);
+					ValidateRight("UploadForDownload", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 				}
 				HttpRequest request = System.Web.HttpContext.Current.Request;
 				int id = Convert.ToInt32(request.QueryString["ID"]);
+				Dictionary<string, string> dic = null;
+				using (InstanceConfig cfg = new InstanceConfig(InstanceID, Lang, false, null))
+				{
+					dic = cfg.GetBasicSettings();
+				}
 				if (!isLast)
 				{
-					Dictionary<string, string> dic = null;
-					using (InstanceConfig cfg = new InstanceConfig(InstanceID, Lang, false, null))
-					{
-						dic = cfg.GetBasicSettings();
-					}
 					string sysFolder = dic["P1998_1_3"].ToString().TrimEnd('/') + "/";
 					Manager.MakeSureFolderExist(Manager.MapPath(sysFolder));
 					if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
@@ -2839,7 +2848,7 @@ namespace QuanoRen.MovieModule.Bll
 					string oldFile = item["P1998_10_103"].ToString();
 					if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
 					{
-						if (oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))   //حذف فایلی که در کارگزار است
+						if (oldFile.StartsWith("/") && IsUnderFolder(Manager, oldFile, dic["P1998_1_3"]) && File.Exists(Manager.MapPath(oldFile)))   //حذف فایلی که در کارگزار است
 							File.Delete(Manager.MapPath(oldFile));
 					}
 
@@ -2913,7 +2922,7 @@ namespace QuanoRen.MovieModule.Bll
 				string output = Manager.GetCachePath() + "pack/" + InstanceID + "/" + Lang + "/";
 				Manager.MakeSureFolderExist(Manager.MapPath(output));
 				output = output + id + "." + extension;
-				StreamWriter writer = new StreamWriter(Manager.MapPath(output), false, Encoding.ASCII);
+				StreamWriter writer = new StreamWriter(Manager.MapPath(output), false, new UTF8Encoding(false));
 				writer.Write(pack);
 				writer.Close();
 				writer = null;
