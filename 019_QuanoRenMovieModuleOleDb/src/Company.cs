@@ -94,9 +94,9 @@ namespace QuanoRen.MovieModule.OleDb
 				{
 					//در صورت غیر حاضر بودن نام مستعار، در جستجوی شماره یکتا و شماره درونی پایگاه داده باش
 					DataReader.Close();
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id = new Guid(id.ToString());
-					else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
 						return null;
 				}
 			}
@@ -232,7 +232,7 @@ namespace QuanoRen.MovieModule.OleDb
 			Command.CommandText = "SELECT " + MapColumn("P1998_15_193") +
 									" FROM " + MapTable("O1998_15") +
 									" WHERE " + MapColumn("P1998_15_186") + "=?";
-			string langs = Command.ExecuteScalar().ToString();
+			string langs = Convert.ToString(Command.ExecuteScalar());
 			if (!langs.Contains("|" + Lang + "|"))
 				changes.Add("P1998_15_193", langs + Lang + "|");
 
