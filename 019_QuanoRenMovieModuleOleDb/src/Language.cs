@@ -73,8 +73,8 @@ namespace QuanoRen.MovieModule.OleDb
                 if (!found)
                 {
                     DataReader.Close();
-                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?")) id = new Guid(id.ToString());
-                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\d+")) return null;
+                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$")) id = new Guid(id.ToString());
+                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\d+$")) return null;
                 }
             }
 
@@ -247,7 +247,7 @@ namespace QuanoRen.MovieModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1998_3_22", MapType("P1998_3_22")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1998_3_23") + " FROM " + MapTable("O1998_3") + " WHERE " + MapColumn("P1998_3_22") + "=?";
-            var available = Command.ExecuteScalar().ToString();
+            var available = Convert.ToString(Command.ExecuteScalar());
             if (!available.Contains("|" + Lang + "|"))
                 changes.Add("P1998_3_23", available + Lang + "|");
             var sbSql = new StringBuilder("UPDATE " + MapTable("O1998_3") + " SET ");
