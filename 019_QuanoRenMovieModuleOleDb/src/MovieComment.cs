@@ -105,7 +105,7 @@ namespace QuanoRen.MovieModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1998_16_195", MapType("P1998_16_195")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1998_16_205") + " FROM " + MapTable("O1998_16") + " WHERE " + MapColumn("P1998_16_195") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1998_16_205", langs + Lang + "|");
@@ -159,7 +159,7 @@ namespace QuanoRen.MovieModule.OleDb
                     sqlConditionBuilder.Remove(match.Index, match.Length);
                     sqlConditionBuilder.Insert(match.Index, " m." + MapColumn("P1998_8_127") + "=" + match.Groups["v"].Value + " ");
                 }
-                match = Regex.Match(sqlConditionBuilder.ToString(), @"(?<!\w)P1998_16_207\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                match = Regex.Match(sqlConditionBuilder.ToString(), @"(?<!\w)P1998_16_207\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 if (match.Success)
                 {
                     sqlConditionBuilder.Remove(match.Index, match.Length);
@@ -257,7 +257,7 @@ namespace QuanoRen.MovieModule.OleDb
                     sqlConditionBuilder.Remove(match.Index, match.Length);
                     sqlConditionBuilder.Insert(match.Index, " m." + MapColumn("P1998_8_127") + "=" + match.Groups["v"].Value + " ");
                 }
-                match = Regex.Match(sqlConditionBuilder.ToString(), @"(?<!\w)P1998_16_207\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                match = Regex.Match(sqlConditionBuilder.ToString(), @"(?<!\w)P1998_16_207\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 if (match.Success)
                 {
                     sqlConditionBuilder.Remove(match.Index, match.Length);
