@@ -105,7 +105,7 @@ namespace QuanoRen.MovieModule.OleDb
 			this.Command.Parameters.Clear();
 			Command.Parameters.Add("@P1998_17_210", MapType("P1998_17_210")).Value = id;
 			this.Command.CommandText = "SELECT " + MapColumn("P1998_17_220") + " FROM " + MapTable("O1998_17") + " WHERE " + MapColumn("P1998_17_210") + "=?";
-			string lang = Command.ExecuteScalar().ToString();
+			string lang = Convert.ToString(Command.ExecuteScalar());
 			if (!lang.Contains("|" + Lang + "|"))
 				changes.Add("P1998_17_220", lang + Lang + "|");
 
@@ -159,7 +159,7 @@ namespace QuanoRen.MovieModule.OleDb
 					cond.Remove(match.Index, match.Length);
 					cond.Insert(match.Index, " s." + MapColumn("P1998_5_38") + "=" + match.Groups["v"].Value + " ");
 				}
-				match = Regex.Match(cond.ToString(), @"(?<!\w)P1998_17_222\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+				match = Regex.Match(cond.ToString(), @"(?<!\w)P1998_17_222\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 				if (match.Success)
 				{
 					cond.Remove(match.Index, match.Length);
@@ -254,7 +254,7 @@ namespace QuanoRen.MovieModule.OleDb
 					cond.Remove(match.Index, match.Length);
 					cond.Insert(match.Index, " s." + MapColumn("P1998_5_38") + "=" + match.Groups["v"].Value + " ");
 				}
-				match = Regex.Match(cond.ToString(), @"(?<!\w)P1998_17_222\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+				match = Regex.Match(cond.ToString(), @"(?<!\w)P1998_17_222\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 				if (match.Success)
 				{
 					cond.Remove(match.Index, match.Length);
