@@ -156,7 +156,7 @@ namespace QuanoRen.MovieModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P1998_13_173", MapType("P1998_13_173")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P1998_13_178") + " FROM " + MapTable("O1998_13") + " WHERE " + MapColumn("P1998_13_173") + "=?";
-			string versions = Command.ExecuteScalar().ToString();
+			string versions = Convert.ToString(Command.ExecuteScalar());
 			if (!versions.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P1998_13_178", versions + Lang + "|");
@@ -198,7 +198,7 @@ namespace QuanoRen.MovieModule.OleDb
 				//转换全部下属分类编号
 				string oldPath = oldNumberPath + "." + id;
 				string newPath = changes["P1998_13_177"] + "." + id;
-				Command.CommandText = "UPDATE " + MapTable("O1998_13") + " SET " + MapColumn("P1998_13_177") + "='" + newPath + "' + Right(" + MapColumn("P1998_13_177") + ",Len(" + MapColumn("P1998_13_177") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1998_13_177") + " LIKE '" + oldPath + "%'";
+				Command.CommandText = "UPDATE " + MapTable("O1998_13") + " SET " + MapColumn("P1998_13_177") + "='" + newPath + "' + Right(" + MapColumn("P1998_13_177") + ",Len(" + MapColumn("P1998_13_177") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1998_13_177") + "='" + oldPath + "' OR " + MapColumn("P1998_13_177") + " LIKE '" + oldPath + ".%'";
 				Command.ExecuteNonQuery();
 			}
 			StringBuilder cmdText = new StringBuilder("UPDATE " + MapTable("O1998_13") + " SET ");
@@ -284,7 +284,7 @@ namespace QuanoRen.MovieModule.OleDb
 			//转换编号
 			string oldPath = parentNumber + "." + fromInnerId;
 			string newPath = toParentNumber + "." + fromInnerId;
-			Command.CommandText = "UPDATE " + MapTable("O1998_13") + " SET " + MapColumn("P1998_13_177") + "='" + newPath + "' + Right(" + MapColumn("P1998_13_177") + ",Len(" + MapColumn("P1998_13_177") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1998_13_177") + " LIKE '" + oldPath + "%'";
+			Command.CommandText = "UPDATE " + MapTable("O1998_13") + " SET " + MapColumn("P1998_13_177") + "='" + newPath + "' + Right(" + MapColumn("P1998_13_177") + ",Len(" + MapColumn("P1998_13_177") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1998_13_177") + "='" + oldPath + "' OR " + MapColumn("P1998_13_177") + " LIKE '" + oldPath + ".%'";
 			Command.ExecuteNonQuery();
 			Command.CommandText = "UPDATE " + MapTable("O1998_13") + " SET " + MapColumn("P1998_13_174") + "=?," + MapColumn("P1998_13_177") + "='" + toParentNumber + "' WHERE " + MapColumn("P1998_13_173") + "=?";
 			Command.Parameters.Clear();
