@@ -1116,7 +1116,7 @@ namespace QuanoRen.MusicModule.Bll
                 item["P1999_6_85"] = new Guid(user["ID"]);
             }
 
-            if (item.ContainsKey("P1999_6_83"))
+            if (item.ContainsKey("P1999_6_83") && item["P1999_6_83"].ToString() != string.Empty)
                 item["P1999_6_83"] = Convert.ToDateTime(item["P1999_6_83"]);
             else
                 item["P1999_6_83"] = DateTime.Now;
@@ -1512,12 +1512,17 @@ namespace QuanoRen.MusicModule.Bll
             }
 
             Dictionary<string, object> item = Get(id);
+            Dictionary<string, string> basicSettings = null;
+            using (InstanceConfig instanceConfigBll = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                basicSettings = instanceConfigBll.GetBasicSettings();
+            }
             // Delete the picture and thumbnail files.
             string thumbnail = item["P1999_6_82"].ToString();
-            if (thumbnail.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(thumbnail)))
+            if (thumbnail.StartsWith("/") && IsInUploadFolder(thumbnail, basicSettings) && System.IO.File.Exists(Manager.MapPath(thumbnail)))
                 System.IO.File.Delete(Manager.MapPath(thumbnail));
             string picture = item["P1999_6_81"].ToString();
-            if (picture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(picture)))
+            if (picture.StartsWith("/") && IsInUploadFolder(picture, basicSettings) && System.IO.File.Exists(Manager.MapPath(picture)))
                 System.IO.File.Delete(Manager.MapPath(picture));
 
             SmartUpdate(id, false);
@@ -1680,10 +1685,22 @@ namespace QuanoRen.MusicModule.Bll
             return false;
         }
 
+        private bool IsInUploadFolder(string uploadFile, Dictionary<string, string> basicSettings)
+        {
+            string path = System.IO.Path.GetFullPath(Manager.MapPath(uploadFile));
+            foreach (string key in new string[] { "P1999_1_10", "P1999_1_11" })
+            {
+                string folder = System.IO.Path.GetFullPath(Manager.MapPath(basicSettings[key].TrimEnd('/') + "/")).TrimEnd(System.IO.Path.DirectorySeparatorChar, '/') + System.IO.Path.DirectorySeparatorChar;
+                if (path.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
+        }
+
         public void UploadPicture(string fieldName, ref string uploadFile, bool isLast)
         {
             if (CheckRight)
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -1698,7 +1715,7 @@ namespace QuanoRen.MusicModule.Bll
                 // Other tasks
                 Dictionary<string, object> item = Dal.Get(id);
                 string currentPicture = item["P1999_6_81"].ToString();
-                if (!currentPicture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && currentPicture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(currentPicture)))
+                if (!currentPicture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && currentPicture.StartsWith("/") && IsInUploadFolder(currentPicture, basicSettings) && System.IO.File.Exists(Manager.MapPath(currentPicture)))
                     System.IO.File.Delete(Manager.MapPath(currentPicture));
                 Dictionary<string, object> changes = new Dictionary<string, object>();
                 changes["P1999_6_81"] = uploadFile;
@@ -1715,14 +1732,17 @@ namespace QuanoRen.MusicModule.Bll
                     Manager.MakeSureFolderExist(Manager.MapPath(thumbnailsDir));
 
                     currentPicture = item["P1999_6_82"].ToString();
-                    if (!currentPicture.Equals(thumbnailsDir + picName, StringComparison.InvariantCultureIgnoreCase) && currentPicture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(currentPicture)))
+                    if (!currentPicture.Equals(thumbnailsDir + picName, StringComparison.InvariantCultureIgnoreCase) && currentPicture.StartsWith("/") && IsInUploadFolder(currentPicture, basicSettings) && System.IO.File.Exists(Manager.MapPath(currentPicture)))
                         System.IO.File.Delete(Manager.MapPath(currentPicture));
-                    Image image = Image.FromFile(physicalPath);
-                    ImageFormat format = image.RawFormat;
-                    Image.GetThumbnailImageAbort imageCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                    Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, imageCallBack, System.IntPtr.Zero);
-                    thumbnail.Save(Manager.MapPath(thumbnailsDir + picName), format);
-                    image.Dispose();
+                    using (Image image = Image.FromFile(physicalPath))
+                    {
+                        ImageFormat format = image.RawFormat;
+                        Image.GetThumbnailImageAbort imageCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                        using (Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, imageCallBack, System.IntPtr.Zero))
+                        {
+                            thumbnail.Save(Manager.MapPath(thumbnailsDir + picName), format);
+                        }
+                    }
                     changes["P1999_6_82"] = thumbnailsDir + picName;
                 }
                 Dal.Modify(id, changes);
@@ -1736,14 +1756,14 @@ namespace QuanoRen.MusicModule.Bll
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                     uploadFile = uploadDir + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + System.IO.Path.GetExtension(uploadFile);
                 else
-                    uploadFile = uploadDir + uploadFile;
+                    uploadFile = uploadDir + System.IO.Path.GetFileName(uploadFile);
             }
         }
 
         public void UploadThumbnail(string fieldName, ref string uploadFile, bool isLast)
         {
             if (CheckRight)
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -1751,10 +1771,15 @@ namespace QuanoRen.MusicModule.Bll
             if (isLast)
             {
                 Dictionary<string, object> item = Dal.Get(id);
+                Dictionary<string, string> basicSettings = null;
+                using (InstanceConfig instanceConfigBll = new InstanceConfig(InstanceID, Lang, false, null))
+                {
+                    basicSettings = instanceConfigBll.GetBasicSettings();
+                }
 
                 // Other tasks
                 string currentPicture = item["P1999_6_82"].ToString();
-                if (!currentPicture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && currentPicture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(currentPicture)))
+                if (!currentPicture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && currentPicture.StartsWith("/") && IsInUploadFolder(currentPicture, basicSettings) && System.IO.File.Exists(Manager.MapPath(currentPicture)))
                     System.IO.File.Delete(Manager.MapPath(currentPicture));
 
                 if (Convert.ToBoolean(request.QueryString["AddWaterMark"]))
@@ -1779,7 +1804,7 @@ namespace QuanoRen.MusicModule.Bll
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                     uploadFile = uploadDir + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + System.IO.Path.GetExtension(uploadFile);
                 else
-                    uploadFile = uploadDir + uploadFile;
+                    uploadFile = uploadDir + System.IO.Path.GetFileName(uploadFile);
             }
         }
 
@@ -1859,12 +1884,15 @@ namespace QuanoRen.MusicModule.Bll
                                 Dal.Modify(ID, changes);
                             }
 
-                            Image image = Image.FromFile(Manager.MapPath(currentPicture));
-                            ImageFormat format = image.RawFormat;
-                            Image.GetThumbnailImageAbort imageCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                            Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, imageCallBack, System.IntPtr.Zero);
-                            thumbnail.Save(Manager.MapPath(currentThumbnail), format);
-                            image.Dispose();
+                            using (Image image = Image.FromFile(Manager.MapPath(currentPicture)))
+                            {
+                                ImageFormat format = image.RawFormat;
+                                Image.GetThumbnailImageAbort imageCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                                using (Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, imageCallBack, System.IntPtr.Zero))
+                                {
+                                    thumbnail.Save(Manager.MapPath(currentThumbnail), format);
+                                }
+                            }
                         }
                     }
                 }
