@@ -36,7 +36,11 @@ namespace QuanoRen.MusicModule.Bll
 
                 tmpValue = context.Request.Form["IsChecked"];
                 if (tmpValue != null)
+                {
+                    if (this.CheckRight && tmpValue != "" && tmpValue != "0" && !tmpValue.Equals(bool.FalseString, StringComparison.OrdinalIgnoreCase))
+                        this.ValidateRight("Check", Guid.Empty);
                     item["P1999_21_315"] = tmpValue;
+                }
 
                 tmpValue = context.Request.Form["Creator"];
                 if (tmpValue != null)
@@ -45,6 +49,13 @@ namespace QuanoRen.MusicModule.Bll
                 tmpValue = context.Request.Form["CreatorID"];
                 if (tmpValue != null)
                     item["P1999_21_310"] = tmpValue;
+
+                Dictionary<string, string> user = this.Manager.User;
+                if (user != null)
+                {
+                    item["P1999_21_309"] = user["Name"];
+                    item["P1999_21_310"] = user["ID"];
+                }
 
                 res = this.Add(item);
             }
@@ -64,7 +75,11 @@ namespace QuanoRen.MusicModule.Bll
 
                 tmpValue = context.Request.Form["IsChecked"];
                 if (tmpValue != null)
+                {
+                    if (this.CheckRight && tmpValue != "" && tmpValue != "0" && !tmpValue.Equals(bool.FalseString, StringComparison.OrdinalIgnoreCase))
+                        this.ValidateRight("Check", this.Dal.GetGuidFromInnerID(id));
                     changes["P1999_21_315"] = tmpValue;
+                }
 
                 tmpValue = context.Request.Form["UpdateTime"];
                 if (tmpValue != null)
