@@ -426,7 +426,7 @@ namespace QuanoRen.MusicModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadLogo", Guid.Empty);
+                ValidateRight("UploadLogo", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -452,7 +452,10 @@ namespace QuanoRen.MusicModule.Bll
                 Dictionary<string, object> item = this.Dal.Get(id);
 
                 string previousFile = item["P1999_18_287"].ToString();
+                string logoFolder = this.Manager.GetDataPath(InstanceID, null) + "company/";
                 if (!previousFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) &&
+                    previousFile.StartsWith(logoFolder, StringComparison.InvariantCultureIgnoreCase) &&
+                    previousFile.Substring(logoFolder.Length).IndexOfAny(new char[] { '/', '\\' }) < 0 &&
                     previousFile.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(previousFile)))
                 {
                     System.IO.File.Delete(Manager.MapPath(previousFile));
