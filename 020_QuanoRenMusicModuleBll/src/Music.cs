@@ -1081,7 +1081,7 @@ namespace QuanoRen.MusicModule.Bll
                 item["P1999_10_209"] = user["Name"];
                 item["P1999_10_182"] = new Guid(user["ID"]);
             }
-            if (item.ContainsKey("P1999_10_180"))
+            if (item.ContainsKey("P1999_10_180") && item["P1999_10_180"].ToString() != string.Empty)
             {
                 item["P1999_10_180"] = Convert.ToDateTime(item["P1999_10_180"]);
             }
@@ -1696,7 +1696,7 @@ namespace QuanoRen.MusicModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadForPlay", Guid.Empty);
+                this.ValidateRight("UploadForPlay", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -1721,9 +1721,10 @@ namespace QuanoRen.MusicModule.Bll
                 Dictionary<string, object> oldRecord = this.Dal.Get(id);
                 string oldFile = string.Empty;
                 oldFile = oldRecord["P1999_10_178"].ToString();
-                if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldFile.StartsWith("/") && File.Exists(this.Manager.MapPath(oldFile)))
+                if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    File.Delete(this.Manager.MapPath(oldFile));
+                    if (oldFile.StartsWith("/") && IsInUploadFolder(oldFile, "P1999_1_2") && File.Exists(this.Manager.MapPath(oldFile)))
+                        File.Delete(this.Manager.MapPath(oldFile));
                     oldFile = oldRecord["P1999_10_185"].ToString();
                     if (oldFile.StartsWith("/") && File.Exists(this.Manager.MapPath(oldFile)))
                     {
@@ -1756,7 +1757,7 @@ namespace QuanoRen.MusicModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadForDownload", Guid.Empty);
+                this.ValidateRight("UploadForDownload", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -1779,7 +1780,7 @@ namespace QuanoRen.MusicModule.Bll
             {
                 Dictionary<string, object> oldRecord = this.Dal.Get(id);
                 string oldFile = oldRecord["P1999_10_179"].ToString();
-                if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldFile.StartsWith("/") && File.Exists(this.Manager.MapPath(oldFile)))
+                if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldFile.StartsWith("/") && IsInUploadFolder(oldFile, "P1999_1_3") && File.Exists(this.Manager.MapPath(oldFile)))
                 {
                     File.Delete(this.Manager.MapPath(oldFile));
                 }
@@ -1924,11 +1925,25 @@ namespace QuanoRen.MusicModule.Bll
             string path = this.Manager.GetCachePath() + "pack/" + this.InstanceID + "/" + this.Lang + "/";
             this.Manager.MakeSureFolderExist(this.Manager.MapPath(path));
             path += id + "." + ext;
-            StreamWriter writer = new StreamWriter(this.Manager.MapPath(path), false, Encoding.ASCII);
+            StreamWriter writer = new StreamWriter(this.Manager.MapPath(path), false, new UTF8Encoding(false));
             writer.Write(content);
             writer.Close();
             writer = null;
             return path;
+        }
+
+        /// <summary>
+        /// 文件是否在基本设置指定的上传目录内
+        /// </summary>
+        private bool IsInUploadFolder(string file, string folderKey)
+        {
+            Dictionary<string, string> instanceBasicSettings = null;
+            using (InstanceConfig bll = new InstanceConfig(this.InstanceID, this.Lang, false, null))
+            {
+                instanceBasicSettings = bll.GetBasicSettings();
+            }
+            string folder = Path.GetFullPath(this.Manager.MapPath(instanceBasicSettings[folderKey].TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar, '/') + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(this.Manager.MapPath(file)).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
         }
 
         #endregion
