@@ -356,7 +356,7 @@ namespace QuanoRen.MusicModule.Bll
 			
 			Dictionary<string, object> item = Get(id);
 			string fileName = item["P1999_9_137"].ToString();
-			if (fileName.StartsWith("/"))
+			if (fileName.StartsWith("/") && IsInUploadFolder(fileName))
 			{
 				if (File.Exists(Manager.MapPath(fileName)))
 					File.Delete(Manager.MapPath(fileName));
@@ -482,7 +482,7 @@ namespace QuanoRen.MusicModule.Bll
         {
 			if (CheckRight)
 			{
-				ValidateRight("UploadPicture", Guid.Empty);
+				ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 			}
 			
             HttpRequest Request = HttpContext.Current.Request;
@@ -501,7 +501,7 @@ namespace QuanoRen.MusicModule.Bll
             {
                 Dictionary<string, object> item = DalBase.Get(id);
                 string oldFileName = item["P1999_9_137"].ToString();
-                if (!oldFileName.Equals(uploadFile,StringComparison.InvariantCultureIgnoreCase) && oldFileName.StartsWith("/"))
+                if (!oldFileName.Equals(uploadFile,StringComparison.InvariantCultureIgnoreCase) && oldFileName.StartsWith("/") && IsInUploadFolder(oldFileName))
                 {
                     if (File.Exists(Manager.MapPath(oldFileName)))
                         File.Delete(Manager.MapPath(oldFileName));
@@ -515,6 +515,12 @@ namespace QuanoRen.MusicModule.Bll
                 DalBase.Modify(id, changes);
                 SmartUpdate(id);
             }
+        }
+
+        private bool IsInUploadFolder(string fileName)
+        {
+			string pictureFolder = Path.GetFullPath(Manager.MapPath(Manager.GetDataPath(InstanceID, Lang) + "music_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			return Path.GetFullPath(Manager.MapPath(fileName)).StartsWith(pictureFolder, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
