@@ -40,16 +40,25 @@ namespace QuanoRen.MusicModule.Bll
                 value = context.Request.Form["IsChecked"];
                 if (value != null)
                 {
+                    if (CheckRight && value != "" && value != "0" && !value.Equals(bool.FalseString, StringComparison.OrdinalIgnoreCase))
+                    {
+                        ValidateRight("Check", Guid.Empty);
+                    }
                     item["P1999_20_300"] = value;
                 }
 
                 value = context.Request.Form["Creator"];
+                Dictionary<string, string> user = Manager.User;
+                if (user != null)
+                {
+                    value = user["Name"];
+                }
                 if (value != null)
                 {
                     item["P1999_20_294"] = value;
                 }
 
-                value = context.Request.Form["CreatorID"];
+                value = user != null ? user["ID"] : context.Request.Form["CreatorID"];
                 if (value != null)
                 {
                     item["P1999_20_295"] = value;
@@ -79,6 +88,10 @@ namespace QuanoRen.MusicModule.Bll
                 value = context.Request.Form["IsChecked"];
                 if (value != null)
                 {
+                    if (CheckRight && value != "" && value != "0" && !value.Equals(bool.FalseString, StringComparison.OrdinalIgnoreCase))
+                    {
+                        ValidateRight("Check", this.Dal.GetGuidFromInnerID(id));
+                    }
                     changes["P1999_20_300"] = value;
                 }
 
