@@ -827,7 +827,7 @@ namespace QuanoRen.MusicModule.Bll
 			}
 			
 				
-			if (item.ContainsKey("P1999_5_38"))
+			if (item.ContainsKey("P1999_5_38") && item["P1999_5_38"].ToString() != string.Empty)
 				item["P1999_5_38"] = Convert.ToDateTime(item["P1999_5_38"]);
 			else
 				item["P1999_5_38"] = DateTime.Now;
@@ -1088,12 +1088,17 @@ namespace QuanoRen.MusicModule.Bll
 			}
 
 			Dictionary<string,object> item = Get(id);
+			Dictionary<string, string> basicSettings = null;
+			using (InstanceConfig config = new InstanceConfig(InstanceID, Lang, false, null))
+			{
+				basicSettings = config.GetBasicSettings();
+			}
 			string uploadFile;
 			uploadFile = item["P1999_5_37"].ToString();
-			if(uploadFile.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(uploadFile)))
+			if(uploadFile.StartsWith("/") && IsInUploadFolder(uploadFile, basicSettings) && System.IO.File.Exists(Manager.MapPath(uploadFile)))
 				System.IO.File.Delete(Manager.MapPath(uploadFile));
 			uploadFile = item["P1999_5_36"].ToString();
-			if(uploadFile.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(uploadFile)))
+			if(uploadFile.StartsWith("/") && IsInUploadFolder(uploadFile, basicSettings) && System.IO.File.Exists(Manager.MapPath(uploadFile)))
 				System.IO.File.Delete(Manager.MapPath(uploadFile));
 
 			SmartUpdate(id, false);
@@ -1265,12 +1270,24 @@ namespace QuanoRen.MusicModule.Bll
 		{
 			return false;
 		}
+
+		private bool IsInUploadFolder(string uploadFile, Dictionary<string, string> basicSettings)
+		{
+			string path = System.IO.Path.GetFullPath(Manager.MapPath(uploadFile));
+			foreach (string key in new string[] { "P1999_1_12", "P1999_1_13" })
+			{
+				string folder = System.IO.Path.GetFullPath(Manager.MapPath(basicSettings[key].TrimEnd('/') + "/")).TrimEnd(System.IO.Path.DirectorySeparatorChar, '/') + System.IO.Path.DirectorySeparatorChar;
+				if (path.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+					return true;
+			}
+			return false;
+		}
 		
 		public void UploadPicture(string fieldName, ref string uploadFile, bool isLast)
 		{
 			if (CheckRight)
 			{
-				ValidateRight("UploadPicture", Guid.Empty);
+				ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 			}
 
 			HttpRequest request = HttpContext.Current.Request;
@@ -1293,7 +1310,7 @@ namespace QuanoRen.MusicModule.Bll
 				}
 				else
 				{
-					uploadFile = pictureFolder + uploadFile;
+					uploadFile = pictureFolder + System.IO.Path.GetFileName(uploadFile);
 				}
 			}
 			else
@@ -1301,7 +1318,7 @@ namespace QuanoRen.MusicModule.Bll
 
 				Dictionary<string, object> item = Dal.Get(id);
 				string saveAsPath = item["P1999_5_36"].ToString();
-				if (!saveAsPath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && saveAsPath.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(saveAsPath)))
+				if (!saveAsPath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && saveAsPath.StartsWith("/") && IsInUploadFolder(saveAsPath, basicSettings) && System.IO.File.Exists(Manager.MapPath(saveAsPath)))
 					System.IO.File.Delete(Manager.MapPath(saveAsPath));
 				Dictionary<string, object> changes = new Dictionary<string, object>();
 				changes["P1999_5_36"] = uploadFile;
@@ -1322,14 +1339,14 @@ namespace QuanoRen.MusicModule.Bll
 					string thumbnailFolder = basicSettings["P1999_1_12"].ToString().TrimEnd('/') + "/";
 					Manager.MakeSureFolderExist(Manager.MapPath(thumbnailFolder));
 					string oldThumbnailFile = item["P1999_5_37"].ToString();
-					if (!oldThumbnailFile.Equals(thumbnailFolder + fileName, StringComparison.InvariantCultureIgnoreCase) && oldThumbnailFile.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(oldThumbnailFile)))
+					if (!oldThumbnailFile.Equals(thumbnailFolder + fileName, StringComparison.InvariantCultureIgnoreCase) && oldThumbnailFile.StartsWith("/") && IsInUploadFolder(oldThumbnailFile, basicSettings) && System.IO.File.Exists(Manager.MapPath(oldThumbnailFile)))
 						System.IO.File.Delete(Manager.MapPath(oldThumbnailFile));
 					using (System.Drawing.Image sourceImage = System.Drawing.Image.FromFile(sourceFile))
 					{
 						System.Drawing.Imaging.ImageFormat imageFormat = sourceImage.RawFormat;
 						System.Drawing.Image.GetThumbnailImageAbort callback = new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback);
-						System.Drawing.Image targetImage = sourceImage.GetThumbnailImage(pictureWidth, pictureHeight, callback, IntPtr.Zero);
-						targetImage.Save(Manager.MapPath(thumbnailFolder + fileName), imageFormat);
+						using (System.Drawing.Image targetImage = sourceImage.GetThumbnailImage(pictureWidth, pictureHeight, callback, IntPtr.Zero))
+							targetImage.Save(Manager.MapPath(thumbnailFolder + fileName), imageFormat);
 						sourceImage.Dispose();
 						changes["P1999_5_37"] = thumbnailFolder + fileName;
 					}
@@ -1344,7 +1361,7 @@ namespace QuanoRen.MusicModule.Bll
 		{
 			if (CheckRight)
 			{
-				ValidateRight("UploadThumbnail", Guid.Empty);
+				ValidateRight("UploadThumbnail", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 			}
 
 			HttpRequest request = HttpContext.Current.Request;
@@ -1365,15 +1382,20 @@ namespace QuanoRen.MusicModule.Bll
 				}
 				else
 				{
-					uploadFile = thumbnailFolder + uploadFile;
+					uploadFile = thumbnailFolder + System.IO.Path.GetFileName(uploadFile);
 				}
 			}
 			else
 			{			
 
 				Dictionary<string, object> item = Dal.Get(id);
+				Dictionary<string, string> basicSettings = null;
+				using (InstanceConfig config = new InstanceConfig(InstanceID, Lang, false, null))
+				{
+					basicSettings = config.GetBasicSettings();
+				}
 				string saveAsPath = item["P1999_5_37"].ToString();
-				if (!saveAsPath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && saveAsPath.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(saveAsPath)))
+				if (!saveAsPath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && saveAsPath.StartsWith("/") && IsInUploadFolder(saveAsPath, basicSettings) && System.IO.File.Exists(Manager.MapPath(saveAsPath)))
 					System.IO.File.Delete(Manager.MapPath(saveAsPath));
 				Dictionary<string, object> changes = new Dictionary<string, object>();
 				changes["P1999_5_37"] = uploadFile;
@@ -1470,8 +1492,8 @@ namespace QuanoRen.MusicModule.Bll
 						{
 							System.Drawing.Imaging.ImageFormat imageFormat = sourceImage.RawFormat;
 							System.Drawing.Image.GetThumbnailImageAbort callback = new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback);
-							System.Drawing.Image targetImage = sourceImage.GetThumbnailImage(pictureWidth, pictureHeight, callback, IntPtr.Zero);
-							targetImage.Save(Manager.MapPath(targetFile), imageFormat);
+							using (System.Drawing.Image targetImage = sourceImage.GetThumbnailImage(pictureWidth, pictureHeight, callback, IntPtr.Zero))
+								targetImage.Save(Manager.MapPath(targetFile), imageFormat);
 							sourceImage.Dispose();
 						}
 					}
