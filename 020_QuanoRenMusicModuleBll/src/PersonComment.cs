@@ -42,6 +42,13 @@ namespace QuanoRen.MusicModule.Bll
                 str = context.Request.Form["CreatorID"];
 
                 if(str != null) item["P1999_22_325"] = str;
+                Dictionary<string, string> user = Manager.User;
+
+                if (user != null)
+                {
+                    item["P1999_22_324"] = user["Name"];
+                    item["P1999_22_325"] = user["ID"];
+                }
 
                 o = Add(item);
             }
@@ -167,6 +174,8 @@ namespace QuanoRen.MusicModule.Bll
             if (CheckRight)
             {
                 ValidateRight("Add", Guid.Empty);
+
+                if (SetsChecked(item)) ValidateRight("Check", Guid.Empty);
             }
 
             //GUID
@@ -240,6 +249,8 @@ namespace QuanoRen.MusicModule.Bll
                 Guid guid = Dal.GetGuidFromInnerID(id);
 
                 ValidateRight("Modify", guid);
+
+                if (SetsChecked(changes)) ValidateRight("Check", guid);
             }
 
             {
@@ -340,6 +351,16 @@ namespace QuanoRen.MusicModule.Bll
         }
 
         #endregion
+
+        private bool SetsChecked(Dictionary<string, object> item)
+        {
+            if (!item.ContainsKey("P1999_22_330")) return false;
+
+            string s = Convert.ToString(item["P1999_22_330"]).Trim();
+            bool b;
+
+            return !(s.Length == 0 || s == "0" || (bool.TryParse(s, out b) && !b));
+        }
 
         private QuanoRen.MusicModule.Dal.IPersonComment Dal
         {
