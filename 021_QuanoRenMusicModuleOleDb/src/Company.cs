@@ -70,11 +70,11 @@ namespace QuanoRen.MusicModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -195,7 +195,7 @@ namespace QuanoRen.MusicModule.OleDb
 
             Command.Parameters.Add("@P1999_18_281", MapType("P1999_18_281")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_18_288") + " FROM " + MapTable("O1999_18") + " WHERE " + MapColumn("P1999_18_281") + "=?";
-            var dbResult = Command.ExecuteScalar().ToString();
+            var dbResult = Convert.ToString(Command.ExecuteScalar());
             if (!dbResult.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1999_18_288", dbResult + Lang + "|");
