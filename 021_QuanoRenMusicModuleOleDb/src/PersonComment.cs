@@ -96,7 +96,7 @@ namespace QuanoRen.MusicModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1999_22_320", MapType("P1999_22_320")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_22_331") + " FROM " + MapTable("O1999_22") + " WHERE " + MapColumn("P1999_22_320") + "=?";
-            string x = Command.ExecuteScalar().ToString();
+            string x = Convert.ToString(Command.ExecuteScalar());
             if (!x.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1999_22_331", x + Lang + "|");
@@ -152,7 +152,7 @@ namespace QuanoRen.MusicModule.OleDb
                     where.Remove(m.Index, m.Length);
                     where.Insert(m.Index, " s." + MapColumn("P1999_5_30") + "=" + m.Groups["v"].Value + " ");
                 }
-                m = Regex.Match(where.ToString(), @"(?<!\w)P1999_22_333\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                m = Regex.Match(where.ToString(), @"(?<!\w)P1999_22_333\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
@@ -251,7 +251,7 @@ namespace QuanoRen.MusicModule.OleDb
                     where.Remove(m.Index, m.Length);
                     where.Insert(m.Index, " s." + MapColumn("P1999_5_30") + "=" + m.Groups["v"].Value + " ");
                 }
-                m = Regex.Match(where.ToString(), @"(?<!\w)P1999_22_333\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                m = Regex.Match(where.ToString(), @"(?<!\w)P1999_22_333\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 if (m.Success)
                 {
                     where.Remove(m.Index, m.Length);
