@@ -59,9 +59,9 @@ namespace QuanoRen.MusicModule.OleDb
                 else
                 {
                     base.DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     { id = new Guid(id.ToString()); }
-                    else if (Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (Regex.IsMatch(id.ToString(), @"^\d+$"))
                     { }
                     else return null;
                 }
@@ -158,7 +158,7 @@ namespace QuanoRen.MusicModule.OleDb
                     if (Command.Parameters.Count > 0)
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1999_15_416") + " FROM " + MapTable("O1999_15") + " WHERE " + MapColumn("P1999_15_232") + "=" + id;
-                        string str2 = Command.ExecuteScalar().ToString();
+                        string str2 = Convert.ToString(Command.ExecuteScalar());
                         if (str2 == "") str2 = id.ToString();
                         OleDbDataAdapter da1 = new OleDbDataAdapter();
                         da1.SelectCommand = Command;
@@ -264,7 +264,7 @@ namespace QuanoRen.MusicModule.OleDb
                     if (Command.Parameters.Count > 0)
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1999_15_416") + " FROM " + MapTable("O1999_15") + " WHERE " + MapColumn("P1999_15_232") + "=" + id;
-                        string str2 = Command.ExecuteScalar().ToString();
+                        string str2 = Convert.ToString(Command.ExecuteScalar());
                         if (str2 == "") str2 = id.ToString();
                         OleDbDataAdapter da1 = new OleDbDataAdapter();
                         da1.SelectCommand = Command;
@@ -370,7 +370,7 @@ namespace QuanoRen.MusicModule.OleDb
                     if (Command.Parameters.Count > 0)
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1999_15_416") + " FROM " + MapTable("O1999_15") + " WHERE " + MapColumn("P1999_15_232") + "=" + id;
-                        string str2 = Command.ExecuteScalar().ToString();
+                        string str2 = Convert.ToString(Command.ExecuteScalar());
                         if (str2 == "") str2 = id.ToString();
                         OleDbDataAdapter da1 = new OleDbDataAdapter();
                         da1.SelectCommand = Command;
@@ -441,7 +441,7 @@ namespace QuanoRen.MusicModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1999_15_232", MapType("P1999_15_232")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_15_235") + " FROM " + MapTable("O1999_15") + " WHERE " + MapColumn("P1999_15_232") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|")) changes.Add("P1999_15_235", langs + Lang + "|");
             {
                 StringBuilder q = new StringBuilder("UPDATE " + MapTable("O1999_15") + " SET ");
@@ -488,7 +488,7 @@ namespace QuanoRen.MusicModule.OleDb
                             if (n4[j] != str)
                             {
                                 if (s4 == null) { s1 = "|"; s2 = "|"; s3 = "|"; s4 = "|"; s5 = "|"; }
-                                s1 += n[j] + "|";
+                                s1 += (j < n.Length ? n[j] : "") + "|";
                                 s2 += n2[j] + "|";
                                 s3 += n3[j] + "|";
                                 s4 += n4[j] + "|";
@@ -530,7 +530,7 @@ namespace QuanoRen.MusicModule.OleDb
                             if (n4[j] != str)
                             {
                                 if (s4 == null) { s1 = "|"; s2 = "|"; s3 = "|"; s4 = "|"; s5 = "|"; }
-                                s1 += n[j] + "|";
+                                s1 += (j < n.Length ? n[j] : "") + "|";
                                 s2 += n2[j] + "|";
                                 s3 += n3[j] + "|";
                                 s4 += n4[j] + "|";
@@ -572,7 +572,7 @@ namespace QuanoRen.MusicModule.OleDb
                             if (n4[j] != str)
                             {
                                 if (s4 == null) { s1 = "|"; s2 = "|"; s3 = "|"; s4 = "|"; s5 = "|"; }
-                                s1 += n[j] + "|";
+                                s1 += (j < n.Length ? n[j] : "") + "|";
                                 s2 += n2[j] + "|";
                                 s3 += n3[j] + "|";
                                 s4 += n4[j] + "|";
