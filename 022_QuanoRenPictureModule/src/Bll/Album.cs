@@ -681,7 +681,7 @@ namespace QuanoRen.PictureModule.Bll
                 item["P2218_1_93"] = new Guid(user["ID"]);
             }
 
-            if (item.ContainsKey("P2218_1_91"))
+            if (item.ContainsKey("P2218_1_91") && Convert.ToString(item["P2218_1_91"]) != string.Empty)
             {
                 item["P2218_1_91"] = Convert.ToDateTime(item["P2218_1_91"]);
             }
@@ -867,13 +867,18 @@ namespace QuanoRen.PictureModule.Bll
 
             // Delete the old thumbnail and picture.
             Dictionary<string, object> item = Get(id);
+            Dictionary<string, string> dictionary = null;
+            using (InstanceConfig instanceConfig = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                dictionary = instanceConfig.GetBasicSettings();
+            }
             string filePath = item["P2218_1_90"].ToString();
-            if (filePath.StartsWith("/") && File.Exists(Manager.MapPath(filePath)))
+            if (filePath.StartsWith("/") && IsInUploadFolder(filePath, dictionary) && File.Exists(Manager.MapPath(filePath)))
             {
                 File.Delete(Manager.MapPath(filePath));
             }
             filePath = item["P2218_1_89"].ToString();
-            if (filePath.StartsWith("/") && File.Exists(Manager.MapPath(filePath)))
+            if (filePath.StartsWith("/") && IsInUploadFolder(filePath, dictionary) && File.Exists(Manager.MapPath(filePath)))
             {
                 File.Delete(Manager.MapPath(filePath));
             }
@@ -1047,11 +1052,23 @@ namespace QuanoRen.PictureModule.Bll
             return false;
         }
 
+        private bool IsInUploadFolder(string filePath, Dictionary<string, string> settings)
+        {
+            string full = Path.GetFullPath(Manager.MapPath(filePath));
+            foreach (string key in new string[] { "P2218_9_14", "P2218_9_13" })
+            {
+                string root = Path.GetFullPath(Manager.MapPath(settings[key].TrimEnd(new char[] { '/' }) + "/"));
+                root = root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (full.StartsWith(root, StringComparison.OrdinalIgnoreCase)) return true;
+            }
+            return false;
+        }
+
         public void UploadPicture(string fieldName, ref string uploadFile, bool isLast)
         {
             if (this.CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -1089,7 +1106,7 @@ namespace QuanoRen.PictureModule.Bll
                 Dictionary<string, object> item = Dal.Get(id);
                 string oldFile = item["P2218_1_89"].ToString();
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
-                    && oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                    && oldFile.StartsWith("/") && IsInUploadFolder(oldFile, dictionary) && File.Exists(Manager.MapPath(oldFile)))
                 {
                     File.Delete(Manager.MapPath(oldFile));
                 }
@@ -1120,7 +1137,7 @@ namespace QuanoRen.PictureModule.Bll
                     // Delete old file first.
                     oldFile = item["P2218_1_90"].ToString();
                     if (!oldFile.Equals(direcotry + fileName, StringComparison.InvariantCultureIgnoreCase)
-                        && oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                        && oldFile.StartsWith("/") && IsInUploadFolder(oldFile, dictionary) && File.Exists(Manager.MapPath(oldFile)))
                     {
                         File.Delete(Manager.MapPath(oldFile));
                     }
@@ -1148,7 +1165,7 @@ namespace QuanoRen.PictureModule.Bll
         {
             if (this.CheckRight)
             {
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -1183,9 +1200,14 @@ namespace QuanoRen.PictureModule.Bll
 
                 // Delete old file first.
                 Dictionary<string, object> item = Dal.Get(id);
+                Dictionary<string, string> dictionary = null;
+                using (InstanceConfig instanceConfig = new InstanceConfig(InstanceID, Lang, false, null))
+                {
+                    dictionary = instanceConfig.GetBasicSettings();
+                }
                 string oldFile = item["P2218_1_90"].ToString();
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
-                    && oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                    && oldFile.StartsWith("/") && IsInUploadFolder(oldFile, dictionary) && File.Exists(Manager.MapPath(oldFile)))
                 {
                     File.Delete(Manager.MapPath(oldFile));
                 }
@@ -1286,13 +1308,16 @@ namespace QuanoRen.PictureModule.Bll
                     Dal.Modify(id, changes);
                 }
 
-                Image image = Image.FromFile(Manager.MapPath(filePath));
-                ImageFormat format = image.RawFormat;
-                Image.GetThumbnailImageAbort dummyCallback =
-                    new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                Image thumbnailImage = image.GetThumbnailImage(width, height, dummyCallback, IntPtr.Zero);
-                thumbnailImage.Save(Manager.MapPath(newFilePath), format);
-                image.Dispose();
+                using (Image image = Image.FromFile(Manager.MapPath(filePath)))
+                {
+                    ImageFormat format = image.RawFormat;
+                    Image.GetThumbnailImageAbort dummyCallback =
+                        new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                    using (Image thumbnailImage = image.GetThumbnailImage(width, height, dummyCallback, IntPtr.Zero))
+                    {
+                        thumbnailImage.Save(Manager.MapPath(newFilePath), format);
+                    }
+                }
             }
         }
 
