@@ -36,6 +36,10 @@ namespace QuanoRen.PictureModule.Bll
                 value = context.Request.Form["IsChecked"];
                 if (value != null)
                 {
+                    if (this.CheckRight && value != "" && value != "0" && !"false".Equals(value, StringComparison.OrdinalIgnoreCase))
+                    {
+                        this.ValidateRight("Check", Guid.Empty);
+                    }
                     item["P2218_18_243"] = value;
                 }
                 
@@ -48,6 +52,12 @@ namespace QuanoRen.PictureModule.Bll
                 if (value != null)
                 {
                     item["P2218_18_238"] = value;
+                }
+                Dictionary<string, string> user = this.Manager.User;
+                if (user != null)
+                {
+                    item["P2218_18_237"] = user["Name"];
+                    item["P2218_18_238"] = user["ID"];
                 }
                 result = this.Add(item);
             }
@@ -69,6 +79,10 @@ namespace QuanoRen.PictureModule.Bll
                 value = context.Request.Form["IsChecked"];
                 if (value != null)
                 {
+                    if (this.CheckRight && value != "" && value != "0" && !"false".Equals(value, StringComparison.OrdinalIgnoreCase))
+                    {
+                        this.ValidateRight("Check", this.Dal.GetGuidFromInnerID(id));
+                    }
                     changes["P2218_18_243"] = value;
                 }
                 
