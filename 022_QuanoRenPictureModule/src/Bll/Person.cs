@@ -1544,7 +1544,7 @@ namespace QuanoRen.PictureModule.Bll
             }
 
             // 新增記錄
-            if (item.ContainsKey("P2218_13_49"))
+            if (item.ContainsKey("P2218_13_49") && Convert.ToString(item["P2218_13_49"]) != string.Empty)
             {
                 item["P2218_13_49"] = Convert.ToDateTime(item["P2218_13_49"]);
             }
@@ -1932,14 +1932,14 @@ namespace QuanoRen.PictureModule.Bll
 
             // 刪除縮圖
             string thumbnail = record["P2218_13_48"].ToString();
-            if (thumbnail.StartsWith("/") && File.Exists(this.Manager.MapPath(thumbnail)))
+            if (thumbnail.StartsWith("/") && IsInUploadFolder(thumbnail) && File.Exists(this.Manager.MapPath(thumbnail)))
             {
                 File.Delete(this.Manager.MapPath(thumbnail));
             }
 
             // 刪除主圖
             string picture = record["P2218_13_47"].ToString();
-            if (picture.StartsWith("/") && File.Exists(this.Manager.MapPath(picture)))
+            if (picture.StartsWith("/") && IsInUploadFolder(picture) && File.Exists(this.Manager.MapPath(picture)))
             {
                 File.Delete(this.Manager.MapPath(picture));
             }
@@ -2554,6 +2554,25 @@ namespace QuanoRen.PictureModule.Bll
         }
 
         /// <summary>
+        /// 檔案是否位於主圖或縮圖上傳目錄內
+        /// </summary>
+        private bool IsInUploadFolder(string filePath)
+        {
+            Dictionary<string, string> basicSettings;
+            using (InstanceConfig config = new InstanceConfig(this.InstanceID, this.Lang, false, null))
+            {
+                basicSettings = config.GetBasicSettings();
+            }
+            string full = Path.GetFullPath(this.Manager.MapPath(filePath));
+            foreach (string key in new string[] { "P2218_9_16", "P2218_9_15" })
+            {
+                string root = Path.GetFullPath(this.Manager.MapPath(basicSettings[key].TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (full.StartsWith(root, StringComparison.OrdinalIgnoreCase)) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// 修改主圖
         /// </summary>
         /// <param name="fieldName">欄位名稱</param>
@@ -2564,7 +2583,7 @@ namespace QuanoRen.PictureModule.Bll
             // 檢查存取權限
             if (this.CheckRight == true)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             // 建立ASP.NET請求物件
@@ -2618,7 +2637,7 @@ namespace QuanoRen.PictureModule.Bll
             if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
             {
                 // 如果是相對路徑則刪除舊的
-                if (oldFile.StartsWith("/") && File.Exists(this.Manager.MapPath(oldFile)))
+                if (oldFile.StartsWith("/") && IsInUploadFolder(oldFile) && File.Exists(this.Manager.MapPath(oldFile)))
                 {
                     File.Delete(this.Manager.MapPath(oldFile));
                 }
@@ -2663,7 +2682,7 @@ namespace QuanoRen.PictureModule.Bll
                 if (!oldFile.Equals(savePath + fileName2, StringComparison.InvariantCultureIgnoreCase))
                 {
                     // 如果是相對路徑則刪除舊的
-                    if (oldFile.StartsWith("/") && File.Exists(this.Manager.MapPath(oldFile)))
+                    if (oldFile.StartsWith("/") && IsInUploadFolder(oldFile) && File.Exists(this.Manager.MapPath(oldFile)))
                     {
                         File.Delete(this.Manager.MapPath(oldFile));
                     }
@@ -2709,7 +2728,7 @@ namespace QuanoRen.PictureModule.Bll
             // 檢查存取權限
             if (this.CheckRight == true)
             {
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             // 建立ASP.NET請求物件
@@ -2763,7 +2782,7 @@ namespace QuanoRen.PictureModule.Bll
             if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
             {
                 // 如果是相對路徑則刪除舊的
-                if (oldFile.StartsWith("/") && File.Exists(this.Manager.MapPath(oldFile)))
+                if (oldFile.StartsWith("/") && IsInUploadFolder(oldFile) && File.Exists(this.Manager.MapPath(oldFile)))
                 {
                     File.Delete(this.Manager.MapPath(oldFile));
                 }
@@ -2929,23 +2948,21 @@ namespace QuanoRen.PictureModule.Bll
                             this.Dal.Modify(id, record);
                         }
 
-                        // 讀取圖檔
-                        Image picture = Image.FromFile(this.Manager.MapPath(fileName));
+                        // 讀取圖檔 (注意: 一定要釋放檔案, 否則會佔住檔案)
+                        using (Image picture = Image.FromFile(this.Manager.MapPath(fileName)))
+                        {
+                            // 縮圖的圖檔類型
+                            ImageFormat thumbFormat = picture.RawFormat;
 
-                        // 縮圖的圖檔類型
-                        ImageFormat thumbFormat = picture.RawFormat;
+                            // 建立GetThumbnailImage的委派
+                            Image.GetThumbnailImageAbort dummyCallback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
 
-                        // 建立GetThumbnailImage的委派
-                        Image.GetThumbnailImageAbort dummyCallback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-
-                        // 建立縮圖
-                        Image thumbnail = picture.GetThumbnailImage(Width, Height, dummyCallback, IntPtr.Zero);
-
-                        // 儲存縮圖
-                        thumbnail.Save(this.Manager.MapPath(newFileName), thumbFormat);
-
-                        // 注意: 一定要釋放檔案, 否則會佔住檔案
-                        picture.Dispose();
+                            // 建立並儲存縮圖
+                            using (Image thumbnail = picture.GetThumbnailImage(Width, Height, dummyCallback, IntPtr.Zero))
+                            {
+                                thumbnail.Save(this.Manager.MapPath(newFileName), thumbFormat);
+                            }
+                        }
                     }
                 }
             }
