@@ -37,6 +37,10 @@ namespace QuanoRen.PictureModule.Bll
                 value = context.Request.Form["IsChecked"];
                 if (value != null)
                 {
+                    if (this.CheckRight && value != "" && value != "0" && !"false".Equals(value, StringComparison.OrdinalIgnoreCase))
+                    {
+                        this.ValidateRight("Check", Guid.Empty);
+                    }
                     item["P2218_19_258"] = value;
                 }
                 value = context.Request.Form["Creator"];
@@ -48,6 +52,12 @@ namespace QuanoRen.PictureModule.Bll
                 if (value != null)
                 {
                     item["P2218_19_253"] = value;
+                }
+                IDictionary<string, string> userDict = base.Manager.User;
+                if (userDict != null)
+                {
+                    item["P2218_19_252"] = userDict["Name"];
+                    item["P2218_19_253"] = userDict["ID"];
                 }
 
                 result = this.Add(item);
@@ -70,6 +80,10 @@ namespace QuanoRen.PictureModule.Bll
                 value = context.Request.Form["IsChecked"];
                 if (value != null)
                 {
+                    if (this.CheckRight && value != "" && value != "0" && !"false".Equals(value, StringComparison.OrdinalIgnoreCase))
+                    {
+                        this.ValidateRight("Check", this.Dal.GetGuidFromInnerID(id));
+                    }
                     item["P2218_19_258"] = value;
                 }
                 value = context.Request.Form["UpdateTime"];
