@@ -101,7 +101,7 @@ namespace QuanoRen.PictureModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P2218_18_233", MapType("P2218_18_233")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P2218_18_244") + " FROM " + MapTable("O2218_18") + " WHERE " + MapColumn("P2218_18_233") + "=?";
-			string plng = Command.ExecuteScalar().ToString();
+			string plng = Convert.ToString(Command.ExecuteScalar());
 			if (!plng.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P2218_18_244", plng + Lang + "|");
@@ -158,7 +158,7 @@ namespace QuanoRen.PictureModule.OleDb
 					strWhere.Remove(m.Index, m.Length);
 					strWhere.Insert(m.Index, " m." + MapColumn("P2218_1_86") + "=" + m.Groups["v"].Value + " ");
 				}
-				m = Regex.Match(strWhere.ToString(), @"(?<!\w)P2218_18_246\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+				m = Regex.Match(strWhere.ToString(), @"(?<!\w)P2218_18_246\s?=\s?('|"")(?<v>.*?)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 				if (m.Success)
 				{
 					strWhere.Remove(m.Index, m.Length);
@@ -256,7 +256,7 @@ namespace QuanoRen.PictureModule.OleDb
 					strWhere.Remove(m.Index, m.Length);
 					strWhere.Insert(m.Index, " m." + MapColumn("P2218_1_86") + "=" + m.Groups["v"].Value + " ");
 				}
-				m = Regex.Match(strWhere.ToString(), @"(?<!\w)P2218_18_246\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+				m = Regex.Match(strWhere.ToString(), @"(?<!\w)P2218_18_246\s?=\s?('|"")(?<v>.*?)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 				if (m.Success)
 				{
 					strWhere.Remove(m.Index, m.Length);
