@@ -111,7 +111,7 @@ namespace QuanoRen.PictureModule.OleDb
             Command.Parameters.Add("@P2218_19_248", MapType("P2218_19_248")).Value = id;
             Command.CommandText =
                 "SELECT " + MapColumn("P2218_19_259") + " FROM " + MapTable("O2218_19") + " WHERE " + MapColumn("P2218_19_248") + "=?";
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + Lang + "|"))
             {
                 changes.Add("P2218_19_259", lang + Lang + "|");
@@ -174,7 +174,7 @@ namespace QuanoRen.PictureModule.OleDb
                     sbCondition.Remove(m.Index, m.Length);
                     sbCondition.Insert(m.Index, " s." + MapColumn("P2218_13_41") + "=" + m.Groups["v"].Value + " ");
                 }
-                m = System.Text.RegularExpressions.Regex.Match(sbCondition.ToString(), @"(?<!\w)P2218_19_261\s?=\s?('|"")(?<v>.*)\2(\s|$)", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
+                m = System.Text.RegularExpressions.Regex.Match(sbCondition.ToString(), @"(?<!\w)P2218_19_261\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
                 if (m.Success)
                 {
                     sbCondition.Remove(m.Index, m.Length);
@@ -280,7 +280,7 @@ namespace QuanoRen.PictureModule.OleDb
                     sbCondition.Remove(m.Index, m.Length);
                     sbCondition.Insert(m.Index, " s." + MapColumn("P2218_13_41") + "=" + m.Groups["v"].Value + " ");
                 }
-                m = System.Text.RegularExpressions.Regex.Match(sbCondition.ToString(), @"(?<!\w)P2218_19_261\s?=\s?('|"")(?<v>.*)\2(\s|$)", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
+                m = System.Text.RegularExpressions.Regex.Match(sbCondition.ToString(), @"(?<!\w)P2218_19_261\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
                 if (m.Success)
                 {
                     sbCondition.Remove(m.Index, m.Length);
