@@ -128,7 +128,7 @@ namespace QuanoRen.PictureModule.OleDb
             string lang = Command.CommandText = "SELECT " + MapColumn("P2218_17_229") + " FROM " + MapTable("O2218_17") +
             " WHERE " + MapColumn("P2218_17_218") + "=?";
 
-            lang = Command.ExecuteScalar().ToString();
+            lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + this.Lang + "|"))
             {
                 changes.Add("P2218_17_229", lang + this.Lang + "|");
@@ -195,7 +195,7 @@ namespace QuanoRen.PictureModule.OleDb
                     where.Insert(match.Index, " m." + MapColumn("P2218_4_148") + "=" + match.Groups["v"].Value + " ");
 				}
                 
-				match = Regex.Match(where.ToString(), @"(?<!\w)P2218_17_231\s?=\s?('|"")(?<v>.*)\2(\s|$)",
+				match = Regex.Match(where.ToString(), @"(?<!\w)P2218_17_231\s?=\s?('|"")(?<v>.*?)\1(?=\s|\)|$)",
 					RegexOptions.IgnoreCase | RegexOptions.Compiled);
 				if (match.Success)
 				{
@@ -309,7 +309,7 @@ namespace QuanoRen.PictureModule.OleDb
                     where.Insert(match.Index, " m." + MapColumn("P2218_4_148") + "=" + match.Groups["v"].Value + " ");
 				}
                 
-				match = Regex.Match(where.ToString(), @"(?<!\w)P2218_17_231\s?=\s?('|"")(?<v>.*)\2(\s|$)",
+				match = Regex.Match(where.ToString(), @"(?<!\w)P2218_17_231\s?=\s?('|"")(?<v>.*?)\1(?=\s|\)|$)",
 					RegexOptions.IgnoreCase | RegexOptions.Compiled);
 				if (match.Success)
 				{
