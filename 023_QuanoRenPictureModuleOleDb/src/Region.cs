@@ -64,11 +64,11 @@ namespace QuanoRen.PictureModule.OleDb
 				if (DataReader.HasRows != true)
 				{
 					DataReader.Close();
-                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -245,7 +245,7 @@ namespace QuanoRen.PictureModule.OleDb
                 MapColumn("P2218_10_23") + " FROM " + 
                 MapTable("O2218_10") + " WHERE " +
                 MapColumn("P2218_10_18") + "=?";
-            string regions = Command.ExecuteScalar().ToString();
+            string regions = Convert.ToString(Command.ExecuteScalar());
 			if (!regions.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P2218_10_23", regions + Lang + "|");
@@ -288,7 +288,7 @@ namespace QuanoRen.PictureModule.OleDb
                 " SET " + MapColumn("P2218_10_22") + "='" + newpath +
 				"' + Right(" + MapColumn("P2218_10_22") + ",Len(" + MapColumn("P2218_10_22") + ") - " +
 				oldpathprefix.Length +
-                ") WHERE " + MapColumn("P2218_10_22") + " LIKE '" + oldpathprefix +"%'";
+                ") WHERE " + MapColumn("P2218_10_22") + "='" + oldpathprefix + "' OR " + MapColumn("P2218_10_22") + " LIKE '" + oldpathprefix + ".%'";
             	Command.ExecuteNonQuery();
 			}
 			StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O2218_10") + " SET ");
@@ -386,7 +386,7 @@ namespace QuanoRen.PictureModule.OleDb
             string newPathPri = newPath + "." + newPid;
             Command.CommandText = "UPDATE " + MapTable("O2218_10") +
                 " SET " + MapColumn("P2218_10_22") + "='" + newPathPri + "' + Right(" + MapColumn("P2218_10_22") + ",Len(" + MapColumn("P2218_10_22") + ") - " + oldPathPri.Length + ") WHERE " +
-                MapColumn("P2218_10_22") + " LIKE '" + oldPathPri + "%'";                            
+                MapColumn("P2218_10_22") + "='" + oldPathPri + "' OR " + MapColumn("P2218_10_22") + " LIKE '" + oldPathPri + ".%'";
             Command.ExecuteNonQuery();
             Command.CommandText = "UPDATE " + MapTable("O2218_10") +
                 " SET " + MapColumn("P2218_10_19") + "=?," + MapColumn("P2218_10_22") + "='" + newPath +
