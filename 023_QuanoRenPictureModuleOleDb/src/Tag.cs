@@ -76,11 +76,11 @@ namespace QuanoRen.PictureModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -190,7 +190,7 @@ namespace QuanoRen.PictureModule.OleDb
                     if (Command.Parameters.Count > 0)
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P2218_8_328") + " FROM " + MapTable("O2218_8") + " WHERE " + MapColumn("P2218_8_213") + "=" + id;
-                        string tag = Command.ExecuteScalar().ToString();
+                        string tag = Convert.ToString(Command.ExecuteScalar());
                         if (tag == "")
                         {
                             tag = id.ToString();
@@ -363,7 +363,7 @@ namespace QuanoRen.PictureModule.OleDb
                     if (Command.Parameters.Count > 0)
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P2218_8_328") + " FROM " + MapTable("O2218_8") + " WHERE " + MapColumn("P2218_8_213") + "=" + id;
-                        string tag = Command.ExecuteScalar().ToString();
+                        string tag = Convert.ToString(Command.ExecuteScalar());
                         if (tag == "")
                         {
                             tag = id.ToString();
@@ -535,7 +535,7 @@ namespace QuanoRen.PictureModule.OleDb
                     if (Command.Parameters.Count > 0)
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P2218_8_328") + " FROM " + MapTable("O2218_8") + " WHERE " + MapColumn("P2218_8_213") + "=" + id;
-                        string tag = Command.ExecuteScalar().ToString();
+                        string tag = Convert.ToString(Command.ExecuteScalar());
                         if (tag == "")
                         {
                             tag = id.ToString();
@@ -673,7 +673,7 @@ namespace QuanoRen.PictureModule.OleDb
             Command.Parameters.Add("@P2218_8_213", MapType("P2218_8_213")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P2218_8_216") + " FROM " + MapTable("O2218_8") + " WHERE " + MapColumn("P2218_8_213") + "=?";
             {
-                string lang = Command.ExecuteScalar().ToString();
+                string lang = Convert.ToString(Command.ExecuteScalar());
                 if (!lang.Contains("|" + Lang + "|"))
                 {
                     changes.Add("P2218_8_216", lang + Lang + "|");
@@ -741,7 +741,7 @@ namespace QuanoRen.PictureModule.OleDb
                                     s279 = "|";
                                     s280 = "|";
                                 }
-                                s175 += elements175[k] + "|";
+                                s175 += (k < elements175.Length ? elements175[k] : "") + "|";
                                 s277 += elements277[k] + "|";
                                 s278 += elements278[k] + "|";
                                 s279 += elements279[k] + "|";
@@ -804,7 +804,7 @@ namespace QuanoRen.PictureModule.OleDb
                                     s310 = "|";
                                     s311 = "|";
                                 }
-                                s74 += elements74[k] + "|";
+                                s74 += (k < elements74.Length ? elements74[k] : "") + "|";
                                 s308 += elements308[k] + "|";
                                 s309 += elements309[k] + "|";
                                 s310 += elements310[k] + "|";
@@ -867,7 +867,7 @@ namespace QuanoRen.PictureModule.OleDb
                                     s293 = "|";
                                     s294 = "|";
                                 }
-                                s112 += elements112[k] + "|";
+                                s112 += (k < elements112.Length ? elements112[k] : "") + "|";
                                 s291 += elements291[k] + "|";
                                 s292 += elements292[k] + "|";
                                 s293 += elements293[k] + "|";
