@@ -442,7 +442,7 @@ namespace QuanoRen.ShopModule.Bll
             if (this.CheckRight)
             {
                 //校验权限
-                this.ValidateRight("UploadLogo", Guid.Empty);
+                this.ValidateRight("UploadLogo", ((QuanoRen.IDalBase)this.Dal).GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request; //HTTP请求
@@ -461,7 +461,7 @@ namespace QuanoRen.ShopModule.Bll
                 }
                 else
                 {
-                    uploadFile = savePath + uploadFile;
+                    uploadFile = savePath + System.IO.Path.GetFileName(uploadFile);
                 }
             }
             else
@@ -471,9 +471,10 @@ namespace QuanoRen.ShopModule.Bll
 
                 //删除旧的Logo
                 string oldFile = oldRecord["P1896_11_251"].ToString();
+                string savePath = this.Manager.GetDataPath(this.InstanceID, null) + @"brand/"; //保存路径
                 if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    if (oldFile.StartsWith("/") && File.Exists(this.Manager.MapPath(oldFile)))
+                    if (oldFile.StartsWith(savePath, StringComparison.InvariantCultureIgnoreCase) && !oldFile.Contains("..") && File.Exists(this.Manager.MapPath(oldFile)))
                     {
                         File.Delete(this.Manager.MapPath(oldFile));
                     }
