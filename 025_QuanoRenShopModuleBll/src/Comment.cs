@@ -39,6 +39,12 @@ namespace QuanoRen.ShopModule.Bll
                 temp = context.Request.Form["CreatorID"];
                 if (temp != null)
                     item[DataProperty.CreatorID] = temp;
+                Dictionary<string, string> user = this.Manager.User;
+                if (user != null)
+                {
+                    item[DataProperty.Creator] = user["Name"];
+                    item[DataProperty.CreatorID] = user["ID"];
+                }
 
                 returnValue = this.Add(item);
             }
@@ -158,6 +164,8 @@ namespace QuanoRen.ShopModule.Bll
             if (this.CheckRight)
             {
                 this.ValidateRight("Add", Guid.Empty);
+                if (Approves(item))
+                    this.ValidateRight("Check", Guid.Empty);
             }
 
             if ((!item.ContainsKey(DataProperty.ID)) || item[DataProperty.ID].ToString() == string.Empty)
@@ -223,6 +231,8 @@ namespace QuanoRen.ShopModule.Bll
             {
                 Guid guid = ((IDalBase)this.Dal).GetGuidFromInnerID(id);
                 this.ValidateRight("Modify", guid);
+                if (Approves(changes))
+                    this.ValidateRight("Check", guid);
             }
 
             if (changes.ContainsKey(DataProperty.ToID))
@@ -252,6 +262,12 @@ namespace QuanoRen.ShopModule.Bll
             }
 
             ((IDalBase)this.Dal).Modify(id, changes);
+        }
+
+        private static bool Approves(Dictionary<string, object> item)
+        {
+            string value = item.ContainsKey(DataProperty.IsChecked) ? Convert.ToString(item[DataProperty.IsChecked]) : "";
+            return value != "" && value != "0" && !"false".Equals(value, StringComparison.OrdinalIgnoreCase);
         }
 
         public void Delete(int id)
