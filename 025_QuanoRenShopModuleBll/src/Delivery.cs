@@ -160,7 +160,7 @@ namespace QuanoRen.ShopModule.Bll
                 {
                     item["P1896_14_283"] = value;
                 }
-                value = context.Request.Form["DeliveryMethod"];
+                value = context.Request.Form["DeliveryName"];
                 if (value != null)
                 {
                     item["P1896_14_276"] = value;
