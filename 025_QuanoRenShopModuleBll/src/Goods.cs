@@ -1289,7 +1289,7 @@ namespace QuanoRen.ShopModule.Bll
             }
 
             // 发布时间
-            if (item.ContainsKey("P1896_2_54"))
+            if (item.ContainsKey("P1896_2_54") && item["P1896_2_54"].ToString() != string.Empty)
             {
                 item["P1896_2_54"] = Convert.ToDateTime(item["P1896_2_54"]);
             }
@@ -1604,14 +1604,20 @@ namespace QuanoRen.ShopModule.Bll
             // 删除图片文件
             Dictionary<string, Object> goodInfo = Get(id);
 
+            Dictionary<string, string> settings = null;
+            using (InstanceConfig config = new InstanceConfig(base.InstanceID, base.Lang, false, null))
+            {
+                settings = config.GetBasicSettings();
+            }
+
             String fileThumbnail = goodInfo["P1896_2_43"].ToString();
-            if (fileThumbnail.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(fileThumbnail)))
+            if (fileThumbnail.StartsWith("/") && IsInFolder(fileThumbnail, settings["P1896_1_4"]) && System.IO.File.Exists(Manager.MapPath(fileThumbnail)))
             {
                 System.IO.File.Delete(Manager.MapPath(fileThumbnail));
             }
 
             String filePicture = goodInfo["P1896_2_42"].ToString();
-            if (filePicture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(filePicture)))
+            if (filePicture.StartsWith("/") && IsInFolder(filePicture, settings["P1896_1_5"]) && System.IO.File.Exists(Manager.MapPath(filePicture)))
             {
                 System.IO.File.Delete(Manager.MapPath(filePicture));
             }
@@ -1893,6 +1899,12 @@ namespace QuanoRen.ShopModule.Bll
             return Dal.GetRecordCount(condition);
         }
 
+        private bool IsInFolder(string file, string folder)
+        {
+            string root = Path.GetFullPath(Manager.MapPath(folder.TrimEnd('/') + "/")).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(file)).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
         private bool ThumbnailCallback()
         {
             return false;
@@ -1910,7 +1922,7 @@ namespace QuanoRen.ShopModule.Bll
 
             if (base.CheckRight)
             {
-                base.ValidateRight("UploadPicture", Guid.Empty);
+                base.ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             #endregion
@@ -1939,7 +1951,7 @@ namespace QuanoRen.ShopModule.Bll
                     return;
                 }
 
-                uploadFile = folder + uploadFile;
+                uploadFile = folder + Path.GetFileName(uploadFile);
                 return;
             }
 
@@ -1949,7 +1961,7 @@ namespace QuanoRen.ShopModule.Bll
             #region 删除老文件
 
             string fileName = item["P1896_2_42"].ToString();
-            if (!fileName.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && fileName.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(fileName)))
+            if (!fileName.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && fileName.StartsWith("/") && IsInFolder(fileName, settings["P1896_1_5"]) && System.IO.File.Exists(Manager.MapPath(fileName)))
                 System.IO.File.Delete(Manager.MapPath(fileName));
 
             #endregion
@@ -1985,7 +1997,7 @@ namespace QuanoRen.ShopModule.Bll
                 #region 删除老文件
 
                 fileName = item["P1896_2_43"].ToString();
-                if (!fileName.Equals(thumbnailFolder + thumbnailName, StringComparison.InvariantCultureIgnoreCase) && fileName.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(fileName)))
+                if (!fileName.Equals(thumbnailFolder + thumbnailName, StringComparison.InvariantCultureIgnoreCase) && fileName.StartsWith("/") && IsInFolder(fileName, thumbnailFolder) && System.IO.File.Exists(Manager.MapPath(fileName)))
                     System.IO.File.Delete(Manager.MapPath(fileName));
 
                 #endregion
@@ -2020,7 +2032,7 @@ namespace QuanoRen.ShopModule.Bll
 
             if (base.CheckRight)
             {
-                base.ValidateRight("UploadThumbnail", Guid.Empty);
+                base.ValidateRight("UploadThumbnail", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             #endregion
@@ -2030,15 +2042,14 @@ namespace QuanoRen.ShopModule.Bll
             int id = Convert.ToInt32(request.QueryString["ID"]);
 
             Dictionary<string, string> settings = null;
+            using (InstanceConfig config = new InstanceConfig(base.InstanceID, base.Lang, false, null))
+            {
+                settings = config.GetBasicSettings();
+            }
 
             // 上传过程中
             if (!isLast)
             {
-                using (InstanceConfig config = new InstanceConfig(base.InstanceID, base.Lang, false, null))
-                {
-                    settings = config.GetBasicSettings();
-                }
-
                 string folder = settings["P1896_1_4"].ToString().TrimEnd('/') + "/";
                 Manager.MakeSureFolderExist(Manager.MapPath(folder));
 
@@ -2049,7 +2060,7 @@ namespace QuanoRen.ShopModule.Bll
                     return;
                 }
 
-                uploadFile = folder + uploadFile;
+                uploadFile = folder + Path.GetFileName(uploadFile);
                 return;
             }
 
@@ -2059,7 +2070,7 @@ namespace QuanoRen.ShopModule.Bll
             #region 删除老文件
 
             string fileName = item["P1896_2_43"].ToString();
-            if (!fileName.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && fileName.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(fileName)))
+            if (!fileName.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && fileName.StartsWith("/") && IsInFolder(fileName, settings["P1896_1_4"]) && System.IO.File.Exists(Manager.MapPath(fileName)))
                 System.IO.File.Delete(Manager.MapPath(fileName));
 
             #endregion
@@ -2210,12 +2221,13 @@ namespace QuanoRen.ShopModule.Bll
                         }
 
                         // 生成缩略图
-                        Image image = Image.FromFile(Manager.MapPath(filePicture));
-                        System.Drawing.Imaging.ImageFormat format = image.RawFormat;
-                        Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                        Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, callback, System.IntPtr.Zero);
-                        thumbnail.Save(Manager.MapPath(fileThumbnail), format);
-                        image.Dispose();
+                        using (Image image = Image.FromFile(Manager.MapPath(filePicture)))
+                        {
+                            System.Drawing.Imaging.ImageFormat format = image.RawFormat;
+                            Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                            using (Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, callback, System.IntPtr.Zero))
+                                thumbnail.Save(Manager.MapPath(fileThumbnail), format);
+                        }
                     }
                 }
             }
@@ -2892,7 +2904,7 @@ namespace QuanoRen.ShopModule.Bll
 
                 if (base.CheckRight)
                 {
-                    base.ValidateRight("Upload", Guid.Empty);
+                    base.ValidateRight("Upload", String.IsNullOrEmpty(HttpContext.Current.Request.QueryString["ID"]) ? Guid.Empty : Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
                 }
 
                 #endregion
@@ -2911,17 +2923,18 @@ namespace QuanoRen.ShopModule.Bll
                     goodInnerID = Convert.ToInt32(request.QueryString["GoodsInnerID"]);
                 }
 
+                Dictionary<string, string> settings = null;
+                using (InstanceConfig config = new InstanceConfig(base.InstanceID, base.Lang, false, null))
+                {
+                    settings = config.GetBasicSettings();
+                }
+
+                // 获取指定文件夹
+                string folder = settings["P1896_1_5"].ToString().TrimEnd('/') + "/";
+
                 // 上传过程中
                 if (!isLast)
                 {
-                    Dictionary<string, string> settings = null;
-                    using (InstanceConfig config = new InstanceConfig(base.InstanceID, base.Lang, false, null))
-                    {
-                        settings = config.GetBasicSettings();
-                    }
-
-                    // 获取指定文件夹
-                    string folder = settings["P1896_1_5"].ToString().TrimEnd('/') + "/";
                     Manager.MakeSureFolderExist(Manager.MapPath(folder));
 
                     // 使用系统生成文件名
@@ -2931,7 +2944,7 @@ namespace QuanoRen.ShopModule.Bll
                         return;
                     }
 
-                    uploadFile = folder + uploadFile;
+                    uploadFile = folder + Path.GetFileName(uploadFile);
                     return;
                 }
 
@@ -2945,7 +2958,7 @@ namespace QuanoRen.ShopModule.Bll
                     #region 删除老文件
 
                     string fileName = item["P1896_29_23"].ToString();
-                    if (!fileName.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && fileName.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(fileName)))
+                    if (!fileName.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && fileName.StartsWith(folder, StringComparison.InvariantCultureIgnoreCase) && !fileName.Contains("..") && System.IO.File.Exists(Manager.MapPath(fileName)))
                         System.IO.File.Delete(Manager.MapPath(fileName));
 
                     #endregion
