@@ -82,9 +82,9 @@ namespace QuanoRen.ShopModule.Bll
                 {
                     Guid GoodsID = new Guid(context.Request.QueryString["GoodsID"]);
                     Guid GoodsSpecID = Guid.Empty;
-                    if (!string.IsNullOrEmpty(context.Request.Form["GoodsSpecID"]))
+                    if (!string.IsNullOrEmpty(context.Request.QueryString["GoodsSpecID"]))
                     {
-                        GoodsSpecID = new Guid(context.Request.Form["GoodsSpecID"]);
+                        GoodsSpecID = new Guid(context.Request.QueryString["GoodsSpecID"]);
                     }
                     int RoleInnerID = Convert.ToInt32(context.Request.QueryString["RoleInnerID"]);
                     this.Delete(GoodsID, GoodsSpecID, RoleInnerID);
