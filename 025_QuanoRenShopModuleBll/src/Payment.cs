@@ -96,7 +96,7 @@ namespace QuanoRen.ShopModule.Bll
                 temp = context.Request.Form["Currency"];
                 if (temp != null)
                     item[DataProperty.Currency] = temp;
-                temp = context.Request.Form["PaymentMethod"];
+                temp = context.Request.Form["PaymentName"] ?? context.Request.Form["PaymentMethod"];
                 if (temp != null)
                     item[DataProperty.PaymentName] = temp;
                 temp = context.Request.Form["Amount"];
