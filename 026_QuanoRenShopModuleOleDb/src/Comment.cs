@@ -142,7 +142,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_22_377", MapType("P1896_22_377")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_22_388") + " FROM " + MapTable("O1896_22") + " WHERE " + MapColumn("P1896_22_377") + "=?";
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1896_22_388", lang + Lang + "|");
@@ -230,7 +230,7 @@ namespace QuanoRen.ShopModule.OleDb
                     strCondition.Insert(match.Index, " m." + MapColumn("P1896_2_25") + "=" + match.Groups["v"].Value + " ");
                 }
 
-                match = Regex.Match(strCondition.ToString(), @"(?<!\w)P1896_22_390\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                match = Regex.Match(strCondition.ToString(), @"(?<!\w)P1896_22_390\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 if (match.Success)
                 {
                     strCondition.Remove(match.Index, match.Length);
@@ -363,7 +363,7 @@ namespace QuanoRen.ShopModule.OleDb
                     strCondition.Insert(match.Index, " m." + MapColumn("P1896_2_25") + "=" + match.Groups["v"].Value + " ");
                 }
 
-                match = Regex.Match(strCondition.ToString(), @"(?<!\w)P1896_22_390\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                match = Regex.Match(strCondition.ToString(), @"(?<!\w)P1896_22_390\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 if (match.Success)
                 {
                     strCondition.Remove(match.Index, match.Length);
