@@ -111,7 +111,7 @@ Command.Parameters.Clear();
 Command.Parameters.Add("@P1896_30_210",MapType("P1896_30_210")).Value = id;
 // Multilanguage properties processing
 Command.CommandText="SELECT "+MapColumn("P1896_30_226")+" FROM "+MapTable("O1896_30")+" WHERE "+MapColumn("P1896_30_210")+"=?";
-string strLanguages=Command.ExecuteScalar().ToString();
+string strLanguages=Convert.ToString(Command.ExecuteScalar());
 if (!strLanguages.Contains("|"+this.Lang+"|"))
 changes.Add("P1896_30_226",strLanguages+Lang+"|");
 StringBuilder strColumn = new StringBuilder("UPDATE "+this.MapTable("O1896_30")+" SET ");
@@ -129,7 +129,10 @@ Command.Parameters.Clear();
 Command.Parameters.Add("@P1896_30_210",MapType("P1896_30_210")).Value = id;
 Command.CommandText="SELECT "+MapColumn("P1896_30_211")+","+MapColumn("P1896_30_213")+" FROM "+MapTable("O1896_30")+" WHERE "+MapColumn("P1896_30_210")+"=?";
 DataReader=Command.ExecuteReader();
-DataReader.Read();
+if (!DataReader.Read()) {
+DataReader.Close();
+return;
+}
 object olOrderID=DataReader[0];
 object olItemID=DataReader[1];
 DataReader.Close();
