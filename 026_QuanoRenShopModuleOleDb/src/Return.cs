@@ -129,7 +129,7 @@ namespace QuanoRen.ShopModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@" + Fields.F1896_21_350_ID, MapType(Fields.F1896_21_350_ID)).Value = id;
 			Command.CommandText = "SELECT " + MapColumn(Fields.F1896_21_366_Lang) + " FROM " + MapTable(Tables.O1896_21) + " WHERE " + MapColumn(Fields.F1896_21_350_ID) + "=?";
-			string ltag = Command.ExecuteScalar().ToString();
+			string ltag = Convert.ToString(Command.ExecuteScalar());
 			if (!ltag.Contains("|" + Lang + "|"))
 			{
 				changes.Add(Fields.F1896_21_366_Lang, ltag + Lang + "|");
@@ -382,7 +382,7 @@ namespace QuanoRen.ShopModule.OleDb
 				Command.Parameters.Clear();
 				Command.Parameters.Add("@" + Fields.F1896_35_370_ID, MapType(Fields.F1896_35_370_ID)).Value = id;
 				Command.CommandText = "SELECT " + MapColumn(Fields.F1896_35_375_Lang) + " FROM " + MapTable(Tables.O1896_35) + " WHERE " + MapColumn(Fields.F1896_35_370_ID) + "=?";
-				string ltag = Command.ExecuteScalar().ToString();
+				string ltag = Convert.ToString(Command.ExecuteScalar());
 				if (!ltag.Contains("|" + Lang + "|"))
 				{
 					changes.Add(Fields.F1896_35_375_Lang, ltag + Lang + "|");
@@ -436,7 +436,7 @@ namespace QuanoRen.ShopModule.OleDb
 				s.Append("," + MapColumn(Fields.F1896_35_373_Quantity));
 				s.Append("," + MapColumn(Fields.F1896_35_374_Reason));
 				s.Append(" FROM " + MapTable(Tables.O1896_35));
-				s.Append(WhereClause + sort);
+				s.Append(WhereClause + (String.IsNullOrEmpty(sort) ? sort : " ORDER BY " + ParseSort(sort, "")));
 				Command.CommandText = s.ToString();
 				int rows = 0;
 				int counter = 0;
