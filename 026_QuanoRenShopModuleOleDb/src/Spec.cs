@@ -110,7 +110,7 @@ namespace QuanoRen.ShopModule.OleDb
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
                 Command.CommandText = @"SELECT " + MapColumn("P1896_25_398", Lang) + @" FROM " + MapTable("O1896_25") + @" WHERE " + MapColumn("P1896_25_397") + @"=?";
-                var orignalTitle = Command.ExecuteScalar().ToString();
+                var orignalTitle = Convert.ToString(Command.ExecuteScalar());
                 if (!orignalTitle.Equals(changes["P1896_25_398" + Lang]))
                 {
                     var da = new OleDbDataAdapter();
@@ -139,7 +139,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Add("@P1896_25_397", MapType("P1896_25_397")).Value = id;
             Command.CommandText = @"SELECT " + MapColumn("P1896_25_399") + @" FROM " + MapTable("O1896_25") + @"" +
               @" WHERE " + MapColumn("P1896_25_397") + @"=?";
-            var oldValue = Command.ExecuteScalar().ToString();
+            var oldValue = Convert.ToString(Command.ExecuteScalar());
             if (!oldValue.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1896_25_399", oldValue + Lang + "|");
@@ -193,11 +193,11 @@ namespace QuanoRen.ShopModule.OleDb
                             newContentTitleValue = "|";
                         }
                         newContentIDValue += oldContentIDValues[i] + "|";
-                        newContentTitleValue += oldContentTitleValues[i] + "|";
+                        newContentTitleValue += (i < oldContentTitleValues.Length ? oldContentTitleValues[i] : "") + "|";
                     }
                 }
-                Command.Parameters[0].Value = newContentIDValue;
-                Command.Parameters[1].Value = newContentTitleValue;
+                Command.Parameters[0].Value = (object)newContentIDValue ?? DBNull.Value;
+                Command.Parameters[1].Value = (object)newContentTitleValue ?? DBNull.Value;
                 Command.Parameters[2].Value = row[0];
                 Command.CommandText = @"UPDATE " + MapTable("O1896_24") + @" SET " + MapColumn("P1896_24_106") + @"=?," + MapColumn("P1896_24_107", Lang) + @"=? WHERE " + MapColumn("P1896_24_99") + @"=?";
                 Command.ExecuteNonQuery();
