@@ -112,7 +112,7 @@ namespace QuanoRen.ShopModule.OleDb
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1896_26_392", MapType("P1896_26_392")).Value = id;
                     Command.CommandText = @"SELECT " + MapColumn("P1896_26_394", Lang) + @" FROM " + MapTable("O1896_26") + @" WHERE " + MapColumn("P1896_26_392") + @"=?";
-                    var orignalTitle = Command.ExecuteScalar().ToString();
+                    var orignalTitle = Convert.ToString(Command.ExecuteScalar());
                     if (!orignalTitle.Equals(changes["P1896_26_394" + Lang]))
                     {
                         var da = new OleDbDataAdapter();
@@ -140,7 +140,7 @@ namespace QuanoRen.ShopModule.OleDb
                 Command.Parameters.Add("@P1896_26_392", MapType("P1896_26_392")).Value = id;
                 Command.CommandText = @"SELECT " + MapColumn("P1896_26_395") + @" FROM " + MapTable("O1896_26") + @"" +
                   @" WHERE " + MapColumn("P1896_26_392") + @"=?";
-                var oldValue = Command.ExecuteScalar().ToString();
+                var oldValue = Convert.ToString(Command.ExecuteScalar());
                 if (!oldValue.Contains("|" + Lang + "|"))
                 {
                     changes.Add("P1896_26_395", oldValue + Lang + "|");
@@ -194,11 +194,11 @@ namespace QuanoRen.ShopModule.OleDb
                                 newContentTitleValue = "|";
                             }
                             newContentIDValue += oldContentIDValues[i] + "|";
-                            newContentTitleValue += oldContentTitleValues[i] + "|";
+                            newContentTitleValue += (i < oldContentTitleValues.Length ? oldContentTitleValues[i] : "") + "|";
                         }
                     }
-                    Command.Parameters[0].Value = newContentIDValue;
-                    Command.Parameters[1].Value = newContentTitleValue;
+                    Command.Parameters[0].Value = (object)newContentIDValue ?? DBNull.Value;
+                    Command.Parameters[1].Value = (object)newContentTitleValue ?? DBNull.Value;
                     Command.Parameters[2].Value = row[0];
                     Command.CommandText = @"UPDATE " + MapTable("O1896_24") + @" SET " + MapColumn("P1896_24_108") + @"=?," + MapColumn("P1896_24_109", Lang) + @"=? WHERE " + MapColumn("P1896_24_99") + @"=?";
                     Command.ExecuteNonQuery();
