@@ -84,6 +84,8 @@ namespace QuanoRen.ShopModule.OleDb
 				}
 				else
 				{
+					int numericId;
+					if (id is string && !int.TryParse((string)id, out numericId)) return null;
 					sb.Append(" WHERE " + MapColumn("P1896_10_244") + "=?");
 					Command.Parameters.Clear();
 					Command.Parameters.Add("@P1896_10_244", MapType("P1896_10_244")).Value = id;
@@ -179,7 +181,7 @@ namespace QuanoRen.ShopModule.OleDb
 				// check for contents which are using alias to this tag
 				Command.CommandText = "SELECT TOP 1 " + MapColumn("P1896_10_437") +
 				" FROM " + MapTable("O1896_10") + " WHERE " + MapColumn("P1896_10_244") + "=" + id;
-				string tagalias = Command.ExecuteScalar().ToString();
+				string tagalias = Convert.ToString(Command.ExecuteScalar());
 				if (tagalias == "") tagalias = id.ToString();
 
 				OleDbDataAdapter oda = new OleDbDataAdapter();
@@ -224,7 +226,7 @@ namespace QuanoRen.ShopModule.OleDb
 								SubaliasChunk += changes["P1896_10_245" + Lang] + "|";
 							else SubaliasChunk += Chunks[i] + "|";
 						}
-						Command.Parameters["@P1896_2_74"].Value = SubaliasChunk;
+						Command.Parameters["@P1896_2_74"].Value = (object)SubaliasChunk ?? DBNull.Value;
 					}
 
 					if (changes.ContainsKey("P1896_10_435"))
@@ -238,7 +240,7 @@ namespace QuanoRen.ShopModule.OleDb
 								SubaliasChunk += changes["P1896_10_435"] + "|";
 							else SubaliasChunk += Chunks[i] + "|";
 						}
-						Command.Parameters["@P1896_2_441"].Value = SubaliasChunk;
+						Command.Parameters["@P1896_2_441"].Value = (object)SubaliasChunk ?? DBNull.Value;
 					}
 
 					if (changes.ContainsKey("P1896_10_436"))
@@ -252,7 +254,7 @@ namespace QuanoRen.ShopModule.OleDb
 								SubaliasChunk += changes["P1896_10_436"] + "|";
 							else SubaliasChunk += Chunks[i] + "|";
 						}
-						Command.Parameters["@P1896_2_424"].Value = SubaliasChunk;
+						Command.Parameters["@P1896_2_424"].Value = (object)SubaliasChunk ?? DBNull.Value;
 					}
 
 					if (changes.ContainsKey("P1896_10_438"))
@@ -266,7 +268,7 @@ namespace QuanoRen.ShopModule.OleDb
 								SubaliasChunk += changes["P1896_10_438"] + "|";
 							else SubaliasChunk += Chunks[i] + "|";
 						}
-						Command.Parameters["@P1896_2_425"].Value = SubaliasChunk;
+						Command.Parameters["@P1896_2_425"].Value = (object)SubaliasChunk ?? DBNull.Value;
 					}
 
 					Command.Parameters[Command.Parameters.Count - 1].Value = r[0];
@@ -284,7 +286,7 @@ namespace QuanoRen.ShopModule.OleDb
 				MapColumn("P1896_10_247") + " FROM " +
 				MapTable("O1896_10") + " WHERE " +
 				MapColumn("P1896_10_244") + "=?";
-			string Xml = Command.ExecuteScalar().ToString();
+			string Xml = Convert.ToString(Command.ExecuteScalar());
 			if (!Xml.Contains("|" + Lang + "|"))
 				changes.Add("P1896_10_247", Xml + Lang + "|");
 
@@ -361,11 +363,11 @@ namespace QuanoRen.ShopModule.OleDb
 							JsAlias = "|";
 						}
 
-						Alias += AliasChunk[a] + "|";
-						TitleIconAlias += TitleIconAliasChunk[a] + "|";
-						CultureAlias += CultureAliasChunk[a] + "|";
+						Alias += (a < AliasChunk.Length ? AliasChunk[a] : "") + "|";
+						TitleIconAlias += (a < TitleIconAliasChunk.Length ? TitleIconAliasChunk[a] : "") + "|";
+						CultureAlias += (a < CultureAliasChunk.Length ? CultureAliasChunk[a] : "") + "|";
 						SubAlias += SubAliasChunk[a] + "|";
-						JsAlias += JsAliasChunk[a] + "|";
+						JsAlias += (a < JsAliasChunk.Length ? JsAliasChunk[a] : "") + "|";
 					}
 				}
 
