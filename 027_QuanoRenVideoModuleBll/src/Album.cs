@@ -1052,7 +1052,7 @@ namespace QuanoRen.VideoModule.Bll
             }
             #endregion
 
-            if (item.ContainsKey("P1989_6_106")) // CreateTime
+            if (item.ContainsKey("P1989_6_106") && Convert.ToString(item["P1989_6_106"]) != string.Empty) // CreateTime
             {
                 item["P1989_6_106"] = Convert.ToDateTime(item["P1989_6_106"]);
             }
@@ -1463,17 +1463,22 @@ namespace QuanoRen.VideoModule.Bll
             }
 
             Dictionary<string, object> item = this.Get(id);
+            Dictionary<string, string> config = null;
+            using (InstanceConfig c = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                config = c.GetBasicSettings();
+            }
 
             //Release the thumbnail's resource
             string thumbnail = item["P1989_6_105"].ToString();
-            if (thumbnail.StartsWith("/") && File.Exists(Manager.MapPath(thumbnail)))
+            if (thumbnail.StartsWith("/") && IsInFolder(thumbnail, config["P1989_1_15"]) && File.Exists(Manager.MapPath(thumbnail)))
             {
                 File.Delete(Manager.MapPath(thumbnail));
             }
 
             //Release the picture's resource
             string picture = item["P1989_6_104"].ToString();
-            if (picture.StartsWith("/") && File.Exists(Manager.MapPath(picture)))
+            if (picture.StartsWith("/") && IsInFolder(picture, config["P1989_1_16"]) && File.Exists(Manager.MapPath(picture)))
             {
                 File.Delete(Manager.MapPath(picture));
             }
@@ -1626,11 +1631,17 @@ namespace QuanoRen.VideoModule.Bll
             return false;
         }
 
+        private bool IsInFolder(string path, string folder)
+        {
+            folder = Path.GetFullPath(Manager.MapPath(folder.TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(path)).StartsWith(folder, StringComparison.InvariantCultureIgnoreCase);
+        }
+
         public void UploadPicture(string fieldName, ref string uploadFile, bool isLast)
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest Request = HttpContext.Current.Request;
@@ -1662,7 +1673,7 @@ namespace QuanoRen.VideoModule.Bll
                 string old = item["P1989_6_104"].ToString();
 
                 //Release old resource
-                if (!old.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && old.StartsWith("/") && File.Exists(Manager.MapPath(old)))
+                if (!old.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && old.StartsWith("/") && IsInFolder(old, config["P1989_1_16"]) && File.Exists(Manager.MapPath(old)))
                 {
                     File.Delete(Manager.MapPath(old));
                 }
@@ -1687,7 +1698,7 @@ namespace QuanoRen.VideoModule.Bll
 
                     //Release old resource
                     old = item["P1989_6_105"].ToString();
-                    if (!old.Equals(thumbnailFolder + fileName, StringComparison.InvariantCultureIgnoreCase) && old.StartsWith("/") && File.Exists(Manager.MapPath(old)))
+                    if (!old.Equals(thumbnailFolder + fileName, StringComparison.InvariantCultureIgnoreCase) && old.StartsWith("/") && IsInFolder(old, thumbnailFolder) && File.Exists(Manager.MapPath(old)))
                     {
                         File.Delete(Manager.MapPath(old));
                     }
@@ -1712,7 +1723,7 @@ namespace QuanoRen.VideoModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest Request = HttpContext.Current.Request;
@@ -1741,7 +1752,7 @@ namespace QuanoRen.VideoModule.Bll
                 string old = item["P1989_6_105"].ToString();
 
                 //Release old resource
-                if (!old.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && old.StartsWith("/") && File.Exists(Manager.MapPath(old)))
+                if (!old.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && old.StartsWith("/") && IsInFolder(old, uploadFile.Substring(0, uploadFile.LastIndexOf('/') + 1)) && File.Exists(Manager.MapPath(old)))
                 {
                     File.Delete(Manager.MapPath(old));
                 }
@@ -1837,12 +1848,15 @@ namespace QuanoRen.VideoModule.Bll
                             this.Dal.Modify(id, temp);
                         }
 
-                        Image image = Image.FromFile(Manager.MapPath(picture));
-                        ImageFormat format = image.RawFormat;
-                        Image.GetThumbnailImageAbort call = new Image.GetThumbnailImageAbort(this.ThumbnailCallback);
-                        Image result = image.GetThumbnailImage(maxWidth, maxHeight, call, IntPtr.Zero);
-                        result.Save(Manager.MapPath(thumbnail), format);
-                        image.Dispose();
+                        using (Image image = Image.FromFile(Manager.MapPath(picture)))
+                        {
+                            ImageFormat format = image.RawFormat;
+                            Image.GetThumbnailImageAbort call = new Image.GetThumbnailImageAbort(this.ThumbnailCallback);
+                            using (Image result = image.GetThumbnailImage(maxWidth, maxHeight, call, IntPtr.Zero))
+                            {
+                                result.Save(Manager.MapPath(thumbnail), format);
+                            }
+                        }
                     }
                 }
             }
