@@ -410,7 +410,7 @@ namespace QuanoRen.VideoModule.Bll
 		{
 			if (this.CheckRight)
 			{
-				this.ValidateRight("UploadLogo", Guid.Empty);
+				this.ValidateRight("UploadLogo", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 			}
 			HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -424,7 +424,7 @@ namespace QuanoRen.VideoModule.Bll
                 }
                 else
                 {
-                    uploadFile = path + uploadFile;
+                    uploadFile = path + System.IO.Path.GetFileName(uploadFile);
                 }
             }
             else
@@ -432,7 +432,9 @@ namespace QuanoRen.VideoModule.Bll
                 Dictionary<string, object> item = Dal.Get(id);
                 string oldfile = item["P1989_16_249"].ToString();
                 if (!oldfile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) &&
-                    oldfile.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(oldfile)))
+                    oldfile.StartsWith("/") && !oldfile.Contains("..") &&
+                    oldfile.StartsWith(Manager.GetDataPath(InstanceID, null) + "company/", StringComparison.InvariantCultureIgnoreCase) &&
+                    System.IO.File.Exists(Manager.MapPath(oldfile)))
                 {
                     System.IO.File.Delete(Manager.MapPath(oldfile));
                 }
