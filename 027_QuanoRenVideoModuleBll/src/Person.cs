@@ -1267,7 +1267,7 @@ namespace QuanoRen.VideoModule.Bll
                 item["P1989_5_45"] = new Guid(dict["ID"]);
             }
             
-            if (item.ContainsKey("P1989_5_43"))
+            if (item.ContainsKey("P1989_5_43") && Convert.ToString(item["P1989_5_43"]) != string.Empty)
             {
                 item["P1989_5_43"] = Convert.ToDateTime(item["P1989_5_43"]);
             }
@@ -1663,17 +1663,22 @@ namespace QuanoRen.VideoModule.Bll
             }
 
             Dictionary<string, object> dict = this.Get(id);
+            Dictionary<string, string> basicSettings = null;
+            using (InstanceConfig cfg = new InstanceConfig(this.InstanceID, this.Lang, false, null))
+            {
+                basicSettings = cfg.GetBasicSettings();
+            }
 
             //delete thumbnail
             string physicalPath = dict["P1989_5_42"].ToString();
-            if (physicalPath.StartsWith("/") && File.Exists(this.Manager.MapPath(physicalPath)))
+            if (physicalPath.StartsWith("/") && this.IsInFolder(physicalPath, basicSettings["P1989_1_17"]) && File.Exists(this.Manager.MapPath(physicalPath)))
             {
                 File.Delete(this.Manager.MapPath(physicalPath));
             }
 
             //delete picture
             physicalPath = dict["P1989_5_41"].ToString();
-            if (physicalPath.StartsWith("/") && File.Exists(this.Manager.MapPath(physicalPath)))
+            if (physicalPath.StartsWith("/") && this.IsInFolder(physicalPath, basicSettings["P1989_1_18"]) && File.Exists(this.Manager.MapPath(physicalPath)))
             {
                 File.Delete(this.Manager.MapPath(physicalPath));
             }
@@ -1877,6 +1882,12 @@ namespace QuanoRen.VideoModule.Bll
             return false;
         }
 
+        private bool IsInFolder(string path, string folder)
+        {
+            folder = Path.GetFullPath(this.Manager.MapPath(folder.TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(this.Manager.MapPath(path)).StartsWith(folder, StringComparison.InvariantCultureIgnoreCase);
+        }
+
         /// <summary>
         /// 此方法用于上传图片
         /// </summary>
@@ -1886,7 +1897,7 @@ namespace QuanoRen.VideoModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadPicture", Guid.Empty);
+                this.ValidateRight("UploadPicture", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -1920,7 +1931,7 @@ namespace QuanoRen.VideoModule.Bll
 
             //delete origin image
             string physicalPath = dict["P1989_5_41"].ToString();
-            if (!physicalPath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && physicalPath.StartsWith("/") && File.Exists(this.Manager.MapPath(physicalPath)))
+            if (!physicalPath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && physicalPath.StartsWith("/") && this.IsInFolder(physicalPath, basicSettings["P1989_1_18"]) && File.Exists(this.Manager.MapPath(physicalPath)))
             {
                 File.Delete(this.Manager.MapPath(physicalPath));
             }
@@ -1946,7 +1957,7 @@ namespace QuanoRen.VideoModule.Bll
 
                 //delete origin thumbnail
                 physicalPath = dict["P1989_5_42"].ToString();
-                if (!physicalPath.Equals(thumbnailUploadPath + fileName, StringComparison.InvariantCultureIgnoreCase) && physicalPath.StartsWith("/") && File.Exists(this.Manager.MapPath(physicalPath)))
+                if (!physicalPath.Equals(thumbnailUploadPath + fileName, StringComparison.InvariantCultureIgnoreCase) && physicalPath.StartsWith("/") && this.IsInFolder(physicalPath, thumbnailUploadPath) && File.Exists(this.Manager.MapPath(physicalPath)))
                 {
                     File.Delete(this.Manager.MapPath(physicalPath));
                 }
@@ -1974,7 +1985,7 @@ namespace QuanoRen.VideoModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadThumbnail", Guid.Empty);
+                this.ValidateRight("UploadThumbnail", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -2007,7 +2018,7 @@ namespace QuanoRen.VideoModule.Bll
 
             //delete origin thumbnail
             string physicalPath = dict["P1989_5_42"].ToString();
-            if (!physicalPath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && physicalPath.StartsWith("/") && File.Exists(this.Manager.MapPath(physicalPath)))
+            if (!physicalPath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && physicalPath.StartsWith("/") && this.IsInFolder(physicalPath, uploadFile.Substring(0, uploadFile.LastIndexOf('/') + 1)) && File.Exists(this.Manager.MapPath(physicalPath)))
             {
                 File.Delete(this.Manager.MapPath(physicalPath));
             }
@@ -2116,14 +2127,16 @@ namespace QuanoRen.VideoModule.Bll
                     }
 
                     //生成缩略图
-                    Image image = Image.FromFile(this.Manager.MapPath(virtualPath));
+                    using (Image image = Image.FromFile(this.Manager.MapPath(virtualPath)))
+                    {
+                        System.Drawing.Imaging.ImageFormat format = image.RawFormat;//目标, 如果统一保存为jpg, 可写为System.Drawing.Imaging.ImageFormat.Jpeg
 
-                    System.Drawing.Imaging.ImageFormat format = image.RawFormat;//目标, 如果统一保存为jpg, 可写为System.Drawing.Imaging.ImageFormat.Jpeg
-
-                    Image.GetThumbnailImageAbort callBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                    Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, callBack, IntPtr.Zero);
-                    thumbnail.Save(this.Manager.MapPath(thumbnailPath), format);
-                    image.Dispose();
+                        Image.GetThumbnailImageAbort callBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                        using (Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, callBack, IntPtr.Zero))
+                        {
+                            thumbnail.Save(this.Manager.MapPath(thumbnailPath), format);
+                        }
+                    }
                 }
             }
         } 
