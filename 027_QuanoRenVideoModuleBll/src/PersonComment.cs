@@ -40,6 +40,10 @@ if(val != null)
 val = context.Request.Form["IsChecked"];
 if(val != null)
 {
+    if (this.CheckRight == true && !val.Equals(bool.FalseString, StringComparison.OrdinalIgnoreCase) && val != "0" && val != "")
+    {
+        this.ValidateRight("Check", Guid.Empty);
+    }
     item["P1989_20_292"] = val;
 }
 val = context.Request.Form["Creator"];
@@ -51,6 +55,12 @@ val = context.Request.Form["CreatorID"];
 if(val != null)
 {
     item["P1989_20_287"] = val;
+}
+Dictionary<string, string> user = this.Manager.User;
+if(user != null)
+{
+    item["P1989_20_286"] = user["Name"];
+    item["P1989_20_287"] = user["ID"];
 }
 
                 returnObj = this.Add(item);
@@ -74,6 +84,10 @@ if(val != null)
 val = context.Request.Form["IsChecked"];
 if(val != null)
 {
+    if (this.CheckRight == true && !val.Equals(bool.FalseString, StringComparison.OrdinalIgnoreCase) && val != "0" && val != "")
+    {
+        this.ValidateRight("Check", this.Dal.GetGuidFromInnerID(id));
+    }
     item["P1989_20_292"] = val;
 }
 val = context.Request.Form["UpdateTime"];
