@@ -489,7 +489,7 @@ namespace QuanoRen.VideoModule.Bll
             Dictionary<string, string> user = Manager.User;
             if (user != null) { item["P1989_10_212"] = user["Name"]; item["P1989_10_215"] = new Guid(user["ID"]); }
 
-            if (item.ContainsKey("P1989_10_213"))
+            if (item.ContainsKey("P1989_10_213") && Convert.ToString(item["P1989_10_213"]) != string.Empty)
             {
                 item["P1989_10_213"] = Convert.ToDateTime(item["P1989_10_213"]);
             }
@@ -613,15 +613,20 @@ namespace QuanoRen.VideoModule.Bll
 
             Dictionary<string, object> item = Dal.Get(id);
             string path = string.Empty;
+            Dictionary<string, string> instanceConfig = null;
+            using (InstanceConfig c = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                instanceConfig = c.GetBasicSettings();
+            }
 
             path = item["P1989_10_184"].ToString();
-            if (path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+            if (path.StartsWith("/") && IsInFolder(path, instanceConfig["P1989_1_13"]) && File.Exists(Manager.MapPath(path)))
             {
                 File.Delete(Manager.MapPath(path));
             }
 
             path = item["P1989_10_183"].ToString();
-            if (path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+            if (path.StartsWith("/") && IsInFolder(path, instanceConfig["P1989_1_14"]) && File.Exists(Manager.MapPath(path)))
             {
                 File.Delete(Manager.MapPath(path));
             }
@@ -789,7 +794,7 @@ namespace QuanoRen.VideoModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadForPlay", Guid.Empty);
+                ValidateRight("UploadForPlay", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -817,9 +822,12 @@ namespace QuanoRen.VideoModule.Bll
                 Dictionary<string, object> record = Dal.Get(id);
                 string path = string.Empty;
                 path = record["P1989_10_185"].ToString();
-                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    File.Delete(Manager.MapPath(path));
+                    if (path.StartsWith("/") && IsInFolder(path, uploadFile.Substring(0, uploadFile.LastIndexOf('/') + 1)) && File.Exists(Manager.MapPath(path)))
+                    {
+                        File.Delete(Manager.MapPath(path));
+                    }
                     path = record["P1989_10_187"].ToString();
                     if (path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
                     {
@@ -842,7 +850,7 @@ namespace QuanoRen.VideoModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadForDownload", Guid.Empty);
+                ValidateRight("UploadForDownload", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -868,7 +876,7 @@ namespace QuanoRen.VideoModule.Bll
                 Dictionary<string, object> record = Dal.Get(id);
                 string path = string.Empty;
                 path = record["P1989_10_186"].ToString();
-                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && IsInFolder(path, uploadFile.Substring(0, uploadFile.LastIndexOf('/') + 1)) && File.Exists(Manager.MapPath(path)))
                 {
                     File.Delete(Manager.MapPath(path));
                 }
@@ -884,11 +892,17 @@ namespace QuanoRen.VideoModule.Bll
             return false;
         }
 
+        private bool IsInFolder(string path, string folder)
+        {
+            folder = Path.GetFullPath(Manager.MapPath(folder.TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(path)).StartsWith(folder, StringComparison.InvariantCultureIgnoreCase);
+        }
+
         public void UploadPicture(string fieldName, ref string uploadFile, bool isLast)
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -915,7 +929,7 @@ namespace QuanoRen.VideoModule.Bll
                 Dictionary<string, object> record = Dal.Get(id);
                 string path = string.Empty;
                 path = record["P1989_10_183"].ToString();
-                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && IsInFolder(path, instanceConfig["P1989_1_14"]) && File.Exists(Manager.MapPath(path)))
                 {
                     File.Delete(Manager.MapPath(path));
                 }
@@ -931,7 +945,7 @@ namespace QuanoRen.VideoModule.Bll
                     string folder = instanceConfig["P1989_1_13"].ToString().TrimEnd(new char[] { '/' }) + "/";
                     Manager.MakeSureFolderExist(Manager.MapPath(folder));
                     path = record["P1989_10_184"].ToString();
-                    if (!path.Equals(folder + fileName, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+                    if (!path.Equals(folder + fileName, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && IsInFolder(path, folder) && File.Exists(Manager.MapPath(path)))
                     {
                         File.Delete(Manager.MapPath(path));
                     }
@@ -954,7 +968,7 @@ namespace QuanoRen.VideoModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -980,7 +994,7 @@ namespace QuanoRen.VideoModule.Bll
                 Dictionary<string, object> record = Dal.Get(id);
                 string path = string.Empty;
                 path = record["P1989_10_184"].ToString();
-                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && File.Exists(Manager.MapPath(path)))
+                if (!path.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && path.StartsWith("/") && IsInFolder(path, uploadFile.Substring(0, uploadFile.LastIndexOf('/') + 1)) && File.Exists(Manager.MapPath(path)))
                 {
                     File.Delete(Manager.MapPath(path));
                 }
@@ -1075,12 +1089,15 @@ namespace QuanoRen.VideoModule.Bll
                         int id = (int)row["P1989_10_177"];
                         if (!targetFile.StartsWith(folder + id)) { targetFile = folder + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + System.IO.Path.GetExtension(sourceFile); changes.Clear(); changes["P1989_10_184"] = targetFile; Dal.Modify(id, changes); }
 
-                        Image image = Image.FromFile(Manager.MapPath(sourceFile));
-                        ImageFormat format = image.RawFormat;
-                        Image.GetThumbnailImageAbort abortCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                        Image thumbImage = image.GetThumbnailImage(thumbWidth, thumbHeight, abortCallBack, System.IntPtr.Zero);
-                        thumbImage.Save(Manager.MapPath(targetFile), format);
-                        image.Dispose();
+                        using (Image image = Image.FromFile(Manager.MapPath(sourceFile)))
+                        {
+                            ImageFormat format = image.RawFormat;
+                            Image.GetThumbnailImageAbort abortCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                            using (Image thumbImage = image.GetThumbnailImage(thumbWidth, thumbHeight, abortCallBack, System.IntPtr.Zero))
+                            {
+                                thumbImage.Save(Manager.MapPath(targetFile), format);
+                            }
+                        }
                     }
                 }
             }
@@ -1112,7 +1129,7 @@ namespace QuanoRen.VideoModule.Bll
                 string physicalFolder = Manager.GetCachePath() + "pack/" + InstanceID + "/" + Lang + "/"; Manager.MakeSureFolderExist(Manager.MapPath(physicalFolder));
                 physicalFolder = physicalFolder + id + "." + filename;
                 StreamWriter writer;
-                writer = new StreamWriter(Manager.MapPath(physicalFolder), false, Encoding.ASCII);
+                writer = new StreamWriter(Manager.MapPath(physicalFolder), false, new UTF8Encoding(false));
                 writer.Write(buffers);
                 writer.Close();
                 writer = null;
