@@ -45,6 +45,10 @@ namespace QuanoRen.VideoModule.Bll
 				temp = context.Request.Form["IsChecked"];
 				if (temp != null)
 				{
+					if (CheckRight && !temp.Equals(bool.FalseString, StringComparison.OrdinalIgnoreCase) && temp != "0" && temp != "")
+					{
+						ValidateRight("Check", Guid.Empty);
+					}
 					item["P1989_18_262"] = temp;
 				}
 				temp = context.Request.Form["Creator"];
@@ -56,6 +60,12 @@ namespace QuanoRen.VideoModule.Bll
 				if (temp != null)
 				{
 					item["P1989_18_257"] = temp;
+				}
+				Dictionary<string,string> creator = Manager.User;
+				if (creator != null)
+				{
+					item["P1989_18_256"] = creator["Name"];
+					item["P1989_18_257"] = creator["ID"];
 				}
 				result = this.Add(item);
 			}
@@ -77,6 +87,10 @@ namespace QuanoRen.VideoModule.Bll
 				temp = context.Request.Form["IsChecked"];
 				if (temp != null)
 				{
+					if (CheckRight && !temp.Equals(bool.FalseString, StringComparison.OrdinalIgnoreCase) && temp != "0" && temp != "")
+					{
+						ValidateRight("Check", ((IDalBase)this.Dal).GetGuidFromInnerID(id));
+					}
 					item["P1989_18_262"] = temp;
 				}
 				temp = context.Request.Form["UpdateTime"];
