@@ -120,7 +120,7 @@ namespace QuanoRen.VideoModule.OleDb
       Command.Parameters.Clear();
       Command.Parameters.Add("@P1989_19_267", MapType("P1989_19_267")).Value = id;
       Command.CommandText = "SELECT " + MapColumn("P1989_19_278") + " FROM " + MapTable("O1989_19") + " WHERE " + MapColumn("P1989_19_267") + "=?";
-      string culture = Command.ExecuteScalar().ToString();
+      string culture = Convert.ToString(Command.ExecuteScalar());
       if (!culture.Contains("|" + Lang + "|")) changes.Add("P1989_19_278", culture + Lang + "|");
       StringBuilder stmt = new StringBuilder("UPDATE " + MapTable("O1989_19") + " SET ");
       Command.Parameters.Clear();
@@ -190,7 +190,7 @@ namespace QuanoRen.VideoModule.OleDb
           wherestring.Remove(m.Index, m.Length);
           wherestring.Insert(m.Index, " m." + MapColumn("P1989_6_96") + "=" + m.Groups["v"].Value + " ");
         }
-        m = System.Text.RegularExpressions.Regex.Match(wherestring.ToString(), @"(?<!\w)P1989_19_280\s?=\s?('|"")(?<v>.*)\2(\s|$)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        m = System.Text.RegularExpressions.Regex.Match(wherestring.ToString(), @"(?<!\w)P1989_19_280\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         if (m.Success)
         {
           wherestring.Remove(m.Index, m.Length);
@@ -286,7 +286,7 @@ namespace QuanoRen.VideoModule.OleDb
           wherestring.Remove(m.Index, m.Length);
           wherestring.Insert(m.Index, " m." + MapColumn("P1989_6_96") + "=" + m.Groups["v"].Value + " ");
         }
-        m = System.Text.RegularExpressions.Regex.Match(wherestring.ToString(), @"(?<!\w)P1989_19_280\s?=\s?('|"")(?<v>.*)\2(\s|$)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        m = System.Text.RegularExpressions.Regex.Match(wherestring.ToString(), @"(?<!\w)P1989_19_280\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         if (m.Success)
         {
           wherestring.Remove(m.Index, m.Length);
