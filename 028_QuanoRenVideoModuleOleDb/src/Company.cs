@@ -66,9 +66,9 @@ namespace  QuanoRen.VideoModule.OleDb
 				if(!found)
 				{
 					DataReader.Close();
-					if(Regex.IsMatch(id.ToString(),@"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if(Regex.IsMatch(id.ToString(),@"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id=new Guid(id.ToString());
-					else if(!Regex.IsMatch(id.ToString(),@"\d+"))
+					else if(!Regex.IsMatch(id.ToString(),@"^[0-9]+$"))
 						return null;
 				}
 			}
@@ -173,7 +173,7 @@ namespace  QuanoRen.VideoModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P1989_16_243",MapType("P1989_16_243")).Value = id;
 			Command.CommandText = "SELECT "+MapColumn("P1989_16_250")+ " FROM "+MapTable("O1989_16")+" WHERE "+MapColumn("P1989_16_243")+"=?";
-			string chlist = Command.ExecuteScalar().ToString();
+			string chlist = Convert.ToString(Command.ExecuteScalar());
 			if(!chlist.Contains("|"+Lang+"|"))
 			{
 				changes.Add("P1989_16_250",chlist+Lang+"|");
