@@ -80,9 +80,9 @@ namespace QuanoRen.VideoModule.OleDb
 				if (false == DataReader.HasRows)
 				{
 					DataReader.Close();
-					if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id = new Guid(id.ToString());
-					else if (false == System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\d+"))
+					else if (false == System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\d+$"))
 						return null;
 				}
 				else
@@ -389,7 +389,7 @@ namespace QuanoRen.VideoModule.OleDb
 
 			Command.CommandText = "SELECT " + MapColumn("P1989_2_25") + " FROM " + MapTable("O1989_2") + " WHERE " + MapColumn("P1989_2_20") + "=?";
 
-			String lang = Command.ExecuteScalar().ToString();
+			String lang = Convert.ToString(Command.ExecuteScalar());
 			if (false == lang.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P1989_2_25", lang + Lang + "|");
@@ -442,7 +442,7 @@ namespace QuanoRen.VideoModule.OleDb
 				Command.CommandText = "UPDATE " + MapTable("O1989_2") + " SET "
 					+ MapColumn("P1989_2_24") + "='" + newXPath + "' + Right("
 					+ MapColumn("P1989_2_24") + ",Len(" + MapColumn("P1989_2_24") + ") - " + oldXPath.Length + ") "
-					+ "WHERE " + MapColumn("P1989_2_24") + " LIKE '" + oldXPath + "%'";
+					+ "WHERE " + MapColumn("P1989_2_24") + "='" + oldXPath + "' OR " + MapColumn("P1989_2_24") + " LIKE '" + oldXPath + ".%'";
 
 
 
@@ -568,7 +568,7 @@ namespace QuanoRen.VideoModule.OleDb
 			Command.CommandText = "UPDATE " + MapTable("O1989_2") + " SET "
 				+ MapColumn("P1989_2_24") + "='" + movedXPath + "' + Right("
 				+ MapColumn("P1989_2_24") + ",Len(" + MapColumn("P1989_2_24") + ") - " + oldXPath.Length + ") "
-				+ "WHERE " + MapColumn("P1989_2_24") + " LIKE '" + oldXPath + "%'";
+				+ "WHERE " + MapColumn("P1989_2_24") + "='" + oldXPath + "' OR " + MapColumn("P1989_2_24") + " LIKE '" + oldXPath + ".%'";
 
 
 
