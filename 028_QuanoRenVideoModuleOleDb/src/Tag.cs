@@ -58,11 +58,11 @@ namespace QuanoRen.VideoModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
                     else
                     {
-                        if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                        if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                             return null;
                     }
                 }
@@ -165,7 +165,7 @@ namespace QuanoRen.VideoModule.OleDb
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1989_15_377") + " FROM " + MapTable("O1989_15") +
                             " WHERE " + MapColumn("P1989_15_238") + "=" + id;
-                        string guid = Command.ExecuteScalar().ToString();
+                        string guid = Convert.ToString(Command.ExecuteScalar());
                         if (guid == "")
                             guid = id.ToString();
                         OleDbDataAdapter da = new OleDbDataAdapter();
@@ -311,7 +311,7 @@ namespace QuanoRen.VideoModule.OleDb
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1989_15_377") + " FROM " + MapTable("O1989_15") +
                             " WHERE " + MapColumn("P1989_15_238") + "=" + id;
-                        string guid = Command.ExecuteScalar().ToString();
+                        string guid = Convert.ToString(Command.ExecuteScalar());
                         if (guid == "")
                             guid = id.ToString();
                         OleDbDataAdapter da = new OleDbDataAdapter();
@@ -457,7 +457,7 @@ namespace QuanoRen.VideoModule.OleDb
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1989_15_377") + " FROM " + MapTable("O1989_15") +
                             " WHERE " + MapColumn("P1989_15_238") + "=" + id;
-                        string guid = Command.ExecuteScalar().ToString();
+                        string guid = Convert.ToString(Command.ExecuteScalar());
                         if (guid == "")
                             guid = id.ToString();
                         OleDbDataAdapter da = new OleDbDataAdapter();
@@ -563,7 +563,7 @@ namespace QuanoRen.VideoModule.OleDb
             Command.Parameters.Add("@P1989_15_238", MapType("P1989_15_238")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1989_15_241") + " FROM " + MapTable("O1989_15") +
                 " WHERE " + MapColumn("P1989_15_238") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|"))
                 changes.Add("P1989_15_241", langs + Lang + "|");
             StringBuilder sql = new StringBuilder("UPDATE " + MapTable("O1989_15") + " SET ");
@@ -612,6 +612,8 @@ namespace QuanoRen.VideoModule.OleDb
                         string newVal4 = null;
                         string newVal5 = null;
                         string[] ids1 = dr[1].ToString().Split('|');
+                        if (ids1.Length < dr[4].ToString().Split('|').Length)
+                            Array.Resize(ref ids1, dr[4].ToString().Split('|').Length);
                         string[] ids2 = dr[2].ToString().Split('|');
                         string[] ids3 = dr[3].ToString().Split('|');
                         string[] ids4 = dr[4].ToString().Split('|');
@@ -676,6 +678,8 @@ namespace QuanoRen.VideoModule.OleDb
                         string newVal4 = null;
                         string newVal5 = null;
                         string[] ids1 = dr[1].ToString().Split('|');
+                        if (ids1.Length < dr[4].ToString().Split('|').Length)
+                            Array.Resize(ref ids1, dr[4].ToString().Split('|').Length);
                         string[] ids2 = dr[2].ToString().Split('|');
                         string[] ids3 = dr[3].ToString().Split('|');
                         string[] ids4 = dr[4].ToString().Split('|');
@@ -740,6 +744,8 @@ namespace QuanoRen.VideoModule.OleDb
                         string newVal4 = null;
                         string newVal5 = null;
                         string[] ids1 = dr[1].ToString().Split('|');
+                        if (ids1.Length < dr[4].ToString().Split('|').Length)
+                            Array.Resize(ref ids1, dr[4].ToString().Split('|').Length);
                         string[] ids2 = dr[2].ToString().Split('|');
                         string[] ids3 = dr[3].ToString().Split('|');
                         string[] ids4 = dr[4].ToString().Split('|');
