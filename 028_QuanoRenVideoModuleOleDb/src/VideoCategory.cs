@@ -67,11 +67,11 @@ namespace QuanoRen.VideoModule.OleDb
 				else
 				{
 					DataReader.Close();
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 					{
 						id = new Guid(id.ToString());
 					}
-					else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
 					{
 						return null;
 					}
@@ -284,7 +284,7 @@ namespace QuanoRen.VideoModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P1989_9_139", MapType("P1989_9_139")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P1989_9_149") + " FROM " + MapTable("O1989_9") + " WHERE " + MapColumn("P1989_9_139") + "=?";
-			string p1989_9_149 = Command.ExecuteScalar().ToString();
+			string p1989_9_149 = Convert.ToString(Command.ExecuteScalar());
 			if (!p1989_9_149.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P1989_9_149", p1989_9_149 + Lang + "|");
@@ -325,7 +325,7 @@ namespace QuanoRen.VideoModule.OleDb
 
 				string oldFthPath = (oldParentPath + "." + id);
 				string newFthPath = (changes["P1989_9_148"] + "." + id);
-				Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_148") + "='" + newFthPath + "' + Right(" + MapColumn("P1989_9_148") + ",Len(" + MapColumn("P1989_9_148") + ") - " + (oldFthPath).Length + ") WHERE " + MapColumn("P1989_9_148") + " LIKE '" + oldFthPath + "%'";
+				Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_148") + "='" + newFthPath + "' + Right(" + MapColumn("P1989_9_148") + ",Len(" + MapColumn("P1989_9_148") + ") - " + (oldFthPath).Length + ") WHERE " + MapColumn("P1989_9_148") + "='" + oldFthPath + "' OR " + MapColumn("P1989_9_148") + " LIKE '" + oldFthPath + ".%'";
 				Command.ExecuteNonQuery();
 			}
 
@@ -446,7 +446,7 @@ namespace QuanoRen.VideoModule.OleDb
 			}
 			string oldFthPath = (oldPath + "." + tparent);
 			string newFthPath = (newParentPath + "." + tparent);
-			Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_148") + "='" + newFthPath + "' + Right(" + MapColumn("P1989_9_148") + ",Len(" + MapColumn("P1989_9_148") + ") - " + (oldFthPath).Length + ") WHERE " + MapColumn("P1989_9_148") + " LIKE '" + oldFthPath + "%'";
+			Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_148") + "='" + newFthPath + "' + Right(" + MapColumn("P1989_9_148") + ",Len(" + MapColumn("P1989_9_148") + ") - " + (oldFthPath).Length + ") WHERE " + MapColumn("P1989_9_148") + "='" + oldFthPath + "' OR " + MapColumn("P1989_9_148") + " LIKE '" + oldFthPath + ".%'";
 			Command.ExecuteNonQuery();
 			Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_140") + "=?," + MapColumn("P1989_9_148") + "='" + newParentPath + "' WHERE " + MapColumn("P1989_9_139") + "=?";
 			Command.Parameters.Clear();
@@ -498,7 +498,9 @@ namespace QuanoRen.VideoModule.OleDb
 			}
 			else if (frec == trec)
 			{
-				Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_143") + "=" + MapColumn("P1989_9_143") + "+1 WHERE " + MapColumn("P1989_9_143") + ">=" + trec;
+				Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_143") + "=" + MapColumn("P1989_9_143") + "+1 WHERE " + MapColumn("P1989_9_143") + ">" + trec;
+				Command.ExecuteNonQuery();
+				Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_143") + "=" + (trec + 1) + " WHERE " + MapColumn("P1989_9_139") + "=?";
 				Command.ExecuteNonQuery();
 			}
 			else
@@ -530,7 +532,9 @@ namespace QuanoRen.VideoModule.OleDb
 			}
 			else if (fhold == thold)
 			{
-				Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_144") + "=" + MapColumn("P1989_9_144") + "+1 WHERE " + MapColumn("P1989_9_144") + ">=" + thold;
+				Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_144") + "=" + MapColumn("P1989_9_144") + "+1 WHERE " + MapColumn("P1989_9_144") + ">" + thold;
+				Command.ExecuteNonQuery();
+				Command.CommandText = "UPDATE " + MapTable("O1989_9") + " SET " + MapColumn("P1989_9_144") + "=" + (thold + 1) + " WHERE " + MapColumn("P1989_9_139") + "=?";
 				Command.ExecuteNonQuery();
 			}
 			else
