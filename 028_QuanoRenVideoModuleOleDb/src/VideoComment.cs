@@ -114,7 +114,7 @@ namespace QuanoRen.VideoModule.OleDb
 			Command.CommandText = "SELECT " + MapColumn("P1989_18_263")
 			  + " FROM " + MapTable("O1989_18")
 			  + " WHERE " + MapColumn("P1989_18_252") + "=?";
-			var _langs = Command.ExecuteScalar().ToString();
+			var _langs = Convert.ToString(Command.ExecuteScalar());
 			if (!_langs.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P1989_18_263", _langs + Lang + "|");
@@ -176,7 +176,7 @@ namespace QuanoRen.VideoModule.OleDb
 					where.Remove(r.Index, r.Length);
 					where.Insert(r.Index, " m." + MapColumn("P1989_10_177") + "=" + r.Groups["v"].Value + " ");
 				}
-				r = System.Text.RegularExpressions.Regex.Match(where.ToString(), @"(?<!\w)P1989_18_265\s?=\s?('|"")(?<v>.*)\2(\s|$)",
+				r = System.Text.RegularExpressions.Regex.Match(where.ToString(), @"(?<!\w)P1989_18_265\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)",
 					System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 				if (r.Success)
 				{
@@ -278,7 +278,7 @@ namespace QuanoRen.VideoModule.OleDb
 					where.Remove(r.Index, r.Length);
 					where.Insert(r.Index, " m." + MapColumn("P1989_10_177") + "=" + r.Groups["v"].Value + " ");
 				}
-				r = System.Text.RegularExpressions.Regex.Match(where.ToString(), @"(?<!\w)P1989_18_265\s?=\s?('|"")(?<v>.*)\2(\s|$)",
+				r = System.Text.RegularExpressions.Regex.Match(where.ToString(), @"(?<!\w)P1989_18_265\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)",
 					System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 				if (r.Success)
 				{
