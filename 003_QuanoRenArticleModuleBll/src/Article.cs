@@ -1044,7 +1044,7 @@ namespace QuanoRen.ArticleModule.Bll
                 item["P2194_2_56"] = user["Name"];
                 item["P2194_2_34"] = new Guid(user["ID"]);
             }
-            if (item.ContainsKey("P2194_2_35"))
+            if (item.ContainsKey("P2194_2_35") && item["P2194_2_35"].ToString() != string.Empty)
             {
                 item["P2194_2_35"] = Convert.ToDateTime(item["P2194_2_35"]);
             }
@@ -1386,7 +1386,7 @@ namespace QuanoRen.ArticleModule.Bll
             // 缩略图
             Dictionary<string, object> item = this.Dal.Get(id);
             string thumbnail = item["P2194_2_31"].ToString();
-            if (thumbnail.StartsWith("/")
+            if (thumbnail.StartsWith("/") && IsInThumbnailFolder(thumbnail)
                 && System.IO.File.Exists(Manager.MapPath(thumbnail)))
             {
                 System.IO.File.Delete(Manager.MapPath(thumbnail));
@@ -1574,7 +1574,7 @@ namespace QuanoRen.ArticleModule.Bll
             // 验证权限
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadThumbnail", Guid.Empty);
+                this.ValidateRight("UploadThumbnail", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -1604,7 +1604,7 @@ namespace QuanoRen.ArticleModule.Bll
                     {
                         throw new Exception("lang_header_param");
                     }
-                    uploadFile = path + uploadFile;
+                    uploadFile = path + Path.GetFileName(uploadFile);
                 }
             }
             // 已经传送完成
@@ -1614,7 +1614,7 @@ namespace QuanoRen.ArticleModule.Bll
                 Dictionary<string, object> item = this.Dal.Get(id);
                 string thumbnailOld = item["P2194_2_31"].ToString();
                 if (!thumbnailOld.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
-                    && thumbnailOld.StartsWith("/")
+                    && thumbnailOld.StartsWith("/") && IsInThumbnailFolder(thumbnailOld)
                     && System.IO.File.Exists(Manager.MapPath(thumbnailOld)))
                 {
                     System.IO.File.Delete(Manager.MapPath(thumbnailOld));
@@ -1630,6 +1630,21 @@ namespace QuanoRen.ArticleModule.Bll
                 Dal.Modify(id, changes);
                 SmartUpdate(id, false);
             }
+        }
+
+        /// <summary>
+        /// 路径是否在缩略图目录中
+        /// </summary>
+        /// <param name="path">文件路径</param>
+        private bool IsInThumbnailFolder(string path)
+        {
+            Dictionary<string, string> config = null;
+            using (InstanceConfig instanceConfig = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                config = instanceConfig.GetBasicSettings();
+            }
+            string folder = Path.GetFullPath(Manager.MapPath(config["P2194_7_114"].TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(path)).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
