@@ -636,7 +636,7 @@ namespace QuanoRen.ArticleModule.Bll
 
             Dictionary<string, object> item = Get(id);
             string Picture = item["P2194_1_9"].ToString();
-            if (Picture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(Picture)))
+            if (Picture.StartsWith("/") && IsInPictureFolder(Picture) && System.IO.File.Exists(Manager.MapPath(Picture)))
             {
                 System.IO.File.Delete(Manager.MapPath(Picture));
             }
@@ -795,7 +795,7 @@ namespace QuanoRen.ArticleModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -820,7 +820,7 @@ namespace QuanoRen.ArticleModule.Bll
             {
                 Dictionary<string, object> item = Dal.Get(id);
                 string Picture = item["P2194_1_9"].ToString();
-                if (!Picture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && Picture.StartsWith("/") && System.IO.File.Exists(Manager.MapPath(Picture)))
+                if (!Picture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && Picture.StartsWith("/") && IsInPictureFolder(Picture) && System.IO.File.Exists(Manager.MapPath(Picture)))
                 {
                     System.IO.File.Delete(Manager.MapPath(Picture));
                 }
@@ -836,6 +836,12 @@ namespace QuanoRen.ArticleModule.Bll
 
                 SmartUpdate(id);
             }
+        }
+
+        private bool IsInPictureFolder(string path)
+        {
+            string folder = Path.GetFullPath(Manager.MapPath(Manager.GetDataPath(InstanceID, Lang) + "article_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(path)).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
         }
         #endregion
         #endregion
