@@ -188,6 +188,14 @@ namespace QuanoRen.ArticleModule.Bll
             if (CheckRight)
             {
                 base.ValidateRight("Add", Guid.Empty);
+                if (item.ContainsKey("P2194_6_82") && Approves(item["P2194_6_82"]))
+                    base.ValidateRight("Check", Guid.Empty);
+            }
+            Dictionary<string, string> user = Manager.User;
+            if (user != null)
+            {
+                item["P2194_6_76"] = user["Name"];
+                item["P2194_6_77"] = user["ID"];
             }
             if (item.ContainsKey("P2194_6_71") == false || (item["P2194_6_71"].ToString() == String.Empty))
                 item["P2194_6_71"] = Guid.NewGuid();
@@ -237,6 +245,8 @@ namespace QuanoRen.ArticleModule.Bll
             {
                 Guid guid = Dal.GetGuidFromInnerID(id);
                 base.ValidateRight("Modify", guid);
+                if (changes.ContainsKey("P2194_6_82") && Approves(changes["P2194_6_82"]))
+                    base.ValidateRight("Check", guid);
             }
 			
 			if (changes.ContainsKey("P2194_6_74"))
@@ -262,6 +272,12 @@ namespace QuanoRen.ArticleModule.Bll
             Dal.Modify(id, changes);
         }
         #endregion
+
+        private static bool Approves(object isChecked)
+        {
+            string value = Convert.ToString(isChecked);
+            return value != "" && value != "0" && !"false".Equals(value, StringComparison.OrdinalIgnoreCase);
+        }
         #region 删除(Delete)
         /// <summary>
         /// 删除(Delete)
