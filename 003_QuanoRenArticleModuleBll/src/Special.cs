@@ -311,7 +311,7 @@ namespace QuanoRen.ArticleModule.Bll
                 item["P2194_9_135"] = new Guid(user["ID"]);
             }
 
-            if (item.ContainsKey("P2194_9_137"))
+            if (item.ContainsKey("P2194_9_137") && item["P2194_9_137"].ToString() != string.Empty)
                 item["P2194_9_137"] = Convert.ToDateTime(item["P2194_9_137"]);
             else
                 item["P2194_9_137"] = DateTime.Now;
