@@ -97,14 +97,23 @@ namespace QuanoRen.ArticleModule.OleDb
 				Command.CommandText = query + " WHERE " + MapColumn("P2194_2_89") + "=?";
 				Command.Parameters.Clear();
 				Command.Parameters.Add("@P2194_2_89", MapType("P2194_2_89")).Value = id;
+				if (CheckRight)
+				{
+					Dictionary<string, string> user = Manager.User;
+					if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+					{
+						Command.CommandText += " AND " + MapColumn("P2194_2_34") + "=?";
+						Command.Parameters.Add("@P2194_2_34", MapType("P2194_2_34")).Value = new Guid(user["ID"]);
+					}
+				}
 				DataReader = Command.ExecuteReader();
 				found = DataReader.HasRows;
 				if (!found)
 				{
 					DataReader.Close();
-					if (Regex.IsMatch(id.ToString(), "\\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\\}?"))
+					if (Regex.IsMatch(id.ToString(), "^\\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\\}?$"))
 						id = new Guid(id.ToString());
-					else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
 						return null;
 				}
 			}
@@ -244,7 +253,7 @@ namespace QuanoRen.ArticleModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P2194_2_27", MapType("P2194_2_27")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P2194_2_50") + " FROM " + MapTable("O2194_2") + " WHERE " + MapColumn("P2194_2_27") + "=?";
-			string languages = Command.ExecuteScalar().ToString();
+			string languages = Convert.ToString(Command.ExecuteScalar());
 			if (!languages.Contains("|" + Lang + "|"))
 				changes.Add("P2194_2_50", languages + Lang + "|");
 
@@ -338,7 +347,9 @@ namespace QuanoRen.ArticleModule.OleDb
 			}
 			else if (fromIndex == toIndex)
 			{
-				Command.CommandText = "UPDATE " + MapTable("O2194_2") + " SET " + MapColumn("P2194_2_37") + "=" + MapColumn("P2194_2_37") + "+1 WHERE " + MapColumn("P2194_2_37") + ">=" + toIndex;
+				Command.CommandText = "UPDATE " + MapTable("O2194_2") + " SET " + MapColumn("P2194_2_37") + "=" + MapColumn("P2194_2_37") + "+1 WHERE " + MapColumn("P2194_2_37") + ">" + toIndex;
+				Command.ExecuteNonQuery();
+				Command.CommandText = "UPDATE " + MapTable("O2194_2") + " SET " + MapColumn("P2194_2_37") + "=" + (toIndex + 1) + " WHERE " + MapColumn("P2194_2_27") + "=?";
 				Command.ExecuteNonQuery();
 			}
 			else // اگر عقب برده
@@ -376,7 +387,9 @@ namespace QuanoRen.ArticleModule.OleDb
 			}
 			else if (fromIndex == toIndex)
 			{
-				Command.CommandText = "UPDATE " + MapTable("O2194_2") + " SET " + MapColumn("P2194_2_38") + "=" + MapColumn("P2194_2_38") + "+1 WHERE " + MapColumn("P2194_2_38") + ">=" + toIndex;
+				Command.CommandText = "UPDATE " + MapTable("O2194_2") + " SET " + MapColumn("P2194_2_38") + "=" + MapColumn("P2194_2_38") + "+1 WHERE " + MapColumn("P2194_2_38") + ">" + toIndex;
+				Command.ExecuteNonQuery();
+				Command.CommandText = "UPDATE " + MapTable("O2194_2") + " SET " + MapColumn("P2194_2_38") + "=" + (toIndex + 1) + " WHERE " + MapColumn("P2194_2_27") + "=?";
 				Command.ExecuteNonQuery();
 			}
 			else // اگر عقب برده
