@@ -95,11 +95,11 @@ namespace QuanoRen.ArticleModule.OleDb
                 {
                     // 判断是 Guid 还是内部 ID
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -343,7 +343,7 @@ namespace QuanoRen.ArticleModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P2194_1_2", MapType("P2194_1_2")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P2194_1_14") + " FROM " + MapTable("O2194_1") + " WHERE " + MapColumn("P2194_1_2") + "=?";
-            string languages = Command.ExecuteScalar().ToString();
+            string languages = Convert.ToString(Command.ExecuteScalar());
             if (!languages.Contains("|" + Lang + "|"))
             {
                 changes.Add("P2194_1_14", languages + Lang + "|");
@@ -412,7 +412,7 @@ namespace QuanoRen.ArticleModule.OleDb
                 // 更新该栏目及其子栏目的"位置"
                 Command.CommandText = "UPDATE " + MapTable("O2194_1") + " SET " + MapColumn("P2194_1_13") + "='" + destPosition
                     + "' + Right(" + MapColumn("P2194_1_13") + ",Len(" + MapColumn("P2194_1_13") + ") - " + srcTitle.Length
-                    + ") WHERE " + MapColumn("P2194_1_13") + " LIKE '" + srcTitle + "%'";
+                    + ") WHERE " + MapColumn("P2194_1_13") + "='" + srcTitle + "' OR " + MapColumn("P2194_1_13") + " LIKE '" + srcTitle + ".%'";
                 Command.ExecuteNonQuery();
             }
             if (changes.ContainsKey("P2194_1_7"))
@@ -558,7 +558,7 @@ namespace QuanoRen.ArticleModule.OleDb
             // 执行
             Command.CommandText = "UPDATE " + MapTable("O2194_1") + " SET " + MapColumn("P2194_1_13") + "='" + tNewPositionString
                 + "' + Right(" + MapColumn("P2194_1_13") + ",Len(" + MapColumn("P2194_1_13") + ") - " + tSrcPositionString.Length
-                + ") WHERE " + MapColumn("P2194_1_13") + " LIKE '" + tSrcPositionString + "%'";
+                + ") WHERE " + MapColumn("P2194_1_13") + "='" + tSrcPositionString + "' OR " + MapColumn("P2194_1_13") + " LIKE '" + tSrcPositionString + ".%'";
             Command.ExecuteNonQuery();
             // 更新源栏目的父栏目及位置信息
             Command.CommandText = "UPDATE " + MapTable("O2194_1") + " SET "
@@ -665,7 +665,9 @@ namespace QuanoRen.ArticleModule.OleDb
                 // |
                 // |
                 Command.CommandText = "UPDATE " + MapTable("O2194_1") + " SET " + MapColumn("P2194_1_5") + "=" + MapColumn("P2194_1_5") + "+1 WHERE "
-                    + MapColumn("P2194_1_5") + ">=" + tSrcSort;
+                    + MapColumn("P2194_1_5") + ">" + tSrcSort;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O2194_1") + " SET " + MapColumn("P2194_1_5") + "=" + (tSrcSort + 1) + " WHERE " + MapColumn("P2194_1_2") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -733,7 +735,9 @@ namespace QuanoRen.ArticleModule.OleDb
                 // |
                 // |
                 Command.CommandText = "UPDATE " + MapTable("O2194_1") + " SET " + MapColumn("P2194_1_6") + "=" + MapColumn("P2194_1_6") + "+1 WHERE "
-                    + MapColumn("P2194_1_6") + ">=" + tSrcSort;
+                    + MapColumn("P2194_1_6") + ">" + tSrcSort;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O2194_1") + " SET " + MapColumn("P2194_1_6") + "=" + (tSrcSort + 1) + " WHERE " + MapColumn("P2194_1_2") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
