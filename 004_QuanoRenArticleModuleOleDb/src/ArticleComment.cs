@@ -101,7 +101,7 @@ namespace QuanoRen.ArticleModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P2194_6_72", MapType("P2194_6_72")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P2194_6_83") + " FROM " + MapTable("O2194_6") + " WHERE " + MapColumn("P2194_6_72") + "=?";
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + Lang + "|"))
                 changes.Add("P2194_6_83", lang + Lang + "|");
             StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O2194_6") + " SET ");
@@ -155,7 +155,7 @@ namespace QuanoRen.ArticleModule.OleDb
                     builder.Remove(match.Index, match.Length);
                     builder.Insert(match.Index, " m." + MapColumn("P2194_2_27") + "=" + match.Groups["v"].Value + " ");
                 }
-                match = System.Text.RegularExpressions.Regex.Match(builder.ToString(), @"(?<!\w)P2194_6_85\s?=\s?('|"")(?<v>.*)\2(\s|$)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                match = System.Text.RegularExpressions.Regex.Match(builder.ToString(), @"(?<!\w)P2194_6_85\s?=\s?('|"")(?<v>.*?)\1(?=\s|\)|$)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
                     builder.Remove(match.Index, match.Length);
@@ -194,7 +194,7 @@ namespace QuanoRen.ArticleModule.OleDb
             DataReader = Command.ExecuteReader();
             while (DataReader.Read())
             {
-                if (pageSize != -1)
+                if (page != -1 && pageSize != -1)
                 {
                     if (i < start)
                     {
@@ -242,7 +242,7 @@ namespace QuanoRen.ArticleModule.OleDb
                     builder.Remove(match.Index, match.Length);
                     builder.Insert(match.Index, " m." + MapColumn("P2194_2_27") + "=" + match.Groups["v"].Value + " ");
                 }
-                match = System.Text.RegularExpressions.Regex.Match(builder.ToString(), @"(?<!\w)P2194_6_85\s?=\s?('|"")(?<v>.*)\2(\s|$)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                match = System.Text.RegularExpressions.Regex.Match(builder.ToString(), @"(?<!\w)P2194_6_85\s?=\s?('|"")(?<v>.*?)\1(?=\s|\)|$)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
                     builder.Remove(match.Index, match.Length);
