@@ -105,7 +105,7 @@ namespace QuanoRen.ArticleModule.OleDb
             Command.Parameters.Add("@P2194_8_116", MapType("P2194_8_116")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P2194_8_122") + " FROM " + MapTable("O2194_8") + " WHERE " +
                                   MapColumn("P2194_8_116") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|"))
             {
                 changes.Add("P2194_8_122", langs + Lang + "|");
