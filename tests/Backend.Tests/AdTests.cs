@@ -95,15 +95,20 @@ namespace Backend.Tests
         {
             using (TestSite site = new TestSite())
             {
-                string type = AddType(site);
-                int id = InnerID(site, "Position", AddPosition(site, type));
+                string type = AddType(site), position = AddPosition(site, type);
+                int id = InnerID(site, "Position", position);
                 Assert.Equal(200, site.Call(Ad + "Position&Operation=Modify&ID=" + id, TestSite.Form("Name", "Side")).Status);
+                Assert.Equal(200, site.Call("InstanceID=1&Lang=zh&Object=Type&Operation=Add", TestSite.Form("Name", "ZhType")).Status); // zh's own type 1
                 Reply zh = site.Call("InstanceID=1&Lang=zh&Object=Position&Operation=Add", TestSite.Form("TypeID", type, "Name", "Zh")); // the type has en files only
                 Assert.True(zh.Status == 200, zh.ToString());
                 Assert.Equal(200, site.Call("InstanceID=1&Lang=zh&Object=Position&Operation=Modify&ID=" + InnerID(site, "Position", zh.Body), TestSite.Form("Name", "Zh2")).Status);
                 Assert.Contains("<P1651_4_13>Side</P1651_4_13>", site.Call(Ad + "Position&Operation=List").Body);
                 Assert.Equal(200, site.Upload(Ad + "Position&Operation=UploadSketchMap&ID=" + id, "File", "sketch.png", Png()).Status);
                 Reply image = site.Upload(Ad + "Position&Operation=UploadImage&ID=" + id, "File", "image.png", Png());
+                Assert.True(File.Exists(site.MapPath(image.Body)));
+                int ad = InnerID(site, "Ad", AddAd(site, position, "shared")); // an ad showing the position's image, deleted: the image stays
+                Assert.Equal(200, site.Call(Ad + "Ad&Operation=Modify&ID=" + ad, TestSite.Form("Image", image.Body)).Status);
+                Assert.Equal(200, site.Call(Ad + "Ad&Operation=Delete&ID=" + ad).Status);
                 Assert.True(File.Exists(site.MapPath(image.Body)));
                 string list = site.Call(Ad + "Position&Operation=List").Body;
                 Assert.Contains("/data/1/en/position/sketch_map/sketch.png", list);
@@ -115,6 +120,7 @@ namespace Backend.Tests
                 Assert.DoesNotContain("<P1651_4_11>", site.Call(Ad + "Position&Operation=List&Condition=P1651_4_23=true").Body);
                 Assert.Equal(200, site.Call(Ad + "Position&Operation=Delete&ID=" + id).Status);
                 Assert.DoesNotContain("<P1651_4_11>", site.Call(Ad + "Position&Operation=List").Body);
+                Assert.False(File.Exists(site.MapPath(image.Body)));
             }
         }
 
