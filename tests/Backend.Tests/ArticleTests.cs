@@ -117,6 +117,8 @@ namespace Backend.Tests
                 Assert.Equal("200 /data/2/article_thumbnail/pic.png", r.ToString());
                 Assert.True(File.Exists(site.MapPath(r.Body)));
                 Assert.Equal(new[] { r.Body }, Col(site, "Article", "P2194_2_31"));
+                Do(site, "File", "Delete&ID=" + Add(site, "File", "Name", "Picture", "URL", r.Body)); // an attachment linking the thumbnail
+                Assert.True(File.Exists(site.MapPath(r.Body)));
                 Do(site, "Article", "Delete&ID=" + id);
                 Assert.False(File.Exists(site.MapPath(r.Body)));
             }
@@ -211,6 +213,8 @@ namespace Backend.Tests
                 Assert.Equal(new[] { "second", "edited" }, Col(site, "ArticleComment", "P2194_6_75"));
                 Assert.Equal(new[] { "false", "true" }, Col(site, "ArticleComment", "P2194_6_82"));
                 Assert.Equal(new[] { "T", "T" }, Col(site, "ArticleComment", "P2194_6_85"));
+                Assert.Equal(new[] { "second", "edited" }, Col(site, "ArticleComment", "P2194_6_75", "P2194_6_85='T'"));
+                Assert.Equal(new[] { "admin", "admin" }, Col(site, "ArticleComment", "P2194_6_76")); // the signed-in user, not the posted Creator
                 Do(site, "ArticleComment", "Delete&ID=2");
                 Assert.Equal(new[] { "edited" }, Col(site, "ArticleComment", "P2194_6_75"));
             }
@@ -227,6 +231,8 @@ namespace Backend.Tests
                 Assert.Equal("200 /data/2/file/manual.pdf", r.ToString());
                 Assert.Equal(new[] { "Manual" }, Col(site, "File", "P2194_8_117"));
                 Assert.Equal(new[] { r.Body }, Col(site, "File", "P2194_8_118"));
+                Do(site, "Article", "Delete&ID=" + Add(site, "Article", "Title", "T", "Thumbnail", r.Body)); // an article showing it
+                Assert.True(File.Exists(site.MapPath(r.Body)));
                 Do(site, "File", "Delete&ID=" + id);
                 Assert.False(File.Exists(site.MapPath(r.Body)));
                 Assert.Empty(Rows(site, "File"));
