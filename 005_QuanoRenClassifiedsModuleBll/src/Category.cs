@@ -568,7 +568,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
             }
             Dictionary<string, object> item = this.Get(id);
             string filePath = item[FI_Picture].ToString();
-            if (filePath.StartsWith("/") && File.Exists(this.Manager.MapPath(filePath)))
+            if (this.IsUploadedFile(filePath) && File.Exists(this.Manager.MapPath(filePath)))
             {
                 File.Delete(this.Manager.MapPath(filePath));
             }
@@ -712,7 +712,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadPicture", Guid.Empty);
+                this.ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest Request = HttpContext.Current.Request;
             int id = Convert.ToInt32(Request.QueryString["ID"]);
@@ -726,7 +726,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
                 }
                 else
                 {
-                    uploadFile = uploadPath + uploadFile;
+                    uploadFile = uploadPath + Path.GetFileName(uploadFile);
                 }
                 return;
             }
@@ -735,9 +735,9 @@ namespace QuanoRen.ClassifiedsModule.Bll
             if (
                 // 新旧文件名不可以相同
                 (!oldPicturePath.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)) &&
-                // 只删除以 / 开头的本地文件，
+                // 只删除上传目录下的文件，
                 // 以防止其它文件被删除
-                oldPicturePath.StartsWith("/") && 
+                this.IsUploadedFile(oldPicturePath) && 
                 // 旧文件必须存在
                 File.Exists(this.Manager.MapPath(oldPicturePath))
                 )
@@ -754,6 +754,14 @@ namespace QuanoRen.ClassifiedsModule.Bll
             this.SmartUpdate(id);
         }
         #endregion
+        /// <summary>
+        /// 是否为栏目图片上传目录下的站内文件
+        /// </summary>
+        bool IsUploadedFile(string file)
+        {
+            string root = Path.GetFullPath(this.Manager.MapPath(this.Manager.GetDataPath(this.InstanceID, this.Lang) + "goods_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return file.StartsWith("/") && Path.GetFullPath(this.Manager.MapPath(file)).StartsWith(root, StringComparison.InvariantCultureIgnoreCase);
+        }
         Dal.ICategory Dal
         {
             get
