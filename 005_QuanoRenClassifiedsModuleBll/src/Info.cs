@@ -392,6 +392,9 @@ namespace QuanoRen.ClassifiedsModule.Bll
             if (this.CheckRight)
             {
                 this.ValidateRight("Add", Guid.Empty);
+                //审核状态由有审核权限者设定
+                string isChecked = item.ContainsKey("P2616_1_35") ? Convert.ToString(item["P2616_1_35"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase)) this.ValidateRight("Check", Guid.Empty);
             }
 
             if (!item.ContainsKey("P2616_1_2") || item["P2616_1_2"].ToString() == String.Empty)
@@ -617,7 +620,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
             }
 
 
-            if (item.ContainsKey("P2616_1_37") && !String.IsNullOrEmpty((string)item["P2616_1_37"]))
+            if (this.Manager.User == null && item.ContainsKey("P2616_1_37") && !String.IsNullOrEmpty((string)item["P2616_1_37"]))
             {
                 item["P2616_1_37"] = new Guid(item["P2616_1_37"].ToString());
             }
@@ -631,7 +634,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
                 }
             }
 
-            if (item.ContainsKey("P2616_1_39"))
+            if (item.ContainsKey("P2616_1_39") && Convert.ToString(item["P2616_1_39"]) != String.Empty)
             {
                 item["P2616_1_39"] = Convert.ToDateTime(item["P2616_1_39"]);
             }
@@ -641,7 +644,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
             }
             item["P2616_1_40"] = HttpContext.Current.Request.UserHostAddress;
 
-            if (item.ContainsKey("P2616_1_43"))
+            if (item.ContainsKey("P2616_1_43") && Convert.ToString(item["P2616_1_43"]) != String.Empty)
             {
                 item["P2616_1_43"] = Convert.ToDateTime(item["P2616_1_43"]);
             }
@@ -667,6 +670,9 @@ namespace QuanoRen.ClassifiedsModule.Bll
             {
                 Guid guid = this.Dal.GetGuidFromInnerID(id);
                 this.ValidateRight("Modify", guid);
+                //审核状态由有审核权限者设定
+                string isChecked = changes.ContainsKey("P2616_1_35") ? Convert.ToString(changes["P2616_1_35"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase)) this.ValidateRight("Check", guid);
             }
 
             if (changes.ContainsKey("P2616_1_6"))
@@ -1110,7 +1116,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadPicture", Guid.Empty);
+                this.ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             //<summary>Get item ID</summary>
@@ -1212,7 +1218,7 @@ namespace QuanoRen.ClassifiedsModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadThumbnail", Guid.Empty);
+                this.ValidateRight("UploadThumbnail", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             //<summary>Get item ID</summary>
