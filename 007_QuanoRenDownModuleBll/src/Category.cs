@@ -481,7 +481,7 @@ namespace QuanoRen.DownModule.Bll
 
             Dictionary<string, object> item = Get(id);
             String picture = item["P1894_2_91"].ToString();
-            if (picture.StartsWith("/") && File.Exists(this.Manager.MapPath(picture)))
+            if (IsUploadedFile(picture) && File.Exists(this.Manager.MapPath(picture)))
                 File.Delete(this.Manager.MapPath(picture));
             SmartUpdate(id);
             this.Dal.Delete(id);
@@ -622,7 +622,7 @@ namespace QuanoRen.DownModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -634,14 +634,14 @@ namespace QuanoRen.DownModule.Bll
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                     uploadFile = category_path + String.Format("{0}_{1}{2}", id, DateTime.Now.ToString("yyyyMMddHHmmss"), Path.GetExtension(uploadFile));
                 else
-                    uploadFile = category_path + uploadFile;
+                    uploadFile = category_path + Path.GetFileName(uploadFile);
             }
             else
             {
                 Dictionary<string, Object> item = this.Dal.Get(id);
                 String picture = item["P1894_2_91"].ToString();
                 if (!picture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
-                    && picture.StartsWith("/") && File.Exists(this.Manager.MapPath(picture)))
+                    && IsUploadedFile(picture) && File.Exists(this.Manager.MapPath(picture)))
                     File.Delete(this.Manager.MapPath(picture));
                 if (Convert.ToBoolean(request.QueryString["AddWaterMark"]))
                     this.Manager.AddWaterMark(this.Manager.MapPath(uploadFile), this.Lang);
@@ -653,6 +653,15 @@ namespace QuanoRen.DownModule.Bll
         }
         #endregion
         #region private
+
+        /// <summary>
+        /// 是否为栏目图片上传目录下的站内文件：只删除上传的文件
+        /// </summary>
+        private bool IsUploadedFile(String file)
+        {
+            String root = Path.GetFullPath(this.Manager.MapPath(this.Manager.GetDataPath(this.InstanceID, this.Lang) + "download_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return file.StartsWith("/") && Path.GetFullPath(this.Manager.MapPath(file)).StartsWith(root, StringComparison.InvariantCultureIgnoreCase);
+        }
 
         private QuanoRen.DownModule.Dal.ICategory Dal
         {
