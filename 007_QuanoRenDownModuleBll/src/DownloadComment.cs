@@ -108,6 +108,17 @@ namespace QuanoRen.DownModule.Bll {
         public Guid Add(Dictionary<string, object> item) {
             if (this.CheckRight) {
                 this.ValidateRight("Add", Guid.Empty);
+                //审核状态由有审核权限者设定
+                string isChecked = item.ContainsKey("P1894_16_182") ? Convert.ToString(item["P1894_16_182"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase)) {
+                    this.ValidateRight("Check", Guid.Empty);
+                }
+            }
+            //创建者取自登录用户
+            IDictionary<string, string> creator = this.Manager.User;
+            if (creator != null) {
+                item["P1894_16_175"] = creator["Name"];
+                item["P1894_16_176"] = creator["ID"];
             }
             if (!item.ContainsKey("P1894_16_170") || item["P1894_16_170"].ToString() == String.Empty) {
                 item["P1894_16_170"] = Guid.NewGuid();
@@ -154,6 +165,11 @@ namespace QuanoRen.DownModule.Bll {
             if (this.CheckRight) {
                 guid = this.Dal.GetGuidFromInnerID(id);
                 this.ValidateRight("Modify", guid);
+                //审核状态由有审核权限者设定
+                string isChecked = changes.ContainsKey("P1894_16_182") ? Convert.ToString(changes["P1894_16_182"]) : "";
+                if (isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase)) {
+                    this.ValidateRight("Check", guid);
+                }
             }
             if (changes.ContainsKey("P1894_16_173")) {
                 string str = changes["P1894_16_173"].ToString();
