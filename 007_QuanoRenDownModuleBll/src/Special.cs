@@ -230,7 +230,7 @@ namespace QuanoRen.DownModule.Bll
                 item["P1894_17_161"] = new Guid(user["ID"]);
             }
 
-            if (item.ContainsKey("P1894_17_163"))
+            if (item.ContainsKey("P1894_17_163") && Convert.ToString(item["P1894_17_163"]) != string.Empty)
             {
                 item["P1894_17_163"] = Convert.ToDateTime(item["P1894_17_163"]);
             }
