@@ -61,9 +61,9 @@ namespace QuanoRen.DownModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                         return null;
                 }
             }
@@ -166,7 +166,7 @@ namespace QuanoRen.DownModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1894_17_151", MapType("P1894_17_151")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1894_17_164") + " FROM " + MapTable("O1894_17") + " WHERE " + MapColumn("P1894_17_151") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|")) changes.Add("P1894_17_164", langs + Lang + "|");
             StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1894_17") + " SET ");
             Command.Parameters.Clear();
