@@ -53,9 +53,9 @@ namespace QuanoRen.DownModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                         return null;
                 }
             }
@@ -150,7 +150,7 @@ namespace QuanoRen.DownModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1894_9_156", MapType("P1894_9_156")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1894_9_158") + " FROM " + MapTable("O1894_9") + " WHERE " + MapColumn("P1894_9_156") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|")) changes.Add("P1894_9_158", langs + Lang + "|");
             StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1894_9") + " SET ");
             Command.Parameters.Clear();
