@@ -84,9 +84,9 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 				if(!this.DataReader.HasRows) //名称没有正确匹配
 				{
 					this.DataReader.Close();
-					if(Regex.IsMatch(id.ToString(),@"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?")) //判断是不是Guid字符
+					if(Regex.IsMatch(id.ToString(),@"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$")) //判断是不是Guid字符
 						id=new Guid(id.ToString());
-					else if(!Regex.IsMatch(id.ToString(),@"\d+"))	//判断是不是数字
+					else if(!Regex.IsMatch(id.ToString(),@"^\d+$"))	//判断是不是数字
 						return null;
 				}
 				else
@@ -307,7 +307,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 			this.Command.Parameters.Clear();
 			this.Command.Parameters.Add("@P2616_3_66",MapType("P2616_3_66")).Value=id;
 			this.Command.CommandText="SELECT "+MapColumn("P2616_3_89")+" FROM "+MapTable("O2616_3")+" WHERE "+MapColumn("P2616_3_66")+"=?";
-			string updates=this.Command.ExecuteScalar().ToString();
+			string updates=Convert.ToString(this.Command.ExecuteScalar());
 			if(!updates.Contains("|"+Lang+"|"))
 				changes.Add("P2616_3_89",updates+Lang+"|");
 
@@ -346,7 +346,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 				}
 				string fromPath=oldpath.ToString()+"."+id.ToString();
 				string toPath=changes["P2616_3_88"].ToString()+"."+id.ToString();
-				this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_88")+"='"+toPath+"' + Right("+MapColumn("P2616_3_88")+",Len("+MapColumn("P2616_3_88")+") - "+fromPath.Length+") WHERE "+MapColumn("P2616_3_88")+" LIKE '"+fromPath+"%'";
+				this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_88")+"='"+toPath+"' + Right("+MapColumn("P2616_3_88")+",Len("+MapColumn("P2616_3_88")+") - "+fromPath.Length+") WHERE "+MapColumn("P2616_3_88")+"='"+fromPath+"' OR "+MapColumn("P2616_3_88")+" LIKE '"+fromPath+".%'";
 				this.Command.ExecuteNonQuery();
 			}
 			//
@@ -486,7 +486,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 			}
 			string fromPath=toParentPath+"."+toParent;
 			string toPath=_fromparentpath+"."+toParent;
-			this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_88")+"='"+toPath+"' + Right("+MapColumn("P2616_3_88")+",Len("+MapColumn("P2616_3_88")+") - "+fromPath.Length+") WHERE "+MapColumn("P2616_3_88")+" LIKE '"+fromPath+"%'";
+			this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_88")+"='"+toPath+"' + Right("+MapColumn("P2616_3_88")+",Len("+MapColumn("P2616_3_88")+") - "+fromPath.Length+") WHERE "+MapColumn("P2616_3_88")+"='"+fromPath+"' OR "+MapColumn("P2616_3_88")+" LIKE '"+fromPath+".%'";
 			this.Command.ExecuteNonQuery();
 			//
 			//修改父级和路径
@@ -552,7 +552,9 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 			}
 			else if(fromOrder == toOrder)
 			{
-				this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_77")+"="+MapColumn("P2616_3_77")+"+1 WHERE "+MapColumn("P2616_3_77")+">="+toOrder;
+				this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_77")+"="+MapColumn("P2616_3_77")+"+1 WHERE "+MapColumn("P2616_3_77")+">"+toOrder;
+				this.Command.ExecuteNonQuery();
+				this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_77")+"="+(toOrder+1)+" WHERE "+MapColumn("P2616_3_66")+"=?";
 				this.Command.ExecuteNonQuery();
 			}
 			else
@@ -591,7 +593,9 @@ namespace QuanoRen.ClassifiedsModule.OleDb
 			}
 			else if(fromOrder == toOrder)
 			{
-				this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_78")+"="+MapColumn("P2616_3_78")+"+1 WHERE "+MapColumn("P2616_3_78")+">="+toOrder;
+				this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_78")+"="+MapColumn("P2616_3_78")+"+1 WHERE "+MapColumn("P2616_3_78")+">"+toOrder;
+				this.Command.ExecuteNonQuery();
+				this.Command.CommandText="UPDATE "+MapTable("O2616_3")+" SET "+MapColumn("P2616_3_78")+"="+(toOrder+1)+" WHERE "+MapColumn("P2616_3_66")+"=?";
 				this.Command.ExecuteNonQuery();
 			}
 			else
