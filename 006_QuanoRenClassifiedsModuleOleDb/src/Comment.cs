@@ -125,7 +125,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P2616_4_91", MapType("P2616_4_91")).Value = id;
             Command.CommandText = string.Concat("SELECT ", MapColumn("P2616_4_108"), " FROM ", MapTable("O2616_4"), " WHERE ", MapColumn("P2616_4_91"), "=?");
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|"))
             {
                 changes.Add("P2616_4_108", langs + Lang + "|");
@@ -184,7 +184,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
                     sbCondition.Insert(match.Index, " m." + MapColumn("P2616_1_3") + "=" + match.Groups["v"].Value + " ");
                 }
 
-                match = Regex.Match(sbCondition.ToString(), @"(?<!\w)P2616_4_113\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                match = Regex.Match(sbCondition.ToString(), @"(?<!\w)P2616_4_113\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
                     sbCondition.Remove(match.Index, match.Length);
@@ -301,7 +301,7 @@ namespace QuanoRen.ClassifiedsModule.OleDb
                     sbCondition.Insert(match.Index, " m." + MapColumn("P2616_1_3") + "=" + match.Groups["v"].Value + " ");
                 }
 
-                match = Regex.Match(sbCondition.ToString(), @"(?<!\w)P2616_4_113\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                match = Regex.Match(sbCondition.ToString(), @"(?<!\w)P2616_4_113\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
                     sbCondition.Remove(match.Index, match.Length);
