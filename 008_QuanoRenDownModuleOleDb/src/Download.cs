@@ -132,14 +132,23 @@ namespace QuanoRen.DownModule.OleDb
                 Command.CommandText = sb + " WHERE " + MapColumn("P1894_1_161") + "=?";
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1894_1_161", MapType("P1894_1_161")).Value = id;
+                if (CheckRight)
+                {
+                    Dictionary<string, string> user = Manager.User;
+                    if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+                    {
+                        Command.CommandText += " AND " + MapColumn("P1894_1_36") + "=?";
+                        Command.Parameters.Add("@P1894_1_36", MapType("P1894_1_36")).Value = new Guid(user["ID"]);
+                    }
+                }
 
                 DataReader = Command.ExecuteReader();
                 if (DataReader.HasRows) goto OUT;
                 DataReader.Close();
 
-                if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     id = new Guid(id.ToString());
-                else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\d+"))
+                else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\d+$"))
                     return null;
             }            
 
@@ -324,7 +333,7 @@ namespace QuanoRen.DownModule.OleDb
             Command.CommandText = "SELECT " + MapColumn("P1894_1_55") + " FROM " + MapTable("O1894_1") +
                 " WHERE " + MapColumn("P1894_1_18") + "=?";
 
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
 
             if (!lang.Contains("|" + Lang + "|"))
                 changes.Add("P1894_1_55", lang + Lang + "|");
@@ -439,7 +448,9 @@ namespace QuanoRen.DownModule.OleDb
             }
             else if (fromPosition == toPositon)
             {
-                Command.CommandText = "UPDATE " + MapTable("O1894_1") + " SET " + MapColumn("P1894_1_48") + "=" + MapColumn("P1894_1_48") + "+1 WHERE " + MapColumn("P1894_1_48") + ">=" + toPositon;
+                Command.CommandText = "UPDATE " + MapTable("O1894_1") + " SET " + MapColumn("P1894_1_48") + "=" + MapColumn("P1894_1_48") + "+1 WHERE " + MapColumn("P1894_1_48") + ">" + toPositon;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1894_1") + " SET " + MapColumn("P1894_1_48") + "=" + (toPositon + 1) + " WHERE " + MapColumn("P1894_1_18") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -478,7 +489,9 @@ namespace QuanoRen.DownModule.OleDb
             }
             else if (fromPosition == toPositon)
             {
-                Command.CommandText = "UPDATE " + MapTable("O1894_1") + " SET " + MapColumn("P1894_1_49") + "=" + MapColumn("P1894_1_49") + "+1 WHERE " + MapColumn("P1894_1_49") + ">=" + toPositon;
+                Command.CommandText = "UPDATE " + MapTable("O1894_1") + " SET " + MapColumn("P1894_1_49") + "=" + MapColumn("P1894_1_49") + "+1 WHERE " + MapColumn("P1894_1_49") + ">" + toPositon;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1894_1") + " SET " + MapColumn("P1894_1_49") + "=" + (toPositon + 1) + " WHERE " + MapColumn("P1894_1_18") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -1964,7 +1977,7 @@ namespace QuanoRen.DownModule.OleDb
                 Command.CommandText = "SELECT " + MapColumn("P1894_4_85") + " FROM " + MapTable("O1894_4") +
                     " WHERE " + MapColumn("P1894_4_78") + "=?";
 
-                string lang = Command.ExecuteScalar().ToString();
+                string lang = Convert.ToString(Command.ExecuteScalar());
 
                 if (!lang.Contains("|" + Lang + "|"))
                     changes.Add("P1894_4_85", lang + Lang + "|");
