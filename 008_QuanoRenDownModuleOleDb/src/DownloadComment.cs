@@ -98,7 +98,7 @@ namespace QuanoRen.DownModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1894_16_171", MapType("P1894_16_171")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1894_16_181") + " FROM " + MapTable("O1894_16") + " WHERE " + MapColumn("P1894_16_171") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|")) changes.Add("P1894_16_181", langs + Lang + "|");
             StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1894_16") + " SET ");
             Command.Parameters.Clear();
