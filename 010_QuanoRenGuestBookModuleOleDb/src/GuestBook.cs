@@ -125,7 +125,7 @@ record["P2401_1_16"] = DataReader[i++];
             Command.Parameters.Clear();
 			Command.Parameters.Add("@P2401_1_2", MapType("P2401_1_2")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P2401_1_17") + " FROM " + MapTable("O2401_1") + " WHERE " + MapColumn("P2401_1_2") + "=@P2401_1_2";
-			String lang = Command.ExecuteScalar().ToString();
+			String lang = Convert.ToString(Command.ExecuteScalar());
 			if(!lang.Contains('|'+Lang+'|'))
 				changes.Add("P2401_1_17",(lang+Lang+'|'));
             StringBuilder sql = new StringBuilder("UPDATE " + MapTable("O2401_1") + " SET ");
