@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Mono.Data.Sqlite;
+using QuanoRen;
 using QuanoRen.GuestBookModule.Interface;
 using Xunit;
 
@@ -63,6 +65,34 @@ namespace Backend.Tests
             }
         }
 
+        /// <summary>Signs in a user of the sample Editors role, granted only the "Object:Operation" grants on the instance.</summary>
+        internal static void SignInEditor(TestSite site, bool selfLimited, int instance, params string[] grants)
+        {
+            using (SqliteConnection connection = Database.Open())
+            using (SqliteCommand command = connection.CreateCommand())
+                foreach (string grant in grants)
+                {
+                    command.CommandText = "INSERT INTO O2131_30 VALUES ('" + Guid.NewGuid() + "', '00000002-0000-0000-0000-000000000002', '00000003-0000-0000-0000-"
+                        + instance.ToString("x12") + "', '" + grant.Split(':')[0] + "', '" + grant.Split(':')[1] + "', NULL)";
+                    command.ExecuteNonQuery();
+                }
+            site.Manager.Login(new Dictionary<string, string> { { "ID", "00000001-0000-0000-0000-000000000002" }, { "Name", "editor" },
+                { "RoleID", "00000002-0000-0000-0000-000000000002" }, { "Namespace", "QuanoRen.SystemModule" }, { "HasSelfLimitation", selfLimited.ToString() } }, 0);
+        }
+
+        [Fact]
+        public void OnlyModeratorsSetApprovalAddressTimeOrReplier()
+        {
+            using (TestSite site = new TestSite())
+            {
+                SignInEditor(site, false, 5, "GuestBook:Add", "GuestBook:Get");
+                Assert.Equal(403, site.Call(GB + "GuestBook&Operation=Add", TestSite.Form("Name", "Eve", "Content", "x", "IsChecked", "true")).Status);
+                Assert.Equal(403, site.Call(GB + "GuestBook&Operation=Add", TestSite.Form("Name", "Eve", "Content", "x", "IP", "10.0.0.9")).Status);
+                int id = InnerID(site, "GuestBook", Add(site, "GuestBook", "Name", "Eve", "Content", "x", "IsChecked", "false"));
+                Assert.Equal("127.0.0.1", Message(site, id)["P2401_1_13"]);
+            }
+        }
+
         [Fact]
         public void AnonymousVisitorLeavesMessageOnlyWithoutRightCheck()
         {
@@ -102,6 +132,21 @@ namespace Backend.Tests
                 list = Ok(site.Call(GB + "Category&Operation=List"));
                 Assert.DoesNotContain("Alpha", list);
                 Assert.Contains("Gamma", list);
+            }
+        }
+
+        [Fact]
+        public void ReparentingLeavesCategoriesWithLongerIdsAlone()
+        {
+            using (TestSite site = new TestSite())
+            {
+                string[] c = new string[12];
+                for (int i = 1; i <= 11; i++) c[i] = Add(site, "Category", "Name", "C" + i);
+                Add(site, "Category", "Name", "Under eleven", "ParentID", c[11]); // its path 0.11 starts with category 1's 0.1
+                Assert.Equal(11, InnerID(site, "Category", c[11]));
+                Ok(site.Call(GB + "Category&Operation=Modify&ID=1", TestSite.Form("ParentID", c[2])));
+                Ok(site.Call(GB + "Category&Operation=Delete&ID=2"));
+                Assert.Contains("Under eleven", Ok(site.Call(GB + "Category&Operation=List")));
             }
         }
 
