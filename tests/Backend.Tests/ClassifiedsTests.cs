@@ -173,6 +173,40 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void ReparentingLeavesRegionsWithLongerIdsAlone()
+        {
+            using (TestSite site = new TestSite())
+            {
+                string[] r = new string[12];
+                for (int i = 1; i <= 11; i++) r[i] = Add(site, "Region", "Name", "R" + i);
+                Add(site, "Region", "Name", "Under eleven", "ParentID", r[11]); // its chain 0.11 starts with region 1's 0.1
+                int underTwo = InnerID(site, "Region", Add(site, "Region", "Name", "Under two", "ParentID", r[2]));
+                Assert.Equal(11, InnerID(site, "Region", r[11]));
+                Ok(site, "Region&Operation=Modify&ID=1", "ParentID", r[2]);
+                Assert.Contains("<P2616_2_63>0.11</P2616_2_63>", Ok(site, "Region&Operation=List"));
+                Ok(site, "Region&Operation=Modify&ID=1", "ParentID", "");
+                Ok(site, "Region&Operation=Move&From=1&To=" + underTwo);
+                Assert.Contains("<P2616_2_63>0.11</P2616_2_63>", Ok(site, "Region&Operation=List"));
+            }
+        }
+
+        [Fact]
+        public void PostersSetNeitherApprovalNorAuthorAndSeeOnlyTheirInfos()
+        {
+            using (TestSite site = new TestSite())
+            {
+                string info = Add(site, "Info", "Title", "Sofa", "PageID", "sofa");
+                GuestBookTests.SignInEditor(site, true, 3, "Comment:Add", "Info:Get");
+                Assert.Equal(403, site.Call(Q + "Comment&Operation=Add", TestSite.Form("InfoID", info, "Content", "x", "IsChecked", "true")).Status);
+                Add(site, "Comment", "InfoID", info, "Content", "Mine", "IsChecked", "false", "CreatorID", "00000001-0000-0000-0000-000000000001", "Creator", "admin");
+                using (QuanoRen.ClassifiedsModule.Bll.Info infos = (QuanoRen.ClassifiedsModule.Bll.Info)site.Manager.CreateObject("Info", 3, "en", true))
+                    Assert.Null(infos.Get("sofa")); // the admin's info, by its page id
+                using (QuanoRen.ClassifiedsModule.Bll.Comment comments = (QuanoRen.ClassifiedsModule.Bll.Comment)site.Manager.CreateObject("Comment", 3, "en", false))
+                    Assert.Equal("editor", comments.List(-1, -1, null, null).Rows[0]["P2616_4_101"]);
+            }
+        }
+
+        [Fact]
         public void ManageComments()
         {
             using (TestSite site = new TestSite())
