@@ -144,6 +144,13 @@ namespace Backend.Tests
             string uploaded = Upload("Download", "UploadThumbnail", "&ID=" + id, "t.png", Png(40, 30));
             Assert.Equal(uploaded, D(id, "P1894_1_35"));
             Assert.True(File.Exists(site.MapPath(uploaded)));
+            Call("Download", "Delete", "&ID=" + id);
+            Assert.False(File.Exists(site.MapPath(uploaded)) || File.Exists(site.MapPath(picture)));
+
+            // a picture field naming another file of the site: deleting the download leaves that file
+            File.WriteAllText(site.MapPath("/readme.txt"), "site file");
+            Call("Download", "Delete", "&ID=" + Add("Download", out g, "Name", "Other", "Picture", "/readme.txt", "Thumbnail", "/readme.txt"));
+            Assert.True(File.Exists(site.MapPath("/readme.txt")));
         }
 
         [Fact]
@@ -193,6 +200,25 @@ namespace Backend.Tests
             Assert.Empty(List("Download.Platform"));
             Call("Download.Tag", "Delete", "&ID=" + V(List("Download.Tag").Single(), "P1894_14_70"));
             Assert.Empty(List("Download.Tag"));
+
+            // a download naming them, its other platform and tag lists left empty as its form allows
+            int two = Add("Download", out g, "Name", "Two", "PlatformNames", "|Windows|Linux|", "PlatformPageIDs", "|" + platform + "|linux|",
+                "TagNames", "|free|open|", "TagPageIDs", "|gratis|open|");
+            Call("Platform", "Delete", "&ID=" + platform);
+            Call("Tag", "Delete", "&ID=" + V(List("Tag").Single(), "P1894_15_166"));
+            Assert.Equal("|Linux| |linux| |open|", D(two, "P1894_1_64", "P1894_1_189", "P1894_1_193"));
+        }
+
+        [Fact]
+        public void ReparentingLeavesCategoriesWithLongerIdsAlone()
+        {
+            string[] c = new string[12];
+            for (int i = 1; i <= 11; i++) Assert.Equal(i, Add("Category", out c[i], "Name", "C" + i));
+            string g;
+            Add("Category", out g, "Name", "Under eleven", "ParentID", c[11]); // its edge 0.11 starts with category 1's 0.1
+            Call("Category", "Modify", "&ID=1", "ParentID", c[2]);
+            Call("Category", "Delete", "&ID=2");
+            Assert.Contains(List("Category"), r => V(r, "P1894_2_90") == "Under eleven");
         }
 
         [Fact]
@@ -268,6 +294,11 @@ namespace Backend.Tests
                 V(List("DownloadComment").Single(), "P1894_16_174", "P1894_16_182", "P1894_16_179"));
             Call("DownloadComment", "Delete", "&ID=" + id);
             Assert.Empty(List("DownloadComment"));
+
+            GuestBookTests.SignInEditor(site, false, 4, "DownloadComment:Add", "DownloadComment:List");
+            Assert.Equal(403, site.Call("InstanceID=4&Lang=en&Object=DownloadComment&Operation=Add", TestSite.Form("DownloadID", g, "Content", "x", "IsChecked", "true")).Status);
+            Call("DownloadComment", "Add", "", "DownloadID", g, "Content", "Mine", "Creator", "admin", "CreatorID", "00000001-0000-0000-0000-000000000001");
+            Assert.Equal("editor", V(List("DownloadComment").Single(), "P1894_16_175"));
         }
 
         [Fact]
