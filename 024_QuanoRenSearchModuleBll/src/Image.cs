@@ -81,7 +81,7 @@ namespace QuanoRen.SearchModule.Bll
                 return dtResult;
             }
             // Strips every non-digit, so "1,230" is stored as "1230". An empty capture stores "",
-            // which Convert.ToInt32 cannot parse.
+            // which GetRecordCount cannot parse.
             HttpContext.Current.Session["LastSearchResult"] = Regex.Replace(m.Groups["v"].Value, @"[^\d]*", "");
 
             MatchCollection results = Regex.Matches(
@@ -135,7 +135,7 @@ namespace QuanoRen.SearchModule.Bll
         {
             if (HttpContext.Current.Session["LastSearchResult"] != null)
             {
-                return Convert.ToInt32(HttpContext.Current.Session["LastSearchResult"]);
+                return (int)Math.Min(Convert.ToInt64(HttpContext.Current.Session["LastSearchResult"]), int.MaxValue);
             }
             else
             {
