@@ -139,7 +139,7 @@ namespace QuanoRen.SearchModule.Bll
         {
             if (HttpContext.Current.Session["LastSearchResult"] != null)
             {
-                return Convert.ToInt32(HttpContext.Current.Session["LastSearchResult"]);
+                return (int)Math.Min(Convert.ToInt64(HttpContext.Current.Session["LastSearchResult"]), int.MaxValue);
             }
             else
             {
