@@ -93,7 +93,7 @@ namespace QuanoRen.SearchModule.Bll
                 return dtResult;
             }
             // The count is stored as a digit string with commas removed, e.g. "1,234" becomes
-            // "1234", so Convert.ToInt32 can parse it later.
+            // "1234", so GetRecordCount can parse it later.
             HttpContext.Current.Session["LastSearchResult"] = m1.Groups["v"].Value.Replace(",", "");
 
             // Each result block is a div with class x or x1; a block missing a title, href or src
@@ -274,7 +274,7 @@ namespace QuanoRen.SearchModule.Bll
         {
             if (HttpContext.Current.Session["LastSearchResult"] != null)
             {
-                return Convert.ToInt32(HttpContext.Current.Session["LastSearchResult"]);
+                return (int)Math.Min(Convert.ToInt64(HttpContext.Current.Session["LastSearchResult"]), int.MaxValue);
             }
             else
             {
