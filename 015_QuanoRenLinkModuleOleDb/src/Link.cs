@@ -380,6 +380,15 @@ namespace QuanoRen.LinkModule.OleDb
     Command.CommandText = sql + " WHERE " + MapColumn("P1884_1_95") + "=?";
     Command.Parameters.Clear();
     Command.Parameters.Add("@" + "P1884_1_95", MapType("P1884_1_95")).Value = id;
+    if (CheckRight)
+    {
+     Dictionary<string, string> user = Manager.User;
+     if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+     {
+      Command.CommandText += " AND " + MapColumn("P1884_1_7") + "=?";
+      Command.Parameters.Add("@" + "P1884_1_7", MapType("P1884_1_7")).Value = new Guid(user["ID"]);
+     }
+    }
     DataReader = Command.ExecuteReader();
     if (DataReader.HasRows)
     {
@@ -388,12 +397,12 @@ namespace QuanoRen.LinkModule.OleDb
     else
     {
      DataReader.Close();
-     Match match = Regex.Match(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?");
+     Match match = Regex.Match(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$");
      if (match.Success)
      {
       id = new Guid(match.Value);
      }
-     else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+     else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
      {
       return null;
      }
@@ -563,7 +572,7 @@ namespace QuanoRen.LinkModule.OleDb
    Command.Parameters.Clear();
    Command.Parameters.Add("@" + "P1884_1_2", MapType("P1884_1_2")).Value = id;
    Command.CommandText = "SELECT " + MapColumn("P1884_1_21") + " FROM " + MapTable("O1884_1") + " WHERE " + MapColumn("P1884_1_2") + "=?";
-   string languages = Command.ExecuteScalar().ToString();
+   string languages = Convert.ToString(Command.ExecuteScalar());
    if (!languages.Contains("|" + Lang + "|"))
    {
     changes.Add("P1884_1_21", languages + Lang + "|");
@@ -1072,7 +1081,9 @@ namespace QuanoRen.LinkModule.OleDb
    else if (fromValue == toValue)
    {
     Command.CommandText = "UPDATE " + MapTable("O1884_1") + " SET " + MapColumn("P1884_1_16") + "=" + MapColumn("P1884_1_16") + "+1 WHERE "
-     + MapColumn("P1884_1_16") + ">=" + toValue;
+     + MapColumn("P1884_1_16") + ">" + toValue;
+    Command.ExecuteNonQuery();
+    Command.CommandText = "UPDATE " + MapTable("O1884_1") + " SET " + MapColumn("P1884_1_16") + "=" + (toValue + 1) + " WHERE " + MapColumn("P1884_1_2") + "=?";
     Command.ExecuteNonQuery();
    }
    else
@@ -1112,7 +1123,9 @@ namespace QuanoRen.LinkModule.OleDb
    else if (fromValue == toValue)
    {
     Command.CommandText = "UPDATE " + MapTable("O1884_1") + " SET " + MapColumn("P1884_1_17") + "=" + MapColumn("P1884_1_17") + "+1 WHERE "
-     + MapColumn("P1884_1_17") + ">=" + toValue;
+     + MapColumn("P1884_1_17") + ">" + toValue;
+    Command.ExecuteNonQuery();
+    Command.CommandText = "UPDATE " + MapTable("O1884_1") + " SET " + MapColumn("P1884_1_17") + "=" + (toValue + 1) + " WHERE " + MapColumn("P1884_1_2") + "=?";
     Command.ExecuteNonQuery();
    }
    else
