@@ -565,7 +565,7 @@ namespace QuanoRen.LinkModule.Bll
 
             Dictionary<string, object> item = Get(id);
             string s = item["P1884_2_55"].ToString();
-            if (s.StartsWith(@"/") && File.Exists(Manager.MapPath(s)))
+            if (s.StartsWith(@"/") && IsInPictureFolder(s) && File.Exists(Manager.MapPath(s)))
             {
                 File.Delete(Manager.MapPath(s));
             }
@@ -707,7 +707,7 @@ namespace QuanoRen.LinkModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -728,7 +728,7 @@ namespace QuanoRen.LinkModule.Bll
             {
                 Dictionary<string, object> item = this.Dal.Get(id);
                 string s = item["P1884_2_55"].ToString();
-                if ((!s.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)) && s.StartsWith(@"/") && File.Exists(Manager.MapPath(s)))
+                if ((!s.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)) && s.StartsWith(@"/") && IsInPictureFolder(s) && File.Exists(Manager.MapPath(s)))
                 {
                     File.Delete(Manager.MapPath(s));
                 }
@@ -741,6 +741,11 @@ namespace QuanoRen.LinkModule.Bll
                 this.Dal.Modify(id, changes);
                 SmartUpdate(id);
             }
+        }
+        private bool IsInPictureFolder(string picture)
+        {
+            string folder = Path.GetFullPath(Manager.MapPath(Manager.GetDataPath(InstanceID, Lang) + @"category/")).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(picture)).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
         }
         private QuanoRen.LinkModule.Dal.ICategory Dal
         {
