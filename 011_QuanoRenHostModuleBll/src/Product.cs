@@ -978,12 +978,12 @@ namespace QuanoRen.HostModule.Bll
             Dictionary<string, object> dtProduct = Dal.Get(id);
             string uploadFile = string.Empty;
             uploadFile = dtProduct["P1900_8_103"].ToString();
-            if (uploadFile.StartsWith("/") && File.Exists(Manager.MapPath(uploadFile)))
+            if (uploadFile.StartsWith("/") && IsInFolder(uploadFile, "P1900_1_4") && File.Exists(Manager.MapPath(uploadFile)))
             {
                 File.Delete(Manager.MapPath(uploadFile));
             }
             uploadFile = dtProduct["P1900_8_102"].ToString();
-            if (uploadFile.StartsWith("/") && File.Exists(Manager.MapPath(uploadFile)))
+            if (uploadFile.StartsWith("/") && IsInFolder(uploadFile, "P1900_1_5") && File.Exists(Manager.MapPath(uploadFile)))
             {
                 File.Delete(Manager.MapPath(uploadFile));
             }
@@ -995,7 +995,7 @@ namespace QuanoRen.HostModule.Bll
                     dtBasic = instanceConfig.GetBasicSettings();
                 }
                 uploadFile = dtBasic["P1900_1_10"].ToString().TrimEnd('/') + "/" + dtProduct["P1900_8_98"] + ".zip";
-                if (File.Exists(Manager.MapPath(uploadFile)))
+                if (IsInFolder(uploadFile, "P1900_1_10") && File.Exists(Manager.MapPath(uploadFile)))
                 {
                     File.Delete(Manager.MapPath(uploadFile));
                 }
@@ -1178,11 +1178,22 @@ namespace QuanoRen.HostModule.Bll
             return false;
         }
 
+        private bool IsInFolder(string file, string folderKey)
+        {
+            Dictionary<string, string> dtBasic = null;
+            using (InstanceConfig instanceConfig = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                dtBasic = instanceConfig.GetBasicSettings();
+            }
+            string folder = Path.GetFullPath(Manager.MapPath(dtBasic[folderKey].TrimEnd('/') + "/")).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(file)).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
+        }
+
         public void UploadPicture(string fieldName, ref string uploadFile, bool isLast)
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -1215,7 +1226,7 @@ namespace QuanoRen.HostModule.Bll
 
                 string originalPicture = dtProduct["P1900_8_102"].ToString();
                 if (!originalPicture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) &&
-                        originalPicture.StartsWith("/") && File.Exists(Manager.MapPath(originalPicture)))
+                        originalPicture.StartsWith("/") && IsInFolder(originalPicture, "P1900_1_5") && File.Exists(Manager.MapPath(originalPicture)))
                 {
                     File.Delete(Manager.MapPath(originalPicture));
                 }
@@ -1236,7 +1247,7 @@ namespace QuanoRen.HostModule.Bll
                     Manager.MakeSureFolderExist(Manager.MapPath(thumbnailFolder));
                     string originalThumbnail = dtProduct["P1900_8_103"].ToString();
                     if (!originalThumbnail.Equals(thumbnailFolder + fileName, StringComparison.InvariantCultureIgnoreCase) &&
-                            originalThumbnail.StartsWith("/") && File.Exists(Manager.MapPath(originalThumbnail)))
+                            originalThumbnail.StartsWith("/") && IsInFolder(originalThumbnail, "P1900_1_4") && File.Exists(Manager.MapPath(originalThumbnail)))
                     {
                         File.Delete(Manager.MapPath(originalThumbnail));
                     }
@@ -1258,7 +1269,7 @@ namespace QuanoRen.HostModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadThumbnail", Guid.Empty);
+                ValidateRight("UploadThumbnail", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -1291,7 +1302,7 @@ namespace QuanoRen.HostModule.Bll
 
                 string originalThumbnail = dtProduct["P1900_8_103"].ToString();
                 if (!originalThumbnail.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) &&
-                        originalThumbnail.StartsWith("/") && File.Exists(Manager.MapPath(originalThumbnail)))
+                        originalThumbnail.StartsWith("/") && IsInFolder(originalThumbnail, "P1900_1_4") && File.Exists(Manager.MapPath(originalThumbnail)))
                 {
                     File.Delete(Manager.MapPath(originalThumbnail));
                 }
@@ -1313,7 +1324,7 @@ namespace QuanoRen.HostModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadWebSite", Guid.Empty);
+                ValidateRight("UploadWebSite", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             if (!isLast)
@@ -1331,6 +1342,10 @@ namespace QuanoRen.HostModule.Bll
                 string fileFolder = dtBasic["P1900_1_10"].ToString().TrimEnd('/') + "/";
                 Manager.MakeSureFolderExist(Manager.MapPath(fileFolder));
                 uploadFile = fileFolder + dtProduct["P1900_8_98"] + ".zip";
+                if (!IsInFolder(uploadFile, "P1900_1_10"))
+                {
+                    throw new Exception("lang_header_param");
+                }
                 if (File.Exists(Manager.MapPath(uploadFile)))
                 {
                     File.Delete(Manager.MapPath(uploadFile));
@@ -1416,12 +1431,15 @@ namespace QuanoRen.HostModule.Bll
                             item["P1900_8_103"] = thumbnail;
                             Dal.Modify(id, item);
                         }
-                        Image image = Image.FromFile(Manager.MapPath(picture));
-                        ImageFormat imageFormat = image.RawFormat;
-                        Image.GetThumbnailImageAbort myCallback = ThumbnailCallback;
-                        Image t = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, myCallback, IntPtr.Zero);
-                        t.Save(Manager.MapPath(thumbnail), imageFormat);
-                        image.Dispose();
+                        using (Image image = Image.FromFile(Manager.MapPath(picture)))
+                        {
+                            ImageFormat imageFormat = image.RawFormat;
+                            Image.GetThumbnailImageAbort myCallback = ThumbnailCallback;
+                            using (Image t = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, myCallback, IntPtr.Zero))
+                            {
+                                t.Save(Manager.MapPath(thumbnail), imageFormat);
+                            }
+                        }
                     }
                 }
             }
