@@ -248,7 +248,7 @@ namespace QuanoRen.HostModule.Bll
 	        settings = config.GetBasicSettings();  //get instance config
 			}
       string file=settings["P1900_1_8"].ToString().TrimEnd('/')+"/"+item["P1900_12_232"]+".zip";
-				if(System.IO.File.Exists(Manager.MapPath(file))){
+				if(IsInFolder(Manager.MapPath(settings["P1900_1_8"].ToString().TrimEnd('/')+"/"),Manager.MapPath(file))&&System.IO.File.Exists(Manager.MapPath(file))){
 				  System.IO.File.Delete(Manager.MapPath(file));
 				}
 				#endregion
@@ -300,7 +300,7 @@ namespace QuanoRen.HostModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("Upload", System.Guid.Empty);
+                ValidateRight("Upload", ((IDalBase)Dal).GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             if (!isLast)
             {
@@ -315,12 +315,22 @@ namespace QuanoRen.HostModule.Bll
                 string file = settings["P1900_1_8"].ToString().TrimEnd('/') + "/";
                 Manager.MakeSureFolderExist(Manager.MapPath(file));
                 uploadFile = file + item["P1900_12_232"] + ".zip";
+                if (!IsInFolder(Manager.MapPath(file), Manager.MapPath(uploadFile)))
+                {
+                    throw new Exception("lang_header_param");
+                }
                 if (System.IO.File.Exists(Manager.MapPath(uploadFile)))
                 {
                     System.IO.File.Delete(Manager.MapPath(uploadFile));
                 }
             }
 
+        }
+
+        private static bool IsInFolder(string folder, string file)
+        {
+            string baseDir = System.IO.Path.GetFullPath(folder).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            return System.IO.Path.GetFullPath(file).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
         }
         #endregion
 
