@@ -183,7 +183,7 @@ namespace QuanoRen.HostModule.OleDb {
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1900_5_82", this.MapType("P1900_5_82")).Value = id;
                 Command.CommandText = "SELECT " + MapColumn("P1900_5_84", Lang) + " FROM " + MapTable("O1900_5") + " WHERE " + MapColumn("P1900_5_82") + "=?";
-                string oldvalue = Command.ExecuteScalar().ToString();
+                string oldvalue = Convert.ToString(Command.ExecuteScalar());
                 if (!oldvalue.Equals(changes["P1900_5_84" + Lang])) {
                     Command.Parameters.Insert(0, new QuanoRen.OleDbParameter("@P1900_5_84", OleDbType.VarWChar));
                     Command.Parameters[0].Value = changes["P1900_5_84" + Lang];
@@ -207,7 +207,7 @@ namespace QuanoRen.HostModule.OleDb {
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1900_5_82", this.MapType("P1900_5_82")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1900_5_93") + " FROM " + MapTable("O1900_5") + " WHERE " + MapColumn("P1900_5_82") + "=?";
-            string laglist = Command.ExecuteScalar().ToString();
+            string laglist = Convert.ToString(Command.ExecuteScalar());
             if (!laglist.Contains("|" + Lang + "|")) {
                 changes.Add("P1900_5_93", laglist + Lang + "|");
             }
@@ -243,7 +243,7 @@ namespace QuanoRen.HostModule.OleDb {
                 string oldptr = oldjerearchy + "." + id;
                 string ptr = changes["P1900_5_92"] + "." + id;
                 Command.CommandText = "UPDATE " + MapTable("O1900_5") + " SET " + MapColumn("P1900_5_92") + "='" + ptr + "' + Right(" + MapColumn("P1900_5_92") +
-                                      ",Len(" + MapColumn("P1900_5_92") + ") - " + oldptr.Length + ") WHERE " + MapColumn("P1900_5_92") + " LIKE '" + oldptr + "%'";
+                                      ",Len(" + MapColumn("P1900_5_92") + ") - " + oldptr.Length + ") WHERE " + MapColumn("P1900_5_92") + "='" + oldptr + "' OR " + MapColumn("P1900_5_92") + " LIKE '" + oldptr + ".%'";
                 Command.ExecuteNonQuery();
             }
 
@@ -363,7 +363,7 @@ namespace QuanoRen.HostModule.OleDb {
             string oldptr = oldjerearchy + "." + curid;
             string ptr = newjerarchy + "." + curid;
             Command.CommandText = "UPDATE " + MapTable("O1900_5") + " SET " + MapColumn("P1900_5_92") + "='" + ptr + "' + Right(" + MapColumn("P1900_5_92") +
-                                  ",Len(" + MapColumn("P1900_5_92") + ") - " + oldptr.Length + ") WHERE " + MapColumn("P1900_5_92") + " LIKE '" + oldptr + "%'";
+                                  ",Len(" + MapColumn("P1900_5_92") + ") - " + oldptr.Length + ") WHERE " + MapColumn("P1900_5_92") + "='" + oldptr + "' OR " + MapColumn("P1900_5_92") + " LIKE '" + oldptr + ".%'";
             Command.ExecuteNonQuery();
 
             Command.CommandText = "UPDATE " + MapTable("O1900_5") + " SET " + MapColumn("P1900_5_83") + "=?," + MapColumn("P1900_5_92") + "='" + newjerarchy + "' WHERE " +
