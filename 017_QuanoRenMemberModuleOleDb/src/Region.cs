@@ -156,7 +156,7 @@ namespace QuanoRen.MemberModule.OleDb
             base.Command.Parameters.Add("@P2086_3_44", base.MapType("P2086_3_44")).Value = id;
 
             base.Command.CommandText = "SELECT " + base.MapColumn("P2086_3_49") + " FROM " + base.MapTable("O2086_3") + " WHERE " + base.MapColumn("P2086_3_44") + "=?";
-            string content = base.Command.ExecuteScalar().ToString();
+            string content = Convert.ToString(base.Command.ExecuteScalar());
             if (!content.Contains("|" + base.Lang + "|"))
                 changes.Add("P2086_3_49", content + base.Lang + "|");
 
@@ -196,7 +196,7 @@ namespace QuanoRen.MemberModule.OleDb
                 string old = oldPos + "." + id;
                 string now = changes["P2086_3_48"] + "." + id;
                 base.Command.CommandText = "UPDATE " + base.MapTable("O2086_3") + " SET " + base.MapColumn("P2086_3_48") + "='" + now
-                    + "' + Right(" + base.MapColumn("P2086_3_48") + ",Len(" + base.MapColumn("P2086_3_48") + ") - " + old.Length + ") WHERE " + base.MapColumn("P2086_3_48") + " LIKE '" + old + "%'";
+                    + "' + Right(" + base.MapColumn("P2086_3_48") + ",Len(" + base.MapColumn("P2086_3_48") + ") - " + old.Length + ") WHERE " + base.MapColumn("P2086_3_48") + "='" + old + "' OR " + base.MapColumn("P2086_3_48") + " LIKE '" + old + ".%'";
                 base.Command.ExecuteNonQuery();
             }
 
@@ -289,7 +289,7 @@ namespace QuanoRen.MemberModule.OleDb
             string old = oldPos + "." + fromId;
             string now = newPos + "." + fromId;
             base.Command.CommandText = "UPDATE " + base.MapTable("O2086_3") + " SET " + base.MapColumn("P2086_3_48") + "='" + now
-                + "' + Right(" + base.MapColumn("P2086_3_48") + ",Len(" + base.MapColumn("P2086_3_48") + ") - " + old.Length + ") WHERE " + base.MapColumn("P2086_3_48") + " LIKE '" + old + "%'";
+                + "' + Right(" + base.MapColumn("P2086_3_48") + ",Len(" + base.MapColumn("P2086_3_48") + ") - " + old.Length + ") WHERE " + base.MapColumn("P2086_3_48") + "='" + old + "' OR " + base.MapColumn("P2086_3_48") + " LIKE '" + old + ".%'";
             base.Command.ExecuteNonQuery();
 
             base.Command.CommandText = "UPDATE " + base.MapTable("O2086_3") + " SET " + base.MapColumn("P2086_3_45") + "=?," + base.MapColumn("P2086_3_48") + "='" + newPos + "' WHERE " + base.MapColumn("P2086_3_44") + "=?";
