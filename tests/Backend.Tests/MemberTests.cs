@@ -43,13 +43,15 @@ namespace Backend.Tests
             {
                 Directory.CreateDirectory(site.MapPath("/data/0/"));
                 File.WriteAllText(site.MapPath("/data/0/") + "instance.config", "<configuration><BasicSettings><P2131_1_402>true</P2131_1_402></BasicSettings></configuration>");
-                string[] bob = { "Name", "bob", "Password", "secret1", "Email", "bob@x.org", "PasswordQuestion", "", "PasswordAnswer", "", "CheckCode", "ABCD" };
+                string[] bob = { "Name", "bob", "Password", "secret1", "Email", "bob@x.org", "PasswordQuestion", "", "PasswordAnswer", "", "CheckCode", "ABCD", "RoleID", "00000002-0000-0000-0000-000000000001" };
                 CheckCode("abcd");
                 Assert.Equal("lang_check_code_not_correct", site.Call(Q + "Member&Operation=Register", TestSite.Form("Name", "bob", "Password", "p", "Email", "bob@x.org", "CheckCode", "zz")).Body);
                 CheckCode("abcd");
                 string id = Text(site.Call(Q + "Member&Operation=Register", TestSite.Form(bob)));
                 Text(site.Call(Q + "Member&Operation=Login", TestSite.Form("Name", "bob", "Password", "secret1")));
                 Assert.Equal(id, site.Manager.User["ID"]);
+                // a registrant does not pick a role: the posted administrators' role is not stored
+                Assert.NotEqual("00000002-0000-0000-0000-000000000001", site.Manager.User["RoleID"]);
                 Assert.Equal("lang_member_cant_login", site.Call(Q + "Member&Operation=Login", TestSite.Form("Name", "bob", "Password", "wrong")).Body);
             }
         }
@@ -215,6 +217,25 @@ namespace Backend.Tests
                 Text(site.Call(Q + obj + "&Operation=Delete&ID=" + a));
                 list = Text(site.Call(Q + obj + "&Operation=List"));
                 Assert.Equal("C,B2", string.Join(",", Names(list, nameColumn)));
+            }
+        }
+
+        [Theory]
+        [InlineData("Region", "P2086_3_46")]
+        [InlineData("Industry", "P2086_4_53")]
+        public void ReparentingLeavesTheSubtreeOfASiblingWhoseIdStartsTheSame(string obj, string nameColumn)
+        {
+            using (TestSite site = new TestSite())
+            {
+                // ids 1 to 10, then K (id 11) under 10; 1 moves under 2, and deleting 2 deletes 1 but not K
+                List<string> guids = new List<string>();
+                for (int i = 1; i <= 10; i++) guids.Add(Text(site.Call(Q + obj + "&Operation=Add", TestSite.Form("Name", "N" + i))));
+                Text(site.Call(Q + obj + "&Operation=Add", TestSite.Form("Name", "K", "ParentID", guids[9])));
+                Text(site.Call(Q + obj + "&Operation=Modify&ID=1", TestSite.Form("ParentID", guids[1])));
+                Text(site.Call(Q + obj + "&Operation=Delete&ID=2"));
+                List<string> names = Names(Text(site.Call(Q + obj + "&Operation=List")), nameColumn);
+                Assert.Contains("K", names);
+                Assert.DoesNotContain("N1", names);
             }
         }
 
