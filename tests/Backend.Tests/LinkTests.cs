@@ -55,6 +55,9 @@ namespace Backend.Tests
             {
                 int a = AddLink(site, "alpha", "http://a.example.org/");
                 int b = AddLink(site, "beta", "http://b.example.org/");
+                // beta's logo is an image of the site that is not an uploaded logo
+                File.WriteAllText(site.MapPath("/shared.png"), "image");
+                Ok(site.Call(Link + "Link&Operation=Modify&ID=" + b, TestSite.Form("Logo", "/shared.png")));
                 Ok(site.Call(Link + "Link&Operation=Modify&ID=" + a, TestSite.Form("Name", "renamed", "Description", "about")));
                 Assert.Contains("renamed", List(site, "Link"));
 
@@ -87,6 +90,7 @@ namespace Backend.Tests
 
                 Op(site, "Link", "Delete", "ID=" + b);
                 Assert.DoesNotContain("beta", List(site, "Link"));
+                Assert.True(File.Exists(site.MapPath("/shared.png")));
             }
         }
 
