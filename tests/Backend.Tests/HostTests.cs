@@ -192,6 +192,9 @@ namespace Backend.Tests
                     Ok(site, obj + "&Operation=Delete&ID=" + id);
                     Assert.DoesNotContain("<P1900_", Ok(site, obj + "&Operation=List"));
                 }
+                site.Manager.Logout();
+                foreach (string obj in new[] { "Discount", "Percentage" })
+                    Assert.Equal(403, site.Call(Host + obj + "&Operation=Add", TestSite.Form("RoleInnerID", "3", "Amount", "70")).Status);
             }
         }
 
