@@ -203,6 +203,21 @@ namespace QuanoRen.MovieModule.Bll
 			if(this.CheckRight)
 			{
 				base.ValidateRight("Add",Guid.Empty);
+				string isChecked = item.ContainsKey("P1998_16_208") ? Convert.ToString(item["P1998_16_208"]) : "";
+				if(isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase))
+				{
+					base.ValidateRight("Check",Guid.Empty);
+				}
+			}
+			#endregion
+			
+			#region 自动添加创建人
+			Dictionary<string ,string > creator = base.Manager.User;
+			
+			if(creator != null)
+			{
+				item["P1998_16_199"] = creator["Name"];
+				item["P1998_16_200"] = new Guid(creator["ID"]);
 			}
 			#endregion
 			
@@ -277,6 +292,11 @@ namespace QuanoRen.MovieModule.Bll
 				guid = this.Dal.GetGuidFromInnerID(id);
 				//权限检查
 				base.ValidateRight("Modify",guid);
+				string isChecked = changes.ContainsKey("P1998_16_208") ? Convert.ToString(changes["P1998_16_208"]) : "";
+				if(isChecked != "" && isChecked != "0" && !"false".Equals(isChecked, StringComparison.OrdinalIgnoreCase))
+				{
+					base.ValidateRight("Check",guid);
+				}
 			}
 			#endregion
 			
