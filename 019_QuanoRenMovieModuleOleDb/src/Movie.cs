@@ -140,16 +140,25 @@ namespace QuanoRen.MovieModule.OleDb
                 Command.CommandText = sqlBuilder + " WHERE " + MapColumn("P1998_8_220") + "=?";
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1998_8_220", MapType("P1998_8_220")).Value = id;
+                if (CheckRight)
+                {
+                    Dictionary<string, string> myProfile = Manager.User;
+                    if (myProfile != null && Convert.ToBoolean(myProfile["HasSelfLimitation"]))
+                    {
+                        Command.CommandText += " AND " + MapColumn("P1998_8_137") + "=?";
+                        Command.Parameters.Add("@P1998_8_137", MapType("P1998_8_137")).Value = new Guid(myProfile["ID"]);
+                    }
+                }
                 DataReader = Command.ExecuteReader();
                 foundByName = DataReader.HasRows;
                 if (!foundByName)
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -336,7 +345,7 @@ namespace QuanoRen.MovieModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1998_8_127", MapType("P1998_8_127")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1998_8_150") + " FROM " + MapTable("O1998_8") + " WHERE " + MapColumn("P1998_8_127") + "=?";
-            string languages = Command.ExecuteScalar().ToString();
+            string languages = Convert.ToString(Command.ExecuteScalar());
             if (!languages.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1998_8_150", languages + Lang + "|");
@@ -459,7 +468,7 @@ namespace QuanoRen.MovieModule.OleDb
             else if (from_serialNumber == to_serialNumber)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1998_8") + " SET " + MapColumn("P1998_8_140") + "=" + MapColumn("P1998_8_140") + "+1 WHERE "
-                    + MapColumn("P1998_8_140") + ">=" + to_serialNumber;
+                    + MapColumn("P1998_8_140") + ">=" + to_serialNumber + " AND " + MapColumn("P1998_8_127") + "<>?";
                 Command.ExecuteNonQuery();
                 return;
             }
@@ -506,7 +515,7 @@ namespace QuanoRen.MovieModule.OleDb
             else if (from_serialNumber == to_serialNumber)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1998_8") + " SET " + MapColumn("P1998_8_141") + "=" + MapColumn("P1998_8_141") + "+1 WHERE "
-                    + MapColumn("P1998_8_141") + ">=" + to_serialNumber;
+                    + MapColumn("P1998_8_141") + ">=" + to_serialNumber + " AND " + MapColumn("P1998_8_127") + "<>?";
                 Command.ExecuteNonQuery();
                 return;
             }
@@ -786,7 +795,7 @@ namespace QuanoRen.MovieModule.OleDb
             while (DataReader.Read())
             {
                 #region 推动记录指针至当前记录
-                if (pageSize != -1)
+                if (page != -1 && pageSize != -1)
                 {
                     if (counter < start_recordIndex)
                     {
