@@ -122,16 +122,25 @@ namespace QuanoRen.MovieModule.OleDb
                 Command.CommandText = sqlBuilder + " WHERE " + MapColumn("P1998_5_250") + "=?";
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1998_5_250", MapType("P1998_5_250")).Value = id;
+                if (CheckRight)
+                {
+                    Dictionary<string, string> myProfile = Manager.User;
+                    if (myProfile != null && Convert.ToBoolean(myProfile["HasSelfLimitation"]))
+                    {
+                        Command.CommandText += " AND " + MapColumn("P1998_5_48") + "=?";
+                        Command.Parameters.Add("@P1998_5_48", MapType("P1998_5_48")).Value = new Guid(myProfile["ID"]);
+                    }
+                }
                 DataReader = Command.ExecuteReader();
                 foundByName = DataReader.HasRows;
                 if (!foundByName)
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -298,7 +307,7 @@ namespace QuanoRen.MovieModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1998_5_38", MapType("P1998_5_38")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1998_5_60") + " FROM " + MapTable("O1998_5") + " WHERE " + MapColumn("P1998_5_38") + "=?";
-            string languages = Command.ExecuteScalar().ToString();
+            string languages = Convert.ToString(Command.ExecuteScalar());
             if (!languages.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1998_5_60", languages + Lang + "|");
@@ -419,7 +428,7 @@ namespace QuanoRen.MovieModule.OleDb
             else if (from_serialNumber == to_serialNumber)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1998_5") + " SET " + MapColumn("P1998_5_51") + "=" + MapColumn("P1998_5_51") + "+1 WHERE "
-                    + MapColumn("P1998_5_51") + ">=" + to_serialNumber;
+                    + MapColumn("P1998_5_51") + ">=" + to_serialNumber + " AND " + MapColumn("P1998_5_38") + "<>?";
                 Command.ExecuteNonQuery();
                 return;
             }
@@ -466,7 +475,7 @@ namespace QuanoRen.MovieModule.OleDb
             else if (from_serialNumber == to_serialNumber)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1998_5") + " SET " + MapColumn("P1998_5_52") + "=" + MapColumn("P1998_5_52") + "+1 WHERE "
-                    + MapColumn("P1998_5_52") + ">=" + to_serialNumber;
+                    + MapColumn("P1998_5_52") + ">=" + to_serialNumber + " AND " + MapColumn("P1998_5_38") + "<>?";
                 Command.ExecuteNonQuery();
                 return;
             }
