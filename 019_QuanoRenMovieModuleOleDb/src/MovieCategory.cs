@@ -90,11 +90,11 @@ namespace QuanoRen.MovieModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -340,7 +340,7 @@ namespace QuanoRen.MovieModule.OleDb
 
             Command.CommandText = "SELECT " + MapColumn("P1998_7_85") + " FROM " + MapTable("O1998_7") + " WHERE " + MapColumn("P1998_7_75") + "=?";
 
-            string langset = Command.ExecuteScalar().ToString();
+            string langset = Convert.ToString(Command.ExecuteScalar());
 
             if (!langset.Contains("|" + Lang + "|"))
             {
@@ -387,7 +387,7 @@ namespace QuanoRen.MovieModule.OleDb
                 Command.CommandText = "UPDATE " + MapTable("O1998_7") + " SET " +
                     MapColumn("P1998_7_84") + "='" + newpath2 + "' + Right(" +
                     MapColumn("P1998_7_84") + ",Len(" + MapColumn("P1998_7_84") + ") - " + oldpath2.Length + ") WHERE " +
-                    MapColumn("P1998_7_84") + " LIKE '" + oldpath2 + "%'";
+                    MapColumn("P1998_7_84") + "='" + oldpath2 + "' OR " + MapColumn("P1998_7_84") + " LIKE '" + oldpath2 + ".%'";
                 Command.ExecuteNonQuery();
             }
             if (changes.ContainsKey("P1998_7_86"))
@@ -530,7 +530,7 @@ namespace QuanoRen.MovieModule.OleDb
             Command.CommandText = "UPDATE " + MapTable("O1998_7") + " SET " +
                 MapColumn("P1998_7_84") + "='" + newpath2 + "' + Right(" +
                 MapColumn("P1998_7_84") + ",Len(" + MapColumn("P1998_7_84") + ") - " + oldpath2.Length + ") WHERE " +
-                MapColumn("P1998_7_84") + " LIKE '" + oldpath2 + "%'";
+                MapColumn("P1998_7_84") + "='" + oldpath2 + "' OR " + MapColumn("P1998_7_84") + " LIKE '" + oldpath2 + ".%'";
             Command.ExecuteNonQuery();
 
             Command.CommandText = "UPDATE " + MapTable("O1998_7") + " SET " + MapColumn("P1998_7_76") + "=?," + MapColumn("P1998_7_84") + "='" + newpath + "' WHERE " + MapColumn("P1998_7_75") + "=?";
@@ -593,7 +593,7 @@ namespace QuanoRen.MovieModule.OleDb
             }
             else if (pi_o == np_o)
             {
-                Command.CommandText = "UPDATE " + MapTable("O1998_7") + " SET " + MapColumn("P1998_7_79") + "=" + MapColumn("P1998_7_79") + "+1 WHERE " + MapColumn("P1998_7_79") + ">=" + np_o;
+                Command.CommandText = "UPDATE " + MapTable("O1998_7") + " SET " + MapColumn("P1998_7_79") + "=" + MapColumn("P1998_7_79") + "+1 WHERE " + MapColumn("P1998_7_79") + ">=" + np_o + " AND " + MapColumn("P1998_7_75") + "<>?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -633,7 +633,7 @@ namespace QuanoRen.MovieModule.OleDb
             }
             else if (pi_o == np_o)
             {
-                Command.CommandText = "UPDATE " + MapTable("O1998_7") + " SET " + MapColumn("P1998_7_80") + "=" + MapColumn("P1998_7_80") + "+1 WHERE " + MapColumn("P1998_7_80") + ">=" + np_o;
+                Command.CommandText = "UPDATE " + MapTable("O1998_7") + " SET " + MapColumn("P1998_7_80") + "=" + MapColumn("P1998_7_80") + "+1 WHERE " + MapColumn("P1998_7_80") + ">=" + np_o + " AND " + MapColumn("P1998_7_75") + "<>?";
                 Command.ExecuteNonQuery();
             }
             else
