@@ -80,9 +80,9 @@ namespace QuanoRen.MovieModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                         return null;
                 }
             }
@@ -208,7 +208,7 @@ namespace QuanoRen.MovieModule.OleDb
             Command.Parameters.Add("@P1998_4_26", MapType("P1998_4_26")).Value = id;
             Command.CommandText = String.Concat("SELECT ", MapColumn("P1998_4_28"), " FROM ", MapTable("O1998_4"),
                 " WHERE ", MapColumn("P1998_4_26"), "=?");
-            string data = Command.ExecuteScalar().ToString();
+            string data = Convert.ToString(Command.ExecuteScalar());
             if (!data.Contains("|" + this.Lang + "|"))
                 changes.Add("P1998_4_28", data + this.Lang + "|");
 
