@@ -60,11 +60,11 @@ namespace QuanoRen.MovieModule.OleDb
                 if (!found)
                 {
                     base.DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -177,7 +177,7 @@ namespace QuanoRen.MovieModule.OleDb
                     if (base.Command.Parameters.Count > 0)
                     {
                         base.Command.CommandText = "SELECT TOP 1 " + base.MapColumn("P1998_14_278") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=" + id;
-                        string str4 = base.Command.ExecuteScalar().ToString();
+                        string str4 = Convert.ToString(base.Command.ExecuteScalar());
                         if (str4 == "")
                         {
                             str4 = id.ToString();
@@ -358,7 +358,7 @@ namespace QuanoRen.MovieModule.OleDb
                     if (base.Command.Parameters.Count > 0)
                     {
                         base.Command.CommandText = "SELECT TOP 1 " + base.MapColumn("P1998_14_278") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=" + id;
-                        string str5 = base.Command.ExecuteScalar().ToString();
+                        string str5 = Convert.ToString(base.Command.ExecuteScalar());
                         if (str5 == "")
                         {
                             str5 = id.ToString();
@@ -492,7 +492,7 @@ namespace QuanoRen.MovieModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1998_14_181", base.MapType("P1998_14_181")).Value = id;
             base.Command.CommandText = "SELECT " + base.MapColumn("P1998_14_184") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=?";
-            string str6 = base.Command.ExecuteScalar().ToString();
+            string str6 = Convert.ToString(base.Command.ExecuteScalar());
             if (!str6.Contains("|" + base.Lang + "|"))
             {
                 changes.Add("P1998_14_184", str6 + base.Lang + "|");
@@ -510,7 +510,7 @@ namespace QuanoRen.MovieModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1998_14_181", base.MapType("P1998_14_181")).Value = id;
             base.Command.CommandText = "SELECT TOP 1 " + base.MapColumn("P1998_14_278") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=" + id;
-            string str = base.Command.ExecuteScalar().ToString();
+            string str = Convert.ToString(base.Command.ExecuteScalar());
             if (str == "")
             {
                 str = id.ToString();
@@ -539,6 +539,8 @@ namespace QuanoRen.MovieModule.OleDb
                         string str5 = null;
                         string str6 = null;
                         string[] strArray = row[1].ToString().Split(new char[] { '|' });
+                        if (strArray.Length < row[4].ToString().Split(new char[] { '|' }).Length)
+                            Array.Resize(ref strArray, row[4].ToString().Split(new char[] { '|' }).Length);
                         string[] strArray2 = row[2].ToString().Split(new char[] { '|' });
                         string[] strArray3 = row[3].ToString().Split(new char[] { '|' });
                         string[] strArray4 = row[4].ToString().Split(new char[] { '|' });
@@ -592,6 +594,8 @@ namespace QuanoRen.MovieModule.OleDb
                         string str10 = null;
                         string str11 = null;
                         string[] strArray6 = row2[1].ToString().Split(new char[] { '|' });
+                        if (strArray6.Length < row2[4].ToString().Split(new char[] { '|' }).Length)
+                            Array.Resize(ref strArray6, row2[4].ToString().Split(new char[] { '|' }).Length);
                         string[] strArray7 = row2[2].ToString().Split(new char[] { '|' });
                         string[] strArray8 = row2[3].ToString().Split(new char[] { '|' });
                         string[] strArray9 = row2[4].ToString().Split(new char[] { '|' });
