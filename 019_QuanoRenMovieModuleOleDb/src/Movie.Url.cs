@@ -160,7 +160,7 @@ namespace QuanoRen.MovieModule.OleDb
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1998_10_97", MapType("P1998_10_97")).Value = id;
                 Command.CommandText = "SELECT " + MapColumn("P1998_10_109") + " FROM " + MapTable("O1998_10") + " WHERE " + MapColumn("P1998_10_97") + "=?";
-                string languages = Command.ExecuteScalar().ToString();
+                string languages = Convert.ToString(Command.ExecuteScalar());
                 if (!languages.Contains("|" + Lang + "|"))
                 {
                     changes.Add("P1998_10_109", languages + Lang + "|");
