@@ -140,6 +140,7 @@ namespace Backend.Tests
                 Op(site, "Movie.Url:IncrementError&ID=" + url);
                 Assert.Equal("1", Op(site, "Movie.Url:GetError&ID=" + url));
                 Up(site, "Movie.Url:UploadForPlay&ID=" + url, "1.wmv", new byte[] { 1, 2 });
+                Assert.Contains("<ref href=\"/data/9/play/1.wmv\" />", File.ReadAllText(site.MapPath("/cache/pack/9/en/" + url + ".asx")));
                 Up(site, "Movie.Url:UploadForDownload&ID=" + url, "1.zip", new byte[] { 3 });
                 string list = List(site, "Movie.Url", "&Condition=P1998_10_98=" + movie);
                 Assert.Contains("Part One", list);
@@ -286,17 +287,51 @@ namespace Backend.Tests
             {
                 string movie = Add(site, "Movie", "Name", "Film");
                 string person = Add(site, "Person", "Name", "Ann");
-                foreach (string[] c in new[] { new[] { "MovieComment", "MovieID", movie, "P1998_16_208" }, new[] { "PersonComment", "PersonID", person, "P1998_17_223" } })
+                foreach (string[] c in new[] { new[] { "MovieComment", "MovieID", movie, "P1998_16_208", "P1998_16_199", "P1998_16_207='Film'" }, new[] { "PersonComment", "PersonID", person, "P1998_17_223", "P1998_17_214", "P1998_17_222='Ann'" } })
                 {
-                    int id = Inner(site, c[0], Add(site, c[0], c[1], c[2], "Content", "nice", "IsChecked", "false"));
+                    int id = Inner(site, c[0], Add(site, c[0], c[1], c[2], "Content", "nice", "IsChecked", "false", "Creator", "Bob"));
                     Op(site, c[0] + ":Modify&ID=" + id, "Content", "very nice");
                     Op(site, c[0] + ":Check&ID=" + id);
-                    string list = List(site, c[0]);
-                    Assert.True(list.Contains("very nice") && list.Contains("<" + c[3] + ">true<"), list);
+                    string list = List(site, c[0], "&Condition=" + c[5]);
+                    Assert.True(list.Contains("very nice") && list.Contains("<" + c[3] + ">true<") && list.Contains("<" + c[4] + ">admin<"), list);
                     Op(site, c[0] + ":UnCheck&ID=" + id);
                     Assert.Contains("<" + c[3] + ">false<", List(site, c[0]));
                     Op(site, c[0] + ":Delete&ID=" + id);
                     Assert.DoesNotContain("very nice", List(site, c[0]));
+                }
+            }
+        }
+
+        [Fact]
+        public void DeleteAndUploadKeepFilesOutsideTheirFolder()
+        {
+            using (TestSite site = new TestSite())
+            {
+                int film = Inner(site, "Movie", Add(site, "Movie", "Name", "Film"));
+                Up(site, "Movie:UploadPicture&ID=" + film, "a.png", Png(5));
+                string picture = "/data/9/movie/big/a.png";
+                Up(site, "Company:UploadLogo&ID=" + Inner(site, "Company", Add(site, "Company", "Name", "Studio", "Logo", picture)), "logo.png", Png(5));
+                Op(site, "MovieCategory:Delete&ID=" + Inner(site, "MovieCategory", Add(site, "MovieCategory", "Name", "Top", "Picture", picture)));
+                Op(site, "Person:Delete&ID=" + Inner(site, "Person", Add(site, "Person", "Name", "Ann", "Picture", picture)));
+                Op(site, "Movie:Delete&ID=" + Inner(site, "Movie", Add(site, "Movie", "Name", "Copy", "Thumbnail", picture)));
+                Assert.True(File.Exists(site.MapPath(picture)));
+                Op(site, "Movie:Delete&ID=" + film);
+                Assert.False(File.Exists(site.MapPath(picture)));
+            }
+        }
+
+        [Fact]
+        public void ReparentingLeavesSiblingsWithTheSameLeadingDigits()
+        {
+            using (TestSite site = new TestSite())
+            {
+                foreach (string obj in new[] { "Region", "UrlCategory", "MovieCategory" })
+                {
+                    string[] ids = Enumerable.Range(1, 10).Select(i => Add(site, obj, "Name", obj + i)).ToArray();
+                    Add(site, obj, "Name", "Child", "ParentID", ids[9]);
+                    Op(site, obj + ":Modify&ID=1", "ParentID", ids[4]);
+                    Op(site, obj + ":Delete&ID=5");
+                    Assert.Contains("Child", List(site, obj));
                 }
             }
         }
