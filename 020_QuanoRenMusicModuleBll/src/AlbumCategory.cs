@@ -390,6 +390,12 @@ namespace QuanoRen.MusicModule.Bll
             }
             base.SmartUpdate(null, null, null, null, null, null);
         }
+
+        private bool IsInUploadFolder(string file)
+        {
+            string folder = Path.GetFullPath(this.Manager.MapPath(this.Manager.GetDataPath(InstanceID, Lang) + "album_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(this.Manager.MapPath(file)).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
+        }
         #endregion
 
         #region Select Method
@@ -676,7 +682,7 @@ namespace QuanoRen.MusicModule.Bll
 
             Dictionary<string, object> item = this.Get(id);
             string picture = item["P1999_14_221"].ToString();
-            if (picture.StartsWith("/") && File.Exists(this.Manager.MapPath(picture)))
+            if (picture.StartsWith("/") && IsInUploadFolder(picture) && File.Exists(this.Manager.MapPath(picture)))
             {
                 File.Delete(this.Manager.MapPath(picture));
             }
@@ -943,7 +949,7 @@ namespace QuanoRen.MusicModule.Bll
         {
             if (base.CheckRight)
             {
-                base.ValidateRight("UploadPicture", Guid.Empty);
+                base.ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -961,7 +967,7 @@ namespace QuanoRen.MusicModule.Bll
                 }
                 else
                 {
-                    uploadFile = uploadFolderVirtualPath + uploadFile;
+                    uploadFile = uploadFolderVirtualPath + Path.GetFileName(uploadFile);
                 }
             }
             else
@@ -972,6 +978,7 @@ namespace QuanoRen.MusicModule.Bll
 
                 if (!oldPic.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
                     && oldPic.StartsWith("/")
+                    && IsInUploadFolder(oldPic)
                     && File.Exists(this.Manager.MapPath(oldPic)))
                 {
                     File.Delete(this.Manager.MapPath(oldPic));
