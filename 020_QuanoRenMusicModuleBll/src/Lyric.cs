@@ -349,7 +349,7 @@ namespace QuanoRen.MusicModule.Bll
 			{
 				item["P1999_16_238"] = new Guid(user["ID"]); 
 			}
-			if (item.ContainsKey("P1999_16_240"))
+			if (item.ContainsKey("P1999_16_240") && item["P1999_16_240"].ToString() != string.Empty)
 			{
 				item["P1999_16_240"] = Convert.ToDateTime(item["P1999_16_240"]);
 			}
