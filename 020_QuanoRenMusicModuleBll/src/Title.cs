@@ -437,7 +437,7 @@ namespace QuanoRen.MusicModule.Bll
 				item["P1999_17_262"] = new Guid(user["ID"]);
 			}
 
-			if (item.ContainsKey("P1999_17_264"))
+			if (item.ContainsKey("P1999_17_264") && item["P1999_17_264"].ToString() != string.Empty)
 			{
 				item["P1999_17_264"] = Convert.ToDateTime(item["P1999_17_264"]);
 			}
