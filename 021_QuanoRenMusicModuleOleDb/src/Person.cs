@@ -70,6 +70,15 @@ namespace QuanoRen.MusicModule.OleDb
                 Command.CommandText = sql + " WHERE " + MapColumn("P1999_5_357") + "=?";
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1999_5_357", MapType("P1999_5_357")).Value = id;
+                if (CheckRight)
+                {
+                    Dictionary<string, string> user = Manager.User;
+                    if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+                    {
+                        Command.CommandText += " AND " + MapColumn("P1999_5_40") + "=?";
+                        Command.Parameters.Add("@P1999_5_40", MapType("P1999_5_40")).Value = new Guid(user["ID"]);
+                    }
+                }
 
                 DataReader = Command.ExecuteReader();
                 if (DataReader.HasRows)
@@ -77,9 +86,9 @@ namespace QuanoRen.MusicModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), "\\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), "^\\d+$"))
                         return null;
                 }
             }
@@ -214,7 +223,9 @@ namespace QuanoRen.MusicModule.OleDb
             else if (fn == tn)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_5") + " SET " + MapColumn(order) + "=" + MapColumn(order) +
-                                    "+1 WHERE " + MapColumn(order) + ">=" + tn;
+                                    "+1 WHERE " + MapColumn(order) + ">" + tn;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_5") + " SET " + MapColumn(order) + "=" + (tn + 1) + " WHERE " + MapColumn("P1999_5_30") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
