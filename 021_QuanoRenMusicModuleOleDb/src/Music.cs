@@ -111,6 +111,15 @@ namespace QuanoRen.MusicModule.OleDb
                 Command.CommandText = sql + " WHERE " + MapColumn("P1999_10_331") + "=?";
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1999_10_331", MapType("P1999_10_331")).Value = id;
+                if (CheckRight)
+                {
+                    Dictionary<string, string> user = Manager.User;
+                    if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+                    {
+                        Command.CommandText += " AND " + MapColumn("P1999_10_182") + "=?";
+                        Command.Parameters.Add("@P1999_10_182", MapType("P1999_10_182")).Value = new Guid(user["ID"]);
+                    }
+                }
 
                 DataReader = Command.ExecuteReader();
                 if (DataReader.HasRows)
@@ -118,9 +127,9 @@ namespace QuanoRen.MusicModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), "\\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), "^\\d+$"))
                         return null;
                 }
             }
@@ -273,7 +282,7 @@ namespace QuanoRen.MusicModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1999_10_172", MapType("P1999_10_172")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_10_196") + " FROM " + MapTable("O1999_10") + " WHERE " + MapColumn("P1999_10_172") + "=?";
-            string languages = Command.ExecuteScalar().ToString();
+            string languages = Convert.ToString(Command.ExecuteScalar());
             if (!languages.Contains("|" + Lang + "|"))
                 changes.Add("P1999_10_196", languages + Lang + "|");
             if (changes.ContainsKey("P1999_10_197"))
@@ -345,7 +354,10 @@ namespace QuanoRen.MusicModule.OleDb
             else if (fn == tn)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_10") + " SET " + MapColumn("P1999_10_187") + "=" + MapColumn("P1999_10_187") +
-                                    "+1 WHERE " + MapColumn("P1999_10_187") + ">=" + tn;
+                                    "+1 WHERE " + MapColumn("P1999_10_187") + ">" + tn;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_10") + " SET " + MapColumn("P1999_10_187") + "=" + (tn + 1) + " WHERE " +
+                                    MapColumn("P1999_10_172") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -384,7 +396,10 @@ namespace QuanoRen.MusicModule.OleDb
             else if (fn == tn)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_10") + " SET " + MapColumn("P1999_10_188") + "=" + MapColumn("P1999_10_188") +
-                                    "+1 WHERE " + MapColumn("P1999_10_188") + ">=" + tn;
+                                    "+1 WHERE " + MapColumn("P1999_10_188") + ">" + tn;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_10") + " SET " + MapColumn("P1999_10_188") + "=" + (tn + 1) + " WHERE " +
+                                    MapColumn("P1999_10_172") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -637,7 +652,7 @@ namespace QuanoRen.MusicModule.OleDb
             DataReader = Command.ExecuteReader();
             while (DataReader.Read())
             {
-                if (pageSize != -1)
+                if (page != -1 && pageSize != -1)
                 {
                     if (i < minIndex)
                     {
@@ -1205,7 +1220,7 @@ namespace QuanoRen.MusicModule.OleDb
                 DataReader = Command.ExecuteReader();
                 while (DataReader.Read())
                 {
-                    if (pageSize != -1)
+                    if (page != -1 && pageSize != -1)
                     {
                         if (i < minIndex)
                         {
@@ -1283,7 +1298,7 @@ namespace QuanoRen.MusicModule.OleDb
                 DataReader = Command.ExecuteReader();
                 while (DataReader.Read())
                 {
-                    if (pageSize != -1)
+                    if (page != -1 && pageSize != -1)
                     {
                         if (i < minIndex)
                         {
@@ -1479,7 +1494,7 @@ namespace QuanoRen.MusicModule.OleDb
                 DataReader = Command.ExecuteReader();
                 while (DataReader.Read())
                 {
-                    if (pageSize != -1)
+                    if (page != -1 && pageSize != -1)
                     {
                         if (i < minIndex)
                         {
@@ -1557,7 +1572,7 @@ namespace QuanoRen.MusicModule.OleDb
                 DataReader = Command.ExecuteReader();
                 while (DataReader.Read())
                 {
-                    if (pageSize != -1)
+                    if (page != -1 && pageSize != -1)
                     {
                         if (i < minIndex)
                         {
@@ -1753,7 +1768,7 @@ namespace QuanoRen.MusicModule.OleDb
                 DataReader = Command.ExecuteReader();
                 while (DataReader.Read())
                 {
-                    if (pageSize != -1)
+                    if (page != -1 && pageSize != -1)
                     {
                         if (i < minIndex)
                         {
@@ -1831,7 +1846,7 @@ namespace QuanoRen.MusicModule.OleDb
                 DataReader = Command.ExecuteReader();
                 while (DataReader.Read())
                 {
-                    if (pageSize != -1)
+                    if (page != -1 && pageSize != -1)
                     {
                         if (i < minIndex)
                         {
