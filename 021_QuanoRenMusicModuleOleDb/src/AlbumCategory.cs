@@ -79,8 +79,8 @@ namespace QuanoRen.MusicModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?")) id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+")) return null;
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$")) id = new Guid(id.ToString());
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$")) return null;
                 }
             }
 
@@ -307,7 +307,7 @@ namespace QuanoRen.MusicModule.OleDb
             Command.Parameters.Add("@P1999_14_218", MapType("P1999_14_218")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_14_228")
                 + " FROM " + MapTable("O1999_14") + " WHERE " + MapColumn("P1999_14_218") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1999_14_228", langs + Lang + "|");
@@ -353,8 +353,8 @@ namespace QuanoRen.MusicModule.OleDb
                 string newsort = changes["P1999_14_227"] + "." + id;
                 Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET "
                     + MapColumn("P1999_14_227") + "='" + newsort + "' + Right(" + MapColumn("P1999_14_227") + ",Len("
-					+ MapColumn("P1999_14_227") + ") - " + oldsort.Length + ") WHERE " + MapColumn("P1999_14_227") + " LIKE '"
-                    + oldsort + "%'";
+					+ MapColumn("P1999_14_227") + ") - " + oldsort.Length + ") WHERE " + MapColumn("P1999_14_227") + "='" + oldsort + "' OR " + MapColumn("P1999_14_227") + " LIKE '"
+                    + oldsort + ".%'";
                 Command.ExecuteNonQuery();
             }
 
@@ -491,7 +491,7 @@ namespace QuanoRen.MusicModule.OleDb
             string newTag = newFatherSort + "." + idfrom;
             Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET " + MapColumn("P1999_14_227")
                 + "='" + newTag + "' + Right(" + MapColumn("P1999_14_227") + ",Len(" + MapColumn("P1999_14_227")
-				+ ") - " + oldTag.Length + ") WHERE " + MapColumn("P1999_14_227") + " LIKE '" + oldTag + "%'";
+				+ ") - " + oldTag.Length + ") WHERE " + MapColumn("P1999_14_227") + "='" + oldTag + "' OR " + MapColumn("P1999_14_227") + " LIKE '" + oldTag + ".%'";
             Command.ExecuteNonQuery();
 
             Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET " + MapColumn("P1999_14_219")
@@ -519,8 +519,14 @@ namespace QuanoRen.MusicModule.OleDb
             else if (tosortid == fromsortid)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET " + MapColumn("P1999_14_226")
-                    + "=" + MapColumn("P1999_14_226") + "+1 WHERE " + MapColumn("P1999_14_226") + ">="
+                    + "=" + MapColumn("P1999_14_226") + "+1 WHERE " + MapColumn("P1999_14_226") + ">"
                     + fromsortid;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET " + MapColumn("P1999_14_226")
+                    + "=" + (fromsortid + 1)
+                    + " WHERE " + MapColumn("P1999_14_218") + "=?";
+                Command.Parameters.Clear();
+				Command.Parameters.Add("@P1999_14_218", MapType("P1999_14_218")).Value = from;
                 Command.ExecuteNonQuery();
             }
             else
@@ -575,8 +581,12 @@ namespace QuanoRen.MusicModule.OleDb
             else if (fromsortid == tosortid)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET " + MapColumn("P1999_14_222")
-                    + "=" + MapColumn("P1999_14_222") + "+1 WHERE " + MapColumn("P1999_14_222") + ">="
+                    + "=" + MapColumn("P1999_14_222") + "+1 WHERE " + MapColumn("P1999_14_222") + ">"
                     + tosortid;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET " + MapColumn("P1999_14_222")
+                    + "=" + (tosortid + 1)
+                    + " WHERE " + MapColumn("P1999_14_218") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -629,8 +639,12 @@ namespace QuanoRen.MusicModule.OleDb
             else if (fromsortid == tosortid)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET " + MapColumn("P1999_14_223")
-                    + "=" + MapColumn("P1999_14_223") + "+1 WHERE " + MapColumn("P1999_14_223") + ">="
+                    + "=" + MapColumn("P1999_14_223") + "+1 WHERE " + MapColumn("P1999_14_223") + ">"
                     + tosortid;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_14") + " SET " + MapColumn("P1999_14_223")
+                    + "=" + (tosortid + 1)
+                    + " WHERE " + MapColumn("P1999_14_218") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -759,7 +773,7 @@ namespace QuanoRen.MusicModule.OleDb
             while (DataReader.Read())
             {
 
-                if (pageSize != -1)
+                if (page != -1 && pageSize != -1)
                 {
                     if (i < start)
                     {
