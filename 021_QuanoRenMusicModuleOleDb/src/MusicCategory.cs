@@ -79,9 +79,9 @@ namespace QuanoRen.MusicModule.OleDb {
                 DataReader = Command.ExecuteReader();
                 if (!DataReader.HasRows) {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?")) {
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$")) {
                         id = new Guid(id.ToString());
-                    } else if (!Regex.IsMatch(id.ToString(), @"\d+")) {
+                    } else if (!Regex.IsMatch(id.ToString(), @"^\d+$")) {
                         return null;
                     }
                 } else {
@@ -366,7 +366,7 @@ namespace QuanoRen.MusicModule.OleDb {
                                     + "='" + newPath + "' + Right("
                                     + this.MapColumn("P1999_9_143") + ",Len("
                                     + this.MapColumn("P1999_9_143") + ") - " + oldPath.Length
-                                    + ") WHERE " + this.MapColumn("P1999_9_143") + " LIKE '" + oldPath + "%'";
+                                    + ") WHERE " + this.MapColumn("P1999_9_143") + "='" + oldPath + "' OR " + this.MapColumn("P1999_9_143") + " LIKE '" + oldPath + ".%'";
                 Command.ExecuteNonQuery();
             }
             if (changes.ContainsKey("P1999_9_145")) {
@@ -527,7 +527,7 @@ namespace QuanoRen.MusicModule.OleDb {
                                 + "='" + newPath + "' + Right("
                                 + this.MapColumn("P1999_9_143") + ",Len("
                                 + this.MapColumn("P1999_9_143") + ") - " + oldPath.Length
-                                + ") WHERE " + this.MapColumn("P1999_9_143") + " LIKE '" + oldPath + "%'";
+                                + ") WHERE " + this.MapColumn("P1999_9_143") + "='" + oldPath + "' OR " + this.MapColumn("P1999_9_143") + " LIKE '" + oldPath + ".%'";
             Command.ExecuteNonQuery();
             //set the category's ParentGuid and Path
             Command.CommandText = "UPDATE "
@@ -575,7 +575,17 @@ namespace QuanoRen.MusicModule.OleDb {
                                     + "=" + this.MapColumn("P1999_9_142")
                                     + "+1 WHERE "
                                     + this.MapColumn("P1999_9_142")
-                                    + ">=" + newOrder;
+                                    + ">" + newOrder;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE "
+                                    + this.MapTable("O1999_9")
+                                    + " SET "
+                                    + this.MapColumn("P1999_9_142")
+                                    + "=" + (newOrder + 1)
+                                    + " WHERE "
+                                    + this.MapColumn("P1999_9_134") + "=?";
+                Command.Parameters.Clear();
+                Command.Parameters.Add("@P1999_9_134", this.MapType("P1999_9_134")).Value = from;
                 Command.ExecuteNonQuery();
             } else {
                 //move up
@@ -662,7 +672,15 @@ namespace QuanoRen.MusicModule.OleDb {
                                     + "=" + this.MapColumn("P1999_9_138")
                                     + "+1 WHERE "
                                     + this.MapColumn("P1999_9_138")
-                                    + ">=" + newRecommend;
+                                    + ">" + newRecommend;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE "
+                                    + this.MapTable("O1999_9")
+                                    + " SET "
+                                    + this.MapColumn("P1999_9_138")
+                                    + "=" + (newRecommend + 1)
+                                    + " WHERE "
+                                    + this.MapColumn("P1999_9_134") + "=?";
                 Command.ExecuteNonQuery();
             } else {
                 //move up
@@ -747,7 +765,15 @@ namespace QuanoRen.MusicModule.OleDb {
                                     + "=" + this.MapColumn("P1999_9_139")
                                     + "+1 WHERE "
                                     + this.MapColumn("P1999_9_139")
-                                    + ">=" + newHold;
+                                    + ">" + newHold;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE "
+                                    + this.MapTable("O1999_9")
+                                    + " SET "
+                                    + this.MapColumn("P1999_9_139")
+                                    + "=" + (newHold + 1)
+                                    + " WHERE "
+                                    + this.MapColumn("P1999_9_134") + "=?";
                 Command.ExecuteNonQuery();
             } else {
                 //move up
