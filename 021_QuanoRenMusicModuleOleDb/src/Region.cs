@@ -63,11 +63,11 @@ namespace QuanoRen.MusicModule.OleDb
 				else
 				{
 					DataReader.Close();
-					if(Regex.IsMatch(id.ToString(), "\\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\\}?"))
+					if(Regex.IsMatch(id.ToString(), "^\\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\\}?$"))
 					{
 						id = new Guid(id.ToString());
 					}
-					else if(!Regex.IsMatch(id.ToString(), "\\d+"))
+					else if(!Regex.IsMatch(id.ToString(), "^\\d+$"))
 					{
 						return null;
 					}
@@ -211,7 +211,7 @@ namespace QuanoRen.MusicModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P1999_2_15",MapType("P1999_2_15")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P1999_2_20") + " FROM " + MapTable("O1999_2") + " WHERE " + MapColumn("P1999_2_15") + "=?";
-			string lang = Command.ExecuteScalar().ToString();
+			string lang = Convert.ToString(Command.ExecuteScalar());
 			if(!lang.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P1999_2_20",lang + Lang + "|");
@@ -250,7 +250,7 @@ namespace QuanoRen.MusicModule.OleDb
 				}
 				string strP1999_2_19 = strP1999_2_191 + "." + id;
 				string strP1999_2_19New = changes["P1999_2_19"] + "." + id;
-				Command.CommandText = "UPDATE " + MapTable("O1999_2") + " SET " + MapColumn("P1999_2_19") + "='" + strP1999_2_19New + "' + Right(" + MapColumn("P1999_2_19") + ",Len(" + MapColumn("P1999_2_19") + ") - " + strP1999_2_19.Length + ") WHERE " + MapColumn("P1999_2_19") + " LIKE '" + strP1999_2_19 + "%'";
+				Command.CommandText = "UPDATE " + MapTable("O1999_2") + " SET " + MapColumn("P1999_2_19") + "='" + strP1999_2_19New + "' + Right(" + MapColumn("P1999_2_19") + ",Len(" + MapColumn("P1999_2_19") + ") - " + strP1999_2_19.Length + ") WHERE " + MapColumn("P1999_2_19") + "='" + strP1999_2_19 + "' OR " + MapColumn("P1999_2_19") + " LIKE '" + strP1999_2_19 + ".%'";
 				Command.ExecuteNonQuery();
 			}
 			StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1999_2") + " SET ");
@@ -326,7 +326,7 @@ namespace QuanoRen.MusicModule.OleDb
 			}
 			string strOldLvl1 = strOldParentLvl + "." + fromId;
 			string strNewLvl1 = strNewParentLvl + "." + fromId;
-			Command.CommandText = "UPDATE " + MapTable("O1999_2") + " SET " + MapColumn("P1999_2_19") + "='" + strNewLvl1 + "' + Right(" + MapColumn("P1999_2_19") + ",Len(" + MapColumn("P1999_2_19") + ") - " + strOldLvl1.Length + ") WHERE " + MapColumn("P1999_2_19") + " LIKE '" + strOldLvl1 + "%'";
+			Command.CommandText = "UPDATE " + MapTable("O1999_2") + " SET " + MapColumn("P1999_2_19") + "='" + strNewLvl1 + "' + Right(" + MapColumn("P1999_2_19") + ",Len(" + MapColumn("P1999_2_19") + ") - " + strOldLvl1.Length + ") WHERE " + MapColumn("P1999_2_19") + "='" + strOldLvl1 + "' OR " + MapColumn("P1999_2_19") + " LIKE '" + strOldLvl1 + ".%'";
 			Command.ExecuteNonQuery();
 			Command.CommandText = "UPDATE " + MapTable("O1999_2") + " SET " + MapColumn("P1999_2_16") + "=?," + MapColumn("P1999_2_19") + "='" + strNewParentLvl + "' WHERE " + MapColumn("P1999_2_15") + "=?";
 			Command.Parameters.Clear();
