@@ -63,11 +63,11 @@ namespace QuanoRen.MusicModule.OleDb
                 else
                 {
                     DataReader.Close();
-                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -186,7 +186,7 @@ namespace QuanoRen.MusicModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1999_3_22", MapType("P1999_3_22")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_3_24") + " FROM " + MapTable("O1999_3") + " WHERE " + MapColumn("P1999_3_22") + "=?";
-            string attached = Command.ExecuteScalar().ToString();
+            string attached = Convert.ToString(Command.ExecuteScalar());
             if (!attached.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1999_3_24", attached + Lang + "|");
@@ -263,7 +263,7 @@ namespace QuanoRen.MusicModule.OleDb
             DataReader = Command.ExecuteReader();
             while (DataReader.Read())
             {
-                if (pageSize != -1)
+                if (page != -1 && pageSize != -1)
                 {
                     if (rsNo < skip)
                     {
