@@ -147,7 +147,7 @@ namespace QuanoRen.MusicModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1999_16_237", MapType("P1999_16_237")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_16_257") + " FROM " + MapTable("O1999_16") + " WHERE " + MapColumn("P1999_16_237") + "=?";
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + Lang + "|"))
                 changes.Add("P1999_16_257", lang + Lang + "|");
             if (changes.ContainsKey("P1999_16_253"))
@@ -228,7 +228,9 @@ namespace QuanoRen.MusicModule.OleDb
             else if (p2 == p1)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_16") + " SET " + MapColumn("P1999_16_246") + "=" + MapColumn("P1999_16_246") +
-                    "+1 WHERE " + MapColumn("P1999_16_246") + ">=" + p1;
+                    "+1 WHERE " + MapColumn("P1999_16_246") + ">" + p1;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_16") + " SET " + MapColumn("P1999_16_246") + "=" + (p1 + 1) + " WHERE " + MapColumn("P1999_16_237") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -270,7 +272,9 @@ namespace QuanoRen.MusicModule.OleDb
             else if (p2 == p1)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_16") + " SET " + MapColumn("P1999_16_247") + "=" + MapColumn("P1999_16_247") +
-                    "+1 WHERE " + MapColumn("P1999_16_247") + ">=" + p1;
+                    "+1 WHERE " + MapColumn("P1999_16_247") + ">" + p1;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_16") + " SET " + MapColumn("P1999_16_247") + "=" + (p1 + 1) + " WHERE " + MapColumn("P1999_16_237") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
