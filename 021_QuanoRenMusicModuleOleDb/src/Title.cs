@@ -212,7 +212,7 @@ namespace QuanoRen.MusicModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@" + "P1999_17_259", MapType("P1999_17_259")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_17_275") + " FROM " + MapTable("O1999_17") + " WHERE " + MapColumn("P1999_17_259") + "=?";
-            string existLanguages = Command.ExecuteScalar().ToString();
+            string existLanguages = Convert.ToString(Command.ExecuteScalar());
             if (!existLanguages.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1999_17_275", existLanguages + Lang + "|");
@@ -320,8 +320,10 @@ namespace QuanoRen.MusicModule.OleDb
             else if (fromOrder == toOrder)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_17") + " SET " + MapColumn("P1999_17_268") + "=" + MapColumn("P1999_17_268") + "+1" +
-                                      " WHERE " + MapColumn("P1999_17_268") + ">=" + toOrder;
+                                      " WHERE " + MapColumn("P1999_17_268") + ">" + toOrder;
 
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_17") + " SET " + MapColumn("P1999_17_268") + "=" + (toOrder + 1) + " WHERE " + MapColumn("P1999_17_259") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -370,8 +372,10 @@ namespace QuanoRen.MusicModule.OleDb
             else if (fromOrder == toOrder)
             {
                 Command.CommandText = "UPDATE " + MapTable("O1999_17") + " SET " + MapColumn("P1999_17_269") + "=" + MapColumn("P1999_17_269") + "+1" +
-                                      " WHERE " + MapColumn("P1999_17_269") + ">=" + toOrder;
+                                      " WHERE " + MapColumn("P1999_17_269") + ">" + toOrder;
 
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1999_17") + " SET " + MapColumn("P1999_17_269") + "=" + (toOrder + 1) + " WHERE " + MapColumn("P1999_17_259") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
