@@ -117,7 +117,7 @@ namespace QuanoRen.MusicModule.OleDb
 
             Command.Parameters.Add("@P1999_20_290", MapType("P1999_20_290")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1999_20_301") + " FROM " + MapTable("O1999_20") + " WHERE " + MapColumn("P1999_20_290") + "=?";
-            string ba = Command.ExecuteScalar().ToString();
+            string ba = Convert.ToString(Command.ExecuteScalar());
             if (!ba.Contains("|" + Lang + "|"))
                 changes.Add("P1999_20_301", ba + Lang + "|");
 
@@ -185,7 +185,7 @@ namespace QuanoRen.MusicModule.OleDb
                     sbCondition.Remove(m.Index, m.Length);
                     sbCondition.Insert(m.Index, " m." + MapColumn("P1999_10_172") + "=" + m.Groups["v"].Value + " ");
                 }
-                m = Regex.Match(sbCondition.ToString(), @"(?<!\w)P1999_20_303\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                m = Regex.Match(sbCondition.ToString(), @"(?<!\w)P1999_20_303\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
                     sbCondition.Remove(m.Index, m.Length);
@@ -293,7 +293,7 @@ namespace QuanoRen.MusicModule.OleDb
                     sbCondition.Remove(m.Index, m.Length);
                     sbCondition.Insert(m.Index, " m." + MapColumn("P1999_10_172") + "=" + m.Groups["v"].Value + " ");
                 }
-                m = Regex.Match(sbCondition.ToString(), @"(?<!\w)P1999_20_303\s?=\s?('|"")(?<v>.*)\2(\s|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                m = Regex.Match(sbCondition.ToString(), @"(?<!\w)P1999_20_303\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
                     sbCondition.Remove(m.Index, m.Length);
