@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
+using Mono.Data.Sqlite;
 using QuanoRen;
 using Xunit;
 
@@ -89,10 +90,13 @@ namespace Backend.Tests
             Assert.Equal("<asx version=\"3.0\"><entry><title>Song</title><ref href=\"http://x/a.mp3\" /></entry></asx>", File.ReadAllText(pack));
             Ok("Music", "CreateAllPackFile");
             Assert.False(File.Exists(pack));
+            Ok("Music", "Modify", "&ID=1", "Name", "\u6b4c");
             Invoke("Music", "Get", 1);
             Assert.True(File.Exists(pack));
+            Assert.Contains("<title>\u6b4c</title>", File.ReadAllText(pack));
 
             Assert.Equal("/data/10/play/a.mp3", Upload("Music", "UploadForPlay", "&ID=1", "a.mp3", new byte[] { 1, 2 }));
+            Assert.Contains("href=\"/data/10/play/a.mp3\"", File.ReadAllText(pack));
             string down = Upload("Music", "UploadForDownload", "&ID=1", "b.mp3", new byte[] { 3 });
             Assert.Equal(down, Value(Ok("Music", "List"), "P1999_10_179"));
         }
@@ -149,6 +153,11 @@ namespace Backend.Tests
             Assert.True(File.Exists(site.MapPath(made)), made);
             Ok(obj, "Delete", "&ID=1");
             Assert.Equal(1, Rows(Ok(obj, "List")));
+            Assert.False(File.Exists(site.MapPath(made)));
+            File.WriteAllText(site.MapPath("/keep.png"), "");
+            Ok(obj, "Modify", "&ID=2", "Picture", "/keep.png", "Thumbnail", "/keep.png");
+            Ok(obj, "Delete", "&ID=2");
+            Assert.True(File.Exists(site.MapPath("/keep.png")));
         }
 
         [Theory]
@@ -187,6 +196,8 @@ namespace Backend.Tests
             Assert.Equal("/data/10/en/" + folder + "/p.png", Upload(obj, "UploadPicture", "&ID=1", "p.png"));
             Ok(obj, "Delete", "&ID=2");
             Assert.Contains("Rock2", Ok(obj, "List").Body);
+            Ok(obj, "Delete", "&ID=1");
+            Assert.False(File.Exists(site.MapPath("/data/10/en/" + folder + "/p.png")));
         }
 
         [Fact]
@@ -211,29 +222,57 @@ namespace Backend.Tests
             }
             Ok("Tag", "IncrementHitCount", "&ID=1");
             Assert.Equal("1", Ok("Tag", "GetHitCount", "&ID=1").Body);
+            File.WriteAllText(site.MapPath("/keep.png"), "");
+            Ok("Company", "Modify", "&ID=1", "Logo", "/keep.png");
             string logo = Upload("Company", "UploadLogo", "&ID=1", "logo.png");
+            Assert.True(File.Exists(site.MapPath("/keep.png")));
             Assert.Equal(logo, Value(Ok("Company", "List"), "P1999_18_287"));
             foreach (string obj in new[] { "Company", "Language", "Sex", "Tag" })
                 Assert.Equal(0, Rows(Ok(obj, "Delete", "&ID=1")) + Rows(Ok(obj, "List")));
         }
 
         [Theory]
-        [InlineData("MusicComment", "Music", "MusicID", "P1999_20_300")]
-        [InlineData("AlbumComment", "Album", "AlbumID", "P1999_21_315")]
-        [InlineData("PersonComment", "Person", "PersonID", "P1999_22_330")]
-        public void Comments_AreManaged(string obj, string owner, string ownerField, string isChecked)
+        [InlineData("MusicComment", "Music", "MusicID", "P1999_20_300", "P1999_20_294", "P1999_20_303")]
+        [InlineData("AlbumComment", "Album", "AlbumID", "P1999_21_315", "P1999_21_309", "P1999_21_318")]
+        [InlineData("PersonComment", "Person", "PersonID", "P1999_22_330", "P1999_22_324", "P1999_22_333")]
+        public void Comments_AreManaged(string obj, string owner, string ownerField, string isChecked, string creator, string ownerName)
         {
             string to = Ok(owner, "Add", "", "Name", "X").Body;
-            Ok(obj, "Add", "", ownerField, to, "Content", "nice");
+            Ok(obj, "Add", "", ownerField, to, "Content", "nice", "Creator", "bob", "CreatorID", Guid.NewGuid().ToString());
             Ok(obj, "Modify", "&ID=1", "Content", "nicer");
             Ok(obj, "Check", "&ID=1");
             Reply r = Ok(obj, "List");
             Assert.Contains(">nicer<", r.Body);
             Assert.Equal("true", Value(r, isChecked));
+            Assert.Equal("admin", Value(r, creator));
+            Assert.Equal(1, Rows(List(obj, ownerName + "='X'")));
             Ok(obj, "UnCheck", "&ID=1");
             Assert.Equal("false", Value(Ok(obj, "List"), isChecked));
             Ok(obj, "Delete", "&ID=1");
             Assert.Equal(0, Rows(Ok(obj, "List")));
+        }
+
+        [Fact]
+        public void Comments_AreApprovedOnlyWithTheCheckRight()
+        {
+            const string editors = "00000002-0000-0000-0000-000000000002";
+            string[] objs = { "MusicComment", "AlbumComment", "PersonComment" }, owners = { "Music", "Album", "Person" };
+            using (SqliteConnection connection = Database.Open())
+            using (SqliteCommand command = connection.CreateCommand())
+            {
+                for (int i = 0; i < 3; i++)
+                    command.CommandText += "INSERT INTO O2131_30 VALUES ('00000030-0000-0000-0000-0000000000a" + i + "', '" + editors
+                        + "', '00000003-0000-0000-0000-00000000000a', '" + objs[i] + "', 'Add', 'en');";
+                command.ExecuteNonQuery();
+            }
+            string[] to = { Ok("Music", "Add", "", "Name", "X").Body, Ok("Album", "Add", "", "Name", "X").Body, Ok("Person", "Add", "", "Name", "X").Body };
+            site.Manager.Login(new Dictionary<string, string> { { "ID", Guid.NewGuid().ToString() }, { "Name", "ed" }, { "RoleID", editors }, { "HasSelfLimitation", "false" } }, 0);
+            for (int i = 0; i < 3; i++)
+            {
+                string url = Q + "Object=" + objs[i] + "&Operation=Add";
+                Assert.Equal(403, site.Call(url, TestSite.Form(owners[i] + "ID", to[i], "Content", "a", "IsChecked", "true")).Status);
+                Assert.Equal(200, site.Call(url, TestSite.Form(owners[i] + "ID", to[i], "Content", "b", "IsChecked", "false")).Status);
+            }
         }
 
         [Fact]
