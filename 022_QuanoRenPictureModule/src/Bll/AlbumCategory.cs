@@ -492,7 +492,7 @@ namespace QuanoRen.PictureModule.Bll
             Dictionary<string, object> dict = Get(id);
             //删除自己的图片
             string pic = dict["P2218_7_202"].ToString();
-            if (pic.StartsWith("/") && File.Exists(Manager.MapPath(pic)))
+            if (pic.StartsWith("/") && IsInUploadFolder(pic) && File.Exists(Manager.MapPath(pic)))
                 File.Delete(Manager.MapPath(pic));
 
             SmartUpdate(id);
@@ -676,7 +676,7 @@ namespace QuanoRen.PictureModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -706,7 +706,7 @@ namespace QuanoRen.PictureModule.Bll
                 if (!pic.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase))
                 {
                     //尝试删除原有的文件
-                    if (pic.StartsWith("/")
+                    if (pic.StartsWith("/") && IsInUploadFolder(pic)
                         && File.Exists(Manager.MapPath(pic)))
                         File.Delete(Manager.MapPath(pic));
                 }
@@ -721,6 +721,15 @@ namespace QuanoRen.PictureModule.Bll
                 Dal.Modify(id, changes);
                 SmartUpdate(id);
             }
+        }
+
+        /// <summary>
+        /// 文件是否位于相簿类型图片的上传目录中。
+        /// </summary>
+        private bool IsInUploadFolder(string path)
+        {
+            string root = Path.GetFullPath(Manager.MapPath(Manager.GetDataPath(InstanceID, Lang) + "album_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(path)).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         private QuanoRen.PictureModule.Dal.IAlbumCategory Dal
