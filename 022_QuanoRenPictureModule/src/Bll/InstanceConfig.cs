@@ -846,7 +846,7 @@ namespace QuanoRen.PictureModule.Bll
                 }
                 else
                 {
-                    uploadFile = serverPath + uploadFile;
+                    uploadFile = serverPath + GetThumbnailFileName(uploadFile);
                 }
                 return;
             }
@@ -896,7 +896,7 @@ namespace QuanoRen.PictureModule.Bll
                 }
                 else
                 {
-                    uploadFile = serverPath + uploadFile;
+                    uploadFile = serverPath + GetThumbnailFileName(uploadFile);
                 }
                 return;
             }
@@ -946,7 +946,7 @@ namespace QuanoRen.PictureModule.Bll
                 }
                 else
                 {
-                    uploadFile = serverPath + uploadFile;
+                    uploadFile = serverPath + GetThumbnailFileName(uploadFile);
                 }
                 return;
             }
@@ -966,6 +966,17 @@ namespace QuanoRen.PictureModule.Bll
             }
             defaultNode.InnerText = uploadFile;
             this.Save();
+        }
+
+        private static String GetThumbnailFileName(String uploadFile)
+        {
+            String fileName = Path.GetFileName(uploadFile);
+            String extension = Path.GetExtension(fileName).ToLowerInvariant();
+            if (extension != ".jpg" && extension != ".jpeg" && extension != ".gif" && extension != ".png" && extension != ".bmp")
+            {
+                throw new Exception("lang_header_param");
+            }
+            return fileName;
         }
 
         /// <summary>
