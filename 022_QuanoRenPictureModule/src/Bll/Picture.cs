@@ -773,7 +773,7 @@ namespace QuanoRen.PictureModule.Bll
                     item["P2218_4_156"] = new Guid(user["ID"]);
                 }
             }
-            if (item.ContainsKey("P2218_4_154"))
+            if (item.ContainsKey("P2218_4_154") && Convert.ToString(item["P2218_4_154"]) != string.Empty)
                 item["P2218_4_154"] = Convert.ToDateTime(item["P2218_4_154"]);
             else
                 item["P2218_4_154"] = DateTime.Now;
@@ -1004,10 +1004,10 @@ namespace QuanoRen.PictureModule.Bll
             Dictionary<string, object> item = Dal.Get(id);
             //Delete the file(s) of the picture
             string pictureFile = item["P2218_4_151"].ToString();
-            if (pictureFile.StartsWith("/") && File.Exists(Manager.MapPath(pictureFile)))
+            if (pictureFile.StartsWith("/") && IsInUploadFolder(pictureFile) && File.Exists(Manager.MapPath(pictureFile)))
                 File.Delete(Manager.MapPath(pictureFile));
             string thumbnailFile = item["P2218_4_152"].ToString();
-            if (thumbnailFile.StartsWith("/") && File.Exists(Manager.MapPath(thumbnailFile)))
+            if (thumbnailFile.StartsWith("/") && IsInUploadFolder(thumbnailFile) && File.Exists(Manager.MapPath(thumbnailFile)))
                 File.Delete(Manager.MapPath(thumbnailFile));
             SmartUpdate(id, false);
             Dal.Delete(id);
@@ -1158,11 +1158,27 @@ namespace QuanoRen.PictureModule.Bll
             return false;
         }
 
+        private bool IsInUploadFolder(string filePath)
+        {
+            Dictionary<string, string> instanceSettings = null;
+            using (InstanceConfig manager = new InstanceConfig(InstanceID, Lang, false, null))
+            {
+                instanceSettings = manager.GetBasicSettings();
+            }
+            string full = Path.GetFullPath(Manager.MapPath(filePath));
+            foreach (string key in new string[] { "P2218_9_12", "P2218_9_11" }) //PictureSettings
+            {
+                string root = Path.GetFullPath(Manager.MapPath(instanceSettings[key].TrimEnd('/') + "/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (full.StartsWith(root, StringComparison.OrdinalIgnoreCase)) return true;
+            }
+            return false;
+        }
+
         public void UploadPicture(string fieldName, ref string uploadFile, bool isLast)
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadPicture", Guid.Empty);
+                this.ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -1178,12 +1194,12 @@ namespace QuanoRen.PictureModule.Bll
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                     uploadFile = directory + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
                 else
-                    uploadFile = directory + uploadFile;
+                    uploadFile = directory + Path.GetFileName(uploadFile);
                 return;
             }
             Dictionary<string, object> data = Dal.Get(id);
             string oldFile = data["P2218_4_151"].ToString(); //URL
-            if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+            if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldFile.StartsWith("/") && IsInUploadFolder(oldFile) && File.Exists(Manager.MapPath(oldFile)))
                 File.Delete(Manager.MapPath(oldFile));
             Dictionary<string, object> para = new Dictionary<string, object>();
             para["P2218_4_151"] = uploadFile; //URL
@@ -1200,7 +1216,7 @@ namespace QuanoRen.PictureModule.Bll
                 string thumbnailDirectory = instanceSettings["P2218_9_11"].ToString().TrimEnd('/') + "/"; //PictureSettings
                 Manager.MakeSureFolderExist(Manager.MapPath(thumbnailDirectory));
                 oldFile = data["P2218_4_152"].ToString(); //Thumbnail
-                if ((!oldFile.Equals(thumbnailDirectory + fileName, StringComparison.InvariantCultureIgnoreCase)) && oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+                if ((!oldFile.Equals(thumbnailDirectory + fileName, StringComparison.InvariantCultureIgnoreCase)) && oldFile.StartsWith("/") && IsInUploadFolder(oldFile) && File.Exists(Manager.MapPath(oldFile)))
                     File.Delete(Manager.MapPath(oldFile));
                 Image img = Image.FromFile(file);
                 ImageFormat imgFormat = img.RawFormat;
@@ -1218,7 +1234,7 @@ namespace QuanoRen.PictureModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadThumbnail", Guid.Empty);
+                this.ValidateRight("UploadThumbnail", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -1234,12 +1250,12 @@ namespace QuanoRen.PictureModule.Bll
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                     uploadFile = directory + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
                 else
-                    uploadFile = directory + uploadFile;
+                    uploadFile = directory + Path.GetFileName(uploadFile);
                 return;
             }
             Dictionary<string, object> data = Dal.Get(id);
             string oldFile = data["P2218_4_152"].ToString(); //Thumbnail
-            if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldFile.StartsWith("/") && File.Exists(Manager.MapPath(oldFile)))
+            if (!oldFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldFile.StartsWith("/") && IsInUploadFolder(oldFile) && File.Exists(Manager.MapPath(oldFile)))
                 File.Delete(Manager.MapPath(oldFile));
             if (Convert.ToBoolean(request.QueryString["AddWaterMark"]))
             {
@@ -1334,11 +1350,9 @@ namespace QuanoRen.PictureModule.Bll
                     para["P2218_4_152"] = thumbnailFile; //Thumbnail
                     Dal.Modify(id, para);
                 }
-                Image img = Image.FromFile(Manager.MapPath(pictureFile));
-                ImageFormat imgFormat = img.RawFormat;
-                Image newimg = img.GetThumbnailImage(w, h, new Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero);
-                newimg.Save(Manager.MapPath(thumbnailFile), imgFormat);
-                img.Dispose();
+                using (Image img = Image.FromFile(Manager.MapPath(pictureFile)))
+                using (Image newimg = img.GetThumbnailImage(w, h, new Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero))
+                    newimg.Save(Manager.MapPath(thumbnailFile), img.RawFormat);
             }
         }
 
