@@ -577,7 +577,7 @@ namespace QuanoRen.PictureModule.Bll
             }
             Dictionary<string, object> category = this.Get(id);
             string uploadFile = category["P2218_3_129"].ToString();
-            if (uploadFile.StartsWith("/") && System.IO.File.Exists(this.Manager.MapPath(uploadFile)))
+            if (uploadFile.StartsWith("/") && this.IsInUploadFolder(uploadFile) && System.IO.File.Exists(this.Manager.MapPath(uploadFile)))
             {
                 System.IO.File.Delete(this.Manager.MapPath(uploadFile));
             }
@@ -717,7 +717,7 @@ namespace QuanoRen.PictureModule.Bll
         {
             if (this.CheckRight)
             {
-                this.ValidateRight("UploadPicture", Guid.Empty);
+                this.ValidateRight("UploadPicture", this.Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -732,14 +732,14 @@ namespace QuanoRen.PictureModule.Bll
                 }
                 else
                 {
-                    uploadFile = dataPath + uploadFile;
+                    uploadFile = dataPath + System.IO.Path.GetFileName(uploadFile);
                 }
             }
             else
             {
                 Dictionary<string, object> picture = this.Dal.Get(id);
                 string temp = picture["P2218_3_129"].ToString();
-                if (!temp.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && temp.StartsWith("/") && System.IO.File.Exists(this.Manager.MapPath(temp)))
+                if (!temp.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && temp.StartsWith("/") && this.IsInUploadFolder(temp) && System.IO.File.Exists(this.Manager.MapPath(temp)))
                 {
                     System.IO.File.Delete(this.Manager.MapPath(temp));
                 }
@@ -757,6 +757,12 @@ namespace QuanoRen.PictureModule.Bll
         }
 
         #endregion
+
+        private bool IsInUploadFolder(string path)
+        {
+            string root = System.IO.Path.GetFullPath(this.Manager.MapPath(this.Manager.GetDataPath(this.InstanceID, this.Lang) + "picture_category/")).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            return System.IO.Path.GetFullPath(this.Manager.MapPath(path)).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
 
         private global::QuanoRen.PictureModule.Dal.IPictureCategory Dal
         {
