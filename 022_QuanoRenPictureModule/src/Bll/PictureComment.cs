@@ -53,6 +53,10 @@ namespace QuanoRen.PictureModule.Bll {
                 temp = context.Request.Form["IsChecked"];
                 if (temp != null)
                 {
+                    if (this.CheckRight && temp != "" && temp != "0" && !"false".Equals(temp, StringComparison.OrdinalIgnoreCase))
+                    {
+                        this.ValidateRight("Check", Guid.Empty);
+                    }
                     para1["P2218_17_228"] = temp;
                 }
                 
@@ -65,6 +69,12 @@ namespace QuanoRen.PictureModule.Bll {
                 if (temp != null)
                 {
                     para1["P2218_17_223"] = temp;
+                }
+                Dictionary<string, string> user = this.Manager.User;
+                if (user != null)
+                {
+                    para1["P2218_17_222"] = user["Name"];
+                    para1["P2218_17_223"] = user["ID"];
                 }
                 
                 
@@ -90,6 +100,10 @@ namespace QuanoRen.PictureModule.Bll {
                 temp = context.Request.Form["IsChecked"];
                 if (temp != null)
                 {
+                    if (this.CheckRight && temp != "" && temp != "0" && !"false".Equals(temp, StringComparison.OrdinalIgnoreCase))
+                    {
+                        this.ValidateRight("Check", this.Dal.GetGuidFromInnerID(para1));
+                    }
                     para2["P2218_17_228"] = temp;
                 }
                 
