@@ -87,15 +87,24 @@ namespace QuanoRen.PictureModule.OleDb
 				this.Command.CommandText = builder + " WHERE " + this.MapColumn("P2218_1_280") + "=?";
 				this.Command.Parameters.Clear();
 				this.Command.Parameters.Add("@P2218_1_280", MapType("P2218_1_280")).Value = id;
+				if (this.CheckRight)
+				{
+					System.Collections.Generic.Dictionary<string, string> u = this.Manager.User;
+					if (u != null && Convert.ToBoolean(u["HasSelfLimitation"]))
+					{
+						this.Command.CommandText += " AND " + this.MapColumn("P2218_1_93") + "=?";
+						this.Command.Parameters.Add("@P2218_1_93", MapType("P2218_1_93")).Value = new Guid(u["ID"]);
+					}
+				}
 				this.DataReader = this.Command.ExecuteReader();
 				if (this.DataReader.HasRows) found = true;
 				else
 				{
 					this.DataReader.Close();
 
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id = new Guid(id.ToString());
-					else if (!Regex.IsMatch(id.ToString(), @"\d+")) return null;
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$")) return null;
 				}
 			}
 			if (!found)
@@ -260,7 +269,7 @@ namespace QuanoRen.PictureModule.OleDb
 			if (this.Command.Parameters.Count > 0)
 			{
 				this.Command.CommandText = "SELECT TOP 1 " + this.MapColumn("P2218_1_280") + " FROM " + this.MapTable("O2218_1") + " WHERE " + this.MapColumn("P2218_1_86") + "=" + id;
-				string originalAlbumFolderPath = this.Command.ExecuteScalar().ToString();
+				string originalAlbumFolderPath = Convert.ToString(this.Command.ExecuteScalar());
 				if (originalAlbumFolderPath == "")
 					originalAlbumFolderPath = id.ToString();
 				OleDbDataAdapter albumAdapter = new OleDbDataAdapter();
@@ -361,7 +370,7 @@ namespace QuanoRen.PictureModule.OleDb
 			this.Command.Parameters.Clear();
 			this.Command.Parameters.Add("@P2218_1_86", MapType("P2218_1_86")).Value = id;
 			this.Command.CommandText = "SELECT " + this.MapColumn("P2218_1_104") + " FROM " + this.MapTable("O2218_1") + " WHERE " + this.MapColumn("P2218_1_86") + "=?";
-			string l = this.Command.ExecuteScalar().ToString();
+			string l = Convert.ToString(this.Command.ExecuteScalar());
 			if (!l.Contains("|" + this.Lang + "|")) changes.Add("P2218_1_104", l + this.Lang + "|");
 			if (changes.ContainsKey("P2218_1_106"))
 			{
@@ -458,7 +467,7 @@ namespace QuanoRen.PictureModule.OleDb
 							pathFn = "|";
 						}
 
-						path += paths[i] + "|";
+						path += (i < paths.Length ? paths[i] : "") + "|";
 						pathOl += pathsOl[i] + "|";
 						pathC += pathsC[i] + "|";
 						pathEn += pathsEn[i] + "|";
@@ -518,7 +527,9 @@ namespace QuanoRen.PictureModule.OleDb
 			}
 			else if (end == start)
 			{
-				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_1") + " SET " + this.MapColumn("P2218_1_96") + "=" + this.MapColumn("P2218_1_96") + "+1 WHERE " + this.MapColumn("P2218_1_96") + ">=" + start;
+				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_1") + " SET " + this.MapColumn("P2218_1_96") + "=" + this.MapColumn("P2218_1_96") + "+1 WHERE " + this.MapColumn("P2218_1_96") + ">" + start;
+				this.Command.ExecuteNonQuery();
+				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_1") + " SET " + this.MapColumn("P2218_1_96") + "=" + (start + 1) + " WHERE " + this.MapColumn("P2218_1_86") + "=?";
 				this.Command.ExecuteNonQuery();
 			}
 			else
@@ -550,7 +561,9 @@ namespace QuanoRen.PictureModule.OleDb
 			}
 			else if (end == start)
 			{
-				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_1") + " SET " + this.MapColumn("P2218_1_97") + "=" + this.MapColumn("P2218_1_97") + "+1 WHERE " + this.MapColumn("P2218_1_97") + ">=" + start;
+				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_1") + " SET " + this.MapColumn("P2218_1_97") + "=" + this.MapColumn("P2218_1_97") + "+1 WHERE " + this.MapColumn("P2218_1_97") + ">" + start;
+				this.Command.ExecuteNonQuery();
+				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_1") + " SET " + this.MapColumn("P2218_1_97") + "=" + (start + 1) + " WHERE " + this.MapColumn("P2218_1_86") + "=?";
 				this.Command.ExecuteNonQuery();
 			}
 			else
