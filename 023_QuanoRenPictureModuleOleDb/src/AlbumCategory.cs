@@ -75,9 +75,9 @@ namespace QuanoRen.PictureModule.OleDb {
                 if (DataReader.HasRows) found = true;
                 else {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                         return null;
                 }
             }
@@ -250,7 +250,7 @@ namespace QuanoRen.PictureModule.OleDb {
             Command.Parameters.Clear();
             Command.Parameters.Add("@P2218_7_199", MapType("P2218_7_199")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P2218_7_209") + " FROM " + MapTable("O2218_7") + " WHERE " + MapColumn("P2218_7_199") + "=?";
-            string langArray = Command.ExecuteScalar().ToString();
+            string langArray = Convert.ToString(Command.ExecuteScalar());
             if (!langArray.Contains("|" + Lang + "|")) {
                 changes.Add("P2218_7_209", langArray + Lang + "|");
             }
@@ -289,7 +289,7 @@ namespace QuanoRen.PictureModule.OleDb {
 
                 strTemp = oldPath + "." + id;
                 string newPath = changes["P2218_7_208"] + "." + id;
-                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_208") + "='" + newPath + "' + Right(" + MapColumn("P2218_7_208") + ",Len(" + MapColumn("P2218_7_208") + ") - " + strTemp.Length + ") WHERE " + MapColumn("P2218_7_208") + " LIKE '" + strTemp + "%'";
+                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_208") + "='" + newPath + "' + Right(" + MapColumn("P2218_7_208") + ",Len(" + MapColumn("P2218_7_208") + ") - " + strTemp.Length + ") WHERE " + MapColumn("P2218_7_208") + "='" + strTemp + "' OR " + MapColumn("P2218_7_208") + " LIKE '" + strTemp + ".%'";
                 Command.ExecuteNonQuery();
             }
 
@@ -404,7 +404,7 @@ namespace QuanoRen.PictureModule.OleDb {
             string pathFrom = toPath + "." + toParentID;
             string pathTo = toPathValue + "." + toParentID;
 
-            Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_208") + "='" + pathTo + "' + Right(" + MapColumn("P2218_7_208") + ",Len(" + MapColumn("P2218_7_208") + ") - " + pathFrom.Length + ") WHERE " + MapColumn("P2218_7_208") + " LIKE '" + pathFrom + "%'";
+            Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_208") + "='" + pathTo + "' + Right(" + MapColumn("P2218_7_208") + ",Len(" + MapColumn("P2218_7_208") + ") - " + pathFrom.Length + ") WHERE " + MapColumn("P2218_7_208") + "='" + pathFrom + "' OR " + MapColumn("P2218_7_208") + " LIKE '" + pathFrom + ".%'";
             Command.ExecuteNonQuery();
 
             Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_200") + "=?," + MapColumn("P2218_7_208") + "='" + toPathValue + "' WHERE " + MapColumn("P2218_7_199") + "=?";
@@ -464,7 +464,10 @@ namespace QuanoRen.PictureModule.OleDb {
                 Command.ExecuteNonQuery();
             }
             else if (innerFromResult == innerToResult) {
-                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_203") + "=" + MapColumn("P2218_7_203") + "+1 WHERE " + MapColumn("P2218_7_203") + ">=" + innerToResult;
+                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_203") + "=" + MapColumn("P2218_7_203") + "+1 WHERE " + MapColumn("P2218_7_203") + ">" + innerToResult;
+                Command.ExecuteNonQuery();
+
+                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_203") + "=" + (innerToResult + 1) + " WHERE " + MapColumn("P2218_7_199") + "=?";
                 Command.ExecuteNonQuery();
             }
             else {
@@ -502,7 +505,10 @@ namespace QuanoRen.PictureModule.OleDb {
                 Command.ExecuteNonQuery();
             }
             else if (innerFromResult == innerToResult) {
-                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_204") + "=" + MapColumn("P2218_7_204") + "+1 WHERE " + MapColumn("P2218_7_204") + ">=" + innerToResult;
+                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_204") + "=" + MapColumn("P2218_7_204") + "+1 WHERE " + MapColumn("P2218_7_204") + ">" + innerToResult;
+                Command.ExecuteNonQuery();
+
+                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_204") + "=" + (innerToResult + 1) + " WHERE " + MapColumn("P2218_7_199") + "=?";
                 Command.ExecuteNonQuery();
             }
             else {
