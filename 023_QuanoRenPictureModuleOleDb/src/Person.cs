@@ -92,18 +92,20 @@ namespace QuanoRen.PictureModule.OleDb
 			bool found = false;
 			if (id is string)
 			{
-				this.Command.CommandText = builder + " WHERE " + this.MapColumn("P2218_13_293") + "=?";
+				StringBuilder byPage = new StringBuilder(builder + " WHERE " + this.MapColumn("P2218_13_293") + "=?");
 				this.Command.Parameters.Clear();
 				this.Command.Parameters.Add("@P2218_13_293", MapType("P2218_13_293")).Value = id;
+				this.AppendSelfLimitation(byPage, "");
+				this.Command.CommandText = byPage.ToString();
 				this.DataReader = this.Command.ExecuteReader();
 				if (this.DataReader.HasRows) found = true;
 				else
 				{
 					this.DataReader.Close();
 
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id = new Guid(id.ToString());
-					else if (!Regex.IsMatch(id.ToString(), @"\d+")) return null;
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$")) return null;
 				}
 			}
 			if (!found)
@@ -210,7 +212,7 @@ namespace QuanoRen.PictureModule.OleDb
 			this.Command.Parameters.Clear();
 			this.Command.Parameters.Add("@P2218_13_41", MapType("P2218_13_41")).Value = id;
 			this.Command.CommandText = "SELECT " + this.MapColumn("P2218_13_63") + " FROM " + this.MapTable("O2218_13") + " WHERE " + this.MapColumn("P2218_13_41") + "=?";
-			string l = this.Command.ExecuteScalar().ToString();
+			string l = Convert.ToString(this.Command.ExecuteScalar());
 			if (!l.Contains("|" + this.Lang + "|")) changes["P2218_13_63"] = l + this.Lang + "|";
 			this.SetOrder(changes, "P2218_13_64", "P2218_13_55");
 			this.SetOrder(changes, "P2218_13_65", "P2218_13_56");
@@ -298,11 +300,10 @@ namespace QuanoRen.PictureModule.OleDb
 			}
 			else if (end == start)
 			{
-				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_13") + " SET " + this.MapColumn(order) + "=" + this.MapColumn(order) + "+1 WHERE " + this.MapColumn(order) + ">=? AND " + this.MapColumn("P2218_13_41") + "<>?";
+				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_13") + " SET " + this.MapColumn(order) + "=" + this.MapColumn(order) + "+1 WHERE " + this.MapColumn(order) + ">?";
 				this.Command.Parameters.Add("@start", MapType(order)).Value = start;
-				this.Command.Parameters.Add("@P2218_13_41", MapType("P2218_13_41")).Value = from;
 				this.Command.ExecuteNonQuery();
-				return;
+				start++;
 			}
 			else
 			{
@@ -463,7 +464,7 @@ namespace QuanoRen.PictureModule.OleDb
 			this.DataReader = this.Command.ExecuteReader();
 			while (this.DataReader.Read())
 			{
-				if (pageSize != -1)
+				if (page != -1 && pageSize != -1)
 				{
 					if (index < start)
 					{
@@ -861,7 +862,7 @@ namespace QuanoRen.PictureModule.OleDb
 				this.DataReader = this.Command.ExecuteReader();
 				while (this.DataReader.Read())
 				{
-					if (pageSize != -1)
+					if (page != -1 && pageSize != -1)
 					{
 						if (index < start)
 						{
@@ -955,7 +956,7 @@ namespace QuanoRen.PictureModule.OleDb
 				this.DataReader = this.Command.ExecuteReader();
 				while (this.DataReader.Read())
 				{
-					if (pageSize != -1)
+					if (page != -1 && pageSize != -1)
 					{
 						if (index < start)
 						{
