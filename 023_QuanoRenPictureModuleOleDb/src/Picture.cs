@@ -90,18 +90,20 @@ namespace QuanoRen.PictureModule.OleDb
 			bool found = false;
 			if (id is string)
 			{
-				this.Command.CommandText = builder + " WHERE " + this.MapColumn("P2218_4_261") + "=?";
+				StringBuilder byPage = new StringBuilder(builder + " WHERE " + this.MapColumn("P2218_4_261") + "=?");
 				this.Command.Parameters.Clear();
 				this.Command.Parameters.Add("@P2218_4_261", MapType("P2218_4_261")).Value = id;
+				this.AppendSelfLimitation(byPage, "");
+				this.Command.CommandText = byPage.ToString();
 				this.DataReader = this.Command.ExecuteReader();
 				if (this.DataReader.HasRows) found = true;
 				else
 				{
 					this.DataReader.Close();
 
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id = new Guid(id.ToString());
-					else if (!Regex.IsMatch(id.ToString(), @"\d+")) return null;
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$")) return null;
 				}
 			}
 			if (!found)
@@ -202,7 +204,7 @@ namespace QuanoRen.PictureModule.OleDb
 			this.Command.Parameters.Clear();
 			this.Command.Parameters.Add("@P2218_4_148", MapType("P2218_4_148")).Value = id;
 			this.Command.CommandText = "SELECT " + this.MapColumn("P2218_4_168") + " FROM " + this.MapTable("O2218_4") + " WHERE " + this.MapColumn("P2218_4_148") + "=?";
-			string l = this.Command.ExecuteScalar().ToString();
+			string l = Convert.ToString(this.Command.ExecuteScalar());
 			if (!l.Contains("|" + this.Lang + "|")) changes["P2218_4_168"] = l + this.Lang + "|";
 			this.SetOrder(changes, "P2218_4_169", "P2218_4_159");
 			this.SetOrder(changes, "P2218_4_170", "P2218_4_160");
@@ -290,11 +292,10 @@ namespace QuanoRen.PictureModule.OleDb
 			}
 			else if (end == start)
 			{
-				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_4") + " SET " + this.MapColumn(order) + "=" + this.MapColumn(order) + "+1 WHERE " + this.MapColumn(order) + ">=? AND " + this.MapColumn("P2218_4_148") + "<>?";
+				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_4") + " SET " + this.MapColumn(order) + "=" + this.MapColumn(order) + "+1 WHERE " + this.MapColumn(order) + ">?";
 				this.Command.Parameters.Add("@start", MapType(order)).Value = start;
-				this.Command.Parameters.Add("@P2218_4_148", MapType("P2218_4_148")).Value = from;
 				this.Command.ExecuteNonQuery();
-				return;
+				start++;
 			}
 			else
 			{
