@@ -82,11 +82,11 @@ namespace QuanoRen.PictureModule.OleDb
 				else
 				{
 					DataReader.Close();
-					if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 					{
 						id = new Guid(id.ToString());
 					}
-					else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+					else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
 					{
 						return null;
 					}
@@ -320,7 +320,7 @@ namespace QuanoRen.PictureModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P2218_3_126", MapType("P2218_3_126")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P2218_3_136") + " FROM " + MapTable("O2218_3") + " WHERE " + MapColumn("P2218_3_126") + "=?";
-			string lang = Command.ExecuteScalar().ToString();
+			string lang = Convert.ToString(Command.ExecuteScalar());
 			if (!lang.Contains("|" + Lang + "|"))
 			{
                 changes.Add("P2218_3_136", lang + Lang + "|");
@@ -367,7 +367,7 @@ namespace QuanoRen.PictureModule.OleDb
                 Command.CommandText =
                     "UPDATE " + MapTable("O2218_3") +
                     " SET " + MapColumn("P2218_3_135") + "='" + newPath2 + "' + Right(" + MapColumn("P2218_3_135") + ",Len(" + MapColumn("P2218_3_135") + ") - " + oldPath2.Length + ")" +
-                    " WHERE " + MapColumn("P2218_3_135") + " LIKE '" + oldPath2 + "%'";
+                    " WHERE " + MapColumn("P2218_3_135") + "='" + oldPath2 + "' OR " + MapColumn("P2218_3_135") + " LIKE '" + oldPath2 + ".%'";
                 Command.ExecuteNonQuery();
             }
 
@@ -511,7 +511,7 @@ namespace QuanoRen.PictureModule.OleDb
             Command.CommandText =
                 "UPDATE " + MapTable("O2218_3") +
                 " SET " + MapColumn("P2218_3_135") + "='" + newPath2 + "' + Right(" + MapColumn("P2218_3_135") + ",Len(" + MapColumn("P2218_3_135") + ") - " + oldPath2.Length + ")" +
-                " WHERE " + MapColumn("P2218_3_135") + " LIKE '" + oldPath2 + "%'";
+                " WHERE " + MapColumn("P2218_3_135") + "='" + oldPath2 + "' OR " + MapColumn("P2218_3_135") + " LIKE '" + oldPath2 + ".%'";
             Command.ExecuteNonQuery();
 
             Command.CommandText =
@@ -598,7 +598,11 @@ namespace QuanoRen.PictureModule.OleDb
                     Command.CommandText =
                         "UPDATE " + MapTable("O2218_3") +
                         " SET " + MapColumn("P2218_3_130") + "=" + MapColumn("P2218_3_130") + "+1 WHERE " +
-                        MapColumn("P2218_3_130") + ">=" + _to;
+                        MapColumn("P2218_3_130") + ">" + _to;
+					Command.ExecuteNonQuery();
+
+					Command.CommandText =
+                        "UPDATE " + MapTable("O2218_3") + " SET " + MapColumn("P2218_3_130") + "=" + (_to + 1) + " WHERE " + MapColumn("P2218_3_126") + "=?";
 					Command.ExecuteNonQuery();
 				}
 				else
@@ -649,7 +653,11 @@ namespace QuanoRen.PictureModule.OleDb
                     Command.CommandText =
                         "UPDATE " + MapTable("O2218_3") +
                         " SET " + MapColumn("P2218_3_131") + "=" + MapColumn("P2218_3_131") + "+1 WHERE " +
-                        MapColumn("P2218_3_131") + ">=" + _to;
+                        MapColumn("P2218_3_131") + ">" + _to;
+					Command.ExecuteNonQuery();
+
+					Command.CommandText =
+                        "UPDATE " + MapTable("O2218_3") + " SET " + MapColumn("P2218_3_131") + "=" + (_to + 1) + " WHERE " + MapColumn("P2218_3_126") + "=?";
 					Command.ExecuteNonQuery();
 				}
 				else
