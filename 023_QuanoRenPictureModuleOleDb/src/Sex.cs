@@ -60,11 +60,11 @@ namespace QuanoRen.PictureModule.OleDb
                 if (DataReader.HasRows != true)
                 {
                     DataReader.Close();
-                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!System.Text.RegularExpressions.Regex.IsMatch(id.ToString(), @"^\d+$"))
                     {
                         return null;
                     }
@@ -149,7 +149,7 @@ namespace QuanoRen.PictureModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P2218_12_29", MapType("P2218_12_29")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P2218_12_31") + " FROM " + MapTable("O2218_12") + " WHERE " + MapColumn("P2218_12_29") + "=?";
-            string languages = Command.ExecuteScalar().ToString();
+            string languages = Convert.ToString(Command.ExecuteScalar());
             if (!languages.Contains("|" + Lang + "|"))
             {
                 changes["P2218_12_31"] = languages + Lang + "|";
