@@ -107,6 +107,10 @@ namespace Backend.Tests
                 string thumbnail = (string)Get(site, "Picture", id)["P2218_4_152"];
                 Assert.StartsWith("/t/" + id + "_", thumbnail);
                 using (Image thumb = Image.FromFile(site.MapPath(thumbnail))) Assert.Equal(10, thumb.Height);
+                // a record that only links the picture's file does not delete it
+                foreach (string obj in new[] { "Album", "Person" })
+                    Ok(site, obj + "&Operation=Delete&ID=" + Id(site, obj, Add(site, obj, "Name", "Cats", "Thumbnail", "/p/x.png")));
+                Assert.True(File.Exists(site.MapPath("/p/x.png")));
             }
         }
 
@@ -221,6 +225,11 @@ namespace Backend.Tests
                 Add(site, "Region", "Name", "China", "ParentID", asia);
                 Ok(site, "Region&Operation=Move&From=" + Id(site, "Region", europe) + "&To=" + Id(site, "Region", asia));
                 Assert.Matches("(?s)Europe.*Asia", Body(site, "Region&Operation=List"));
+                for (int i = 4; i < 10; i++) Add(site, "Region", "Name", "R" + i);
+                string ten = Add(site, "Region", "Name", "Ten"); // id 10, which starts with Asia's id 1
+                Add(site, "Region", "Name", "Eleven", "ParentID", ten);
+                Ok(site, "Region&Operation=Modify&ID=" + Id(site, "Region", asia), "ParentID", europe);
+                Assert.Contains("Eleven", Body(site, "Region&Operation=List&Condition=P2218_10_22='0." + Id(site, "Region", ten) + "'"));
                 string lang = Add(site, "Language", "Name", "Uyghur"), sex = Add(site, "Sex", "Name", "Female");
                 string person = Add(site, "Person", "Name", "Ann", "LanguageID", lang, "LanguageName", "Uyghur", "SexID", sex, "SexName", "Female");
                 Ok(site, "Language&Operation=Modify&ID=" + Id(site, "Language", lang), "Name", "Uighur");
@@ -241,8 +250,9 @@ namespace Backend.Tests
         {
             using (TestSite site = new TestSite())
             {
-                string[,] kinds = { { "PictureComment", "Picture", "PictureID", "P2218_17_228" }, { "AlbumComment", "Album", "AlbumID", "P2218_18_243" },
-                    { "PersonComment", "Person", "PersonID", "P2218_19_258" } };
+                string[,] kinds = { { "PictureComment", "Picture", "PictureID", "P2218_17_228", "P2218_17_222", "P2218_17_231" },
+                    { "AlbumComment", "Album", "AlbumID", "P2218_18_243", "P2218_18_237", "P2218_18_246" },
+                    { "PersonComment", "Person", "PersonID", "P2218_19_258", "P2218_19_252", "P2218_19_261" } };
                 for (int k = 0; k < 3; k++)
                 {
                     string obj = kinds[k, 0], owner = Add(site, kinds[k, 1], "Name", "Owner");
@@ -250,9 +260,11 @@ namespace Backend.Tests
                     dynamic bll = site.Manager.CreateObject(obj, 11, "en", false);
                     int id;
                     using (bll) id = bll.GetInnerIDFromGuid(guid);
+                    Assert.Equal("admin", Get(site, obj, id)[kinds[k, 4]]); // the signed-in user, not the posted Creator
                     Ok(site, obj + "&Operation=Modify&ID=" + id, "Content", "Very nice");
                     Ok(site, obj + "&Operation=Check&ID=" + id);
                     Assert.Contains("Very nice", Body(site, obj + "&Operation=List&Condition=" + kinds[k, 3] + "=true"));
+                    Assert.Contains("Very nice", Body(site, obj + "&Operation=List&Condition=" + kinds[k, 5] + "='Owner'"));
                     Ok(site, obj + "&Operation=UnCheck&ID=" + id);
                     Assert.DoesNotContain("Very nice", Body(site, obj + "&Operation=List&Condition=" + kinds[k, 3] + "=true"));
                     Ok(site, obj + "&Operation=Delete&ID=" + id);
