@@ -393,7 +393,7 @@ namespace QuanoRen.ShopModule.Bll
 		    }
             Dictionary<string, object> item = this.Get(id);
             string fileName = item["P1896_6_115"].ToString();
-            if (fileName.StartsWith("/") && File.Exists(Manager.MapPath(fileName)))
+            if (fileName.StartsWith(Manager.GetDataPath(this.InstanceID, this.Lang) + "goods_category/", StringComparison.InvariantCultureIgnoreCase) && !fileName.Contains("..") && File.Exists(Manager.MapPath(fileName)))
             {
                 File.Delete(Manager.MapPath(fileName));
             }
@@ -589,7 +589,7 @@ namespace QuanoRen.ShopModule.Bll
         {
 	        if (this.CheckRight)
 	        {
-		        this.ValidateRight("UploadPicture", Guid.Empty);
+		        this.ValidateRight("UploadPicture", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
 	        }
 
 	        HttpRequest request = HttpContext.Current.Request;
@@ -605,7 +605,7 @@ namespace QuanoRen.ShopModule.Bll
 		        }
 		        else
 		        {
-			        uploadFile = path + uploadFile;
+			        uploadFile = path + System.IO.Path.GetFileName(uploadFile);
 		        }
 	        }
 	        else
@@ -613,7 +613,7 @@ namespace QuanoRen.ShopModule.Bll
 		        Dictionary<string, object> item = Dal.Get(id);
                 string fileName = item["P1896_6_115"].ToString();
 		        if (!fileName.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && 
-			        fileName.StartsWith("/") && File.Exists(Manager.MapPath(fileName)))
+			        fileName.StartsWith(Manager.GetDataPath(this.InstanceID, this.Lang) + "goods_category/", StringComparison.InvariantCultureIgnoreCase) && !fileName.Contains("..") && File.Exists(Manager.MapPath(fileName)))
 		        {
 			        File.Delete(Manager.MapPath(fileName));
 		        }
