@@ -312,7 +312,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_2_25", MapType("P1896_2_25")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_2_65") + " FROM " + MapTable("O1896_2") + " WHERE " + MapColumn("P1896_2_25") + "=?";
-            string tags = Command.ExecuteScalar().ToString();
+            string tags = Convert.ToString(Command.ExecuteScalar());
             if (!tags.Contains("|" + Lang + "|"))
                 changes.Add("P1896_2_65", tags + Lang + "|");
             if (changes.ContainsKey("P1896_2_66"))
@@ -409,7 +409,9 @@ namespace QuanoRen.ShopModule.OleDb
             }
             else if (order1 == order2)
             {
-                Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + MapColumn("P1896_2_59") + "=" + MapColumn("P1896_2_59") + "+1 WHERE " + MapColumn("P1896_2_59") + ">=" + order2;
+                Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + MapColumn("P1896_2_59") + "=" + MapColumn("P1896_2_59") + "+1 WHERE " + MapColumn("P1896_2_59") + ">" + order2;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + MapColumn("P1896_2_59") + "=" + (order2 + 1) + " WHERE " + MapColumn("P1896_2_25") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -447,7 +449,9 @@ namespace QuanoRen.ShopModule.OleDb
             }
             else if (order1 == order2)
             {
-                Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + MapColumn("P1896_2_60") + "=" + MapColumn("P1896_2_60") + "+1 WHERE " + MapColumn("P1896_2_60") + ">=" + order2;
+                Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + MapColumn("P1896_2_60") + "=" + MapColumn("P1896_2_60") + "+1 WHERE " + MapColumn("P1896_2_60") + ">" + order2;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + MapColumn("P1896_2_60") + "=" + (order2 + 1) + " WHERE " + MapColumn("P1896_2_25") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
