@@ -268,7 +268,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_6_112", MapType("P1896_6_112")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_6_122") + " FROM " + MapTable("O1896_6") + " WHERE " + MapColumn("P1896_6_112") + "=?";
-            string text2 = Command.ExecuteScalar().ToString();
+            string text2 = Convert.ToString(Command.ExecuteScalar());
             if (!text2.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1896_6_122", text2 + Lang + "|");
@@ -308,7 +308,7 @@ namespace QuanoRen.ShopModule.OleDb
                 }
                 string path3 = path1 + "." + id;
                 string path2 = changes["P1896_6_121"] + "." + id;
-                Command.CommandText = "UPDATE " + MapTable("O1896_6") + " SET " + MapColumn("P1896_6_121") + "='" + path2 + "' + Right(" + MapColumn("P1896_6_121") + ",Len(" + MapColumn("P1896_6_121") + ") - " + path3.Length + ") WHERE " + MapColumn("P1896_6_121") + " LIKE '" + path3 + "%'";
+                Command.CommandText = "UPDATE " + MapTable("O1896_6") + " SET " + MapColumn("P1896_6_121") + "='" + path2 + "' + Right(" + MapColumn("P1896_6_121") + ",Len(" + MapColumn("P1896_6_121") + ") - " + path3.Length + ") WHERE " + MapColumn("P1896_6_121") + "='" + path3 + "' OR " + MapColumn("P1896_6_121") + " LIKE '" + path3 + ".%'";
                 Command.ExecuteNonQuery();
             }
             if (changes.ContainsKey("P1896_6_123"))
@@ -435,7 +435,7 @@ namespace QuanoRen.ShopModule.OleDb
 
             string pathfrom = patho + "." + idto;
             string pathto = path + "." + idto;
-            Command.CommandText = "UPDATE " + MapTable("O1896_6") + " SET " + MapColumn("P1896_6_121") + "='" + pathto + "' + Right(" + MapColumn("P1896_6_121") + ",Len(" + MapColumn("P1896_6_121") + ") - " + pathfrom.Length + ") WHERE " + MapColumn("P1896_6_121") + " LIKE '" + pathfrom + "%'";
+            Command.CommandText = "UPDATE " + MapTable("O1896_6") + " SET " + MapColumn("P1896_6_121") + "='" + pathto + "' + Right(" + MapColumn("P1896_6_121") + ",Len(" + MapColumn("P1896_6_121") + ") - " + pathfrom.Length + ") WHERE " + MapColumn("P1896_6_121") + "='" + pathfrom + "' OR " + MapColumn("P1896_6_121") + " LIKE '" + pathfrom + ".%'";
             Command.ExecuteNonQuery();
 
             Command.CommandText = "UPDATE " + MapTable("O1896_6") + " SET " + MapColumn("P1896_6_113") + "=?," + MapColumn("P1896_6_121") + "='" + path + "' WHERE " + MapColumn("P1896_6_112") + "=?";
@@ -514,7 +514,11 @@ namespace QuanoRen.ShopModule.OleDb
             {
                 Command.CommandText = "UPDATE " + MapTable("O1896_6") +
                     " SET " + MapColumn("P1896_6_116") + "=" + MapColumn("P1896_6_116") + "+1 WHERE " +
-                    MapColumn("P1896_6_116") + ">=" + orderto;
+                    MapColumn("P1896_6_116") + ">" + orderto;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1896_6") +
+                    " SET " + MapColumn("P1896_6_116") + "=" + (orderto + 1) +
+                    " WHERE " + MapColumn("P1896_6_112") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
@@ -564,7 +568,11 @@ namespace QuanoRen.ShopModule.OleDb
             {
                 Command.CommandText = "UPDATE " + MapTable("O1896_6") +
                     " SET " + MapColumn("P1896_6_117") + "=" + MapColumn("P1896_6_117") + "+1 WHERE " +
-                    MapColumn("P1896_6_117") + ">=" + orderto;
+                    MapColumn("P1896_6_117") + ">" + orderto;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1896_6") +
+                    " SET " + MapColumn("P1896_6_117") + "=" + (orderto + 1) +
+                    " WHERE " + MapColumn("P1896_6_112") + "=?";
                 Command.ExecuteNonQuery();
             }
             else
