@@ -73,7 +73,8 @@ namespace Backend.Tests
         {
             string category = Ok("GoodsCategory", "Add", "Name", "Phones", "ParentID", "", "PageID", "77");
             AddGoods("Phone", "Physical", "CategoryID", category, "CategoryPageID", "77", "BrandID", Ok("Brand", "Add", "Name", "Acme"));
-            AddGoods("Second", "Physical");
+            File.WriteAllText(site.MapPath("/shared.png"), "");
+            AddGoods("Second", "Physical", "Picture", "/shared.png"); // a site picture, not an upload of the goods
             Ok("Goods", "Modify&ID=1", "Name", "Smart phone");
             foreach (string op in new[] { "Release", "Recommend", "Hold" }) Ok("Goods", op + "&ID=1|2");
             Ok("Goods", "MoveRecommend&From=2&To=1");
@@ -85,6 +86,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Second" }, List("Goods", "P1896_2_30", "P1896_2_66=0"));
             Assert.Equal(new[] { "Smart phone" }, List("Goods", "P1896_2_30", "P1896_2_67=1"));
             Ok("Goods", "Delete&ID=2");
+            Assert.True(File.Exists(site.MapPath("/shared.png")));
             Ok("Goods", "Replace", "Property", "Name", "From", "Smart", "To", "Clever");
             Upload("Goods&Operation=UploadPicture&ID=1");
             Upload("Goods&Operation=UploadThumbnail&ID=1");
@@ -159,15 +161,22 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Phones" }, List("GoodsCategory", "P1896_6_114", "P1896_6_123=0"));
             Assert.Equal(2, List("GoodsCategory", "P1896_6_114", "P1896_6_123=1").Count);
             foreach (string op in new[] { "UnRecommend", "Hold", "UnHold", "UnDisplay", "Display" }) Ok("GoodsCategory", op + "&ID=2");
-            Ok("GoodsCategory", "Modify&ID=2", "Name", "Smartphones");
+            File.WriteAllText(site.MapPath("/shared.png"), "");
+            Ok("GoodsCategory", "Modify&ID=2", "Name", "Smartphones", "Picture", "/shared.png");
             Upload("GoodsCategory&Operation=UploadPicture&ID=2");
             Ok("GoodsCategory", "Delete&ID=3");
             Assert.Equal(new[] { "Phones", "Smartphones" }, List("GoodsCategory", "P1896_6_114"));
             Assert.True(File.Exists(site.MapPath(List("GoodsCategory", "P1896_6_115")[0])));
+            string[] roots = Enumerable.Range(4, 9).Select(i => Ok("GoodsCategory", "Add", "Name", "c" + i, "ParentID", "")).ToArray(); // ids 4 to 12
+            Ok("GoodsCategory", "Add", "Name", "leaf", "ParentID", roots[8]);
+            Ok("GoodsCategory", "Modify&ID=1", "ParentID", roots[0]); // Phones under c4; c12's child is no child of Phones
+            Ok("GoodsCategory", "Delete&ID=4");
+            Assert.Contains("leaf", List("GoodsCategory", "P1896_6_114"));
             Ok("Brand", "Add", "Name", "Acme");
-            Ok("Brand", "Modify&ID=1", "URL", "http://acme");
+            Ok("Brand", "Modify&ID=1", "URL", "http://acme", "Logo", "/shared.png");
             Upload("Brand&Operation=UploadLogo&ID=1");
             Assert.True(File.Exists(site.MapPath(List("Brand", "P1896_11_251")[0])));
+            Assert.True(File.Exists(site.MapPath("/shared.png"))); // the old picture and logo were no uploads: kept
             Ok("Spec", "Add", "Name", "Colour");
             Ok("Spec.Option", "Add", "SpecID", List("Spec", "P1896_25_396")[0], "Name", "Red");
             Ok("Part", "Add", "GoodsID", AddGoods("Phone", "Physical"), "SourceID", AddGoods("Battery", "Physical"), "Number", "B", "Name", "b");
@@ -198,6 +207,9 @@ namespace Backend.Tests
                 Ok("MemberPrice", "Set", "GoodsID", goods, "GoodsSpecID", "", "RoleInnerID", price == "8" ? "1" : "2", "Price", price);
             Assert.Equal(new[] { "6", "8" }, List("MemberPrice", "P1896_28_418"));
             Ok("MemberPrice", "Modify&ID=1", "Price", "5");
+            string spec = Ok("Goods.Spec", "Add", "GoodsID", goods, "Number", "P-R", "Name", "Red", "Stock", "3");
+            Ok("MemberPrice", "Add", "GoodsID", goods, "GoodsSpecID", spec, "RoleInnerID", "2", "Price", "4");
+            Ok("MemberPrice", "Delete&GoodsID=" + goods + "&GoodsSpecID=" + spec + "&RoleInnerID=2");
             Ok("MemberPrice", "Delete&GoodsID=" + goods + "&RoleInnerID=2");
             Assert.Equal(new[] { "5" }, List("MemberPrice", "P1896_28_418"));
             Ok("MemberPrice", "Delete&ID=1");
@@ -260,8 +272,9 @@ namespace Backend.Tests
             for (int i = 0; i < objects.Length; i++)
             {
                 Ok(objects[i], "Add", "Number", "R", "OrderID", order, "Name", "Bob", "Amount", "5", "Time", "2026-01-02", "Memo", "m");
-                Ok(objects[i], "Modify&ID=1", "Memo", "changed");
+                Ok(objects[i], "Modify&ID=1", "Memo", "changed", "PaymentName", "Card", "DeliveryName", "Post");
                 Assert.Contains(">changed<", Ok(objects[i], "List"));
+                if (i % 2 == 0) Assert.Contains(i == 0 ? ">Card<" : ">Post<", Ok(objects[i], "List")); // the name field Add reads
                 Assert.Equal(new[] { "admin" }, List(objects[i], creators[i]));
             }
             Ok("Delivery.Detail", "Add", "DeliveryID", List("Delivery", "P1896_14_263")[0], "GoodsName", "Phone", "Amount", "2");
@@ -269,6 +282,7 @@ namespace Backend.Tests
             Ok("Delivery.Detail", "Modify&ID=1", "Amount", "3");
             Ok("Return.Detail", "Modify&ID=1", "Amount", "2");
             Assert.Equal("3 2", List("Delivery.Detail", "P1896_34_292")[0] + " " + List("Return.Detail", "P1896_35_374")[0]);
+            Ok("Return.Detail", "List&Sort=P1896_35_374");
             foreach (string obj in new[] { "Delivery.Detail", "Return.Detail", "Payment", "Refund", "Delivery", "Return" })
             {
                 Ok(obj, "Delete&ID=1");
@@ -286,6 +300,7 @@ namespace Backend.Tests
             Assert.False(Checked());
             Ok("Comment", "Modify&ID=1", "Content", "very nice");
             Assert.Equal(new[] { "very nice" }, List("Comment", "P1896_22_380"));
+            Assert.Equal(new[] { "very nice" }, List("Comment", "P1896_22_380", "P1896_22_390='Phone'"));
             Ok("Comment", "Delete&ID=1");
             Ok("Feedback", "Add", "OrderID", AddOrder(""), "Content", "late");
             Ok("Feedback", "Modify&ID=1", "Content", "very late");
