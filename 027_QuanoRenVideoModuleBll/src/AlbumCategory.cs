@@ -581,7 +581,7 @@ if(tmp != null)
             Dictionary<string, object> item = Get(id);
 
             string uploadFile = item["P1989_14_227"].ToString();
-            if (uploadFile.StartsWith("/") && File.Exists(Manager.MapPath(uploadFile)))
+            if (uploadFile.StartsWith("/") && IsInPictureFolder(uploadFile) && File.Exists(Manager.MapPath(uploadFile)))
             {
                 File.Delete(Manager.MapPath(uploadFile));
             }
@@ -746,7 +746,7 @@ if(tmp != null)
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             HttpRequest request = HttpContext.Current.Request;
@@ -762,14 +762,14 @@ if(tmp != null)
                 }
                 else
                 {
-                    uploadFile = folder + uploadFile;
+                    uploadFile = folder + Path.GetFileName(uploadFile);
                 }
             }
             else
             {
                 Dictionary<string, object> item = ((IDalBase) Dal).Get(id);
                 string oldPicture = item["P1989_14_227"].ToString();
-                if (!oldPicture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldPicture.StartsWith("/") && File.Exists(Manager.MapPath(oldPicture)))
+                if (!oldPicture.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase) && oldPicture.StartsWith("/") && IsInPictureFolder(oldPicture) && File.Exists(Manager.MapPath(oldPicture)))
                 {
                     File.Delete(Manager.MapPath(oldPicture));
                 }
@@ -784,6 +784,12 @@ if(tmp != null)
                 ((IDalBase) Dal).Modify(id, tmp);
                 SmartUpdate(id);
             }
+        }
+
+        private bool IsInPictureFolder(string path)
+        {
+            string folder = Path.GetFullPath(Manager.MapPath(Manager.GetDataPath(InstanceID, Lang) + "album_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(path)).StartsWith(folder, StringComparison.InvariantCultureIgnoreCase);
         }
     }
 }
