@@ -337,7 +337,7 @@ namespace QuanoRen.VideoModule.Bll
             }
             Dictionary<string, object> category = Get(id);
             string uploadFile = category["P1989_9_142"].ToString();
-            if (uploadFile.StartsWith("/") && File.Exists(Manager.MapPath(uploadFile))) File.Delete(Manager.MapPath(uploadFile));
+            if (uploadFile.StartsWith("/") && IsInPictureFolder(uploadFile) && File.Exists(Manager.MapPath(uploadFile))) File.Delete(Manager.MapPath(uploadFile));
             SmartUpdate(id);
             Dal.Delete(id);
         }
@@ -456,7 +456,7 @@ namespace QuanoRen.VideoModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("UploadPicture", Guid.Empty);
+                ValidateRight("UploadPicture", GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
             HttpRequest request = HttpContext.Current.Request;
             int id = Convert.ToInt32(request.QueryString["ID"]);
@@ -467,14 +467,14 @@ namespace QuanoRen.VideoModule.Bll
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                     uploadFile = dir + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
                 else
-                    uploadFile = dir + uploadFile;
+                    uploadFile = dir + Path.GetFileName(uploadFile);
             }
             else
             {
                 Dictionary<string, object> movieCate = Dal.Get(id);
                 string currentUploadFile = movieCate["P1989_9_142"].ToString();
                 if (!currentUploadFile.Equals(uploadFile, StringComparison.InvariantCultureIgnoreCase)
-                    && currentUploadFile.StartsWith("/") && File.Exists(Manager.MapPath(currentUploadFile))) File.Delete(Manager.MapPath(currentUploadFile));
+                    && currentUploadFile.StartsWith("/") && IsInPictureFolder(currentUploadFile) && File.Exists(Manager.MapPath(currentUploadFile))) File.Delete(Manager.MapPath(currentUploadFile));
                 if (Convert.ToBoolean(request.QueryString["AddWaterMark"]))
                     Manager.AddWaterMark(Manager.MapPath(uploadFile), Lang);
                 Dictionary<string, object> changes = new Dictionary<string, object>();
@@ -482,6 +482,11 @@ namespace QuanoRen.VideoModule.Bll
                 Dal.Modify(id, changes);
                 SmartUpdate(id);
             }
+        }
+        private bool IsInPictureFolder(string path)
+        {
+            string dir = Path.GetFullPath(Manager.MapPath(Manager.GetDataPath(InstanceID, Lang) + "video_category/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Manager.MapPath(path)).StartsWith(dir, StringComparison.InvariantCultureIgnoreCase);
         }
         private VideoModule.Dal.IVideoCategory Dal
         {
