@@ -90,11 +90,11 @@ namespace QuanoRen.VideoModule.OleDb
 			 
 				if (!hasRows) //涵轎腳表絞え
 				{ DataReader.Close(); 			 			   
-				   if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+				   if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 				   { //赽畚敕殻腹逄闡橉
 						id = new Guid(id.ToString());
 				   }
-				   else if (!Regex.IsMatch(id.ToString(), @"\d+"))               //轎BC腕苤腕腔諾和恆啣
+				   else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))               //轎BC腕苤腕腔諾和恆啣
 				   {
 						return null;				       
 				   }
@@ -317,7 +317,7 @@ namespace QuanoRen.VideoModule.OleDb
 			Command.Parameters.Add("@P1989_14_224", MapType("P1989_14_224")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P1989_14_234") + " FROM " + MapTable("O1989_14") 
 									+ " WHERE " + MapColumn("P1989_14_224") + "=?";
-			string str_Lang = Command.ExecuteScalar().ToString();
+			string str_Lang = Convert.ToString(Command.ExecuteScalar());
 			if(!str_Lang.Contains( "|" + Lang + "|"))
 			{
 				changes.Add("P1989_14_234", str_Lang + Lang + "|");
@@ -360,7 +360,7 @@ namespace QuanoRen.VideoModule.OleDb
 				string strSelfStr = changes["P1989_14_233"] + "." + id;
 				Command.CommandText = "UPDATE " + MapTable("O1989_14") + " SET " + MapColumn("P1989_14_233")
 					+ "='" + strSelfStr + "' + Right(" + MapColumn("P1989_14_233") + ",Len(" + MapColumn("P1989_14_233") 
-					+ ") - " + strParentStr.Length + ") WHERE " + MapColumn("P1989_14_233") + " LIKE '" + strParentStr + "%'";
+					+ ") - " + strParentStr.Length + ") WHERE " + MapColumn("P1989_14_233") + "='" + strParentStr + "' OR " + MapColumn("P1989_14_233") + " LIKE '" + strParentStr + ".%'";
 				Command.ExecuteNonQuery();
 			}
 			if(changes.ContainsKey("P1989_14_235"))
@@ -500,7 +500,7 @@ namespace QuanoRen.VideoModule.OleDb
 			//蜆傖睿植囀趼睫杅擂
 			Command.CommandText = "UPDATE " + MapTable("O1989_14") + " SET " + MapColumn("P1989_14_233")
 				+ "='" + strSelfStr + "' + Right(" + MapColumn("P1989_14_233") + ",Len(" + MapColumn("P1989_14_233") 
-				+ ") - " + strParentStr.Length + ") WHERE " + MapColumn("P1989_14_233") + " LIKE '" + strParentStr + "%'";
+				+ ") - " + strParentStr.Length + ") WHERE " + MapColumn("P1989_14_233") + "='" + strParentStr + "' OR " + MapColumn("P1989_14_233") + " LIKE '" + strParentStr + ".%'";
 			Command.ExecuteNonQuery();
 			//蜆傖渣昫腔杅擂
 			Command.CommandText = "UPDATE " + MapTable("O1989_14") + " SET " + MapColumn("P1989_14_225")
@@ -572,7 +572,10 @@ namespace QuanoRen.VideoModule.OleDb
 			{
 				Command.CommandText = "UPDATE " + MapTable("O1989_14") + " SET " + MapColumn("P1989_14_228")
 										+ "=" + MapColumn("P1989_14_228") + "+1 WHERE " + MapColumn("P1989_14_228")
-										+ ">=" + int_Sort + "";
+										+ ">" + int_Sort + "";
+				Command.ExecuteNonQuery();
+				Command.CommandText = "UPDATE " + MapTable("O1989_14") + " SET " + MapColumn("P1989_14_228")
+										+ "=" + (int_Sort + 1) + " WHERE " + MapColumn("P1989_14_224") + "=?";
 				Command.ExecuteNonQuery();
 			}
 			else
@@ -615,7 +618,10 @@ namespace QuanoRen.VideoModule.OleDb
 			{
 				Command.CommandText = "UPDATE " + MapTable("O1989_14") + " SET " + MapColumn("P1989_14_229")
 										+ "=" + MapColumn("P1989_14_229") + "+1 WHERE " + MapColumn("P1989_14_229")
-										+ ">=" + int_Sort + "";
+										+ ">" + int_Sort + "";
+				Command.ExecuteNonQuery();
+				Command.CommandText = "UPDATE " + MapTable("O1989_14") + " SET " + MapColumn("P1989_14_229")
+										+ "=" + (int_Sort + 1) + " WHERE " + MapColumn("P1989_14_224") + "=?";
 				Command.ExecuteNonQuery();
 			}
 			else
