@@ -81,14 +81,23 @@ namespace QuanoRen.VideoModule.OleDb
                 Command.CommandText = sb + " WHERE " + MapColumn(_pageID) + "=?";
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@" + _pageID, MapType(_pageID)).Value = id;
+                if (CheckRight)
+                {
+                    Dictionary<string, string> user = Manager.User;
+                    if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+                    {
+                        Command.CommandText += " AND " + MapColumn(_creatorID) + "=?";
+                        Command.Parameters.Add("@" + _creatorID, MapType(_creatorID)).Value = new Guid(user["ID"]);
+                    }
+                }
                 DataReader = Command.ExecuteReader();
                 found = DataReader.HasRows;
                 if (!found)
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                         return null;
                 }
             }
