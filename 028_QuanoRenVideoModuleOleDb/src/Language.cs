@@ -63,11 +63,11 @@ namespace QuanoRen.VideoModule.OleDb
                 else
                 {
                     base.DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), "\\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\\}?"))
+                    if (Regex.IsMatch(id.ToString(), "^\\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\\}?$"))
                     {
                         id = new Guid(id.ToString());
                     }
-                    else if (!Regex.IsMatch(id.ToString(), "\\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), "^\\d+$"))
                     {
                         return null;
                     }
@@ -390,7 +390,7 @@ namespace QuanoRen.VideoModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1989_3_27", this.MapType("P1989_3_27")).Value = id;
             base.Command.CommandText = "SELECT " + this.MapColumn("P1989_3_29") + " FROM " + this.MapTable("O1989_3") + " WHERE " + this.MapColumn("P1989_3_27") + "=?";
-            string str2 = base.Command.ExecuteScalar().ToString();
+            string str2 = Convert.ToString(base.Command.ExecuteScalar());
             if (!str2.Contains("|" + base.Lang + "|"))
             {
                 changes.Add("P1989_3_29", str2 + base.Lang + "|");
