@@ -92,14 +92,23 @@ namespace QuanoRen.VideoModule.OleDb
                 Command.CommandText = sb + " WHERE " + MapColumn("P1989_5_319") + "=?";
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1989_5_319", MapType("P1989_5_319")).Value = id;
+                if (CheckRight)
+                {
+                    Dictionary<string, string> user = Manager.User;
+                    if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
+                    {
+                        Command.CommandText += " AND " + MapColumn("P1989_5_45") + "=?";
+                        Command.Parameters.Add("@P1989_5_45", MapType("P1989_5_45")).Value = new Guid(user["ID"]);
+                    }
+                }
                 DataReader = Command.ExecuteReader();
                 found = DataReader.HasRows;
                 if (!found)
                 {
                     DataReader.Close();
-                    if (Regex.IsMatch(id.ToString(), @"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+                    if (Regex.IsMatch(id.ToString(), @"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
                         id = new Guid(id.ToString());
-                    else if (!Regex.IsMatch(id.ToString(), @"\d+"))
+                    else if (!Regex.IsMatch(id.ToString(), @"^\d+$"))
                         return null;
                 }
             }
@@ -304,7 +313,7 @@ namespace QuanoRen.VideoModule.OleDb
                     if (Command.Parameters.Count > 0)
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1989_5_319") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_35") + "=" + id;
-                        string Value = Command.ExecuteScalar().ToString();
+                        string Value = Convert.ToString(Command.ExecuteScalar());
                         if (Value == "")
                             Value = id.ToString();
 
@@ -453,7 +462,7 @@ namespace QuanoRen.VideoModule.OleDb
                     if (Command.Parameters.Count > 0)
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1989_5_319") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_35") + "=" + id;
-                        string Value = Command.ExecuteScalar().ToString();
+                        string Value = Convert.ToString(Command.ExecuteScalar());
                         if (Value == "")
                             Value = id.ToString();
 
@@ -563,7 +572,7 @@ namespace QuanoRen.VideoModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1989_5_35", MapType("P1989_5_35")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1989_5_57") + " FROM " + MapTable("O1989_5") + " WHERE " + MapColumn("P1989_5_35") + "=?";
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + Lang + "|"))
                 changes.Add("P1989_5_57", lang + Lang + "|");
 
@@ -653,6 +662,8 @@ namespace QuanoRen.VideoModule.OleDb
                         string values318 = null;
                         string values320 = null;
                         string[] values = dr[1].ToString().Split('|');
+                        if (values.Length < dr[4].ToString().Split('|').Length)
+                            Array.Resize(ref values, dr[4].ToString().Split('|').Length);
                         string[] values2 = dr[2].ToString().Split('|');
                         string[] values3 = dr[3].ToString().Split('|');
                         string[] values4 = dr[4].ToString().Split('|');
@@ -707,6 +718,8 @@ namespace QuanoRen.VideoModule.OleDb
                         string values318 = null;
                         string values320 = null;
                         string[] values = dr[1].ToString().Split('|');
+                        if (values.Length < dr[4].ToString().Split('|').Length)
+                            Array.Resize(ref values, dr[4].ToString().Split('|').Length);
                         string[] values2 = dr[2].ToString().Split('|');
                         string[] values3 = dr[3].ToString().Split('|');
                         string[] values4 = dr[4].ToString().Split('|');
@@ -768,7 +781,9 @@ namespace QuanoRen.VideoModule.OleDb
             }
             else if (fromIndex == toIndex)
             {
-                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + MapColumn("P1989_5_49") + "+1 WHERE " + MapColumn("P1989_5_49") + ">=" + toIndex;
+                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + MapColumn("P1989_5_49") + "+1 WHERE " + MapColumn("P1989_5_49") + ">" + toIndex;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_49") + "=" + (toIndex + 1) + " WHERE " + MapColumn("P1989_5_35") + "=?";
             }
             else
             {
@@ -799,7 +814,9 @@ namespace QuanoRen.VideoModule.OleDb
             }
             else if (fromIndex == toIndex)
             {
-                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + MapColumn("P1989_5_50") + "+1 WHERE " + MapColumn("P1989_5_50") + ">=" + toIndex;
+                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + MapColumn("P1989_5_50") + "+1 WHERE " + MapColumn("P1989_5_50") + ">" + toIndex;
+                Command.ExecuteNonQuery();
+                Command.CommandText = "UPDATE " + MapTable("O1989_5") + " SET " + MapColumn("P1989_5_50") + "=" + (toIndex + 1) + " WHERE " + MapColumn("P1989_5_35") + "=?";
             }
             else
             {
