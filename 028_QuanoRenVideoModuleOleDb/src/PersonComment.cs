@@ -102,7 +102,7 @@ namespace QuanoRen.VideoModule.OleDb
 			Command.Parameters.Add("@P1989_20_282",MapType("P1989_20_282")).Value=id;
 			Command.CommandText="SELECT "+MapColumn("P1989_20_293")+" FROM "+MapTable("O1989_20")+" WHERE "+
 				MapColumn("P1989_20_282")+"=?";
-			string xx=Command.ExecuteScalar().ToString();
+			string xx=Convert.ToString(Command.ExecuteScalar());
 			if(!xx.Contains("|"+Lang+"|"))
 				changes.Add("P1989_20_293",xx+Lang+"|");
 			StringBuilder q=new StringBuilder("UPDATE "+MapTable("O1989_20")+" SET ");
@@ -159,7 +159,7 @@ namespace QuanoRen.VideoModule.OleDb
 					filter.Remove(m.Index,m.Length);
 					filter.Insert(m.Index," s."+MapColumn("P1989_5_35")+"="+m.Groups["v"].Value+" ");
 				}
-				m=Regex.Match(filter.ToString(),@"(?<!\w)P1989_20_295\s?=\s?('|"")(?<v>.*)\2(\s|$)",RegexOptions.IgnoreCase|RegexOptions.Compiled);
+				m=Regex.Match(filter.ToString(),@"(?<!\w)P1989_20_295\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)",RegexOptions.IgnoreCase|RegexOptions.Compiled);
 				if(m.Success)
 				{
 					filter.Remove(m.Index,m.Length);
@@ -234,7 +234,7 @@ namespace QuanoRen.VideoModule.OleDb
 					filter.Remove(m.Index,m.Length);
 					filter.Insert(m.Index," s."+MapColumn("P1989_5_35")+"="+m.Groups["v"].Value+" ");
 				}
-				m=Regex.Match(filter.ToString(),@"(?<!\w)P1989_20_295\s?=\s?('|"")(?<v>.*)\2(\s|$)",RegexOptions.IgnoreCase|RegexOptions.Compiled);
+				m=Regex.Match(filter.ToString(),@"(?<!\w)P1989_20_295\s?=\s?('|"")(?<v>.*)\1(?=\s|\)|$)",RegexOptions.IgnoreCase|RegexOptions.Compiled);
 				if(m.Success)
 				{
 					filter.Remove(m.Index,m.Length);
