@@ -61,9 +61,9 @@ namespace  QuanoRen.VideoModule.OleDb
 				if(!found)
 				{
 					DataReader.Close();
-					if(Regex.IsMatch(id.ToString(),@"\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?"))
+					if(Regex.IsMatch(id.ToString(),@"^\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?$"))
 						id=new Guid(id.ToString());
-					else if(!Regex.IsMatch(id.ToString(),@"\d+"))
+					else if(!Regex.IsMatch(id.ToString(),@"^\d+$"))
 						return null;
 				}
 			}
@@ -163,7 +163,7 @@ namespace  QuanoRen.VideoModule.OleDb
 			Command.Parameters.Clear();
 			Command.Parameters.Add("@P1989_4_31",MapType("P1989_4_31")).Value = id;
 			Command.CommandText = "SELECT "+MapColumn("P1989_4_33")+ " FROM "+MapTable("O1989_4")+" WHERE "+MapColumn("P1989_4_31")+"=?";
-			string chlist = Command.ExecuteScalar().ToString();
+			string chlist = Convert.ToString(Command.ExecuteScalar());
 			if(!chlist.Contains("|"+Lang+"|"))
 			{
 				changes.Add("P1989_4_33",chlist+Lang+"|");
