@@ -99,7 +99,11 @@ namespace Backend.Tests
             Ok(site.Upload(q + "UploadThumbnail", "File", "t.png", Png(20)));
             Ok(site.Upload(q + "UploadForDownload", "File", "d.zip", new byte[] { 1, 2 }));
             Do("Video", "Modify&ID=" + id, Form("NeedPack", "true", "PlayerID", TestSite.SamplePlayer));
+            Do("Video", "Modify&ID=" + id, Form("Name", "短片"));
             Ok(site.Upload(q + "UploadForPlay", "File", "c.flv", new byte[] { 3 }));
+            // the pack follows the new file although the old link was no server file, and keeps the name's characters
+            Assert.Equal("<asx version=\"3.0\"><entry><title>短片</title><ref href=\"/data/14/play/c.flv\" /></entry></asx>",
+                File.ReadAllText(site.MapPath("/cache/pack/14/en/" + id + ".asx")));
             Dictionary<string, object> video = Obj<Bll.Video>("Video").Get(id);
             Assert.Equal("/data/14/video/small/t.png", video["P1989_10_184"]);
             Assert.Equal("/data/14/download/d.zip", video["P1989_10_186"]);
@@ -136,6 +140,16 @@ namespace Backend.Tests
             using (var links = Obj<Bll.Video.Album>("Video.Album"))
                 Do("Video.Album", "Delete&ID=" + links.GetInnerIDFromGuid(new Guid(link)));
             Assert.DoesNotContain("Best of", List("Video.Album"));
+
+            // a video tagged in the other language only: its tag and person lists of this language are empty
+            string tags = "|" + Inner("Tag", tag) + "|" + Inner("Tag", Add("Tag", "Name", "sad")) + "|";
+            string people = "|" + Inner("Person", person) + "|" + Inner("Person", Add("Person", "Name", "Bob")) + "|";
+            Ok(site.Call("InstanceID=14&Lang=zh&Object=Video&Operation=Add", Form("Name", "Clip 2",
+                "TagNames", "|funny|sad|", "TagPageIDs", tags, "TagPageGenerates", "|||", "TagPageTemplates", "|||", "TagPageExtensions", "|||",
+                "PersonNames", "|Ann|Bob|", "PersonPageIDs", people, "PersonPageGenerates", "|||", "PersonPageTemplates", "|||", "PersonPageExtensions", "|||")));
+            Do("Tag", "Delete&ID=" + Inner("Tag", tag));
+            Do("Person", "Delete&ID=" + Inner("Person", person));
+            Assert.DoesNotContain("funny", List("Tag"));
         }
 
         [Fact]
@@ -211,6 +225,12 @@ namespace Backend.Tests
             Do("Region", "Move&From=" + r2 + "&To=" + r1);
             string regions = List("Region", "&Sort=P1989_2_23");
             Assert.True(regions.IndexOf("Europe") < regions.IndexOf("Asia"), regions);
+            // a region whose id starts with the digits of the first one's keeps its children's paths when the first moves under it
+            string other;
+            do other = Add("Region", "Name", "Other"); while (Inner("Region", other) < r1 * 10 + 2);
+            Add("Region", "Name", "Kid", "ParentID", other);
+            Do("Region", "Modify&ID=" + r1, Form("ParentID", other));
+            Assert.Contains("Kid", List("Region", "&Condition=P1989_2_24='0." + (r1 * 10 + 2) + "'"));
 
             int company = Inner("Company", Add("Company", "Name", "Acme", "Phone", "123"));
             Ok(site.Upload(V + "Company&Operation=UploadLogo&ID=" + company, "File", "logo.png", Png(8)));
@@ -229,17 +249,22 @@ namespace Backend.Tests
         [Fact]
         public void CommentOnVideosAlbumsAndPeople()
         {
-            string[][] owners = { new[] { "Video", "VideoID", "P1989_18_262" }, new[] { "Album", "AlbumID", "P1989_19_277" }, new[] { "Person", "PersonID", "P1989_20_292" } };
+            string[][] owners = { new[] { "Video", "VideoID", "P1989_18_262", "P1989_18_265" }, new[] { "Album", "AlbumID", "P1989_19_277", "P1989_19_280" },
+                new[] { "Person", "PersonID", "P1989_20_292", "P1989_20_295" } };
             foreach (string[] owner in owners)
             {
                 string target = Add(owner[0], "Name", "Thing");
                 string obj = owner[0] + "Comment";
-                Guid comment = new Guid(Add(obj, owner[1], target, "Content", "nice"));
+                Guid comment = new Guid(Add(obj, owner[1], target, "Content", "nice", "Creator", "Bob", "CreatorID", Guid.NewGuid().ToString()));
                 object bll = new Manager().CreateObject(obj, 14, "en", true);
                 int id = (int)bll.GetType().GetMethod("GetInnerIDFromGuid").Invoke(bll, new object[] { comment });
                 Do(obj, "Modify&ID=" + id, Form("Content", "very nice"));
                 Do(obj, "Check&ID=" + id);
                 Assert.Contains("very nice", List(obj, "&Condition=" + owner[2] + "=1"));
+                // filtered by the owner's name; written by the signed-in user, not by the form's creator
+                string byName = List(obj, "&Condition=" + owner[3] + "='Thing'");
+                Assert.Contains("very nice", byName);
+                Assert.DoesNotContain("Bob", byName);
                 Do(obj, "UnCheck&ID=" + id);
                 Assert.DoesNotContain("very nice", List(obj, "&Condition=" + owner[2] + "=1"));
                 Do(obj, "Delete&ID=" + id);
