@@ -76,6 +76,10 @@ namespace Backend.Tests
                 // newest first: the first, recommended (held) again as 4, gave that place to the third (3)
                 Assert.Equal(new[] { "4", "0", "3" }, Col(site, "Article", "P2194_2_37"));
                 Assert.Equal(new[] { "4", "0", "3" }, Col(site, "Article", "P2194_2_38"));
+                // moved onto an equal weight (both 0), it takes the place just above it
+                int id = Add(site, "Article", "Title", "T3");
+                Do(site, "Article", "MoveRecommend&From=" + ids[1] + "&To=" + id);
+                Assert.Equal(new[] { "0", "5", "1", "4" }, Col(site, "Article", "P2194_2_37"));
             }
         }
 
@@ -183,7 +187,9 @@ namespace Backend.Tests
 
                 // B (with its child D) moves out of A to C's level and place: deleting A then leaves B and D,
                 // deleting B takes D with it
-                Do(site, Cat, "Add", "Name", "D", "ParentID", b);
+                int id = Add(site, Cat, "Name", "D", "ParentID", b);
+                Do(site, Cat, "MoveHold&From=" + id + "&To=" + ib); // both 0: D takes the place just above B
+                Assert.Equal(new[] { "2", "0", "3", "1" }, Col(site, Cat, "P2194_1_6"));
                 Do(site, Cat, "Move&From=" + ib + "&To=" + ic);
                 Assert.Equal(new[] { "A", "C2", "B", "D" }, Col(site, Cat, "P2194_1_4"));
                 Do(site, Cat, "Delete&ID=" + ia);
