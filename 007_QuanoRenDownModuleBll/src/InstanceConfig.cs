@@ -311,6 +311,10 @@ namespace QuanoRen.DownModule.Bll {
                         "default" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
                 } else {
                     uploadFile = downloadFolder + Path.GetFileName(uploadFile);
+                    string extension = Path.GetExtension(uploadFile).ToLowerInvariant();
+                    if (extension != ".jpg" && extension != ".jpeg" && extension != ".gif" && extension != ".png" && extension != ".bmp") {
+                        throw new Exception("lang_header_param");
+                    }
                 }
                 return;
             }
