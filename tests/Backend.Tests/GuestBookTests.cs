@@ -90,6 +90,10 @@ namespace Backend.Tests
                 Assert.Equal(403, site.Call(GB + "GuestBook&Operation=Add", TestSite.Form("Name", "Eve", "Content", "x", "IP", "10.0.0.9")).Status);
                 int id = InnerID(site, "GuestBook", Add(site, "GuestBook", "Name", "Eve", "Content", "x", "IsChecked", "false"));
                 Assert.Equal("127.0.0.1", Message(site, id)["P2401_1_13"]);
+                SignInEditor(site, false, 5, "GuestBook:Modify"); // may edit, not approve
+                Assert.Equal(403, site.Call(GB + "GuestBook&Operation=Modify&ID=" + id, TestSite.Form("IsChecked", "true")).Status);
+                Ok(site.Call(GB + "GuestBook&Operation=Modify&ID=" + id, TestSite.Form("Subject", "Edited", "IsChecked", "false")));
+                Assert.Equal(false, Message(site, id)["P2401_1_16"]);
             }
         }
 
