@@ -274,7 +274,7 @@ namespace QuanoRen.HostModule.Bll
         {
             if (CheckRight)
             {
-                ValidateRight("Upload", Guid.Empty);
+                ValidateRight("Upload", Dal.GetGuidFromInnerID(Convert.ToInt32(HttpContext.Current.Request.QueryString["ID"])));
             }
 
             if (!isLast)
