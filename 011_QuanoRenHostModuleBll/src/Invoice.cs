@@ -251,7 +251,7 @@ namespace QuanoRen.HostModule.Bll
             }
 
             //时间类型转换
-            if (item.ContainsKey("P1900_15_266"))//一般系统内置的Date类型都在这里转换
+            if (item.ContainsKey("P1900_15_266") && Convert.ToString(item["P1900_15_266"]) != string.Empty)//一般系统内置的Date类型都在这里转换
             {
                 item["P1900_15_266"] = Convert.ToDateTime(item["P1900_15_266"]);
             }
