@@ -102,7 +102,7 @@ namespace QuanoRen.HostModule.OleDb
 			Command.Parameters.Add("@P1900_12_231", MapType("P1900_12_231")).Value = id;
 			// check if languages are same
 			Command.CommandText = "SELECT " + MapColumn("P1900_12_236") + " FROM " + MapTable("O1900_12") + " WHERE " + MapColumn("P1900_12_231") + "=?";
-			string al = Command.ExecuteScalar().ToString();
+			string al = Convert.ToString(Command.ExecuteScalar());
 			if (!al.Contains("|" + Lang + "|"))
 			{
 				changes.Add("P1900_12_236", al + Lang + "|");
