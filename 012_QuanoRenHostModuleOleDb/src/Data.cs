@@ -119,7 +119,7 @@ namespace QuanoRen.HostModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1900_13_239", MapType("P1900_13_239")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1900_13_245") + " FROM " + MapTable("O1900_13") + " WHERE " + MapColumn("P1900_13_239") + "=?";
-            string temp = Command.ExecuteScalar().ToString();
+            string temp = Convert.ToString(Command.ExecuteScalar());
             if (!temp.Contains("|" + Lang + "|")) changes.Add("P1900_13_245", temp + Lang + "|");
 
             var sql = new StringBuilder("UPDATE " + MapTable("O1900_13") + " SET ");
