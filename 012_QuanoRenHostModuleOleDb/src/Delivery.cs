@@ -101,7 +101,7 @@ namespace QuanoRen.HostModule.OleDb
             this.Command.Parameters.Clear();
             this.Command.Parameters.Add("@P1900_19_311", this.MapType("P1900_19_311")).Value = id;
             this.Command.CommandText = "SELECT " + this.MapColumn("P1900_19_320") + " FROM " + this.MapTable("O1900_19") + " WHERE " + this.MapColumn("P1900_19_311") + "=?";
-            string langs = this.Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(this.Command.ExecuteScalar());
             if (!langs.Contains("|" + this.Lang + "|"))
             {
                 changes.Add("P1900_19_320", langs + this.Lang + "|");
