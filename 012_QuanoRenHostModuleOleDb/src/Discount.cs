@@ -78,7 +78,7 @@ namespace QuanoRen.HostModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1900_4_73", base.MapType("P1900_4_73")).Value = id;
             base.Command.CommandText = "SELECT " + base.MapColumn("P1900_4_76") + " FROM " + base.MapTable("O1900_4") + " WHERE " + base.MapColumn("P1900_4_73") + "=?";
-            string lang = base.Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(base.Command.ExecuteScalar());
             if (lang.Contains("|" + base.Lang + "|") == false)
                 changes.Add("P1900_4_76", lang + base.Lang + "|");
             StringBuilder name = new StringBuilder("UPDATE " + base.MapTable("O1900_4") + " SET ");
