@@ -105,7 +105,7 @@ namespace QuanoRen.HostModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1900_16_271", base.MapType("P1900_16_271")).Value = id;
             base.Command.CommandText = "SELECT " + base.MapColumn("P1900_16_278") + " FROM " + base.MapTable("O1900_16") + " WHERE " + base.MapColumn("P1900_16_271") + "=?";
-            string lang = base.Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(base.Command.ExecuteScalar());
             if (lang.Contains("|" + base.Lang + "|") == false)
                 changes.Add("P1900_16_278", lang + base.Lang + "|");
             StringBuilder name = new StringBuilder("UPDATE " + base.MapTable("O1900_16") + " SET ");
