@@ -116,7 +116,7 @@ namespace QuanoRen.HostModule.OleDb
             Command.CommandText = "SELECT " + MapColumn("P1900_15_268")
                 + " FROM " + MapTable("O1900_15") + " WHERE "
                 + MapColumn("P1900_15_254") + "=?";
-            string col = Command.ExecuteScalar().ToString();
+            string col = Convert.ToString(Command.ExecuteScalar());
             if (!col.Contains("|" + Lang + "|"))
                 changes.Add("P1900_15_268", col + Lang + "|");
             StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1900_15") + " SET ");
