@@ -159,7 +159,7 @@ namespace QuanoRen.HostModule.OleDb
                 this.Command.Parameters.Clear();
                 this.Command.Parameters.Add("@P1900_10_189", this.MapType("P1900_10_189")).Value = id;
                 this.Command.CommandText = "SELECT " + this.MapColumn("P1900_10_210") + " FROM " + this.MapTable("O1900_10") + " WHERE " + this.MapColumn("P1900_10_189") + "=?";
-                string langs = this.Command.ExecuteScalar().ToString();
+                string langs = Convert.ToString(this.Command.ExecuteScalar());
                 if (!langs.Contains("|" + this.Lang + "|"))
                 {
                     changes.Add("P1900_10_210", langs + this.Lang + "|");
