@@ -126,7 +126,7 @@ namespace QuanoRen.HostModule.OleDb
             this.Command.Parameters.Clear();
             this.Command.Parameters.Add("@P1900_9_164", this.MapType("P1900_9_164")).Value = id;
             this.Command.CommandText = "SELECT " + this.MapColumn("P1900_9_184") + " FROM " + this.MapTable("O1900_9") + " WHERE " + this.MapColumn("P1900_9_164") + "=?";
-            string langs = this.Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(this.Command.ExecuteScalar());
             if (!langs.Contains("|" + this.Lang + "|"))
             {
                 changes.Add("P1900_9_184", langs + this.Lang + "|");
