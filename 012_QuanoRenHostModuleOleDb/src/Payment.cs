@@ -133,7 +133,7 @@ namespace QuanoRen.HostModule.OleDb
 			Command.Parameters.Add("@P1900_17_283", MapType("P1900_17_283")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P1900_17_292") + " FROM " + MapTable("O1900_17") + " WHERE " + MapColumn("P1900_17_283") + "=?";
 
-			string langs = Command.ExecuteScalar().ToString();
+			string langs = Convert.ToString(Command.ExecuteScalar());
 
 			if (!langs.Contains("|" + Lang + "|")) {
 
