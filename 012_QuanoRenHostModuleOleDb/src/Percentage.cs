@@ -88,7 +88,7 @@ namespace QuanoRen.HostModule.OleDb
             this.Command.Parameters.Clear();
             this.Command.Parameters.Add("@P1900_14_249", this.MapType("P1900_14_249")).Value = id;
             this.Command.CommandText = "SELECT " + this.MapColumn("P1900_14_252") + " FROM " + this.MapTable("O1900_14") + " WHERE " + this.MapColumn("P1900_14_249") + "=?";
-            string langs = this.Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(this.Command.ExecuteScalar());
             if (!langs.Contains("|" + this.Lang + "|"))
             {
                 changes.Add("P1900_14_252", langs + this.Lang + "|");
