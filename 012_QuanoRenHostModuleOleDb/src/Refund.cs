@@ -105,7 +105,7 @@ namespace QuanoRen.HostModule.OleDb
             Command.CommandText = "SELECT " + MapColumn("P1900_18_306")
                 + " FROM " + MapTable("O1900_18") + " WHERE "
                 + MapColumn("P1900_18_297") + "=?";
-            string col = Command.ExecuteScalar().ToString();
+            string col = Convert.ToString(Command.ExecuteScalar());
             if (!col.Contains("|" + Lang + "|"))
                 changes.Add("P1900_18_306", col + Lang + "|");
             StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1900_18") + " SET ");
