@@ -134,7 +134,7 @@ namespace QuanoRen.HostModule.OleDb
             Command.Parameters.Add("@P1900_20_325", MapType("P1900_20_325")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1900_20_334") + " FROM " + MapTable("O1900_20") + 
                 " WHERE " + MapColumn("P1900_20_325") + "=?";
-            string langList = Command.ExecuteScalar().ToString();
+            string langList = Convert.ToString(Command.ExecuteScalar());
             if (!langList.Contains("|" + Lang + "|"))
                 changes.Add("P1900_20_334", langList + Lang + "|");
             StringBuilder commandText = new StringBuilder("UPDATE " + MapTable("O1900_20") + " SET ");
