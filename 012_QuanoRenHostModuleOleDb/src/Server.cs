@@ -132,7 +132,7 @@ namespace QuanoRen.HostModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1900_2_33", MapType("P1900_2_33")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1900_2_44") + " FROM " + MapTable("O1900_2") + " WHERE " + MapColumn("P1900_2_33") + "=?";
-            string temp = Command.ExecuteScalar().ToString();
+            string temp = Convert.ToString(Command.ExecuteScalar());
             if (!temp.Contains("|" + Lang + "|")) changes.Add("P1900_2_44", temp + Lang + "|");
 
             var sql = new StringBuilder("UPDATE " + MapTable("O1900_2") + " SET ");
