@@ -141,7 +141,7 @@ namespace QuanoRen.HostModule.OleDb
             Command.Parameters.Add("@P1900_6_78", MapType("P1900_6_78")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1900_6_80") + " FROM " + MapTable("O1900_6") +
                 " WHERE " + MapColumn("P1900_6_78") + "=?";
-            string langList = Command.ExecuteScalar().ToString();
+            string langList = Convert.ToString(Command.ExecuteScalar());
             if (!langList.Contains("|" + Lang + "|"))
                 changes.Add("P1900_6_80", langList + Lang + "|");
             StringBuilder commandText = new StringBuilder("UPDATE " + MapTable("O1900_6") + " SET ");
