@@ -114,7 +114,7 @@ namespace QuanoRen.MemberModule.OleDb
 
 			Command.Parameters.Add("@P2086_6_62", MapType("P2086_6_62")).Value = id;
 			Command.CommandText = "SELECT " + MapColumn("P2086_6_64") + " FROM " + MapTable("O2086_6") + " WHERE " + MapColumn("P2086_6_62") + "=?";
-			string langs = Command.ExecuteScalar().ToString();
+			string langs = Convert.ToString(Command.ExecuteScalar());
 			if (!langs.Contains("|" + Lang + "|"))
 				changes.Add("P2086_6_64", langs + Lang + "|");
 			StringBuilder query = new StringBuilder("UPDATE " + MapTable("O2086_6") + " SET ");
