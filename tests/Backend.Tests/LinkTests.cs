@@ -91,6 +91,9 @@ namespace Backend.Tests
                 Op(site, "Link", "Delete", "ID=" + b);
                 Assert.DoesNotContain("beta", List(site, "Link"));
                 Assert.True(File.Exists(site.MapPath("/shared.png")));
+
+                // an add form whose create time is left empty takes the current time
+                AddGuid(site, "Link", "Name", "gamma", "URL", "http://g.example.org/", "CreateTime", "");
             }
         }
 
