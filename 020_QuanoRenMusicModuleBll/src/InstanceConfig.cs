@@ -608,7 +608,7 @@ namespace QuanoRen.MusicModule.Bll
                 }
                 else
                 {
-                    uploadFile = thumbnailFolder + Path.GetFileName(uploadFile);
+                    uploadFile = thumbnailFolder + GetThumbnailFileName(uploadFile);
                 }
             }
             else
@@ -651,7 +651,7 @@ namespace QuanoRen.MusicModule.Bll
                 }
                 else
                 {
-                    uploadFile = thumbnailFolder + Path.GetFileName(uploadFile);
+                    uploadFile = thumbnailFolder + GetThumbnailFileName(uploadFile);
                 }
             }
             else
@@ -673,6 +673,15 @@ namespace QuanoRen.MusicModule.Bll
 
                 Save();
             }
+        }
+
+        private static string GetThumbnailFileName(string name)
+        {
+            string fileName = Path.GetFileName(name);
+            string ext = Path.GetExtension(fileName).ToLowerInvariant();
+            if (string.IsNullOrEmpty(fileName) || (ext != ".jpg" && ext != ".jpeg" && ext != ".gif" && ext != ".png" && ext != ".bmp"))
+                throw new Exception("lang_header_param");
+            return fileName;
         }
 
         public void Save()
