@@ -281,6 +281,7 @@ namespace Backend.Tests
             Ok("InstanceConfig", "SetBasicSettings", "", "AlbumThumbnailWidth", "64", "CheckComment", "true");
             string album = Upload("InstanceConfig", "UploadAlbumDefaultThumbnail", "", "a.png");
             string person = Upload("InstanceConfig", "UploadPersonDefaultThumbnail", "", "b.png");
+            Assert.NotEqual(200, site.Upload(Q + "Object=InstanceConfig&Operation=UploadAlbumDefaultThumbnail", "File", "c.txt", new byte[] { 1 }).Status);
             Dictionary<string, string> settings = (Dictionary<string, string>)Invoke("InstanceConfig", "GetBasicSettings");
             Assert.Equal("64", settings["P1999_1_4"]);
             Assert.Equal("true", settings["P1999_1_435"]);
