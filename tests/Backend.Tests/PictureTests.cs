@@ -177,6 +177,7 @@ namespace Backend.Tests
                     foreach (string op in new[] { "GetHitCount", "GetUp", "GetDown" })
                         Assert.Equal("1", Body(site, obj + "&Operation=" + op + "&ID=" + id));
                     Assert.Contains("Other", Body(site, obj + "&Operation=List&Page=1&PageSize=5"));
+                    if (obj == "Person") Assert.Contains("Anna", Body(site, "Person&Operation=List&Page=-1&PageSize=1")); // page -1: all rows
                     Ok(site, obj + "&Operation=Delete&ID=" + other);
                     Assert.Null(Get(site, obj, other));
                 }
@@ -280,6 +281,8 @@ namespace Backend.Tests
             {
                 Ok(site, "InstanceConfig&Operation=SetBasicSettings", "PictureThumbnailWidth", "64", "EnableComment", "false");
                 Upload(site, "InstanceConfig&Operation=UploadPictureDefaultThumbnail&UploadFileNameBySystem=true", Png(4, 4));
+                Assert.NotEqual(200, site.Upload(Q + "InstanceConfig&Operation=UploadAlbumDefaultThumbnail", "File", "notes.txt", Png(4, 4)).Status);
+                Assert.False(File.Exists(site.MapPath("/data/11/album/small/notes.txt")));
                 dynamic config = site.Manager.CreateObject("InstanceConfig", 11, "en", false);
                 using (config)
                 {
