@@ -433,6 +433,9 @@ namespace QuanoRen.ShopModule.Bll
                 }
                 else
                 {
+                    string ext = Path.GetExtension(uploadFile).ToLowerInvariant();
+                    if (ext != ".jpg" && ext != ".jpeg" && ext != ".gif" && ext != ".png" && ext != ".bmp")
+                        throw new Exception("lang_header_param");
                     uploadFile = filePath + Path.GetFileName(uploadFile);
                 }
             }
