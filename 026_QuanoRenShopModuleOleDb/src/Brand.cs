@@ -197,7 +197,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.CommandText = "SELECT " + MapColumn("P1896_11_254") + " FROM " + MapTable("O1896_11") + " WHERE " +
                                    MapColumn("P1896_11_249") + "=?";
 
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1896_11_254", langs + Lang + "|");
