@@ -113,7 +113,7 @@ namespace QuanoRen.ShopModule.OleDb
 
 			Command.Parameters.Add("@P1896_12_256", MapType("P1896_12_256")).Value = id;
 			Command.CommandText="SELECT "+MapColumn("P1896_12_261")+" FROM "+MapTable("O1896_12")+" WHERE "+MapColumn("P1896_12_256")+"=?";
-			string currLang = Command.ExecuteScalar().ToString();
+			string currLang = Convert.ToString(Command.ExecuteScalar());
 			if (!currLang.Contains("|" + Lang + "|"))
 				changes.Add("P1896_12_261", currLang + Lang + "|");
 
