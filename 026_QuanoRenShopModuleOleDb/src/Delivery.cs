@@ -117,7 +117,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_14_264", MapType("P1896_14_264")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_14_284") + " FROM " + MapTable("O1896_14") + " WHERE " + MapColumn("P1896_14_264") + "=?";
-            string langs = Command.ExecuteScalar().ToString();
+            string langs = Convert.ToString(Command.ExecuteScalar());
             if (!langs.Contains("|" + Lang + "|"))
                 changes.Add("P1896_14_284", langs + Lang + "|");
             StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1896_14") + " SET ");
@@ -345,7 +345,7 @@ namespace QuanoRen.ShopModule.OleDb
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_34_288", MapType("P1896_34_288")).Value = id;
                 Command.CommandText = "SELECT " + MapColumn("P1896_34_293") + " FROM " + MapTable("O1896_34") + " WHERE " + MapColumn("P1896_34_288") + "=?";
-                string langs = Command.ExecuteScalar().ToString();
+                string langs = Convert.ToString(Command.ExecuteScalar());
                 if (!langs.Contains("|" + Lang + "|"))
                     changes.Add("P1896_34_293", langs + Lang + "|");
                 StringBuilder sb = new StringBuilder("UPDATE " + MapTable("O1896_34") + " SET ");
