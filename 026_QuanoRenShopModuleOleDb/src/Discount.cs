@@ -117,7 +117,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_15_295", MapType("P1896_15_295")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_15_298") + " FROM " + MapTable("O1896_15") + " WHERE " + MapColumn("P1896_15_295") + "=?";
-            string lang = Command.ExecuteScalar().ToString();
+            string lang = Convert.ToString(Command.ExecuteScalar());
             if (!lang.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1896_15_298", lang + Lang + "|");
