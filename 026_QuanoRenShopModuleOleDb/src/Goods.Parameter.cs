@@ -115,7 +115,7 @@ namespace QuanoRen.ShopModule.OleDb
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_33_93", MapType("P1896_33_93")).Value = id;
                 Command.CommandText = "SELECT " + MapColumn("P1896_33_97") + " FROM " + MapTable("O1896_33") + " WHERE " + MapColumn("P1896_33_93") + "=?";
-                string tags = Command.ExecuteScalar().ToString();
+                string tags = Convert.ToString(Command.ExecuteScalar());
                 if (!tags.Contains("|" + Lang + "|"))
                     changes.Add("P1896_33_97", tags + Lang + "|");
                 // انجام به روز کردن
