@@ -117,7 +117,7 @@ namespace QuanoRen.ShopModule.OleDb
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_3_86", MapType("P1896_3_86")).Value = id;
                 Command.CommandText = "SELECT " + MapColumn("P1896_3_91") + " FROM " + MapTable("O1896_3") + " WHERE " + MapColumn("P1896_3_86") + "=?";
-                string tags = Command.ExecuteScalar().ToString();
+                string tags = Convert.ToString(Command.ExecuteScalar());
                 if (!tags.Contains("|" + Lang + "|"))
                     changes.Add("P1896_3_91", tags + Lang + "|");
                 // انجام به روز کردن
