@@ -129,7 +129,7 @@ namespace QuanoRen.ShopModule.OleDb
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_24_99", MapType("P1896_24_99")).Value = id;
                 Command.CommandText = "SELECT " + MapColumn("P1896_24_110") + " FROM " + MapTable("O1896_24") + " WHERE " + MapColumn("P1896_24_99") + "=?";
-                string tags = Command.ExecuteScalar().ToString();
+                string tags = Convert.ToString(Command.ExecuteScalar());
                 if (!tags.Contains("|" + Lang + "|"))
                     changes.Add("P1896_24_110", tags + Lang + "|");
                 // انجام به روز کردن
