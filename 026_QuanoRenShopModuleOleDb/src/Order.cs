@@ -186,7 +186,7 @@ Command.Parameters.Clear();
 Command.Parameters.Add("@P1896_13_156",MapType("P1896_13_156")).Value = id;
 // Multilanguage properties processing
 Command.CommandText="SELECT "+MapColumn("P1896_13_200")+" FROM "+MapTable("O1896_13")+" WHERE "+MapColumn("P1896_13_156")+"=?";
-string strLanguages=Command.ExecuteScalar().ToString();
+string strLanguages=Convert.ToString(Command.ExecuteScalar());
 if (!strLanguages.Contains("|"+this.Lang+"|"))
 changes.Add("P1896_13_200",strLanguages+Lang+"|");
 StringBuilder strColumn = new StringBuilder("UPDATE "+this.MapTable("O1896_13")+" SET ");
