@@ -114,7 +114,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_18_401", MapType("P1896_18_401")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_18_408") + " FROM " + MapTable("O1896_18") + " WHERE " + MapColumn("P1896_18_401") + "=?";
-            string s = Command.ExecuteScalar().ToString();
+            string s = Convert.ToString(Command.ExecuteScalar());
             if (!s.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1896_18_408", s + Lang + "|");
