@@ -121,7 +121,7 @@ namespace QuanoRen.ShopModule.OleDb
       Command.Parameters.Clear();
       Command.Parameters.Add("@P1896_19_308",MapType("P1896_19_308")).Value=id;
       Command.CommandText="SELECT "+MapColumn("P1896_19_325")+" FROM "+MapTable("O1896_19")+" WHERE "+MapColumn("P1896_19_308")+"=?";
-      string langs=Command.ExecuteScalar().ToString();
+      string langs=Convert.ToString(Command.ExecuteScalar());
       if(!langs.Contains("|"+Lang+"|")) changes.Add("P1896_19_325",langs+Lang+"|");//如果没有则添加语言条件
       //更新记录
       StringBuilder strCmdUpdate=new StringBuilder("UPDATE "+MapTable("O1896_19")+" SET ");
