@@ -128,7 +128,7 @@ namespace QuanoRen.ShopModule.OleDb
 
 			Command.Parameters.Add("@P1896_20_329", MapType("P1896_20_329")).Value = id;
 			Command.CommandText="SELECT "+MapColumn("P1896_20_346")+" FROM "+MapTable("O1896_20")+" WHERE "+MapColumn("P1896_20_329")+"=?";
-			string currLang = Command.ExecuteScalar().ToString();
+			string currLang = Convert.ToString(Command.ExecuteScalar());
 			if (!currLang.Contains("|" + Lang + "|"))
 				changes.Add("P1896_20_346", currLang + Lang + "|");
 
