@@ -93,7 +93,7 @@ namespace QuanoRen.ShopModule.OleDb {
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_23_126", MapType("P1896_23_126")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_23_129") + " FROM " + MapTable("O1896_23") + " WHERE " + MapColumn("P1896_23_126") + "=?";
-            string concLang = Command.ExecuteScalar().ToString();
+            string concLang = Convert.ToString(Command.ExecuteScalar());
             if(!concLang.Contains("|" + Lang + "|")) {
                 changes.Add("P1896_23_129", concLang + Lang + "|");
             }
@@ -295,7 +295,7 @@ namespace QuanoRen.ShopModule.OleDb {
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_7_131", MapType("P1896_7_131")).Value = id;
                 Command.CommandText = "SELECT " + MapColumn("P1896_7_136") + " FROM " + MapTable("O1896_7") + " WHERE " + MapColumn("P1896_7_131") + "=?";
-                string concLang = Command.ExecuteScalar().ToString();
+                string concLang = Convert.ToString(Command.ExecuteScalar());
                 if(!concLang.Contains("|" + Lang + "|")) {
                     changes.Add("P1896_7_136", concLang + Lang + "|");
                 }
@@ -526,7 +526,7 @@ namespace QuanoRen.ShopModule.OleDb {
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1896_8_138", MapType("P1896_8_138")).Value = id;
                     Command.CommandText = "SELECT " + MapColumn("P1896_8_142") + " FROM " + MapTable("O1896_8") + " WHERE " + MapColumn("P1896_8_138") + "=?";
-                    string concLang = Command.ExecuteScalar().ToString();
+                    string concLang = Convert.ToString(Command.ExecuteScalar());
                     if(!concLang.Contains("|" + Lang + "|")) {
                         changes.Add("P1896_8_142", concLang + Lang + "|");
                     }
@@ -759,7 +759,7 @@ namespace QuanoRen.ShopModule.OleDb {
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_31_144", MapType("P1896_31_144")).Value = id;
                 Command.CommandText = "SELECT " + MapColumn("P1896_31_148") + " FROM " + MapTable("O1896_31") + " WHERE " + MapColumn("P1896_31_144") + "=?";
-                string concLang = Command.ExecuteScalar().ToString();
+                string concLang = Convert.ToString(Command.ExecuteScalar());
                 if(!concLang.Contains("|" + Lang + "|")) {
                     changes.Add("P1896_31_148", concLang + Lang + "|");
                 }
@@ -987,7 +987,7 @@ namespace QuanoRen.ShopModule.OleDb {
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1896_32_150", MapType("P1896_32_150")).Value = id;
                     Command.CommandText = "SELECT " + MapColumn("P1896_32_154") + " FROM " + MapTable("O1896_32") + " WHERE " + MapColumn("P1896_32_150") + "=?";
-                    string concLang = Command.ExecuteScalar().ToString();
+                    string concLang = Convert.ToString(Command.ExecuteScalar());
                     if(!concLang.Contains("|" + Lang + "|")) {
                         changes.Add("P1896_32_154", concLang + Lang + "|");
                     }
