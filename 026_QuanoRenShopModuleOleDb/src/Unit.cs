@@ -117,7 +117,7 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_9_240", MapType("P1896_9_240")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_9_242") + " FROM " + MapTable("O1896_9") + " WHERE " + MapColumn("P1896_9_240") + "=?";
-            string s = Command.ExecuteScalar().ToString();
+            string s = Convert.ToString(Command.ExecuteScalar());
             if (!s.Contains("|" + Lang + "|"))
             {
                 changes.Add("P1896_9_242", s + Lang + "|");
