@@ -308,6 +308,12 @@ namespace Backend.Tests
             Ok("Feedback", "Delete&ID=1");
             Assert.Empty(List("Feedback", "P1896_16_302"));
             Assert.Empty(List("Comment", "P1896_22_380"));
+            string goods = List("Goods", "P1896_2_24")[0];
+            GuestBookTests.SignInEditor(site, false, 13, "Comment:Add", "Comment:Modify", "Comment:List");
+            Assert.Equal(403, site.Call(Shop + "Comment&Operation=Add", TestSite.Form("GoodsID", goods, "Content", "x", "IsChecked", "true")).Status);
+            Ok("Comment", "Add", "GoodsID", goods, "Content", "mine", "IsChecked", "0", "Creator", "admin", "CreatorID", Guid.Empty.ToString());
+            Ok("Comment", "Modify&ID=" + List("Comment", "P1896_22_377")[0], "Content", "edited", "IsChecked", "false"); // needs no Check or UnCheck right
+            Assert.Equal("edited editor", List("Comment", "P1896_22_380")[0] + " " + List("Comment", "P1896_22_381")[0]);
         }
 
         private static bool Checked() // the comment's checked flag, which no list shows
@@ -325,6 +331,7 @@ namespace Backend.Tests
         {
             Ok("InstanceConfig", "SetBasicSettings", "GoodsThumbnailWidth", "50", "TaxRate", "5", "CheckComment", "true");
             Upload("InstanceConfig&Operation=UploadGoodsDefaultThumbnail");
+            Assert.NotEqual(200, site.Upload(Shop + "InstanceConfig&Operation=UploadGoodsDefaultThumbnail", "File", "a.txt", new byte[1]).Status); // no image
             using (QuanoRen.ShopModule.IInstanceConfig config = (QuanoRen.ShopModule.IInstanceConfig)site.Manager.CreateObject("InstanceConfig", 13, "en", true))
             {
                 Dictionary<string, string> settings = config.GetBasicSettings();
