@@ -775,7 +775,7 @@ namespace QuanoRen.VideoModule.Bll
                 }
                 else
                 {
-                    uploadFile = path + Path.GetFileName(uploadFile);
+                    uploadFile = path + GetThumbnailFileName(uploadFile);
                 }
             }
             else
@@ -827,7 +827,7 @@ namespace QuanoRen.VideoModule.Bll
                 }
                 else
                 {
-                    uploadFile = path + Path.GetFileName(uploadFile);
+                    uploadFile = path + GetThumbnailFileName(uploadFile);
                 }
             }
             else
@@ -879,7 +879,7 @@ namespace QuanoRen.VideoModule.Bll
                 }
                 else
                 {
-                    uploadFile = path + Path.GetFileName(uploadFile);
+                    uploadFile = path + GetThumbnailFileName(uploadFile);
                 }
             }
             else
@@ -902,6 +902,15 @@ namespace QuanoRen.VideoModule.Bll
 
                 this.Save();
             }
+        }
+
+        private static string GetThumbnailFileName(string name)
+        {
+            string fileName = Path.GetFileName(name);
+            string ext = Path.GetExtension(fileName).ToLowerInvariant();
+            if (string.IsNullOrEmpty(fileName) || (ext != ".jpg" && ext != ".jpeg" && ext != ".gif" && ext != ".png" && ext != ".bmp"))
+                throw new Exception("lang_header_param");
+            return fileName;
         }
 
         /// <summary>
