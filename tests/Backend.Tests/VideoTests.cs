@@ -282,6 +282,7 @@ namespace Backend.Tests
             Assert.Equal("/media/", settings["P1989_1_2"]);
             Assert.Equal("/data/14/video/small/none.png", settings["P1989_1_10"]);
             Assert.True(File.Exists(site.MapPath("/data/14/video/small/none.png")));
+            Assert.NotEqual(200, site.Upload(V + "InstanceConfig&Operation=UploadVideoDefaultThumbnail", "File", "none.txt", new byte[] { 1 }).Status);
         }
     }
 }
