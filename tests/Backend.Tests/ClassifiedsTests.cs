@@ -196,12 +196,12 @@ namespace Backend.Tests
             using (TestSite site = new TestSite())
             {
                 string info = Add(site, "Info", "Title", "Sofa", "PageID", "sofa");
-                GuestBookTests.SignInEditor(site, true, 3, "Comment:Add", "Info:Get");
+                site.SignInEditor(true, 3, "Comment:Add", "Info:Get");
                 Assert.Equal(403, site.Call(Q + "Comment&Operation=Add", TestSite.Form("InfoID", info, "Content", "x", "IsChecked", "true")).Status);
                 Add(site, "Comment", "InfoID", info, "Content", "Mine", "IsChecked", "false", "CreatorID", "00000001-0000-0000-0000-000000000001", "Creator", "admin");
                 using (QuanoRen.ClassifiedsModule.Bll.Info infos = (QuanoRen.ClassifiedsModule.Bll.Info)site.Manager.CreateObject("Info", 3, "en", true))
                     Assert.Null(infos.Get("sofa")); // the admin's info, by its page id
-                GuestBookTests.SignInEditor(site, true, 3, "Info:Modify"); // may edit, not approve
+                site.SignInEditor(true, 3, "Info:Modify"); // may edit, not approve
                 Assert.Equal(403, site.Call(Q + "Info&Operation=Modify&ID=1", TestSite.Form("IsChecked", "true")).Status);
                 using (QuanoRen.ClassifiedsModule.Bll.Comment comments = (QuanoRen.ClassifiedsModule.Bll.Comment)site.Manager.CreateObject("Comment", 3, "en", false))
                     Assert.Equal("editor", comments.List(-1, -1, null, null).Rows[0]["P2616_4_101"]);

@@ -295,7 +295,7 @@ namespace Backend.Tests
             Call("DownloadComment", "Delete", "&ID=" + id);
             Assert.Empty(List("DownloadComment"));
 
-            GuestBookTests.SignInEditor(site, false, 4, "DownloadComment:Add", "DownloadComment:List");
+            site.SignInEditor(false, 4, "DownloadComment:Add", "DownloadComment:List");
             Assert.Equal(403, site.Call("InstanceID=4&Lang=en&Object=DownloadComment&Operation=Add", TestSite.Form("DownloadID", g, "Content", "x", "IsChecked", "true")).Status);
             Call("DownloadComment", "Add", "", "DownloadID", g, "Content", "Mine", "Creator", "admin", "CreatorID", "00000001-0000-0000-0000-000000000001");
             Assert.Equal("editor", V(List("DownloadComment").Single(), "P1894_16_175"));

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mono.Data.Sqlite;
-using QuanoRen;
 using QuanoRen.GuestBookModule.Interface;
 using Xunit;
 
@@ -65,32 +63,17 @@ namespace Backend.Tests
             }
         }
 
-        /// <summary>Signs in a user of the sample Editors role, granted only the "Object:Operation" grants on the instance.</summary>
-        internal static void SignInEditor(TestSite site, bool selfLimited, int instance, params string[] grants)
-        {
-            using (SqliteConnection connection = Database.Open())
-            using (SqliteCommand command = connection.CreateCommand())
-                foreach (string grant in grants)
-                {
-                    command.CommandText = "INSERT INTO O2131_30 VALUES ('" + Guid.NewGuid() + "', '00000002-0000-0000-0000-000000000002', '00000003-0000-0000-0000-"
-                        + instance.ToString("x12") + "', '" + grant.Split(':')[0] + "', '" + grant.Split(':')[1] + "', NULL)";
-                    command.ExecuteNonQuery();
-                }
-            site.Manager.Login(new Dictionary<string, string> { { "ID", "00000001-0000-0000-0000-000000000002" }, { "Name", "editor" },
-                { "RoleID", "00000002-0000-0000-0000-000000000002" }, { "Namespace", "QuanoRen.SystemModule" }, { "HasSelfLimitation", selfLimited.ToString() } }, 0);
-        }
-
         [Fact]
         public void OnlyModeratorsSetApprovalAddressTimeOrReplier()
         {
             using (TestSite site = new TestSite())
             {
-                SignInEditor(site, false, 5, "GuestBook:Add", "GuestBook:Get");
+                site.SignInEditor(false, 5, "GuestBook:Add", "GuestBook:Get");
                 Assert.Equal(403, site.Call(GB + "GuestBook&Operation=Add", TestSite.Form("Name", "Eve", "Content", "x", "IsChecked", "true")).Status);
                 Assert.Equal(403, site.Call(GB + "GuestBook&Operation=Add", TestSite.Form("Name", "Eve", "Content", "x", "IP", "10.0.0.9")).Status);
                 int id = InnerID(site, "GuestBook", Add(site, "GuestBook", "Name", "Eve", "Content", "x", "IsChecked", "false"));
                 Assert.Equal("127.0.0.1", Message(site, id)["P2401_1_13"]);
-                SignInEditor(site, false, 5, "GuestBook:Modify"); // may edit, not approve
+                site.SignInEditor(false, 5, "GuestBook:Modify"); // may edit, not approve
                 Assert.Equal(403, site.Call(GB + "GuestBook&Operation=Modify&ID=" + id, TestSite.Form("IsChecked", "true")).Status);
                 Ok(site.Call(GB + "GuestBook&Operation=Modify&ID=" + id, TestSite.Form("Subject", "Edited", "IsChecked", "false")));
                 Assert.Equal(false, Message(site, id)["P2401_1_16"]);

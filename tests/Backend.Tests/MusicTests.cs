@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
-using Mono.Data.Sqlite;
 using QuanoRen;
 using Xunit;
 
@@ -255,18 +254,9 @@ namespace Backend.Tests
         [Fact]
         public void Comments_AreApprovedOnlyWithTheCheckRight()
         {
-            const string editors = "00000002-0000-0000-0000-000000000002";
             string[] objs = { "MusicComment", "AlbumComment", "PersonComment" }, owners = { "Music", "Album", "Person" };
-            using (SqliteConnection connection = Database.Open())
-            using (SqliteCommand command = connection.CreateCommand())
-            {
-                for (int i = 0; i < 3; i++)
-                    command.CommandText += "INSERT INTO O2131_30 VALUES ('00000030-0000-0000-0000-0000000000a" + i + "', '" + editors
-                        + "', '00000003-0000-0000-0000-00000000000a', '" + objs[i] + "', 'Add', 'en');";
-                command.ExecuteNonQuery();
-            }
             string[] to = { Ok("Music", "Add", "", "Name", "X").Body, Ok("Album", "Add", "", "Name", "X").Body, Ok("Person", "Add", "", "Name", "X").Body };
-            site.Manager.Login(new Dictionary<string, string> { { "ID", Guid.NewGuid().ToString() }, { "Name", "ed" }, { "RoleID", editors }, { "HasSelfLimitation", "false" } }, 0);
+            site.SignInEditor(false, 10, "MusicComment:Add", "AlbumComment:Add", "PersonComment:Add");
             for (int i = 0; i < 3; i++)
             {
                 string url = Q + "Object=" + objs[i] + "&Operation=Add";

@@ -309,7 +309,7 @@ namespace Backend.Tests
             Assert.Empty(List("Feedback", "P1896_16_302"));
             Assert.Empty(List("Comment", "P1896_22_380"));
             string goods = List("Goods", "P1896_2_24")[0];
-            GuestBookTests.SignInEditor(site, false, 13, "Comment:Add", "Comment:Modify", "Comment:List");
+            site.SignInEditor(false, 13, "Comment:Add", "Comment:Modify", "Comment:List");
             Assert.Equal(403, site.Call(Shop + "Comment&Operation=Add", TestSite.Form("GoodsID", goods, "Content", "x", "IsChecked", "true")).Status);
             Ok("Comment", "Add", "GoodsID", goods, "Content", "mine", "IsChecked", "0", "Creator", "admin", "CreatorID", Guid.Empty.ToString());
             Ok("Comment", "Modify&ID=" + List("Comment", "P1896_22_377")[0], "Content", "edited", "IsChecked", "false"); // needs no Check or UnCheck right

@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Web;
 using System.Web.SessionState;
+using Mono.Data.Sqlite;
 using QuanoRen;
 using Xunit;
 
@@ -61,6 +62,21 @@ namespace Backend.Tests
         public Manager Manager { get { return new Manager(); } }
 
         public string MapPath(string path) { return Manager.MapPath(path); }
+
+        /// <summary>Signs in a user of the sample Editors role, granted only the "Object:Operation" grants on the instance.</summary>
+        public void SignInEditor(bool selfLimited, int instance, params string[] grants)
+        {
+            using (SqliteConnection connection = Database.Open())
+            using (SqliteCommand command = connection.CreateCommand())
+                foreach (string grant in grants)
+                {
+                    command.CommandText = "INSERT INTO O2131_30 VALUES ('" + Guid.NewGuid() + "', '00000002-0000-0000-0000-000000000002', '00000003-0000-0000-0000-"
+                        + instance.ToString("x12") + "', '" + grant.Split(':')[0] + "', '" + grant.Split(':')[1] + "', NULL)";
+                    command.ExecuteNonQuery();
+                }
+            Manager.Login(new Dictionary<string, string> { { "ID", "00000001-0000-0000-0000-000000000002" }, { "Name", "editor" },
+                { "RoleID", "00000002-0000-0000-0000-000000000002" }, { "Namespace", "QuanoRen.SystemModule" }, { "HasSelfLimitation", selfLimited.ToString() } }, 0);
+        }
 
         /// <summary>True where first stands in text, before second.</summary>
         public static bool InOrder(string text, string first, string second)
