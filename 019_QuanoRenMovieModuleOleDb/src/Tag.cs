@@ -15,12 +15,12 @@ namespace QuanoRen.MovieModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1998_14_180", base.MapType("P1998_14_180")).Value = guid;
             base.Command.CommandText = "SELECT " + base.MapColumn("P1998_14_181") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_180") + "=?";
-            object obj2 = base.Command.ExecuteScalar();
-            if (obj2 == null)
+            object innerIDObject = base.Command.ExecuteScalar();
+            if (innerIDObject == null)
             {
                 return 0;
             }
-            return (int) obj2;
+            return (int) innerIDObject;
         }
 
         public Guid GetGuidFromInnerID(object id)
@@ -28,12 +28,12 @@ namespace QuanoRen.MovieModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1998_14_181", base.MapType("P1998_14_181")).Value = id;
             base.Command.CommandText = "SELECT " + base.MapColumn("P1998_14_180") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=?";
-            object obj2 = base.Command.ExecuteScalar();
-            if (obj2 == null)
+            object guidObject = base.Command.ExecuteScalar();
+            if (guidObject == null)
             {
                 return Guid.Empty;
             }
-            return (Guid) obj2;
+            return (Guid) guidObject;
         }
 
         public Dictionary<string, object> Get(object id)
@@ -93,16 +93,16 @@ namespace QuanoRen.MovieModule.OleDb
                 }
             }
             base.DataReader.Read();
-            int num = 0;
-            dictionary["P1998_14_180"] = base.DataReader[num++];
-            dictionary["P1998_14_181"] = base.DataReader[num++];
-            dictionary["P1998_14_182"] = base.DataReader[num++];
-            dictionary["P1998_14_183"] = base.DataReader[num++];
-            dictionary["P1998_14_276"] = base.DataReader[num++];
-            dictionary["P1998_14_277"] = base.DataReader[num++];
-            dictionary["P1998_14_278"] = (base.DataReader[num] == DBNull.Value) ? base.DataReader[1] : base.DataReader[num];
-            num++;
-            dictionary["P1998_14_279"] = base.DataReader[num++];
+            int index = 0;
+            dictionary["P1998_14_180"] = base.DataReader[index++];
+            dictionary["P1998_14_181"] = base.DataReader[index++];
+            dictionary["P1998_14_182"] = base.DataReader[index++];
+            dictionary["P1998_14_183"] = base.DataReader[index++];
+            dictionary["P1998_14_276"] = base.DataReader[index++];
+            dictionary["P1998_14_277"] = base.DataReader[index++];
+            dictionary["P1998_14_278"] = (base.DataReader[index] == DBNull.Value) ? base.DataReader[1] : base.DataReader[index];
+            index++;
+            dictionary["P1998_14_279"] = base.DataReader[index++];
             base.DataReader.Close();
             return dictionary;
         }
@@ -120,370 +120,370 @@ namespace QuanoRen.MovieModule.OleDb
 
         public void Modify(int id, Dictionary<string, object> changes)
         {
-            for (int num = 0; num < 2; num++)
+            for (int tableIndex = 0; tableIndex < 2; tableIndex++)
             {
                 base.Command.Parameters.Clear();
-                string str = null;
-                string str2 = null;
-                string str3 = null;
-                if (num == 0)
+                string set = null;
+                string columns = null;
+                string newList = null;
+                if (tableIndex == 0)
                 {
-                    str2 = base.MapColumn("P1998_8_127") + "," + base.MapColumn("P1998_8_250");
+                    columns = base.MapColumn("P1998_8_127") + "," + base.MapColumn("P1998_8_250");
                     if (changes.ContainsKey("P1998_14_182" + base.Lang))
                     {
                         base.Command.Parameters.Add("@P1998_8_162", base.MapType("P1998_8_162")).Value = changes["P1998_14_182" + base.Lang];
-                        str2 = str2 + "," + base.MapColumn("P1998_8_162", base.Lang);
-                        str = base.MapColumn("P1998_8_162", base.Lang) + "=?";
+                        columns = columns + "," + base.MapColumn("P1998_8_162", base.Lang);
+                        set = base.MapColumn("P1998_8_162", base.Lang) + "=?";
                     }
                     if (changes.ContainsKey("P1998_14_276"))
                     {
                         base.Command.Parameters.Add("@P1998_8_248", base.MapType("P1998_8_248")).Value = changes["P1998_14_276"];
-                        str2 = str2 + "," + base.MapColumn("P1998_8_248");
-                        if (str != null)
+                        columns = columns + "," + base.MapColumn("P1998_8_248");
+                        if (set != null)
                         {
-                            str = str + ",";
+                            set = set + ",";
                         }
-                        str = str + base.MapColumn("P1998_8_248") + "=?";
+                        set = set + base.MapColumn("P1998_8_248") + "=?";
                     }
                     if (changes.ContainsKey("P1998_14_277"))
                     {
                         base.Command.Parameters.Add("@P1998_8_249", base.MapType("P1998_8_249")).Value = changes["P1998_14_277"];
-                        str2 = str2 + "," + base.MapColumn("P1998_8_249");
-                        if (str != null)
+                        columns = columns + "," + base.MapColumn("P1998_8_249");
+                        if (set != null)
                         {
-                            str = str + ",";
+                            set = set + ",";
                         }
-                        str = str + base.MapColumn("P1998_8_249") + "=?";
+                        set = set + base.MapColumn("P1998_8_249") + "=?";
                     }
                     if (changes.ContainsKey("P1998_14_278"))
                     {
                         base.Command.Parameters.Add("@P1998_8_250", base.MapType("P1998_8_250")).Value = changes["P1998_14_278"];
-                        if (str != null)
+                        if (set != null)
                         {
-                            str = str + ",";
+                            set = set + ",";
                         }
-                        str = str + base.MapColumn("P1998_8_250") + "=?";
+                        set = set + base.MapColumn("P1998_8_250") + "=?";
                     }
                     if (changes.ContainsKey("P1998_14_279"))
                     {
                         base.Command.Parameters.Add("@P1998_8_251", base.MapType("P1998_8_251")).Value = changes["P1998_14_279"];
-                        str2 = str2 + "," + base.MapColumn("P1998_8_251");
-                        if (str != null)
+                        columns = columns + "," + base.MapColumn("P1998_8_251");
+                        if (set != null)
                         {
-                            str = str + ",";
+                            set = set + ",";
                         }
-                        str = str + base.MapColumn("P1998_8_251") + "=?";
+                        set = set + base.MapColumn("P1998_8_251") + "=?";
                     }
                     if (base.Command.Parameters.Count > 0)
                     {
                         base.Command.CommandText = "SELECT TOP 1 " + base.MapColumn("P1998_14_278") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=" + id;
-                        string str4 = Convert.ToString(base.Command.ExecuteScalar());
-                        if (str4 == "")
+                        string tagPageID = Convert.ToString(base.Command.ExecuteScalar());
+                        if (tagPageID == "")
                         {
-                            str4 = id.ToString();
+                            tagPageID = id.ToString();
                         }
                         OleDbDataAdapter adapter = new OleDbDataAdapter();
                         adapter.SelectCommand = base.Command;
                         DataTable table = new DataTable();
-                        base.Command.CommandText = "SELECT " + str2 + " FROM " + base.MapTable("O1998_8") + " WHERE " + base.MapColumn("P1998_8_250") + " LIKE '%|" + str4.Replace("'", "''") + "|%'";
+                        base.Command.CommandText = "SELECT " + columns + " FROM " + base.MapTable("O1998_8") + " WHERE " + base.MapColumn("P1998_8_250") + " LIKE '%|" + tagPageID.Replace("'", "''") + "|%'";
                         adapter.Fill(table);
                         base.Command.Parameters.Add("@P1998_8_127", base.MapType("P1998_8_127"));
                         foreach (DataRow row in table.Rows)
                         {
                             int index = 0;
-                            str3 = null;
-                            string[] strArray = null;
-                            strArray = row[1].ToString().Split(new char[] { '|' });
-                            for (int i = 1; i < (strArray.Length - 1); i++)
+                            newList = null;
+                            string[] entries = null;
+                            entries = row[1].ToString().Split(new char[] { '|' });
+                            for (int i = 1; i < (entries.Length - 1); i++)
                             {
-                                if (strArray[i] == str4)
+                                if (entries[i] == tagPageID)
                                 {
                                     index = i;
                                 }
-                                if (str3 == null)
+                                if (newList == null)
                                 {
-                                    str3 = "|";
+                                    newList = "|";
                                 }
                                 if ((index == i) && changes.ContainsKey("P1998_14_278"))
                                 {
-                                    str3 = str3 + changes["P1998_14_278"] + "|";
+                                    newList = newList + changes["P1998_14_278"] + "|";
                                 }
                                 else
                                 {
-                                    str3 = str3 + strArray[i] + "|";
+                                    newList = newList + entries[i] + "|";
                                 }
                             }
                             if (changes.ContainsKey("P1998_14_278"))
                             {
-                                base.Command.Parameters["@P1998_8_250"].Value = str3;
+                                base.Command.Parameters["@P1998_8_250"].Value = newList;
                             }
                             if (changes.ContainsKey("P1998_14_182" + base.Lang))
                             {
-                                str3 = null;
-                                strArray = row[base.MapColumn("P1998_8_162", base.Lang).TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
-                                for (int j = 1; j < (strArray.Length - 1); j++)
+                                newList = null;
+                                entries = row[base.MapColumn("P1998_8_162", base.Lang).TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
+                                for (int j = 1; j < (entries.Length - 1); j++)
                                 {
-                                    if (str3 == null)
+                                    if (newList == null)
                                     {
-                                        str3 = "|";
+                                        newList = "|";
                                     }
                                     if (index == j)
                                     {
-                                        str3 = str3 + changes["P1998_14_182" + base.Lang] + "|";
+                                        newList = newList + changes["P1998_14_182" + base.Lang] + "|";
                                     }
                                     else
                                     {
-                                        str3 = str3 + strArray[j] + "|";
+                                        newList = newList + entries[j] + "|";
                                     }
                                 }
-                                base.Command.Parameters["@P1998_8_162"].Value = str3;
+                                base.Command.Parameters["@P1998_8_162"].Value = newList;
                             }
                             if (changes.ContainsKey("P1998_14_276"))
                             {
-                                str3 = null;
-                                strArray = row[base.MapColumn("P1998_8_248").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
-                                for (int k = 1; k < (strArray.Length - 1); k++)
+                                newList = null;
+                                entries = row[base.MapColumn("P1998_8_248").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
+                                for (int k = 1; k < (entries.Length - 1); k++)
                                 {
-                                    if (str3 == null)
+                                    if (newList == null)
                                     {
-                                        str3 = "|";
+                                        newList = "|";
                                     }
                                     if (index == k)
                                     {
-                                        str3 = str3 + changes["P1998_14_276"] + "|";
+                                        newList = newList + changes["P1998_14_276"] + "|";
                                     }
                                     else
                                     {
-                                        str3 = str3 + strArray[k] + "|";
+                                        newList = newList + entries[k] + "|";
                                     }
                                 }
-                                base.Command.Parameters["@P1998_8_248"].Value = str3;
+                                base.Command.Parameters["@P1998_8_248"].Value = newList;
                             }
                             if (changes.ContainsKey("P1998_14_277"))
                             {
-                                str3 = null;
-                                strArray = row[base.MapColumn("P1998_8_249").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
-                                for (int m = 1; m < (strArray.Length - 1); m++)
+                                newList = null;
+                                entries = row[base.MapColumn("P1998_8_249").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
+                                for (int m = 1; m < (entries.Length - 1); m++)
                                 {
-                                    if (str3 == null)
+                                    if (newList == null)
                                     {
-                                        str3 = "|";
+                                        newList = "|";
                                     }
                                     if (index == m)
                                     {
-                                        str3 = str3 + changes["P1998_14_277"] + "|";
+                                        newList = newList + changes["P1998_14_277"] + "|";
                                     }
                                     else
                                     {
-                                        str3 = str3 + strArray[m] + "|";
+                                        newList = newList + entries[m] + "|";
                                     }
                                 }
-                                base.Command.Parameters["@P1998_8_249"].Value = str3;
+                                base.Command.Parameters["@P1998_8_249"].Value = newList;
                             }
                             if (changes.ContainsKey("P1998_14_279"))
                             {
-                                str3 = null;
-                                strArray = row[base.MapColumn("P1998_8_251").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
-                                for (int n = 1; n < (strArray.Length - 1); n++)
+                                newList = null;
+                                entries = row[base.MapColumn("P1998_8_251").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
+                                for (int n = 1; n < (entries.Length - 1); n++)
                                 {
-                                    if (str3 == null)
+                                    if (newList == null)
                                     {
-                                        str3 = "|";
+                                        newList = "|";
                                     }
                                     if (index == n)
                                     {
-                                        str3 = str3 + changes["P1998_14_279"] + "|";
+                                        newList = newList + changes["P1998_14_279"] + "|";
                                     }
                                     else
                                     {
-                                        str3 = str3 + strArray[n] + "|";
+                                        newList = newList + entries[n] + "|";
                                     }
                                 }
-                                base.Command.Parameters["@P1998_8_251"].Value = str3;
+                                base.Command.Parameters["@P1998_8_251"].Value = newList;
                             }
                             base.Command.Parameters[base.Command.Parameters.Count - 1].Value = row[0];
-                            base.Command.CommandText = "UPDATE " + base.MapTable("O1998_8") + " SET " + str + " WHERE " + base.MapColumn("P1998_8_127") + "=?";
+                            base.Command.CommandText = "UPDATE " + base.MapTable("O1998_8") + " SET " + set + " WHERE " + base.MapColumn("P1998_8_127") + "=?";
                             base.Command.ExecuteNonQuery();
                         }
                     }
                 }
                 else
                 {
-                    str2 = base.MapColumn("P1998_5_38") + "," + base.MapColumn("P1998_5_267");
+                    columns = base.MapColumn("P1998_5_38") + "," + base.MapColumn("P1998_5_267");
                     if (changes.ContainsKey("P1998_14_182" + base.Lang))
                     {
                         base.Command.Parameters.Add("@P1998_5_71", base.MapType("P1998_5_71")).Value = changes["P1998_14_182" + base.Lang];
-                        str2 = str2 + "," + base.MapColumn("P1998_5_71", base.Lang);
-                        str = base.MapColumn("P1998_5_71", base.Lang) + "=?";
+                        columns = columns + "," + base.MapColumn("P1998_5_71", base.Lang);
+                        set = base.MapColumn("P1998_5_71", base.Lang) + "=?";
                     }
                     if (changes.ContainsKey("P1998_14_276"))
                     {
                         base.Command.Parameters.Add("@P1998_5_265", base.MapType("P1998_5_265")).Value = changes["P1998_14_276"];
-                        str2 = str2 + "," + base.MapColumn("P1998_5_265");
-                        if (str != null)
+                        columns = columns + "," + base.MapColumn("P1998_5_265");
+                        if (set != null)
                         {
-                            str = str + ",";
+                            set = set + ",";
                         }
-                        str = str + base.MapColumn("P1998_5_265") + "=?";
+                        set = set + base.MapColumn("P1998_5_265") + "=?";
                     }
                     if (changes.ContainsKey("P1998_14_277"))
                     {
                         base.Command.Parameters.Add("@P1998_5_266", base.MapType("P1998_5_266")).Value = changes["P1998_14_277"];
-                        str2 = str2 + "," + base.MapColumn("P1998_5_266");
-                        if (str != null)
+                        columns = columns + "," + base.MapColumn("P1998_5_266");
+                        if (set != null)
                         {
-                            str = str + ",";
+                            set = set + ",";
                         }
-                        str = str + base.MapColumn("P1998_5_266") + "=?";
+                        set = set + base.MapColumn("P1998_5_266") + "=?";
                     }
                     if (changes.ContainsKey("P1998_14_278"))
                     {
                         base.Command.Parameters.Add("@P1998_5_267", base.MapType("P1998_5_267")).Value = changes["P1998_14_278"];
-                        if (str != null)
+                        if (set != null)
                         {
-                            str = str + ",";
+                            set = set + ",";
                         }
-                        str = str + base.MapColumn("P1998_5_267") + "=?";
+                        set = set + base.MapColumn("P1998_5_267") + "=?";
                     }
                     if (changes.ContainsKey("P1998_14_279"))
                     {
                         base.Command.Parameters.Add("@P1998_5_268", base.MapType("P1998_5_268")).Value = changes["P1998_14_279"];
-                        str2 = str2 + "," + base.MapColumn("P1998_5_268");
-                        if (str != null)
+                        columns = columns + "," + base.MapColumn("P1998_5_268");
+                        if (set != null)
                         {
-                            str = str + ",";
+                            set = set + ",";
                         }
-                        str = str + base.MapColumn("P1998_5_268") + "=?";
+                        set = set + base.MapColumn("P1998_5_268") + "=?";
                     }
                     if (base.Command.Parameters.Count > 0)
                     {
                         base.Command.CommandText = "SELECT TOP 1 " + base.MapColumn("P1998_14_278") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=" + id;
-                        string str5 = Convert.ToString(base.Command.ExecuteScalar());
-                        if (str5 == "")
+                        string tagPageID = Convert.ToString(base.Command.ExecuteScalar());
+                        if (tagPageID == "")
                         {
-                            str5 = id.ToString();
+                            tagPageID = id.ToString();
                         }
-                        OleDbDataAdapter adapter2 = new OleDbDataAdapter();
-                        adapter2.SelectCommand = base.Command;
-                        DataTable table2 = new DataTable();
-                        base.Command.CommandText = "SELECT " + str2 + " FROM " + base.MapTable("O1998_5") + " WHERE " + base.MapColumn("P1998_5_267") + " LIKE '%|" + str5.Replace("'", "''") + "|%'";
-                        adapter2.Fill(table2);
+                        OleDbDataAdapter adapter = new OleDbDataAdapter();
+                        adapter.SelectCommand = base.Command;
+                        DataTable personTable = new DataTable();
+                        base.Command.CommandText = "SELECT " + columns + " FROM " + base.MapTable("O1998_5") + " WHERE " + base.MapColumn("P1998_5_267") + " LIKE '%|" + tagPageID.Replace("'", "''") + "|%'";
+                        adapter.Fill(personTable);
                         base.Command.Parameters.Add("@P1998_5_38", base.MapType("P1998_5_38"));
-                        foreach (DataRow row2 in table2.Rows)
+                        foreach (DataRow personRow in personTable.Rows)
                         {
                             int index = 0;
-                            str3 = null;
-                            string[] strArray = null;
-                            strArray = row2[1].ToString().Split(new char[] { '|' });
-                            for (int i = 1; i < (strArray.Length - 1); i++)
+                            newList = null;
+                            string[] entries = null;
+                            entries = personRow[1].ToString().Split(new char[] { '|' });
+                            for (int i = 1; i < (entries.Length - 1); i++)
                             {
-                                if (strArray[i] == str5)
+                                if (entries[i] == tagPageID)
                                 {
                                     index = i;
                                 }
-                                if (str3 == null)
+                                if (newList == null)
                                 {
-                                    str3 = "|";
+                                    newList = "|";
                                 }
                                 if ((index == i) && changes.ContainsKey("P1998_14_278"))
                                 {
-                                    str3 = str3 + changes["P1998_14_278"] + "|";
+                                    newList = newList + changes["P1998_14_278"] + "|";
                                 }
                                 else
                                 {
-                                    str3 = str3 + strArray[i] + "|";
+                                    newList = newList + entries[i] + "|";
                                 }
                             }
                             if (changes.ContainsKey("P1998_14_278"))
                             {
-                                base.Command.Parameters["@P1998_5_267"].Value = str3;
+                                base.Command.Parameters["@P1998_5_267"].Value = newList;
                             }
                             if (changes.ContainsKey("P1998_14_182" + base.Lang))
                             {
-                                str3 = null;
-                                strArray = row2[base.MapColumn("P1998_5_71", base.Lang).TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
-                                for (int k = 1; k < (strArray.Length - 1); k++)
+                                newList = null;
+                                entries = personRow[base.MapColumn("P1998_5_71", base.Lang).TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
+                                for (int k = 1; k < (entries.Length - 1); k++)
                                 {
-                                    if (str3 == null)
+                                    if (newList == null)
                                     {
-                                        str3 = "|";
+                                        newList = "|";
                                     }
                                     if (index == k)
                                     {
-                                        str3 = str3 + changes["P1998_14_182" + base.Lang] + "|";
+                                        newList = newList + changes["P1998_14_182" + base.Lang] + "|";
                                     }
                                     else
                                     {
-                                        str3 = str3 + strArray[k] + "|";
+                                        newList = newList + entries[k] + "|";
                                     }
                                 }
-                                base.Command.Parameters["@P1998_5_71"].Value = str3;
+                                base.Command.Parameters["@P1998_5_71"].Value = newList;
                             }
                             if (changes.ContainsKey("P1998_14_276"))
                             {
-                                str3 = null;
-                                strArray = row2[base.MapColumn("P1998_5_265").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
-                                for (int m = 1; m < (strArray.Length - 1); m++)
+                                newList = null;
+                                entries = personRow[base.MapColumn("P1998_5_265").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
+                                for (int m = 1; m < (entries.Length - 1); m++)
                                 {
-                                    if (str3 == null)
+                                    if (newList == null)
                                     {
-                                        str3 = "|";
+                                        newList = "|";
                                     }
                                     if (index == m)
                                     {
-                                        str3 = str3 + changes["P1998_14_276"] + "|";
+                                        newList = newList + changes["P1998_14_276"] + "|";
                                     }
                                     else
                                     {
-                                        str3 = str3 + strArray[m] + "|";
+                                        newList = newList + entries[m] + "|";
                                     }
                                 }
-                                base.Command.Parameters["@P1998_5_265"].Value = str3;
+                                base.Command.Parameters["@P1998_5_265"].Value = newList;
                             }
                             if (changes.ContainsKey("P1998_14_277"))
                             {
-                                str3 = null;
-                                strArray = row2[base.MapColumn("P1998_5_266").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
-                                for (int n = 1; n < (strArray.Length - 1); n++)
+                                newList = null;
+                                entries = personRow[base.MapColumn("P1998_5_266").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
+                                for (int n = 1; n < (entries.Length - 1); n++)
                                 {
-                                    if (str3 == null)
+                                    if (newList == null)
                                     {
-                                        str3 = "|";
+                                        newList = "|";
                                     }
                                     if (index == n)
                                     {
-                                        str3 = str3 + changes["P1998_14_277"] + "|";
+                                        newList = newList + changes["P1998_14_277"] + "|";
                                     }
                                     else
                                     {
-                                        str3 = str3 + strArray[n] + "|";
+                                        newList = newList + entries[n] + "|";
                                     }
                                 }
-                                base.Command.Parameters["@P1998_5_266"].Value = str3;
+                                base.Command.Parameters["@P1998_5_266"].Value = newList;
                             }
                             if (changes.ContainsKey("P1998_14_279"))
                             {
-                                str3 = null;
-                                strArray = row2[base.MapColumn("P1998_5_268").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
-                                for (int num7 = 1; num7 < (strArray.Length - 1); num7++)
+                                newList = null;
+                                entries = personRow[base.MapColumn("P1998_5_268").TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' })].ToString().Split(new char[] { '|' });
+                                for (int j = 1; j < (entries.Length - 1); j++)
                                 {
-                                    if (str3 == null)
+                                    if (newList == null)
                                     {
-                                        str3 = "|";
+                                        newList = "|";
                                     }
-                                    if (index == num7)
+                                    if (index == j)
                                     {
-                                        str3 = str3 + changes["P1998_14_279"] + "|";
+                                        newList = newList + changes["P1998_14_279"] + "|";
                                     }
                                     else
                                     {
-                                        str3 = str3 + strArray[num7] + "|";
+                                        newList = newList + entries[j] + "|";
                                     }
                                 }
-                                base.Command.Parameters["@P1998_5_268"].Value = str3;
+                                base.Command.Parameters["@P1998_5_268"].Value = newList;
                             }
-                            base.Command.Parameters[base.Command.Parameters.Count - 1].Value = row2[0];
-                            base.Command.CommandText = "UPDATE " + base.MapTable("O1998_5") + " SET " + str + " WHERE " + base.MapColumn("P1998_5_38") + "=?";
+                            base.Command.Parameters[base.Command.Parameters.Count - 1].Value = personRow[0];
+                            base.Command.CommandText = "UPDATE " + base.MapTable("O1998_5") + " SET " + set + " WHERE " + base.MapColumn("P1998_5_38") + "=?";
                             base.Command.ExecuteNonQuery();
                         }
                     }
@@ -492,10 +492,10 @@ namespace QuanoRen.MovieModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1998_14_181", base.MapType("P1998_14_181")).Value = id;
             base.Command.CommandText = "SELECT " + base.MapColumn("P1998_14_184") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=?";
-            string str6 = Convert.ToString(base.Command.ExecuteScalar());
-            if (!str6.Contains("|" + base.Lang + "|"))
+            string langs = Convert.ToString(base.Command.ExecuteScalar());
+            if (!langs.Contains("|" + base.Lang + "|"))
             {
-                changes.Add("P1998_14_184", str6 + base.Lang + "|");
+                changes.Add("P1998_14_184", langs + base.Lang + "|");
             }
             StringBuilder cmdText = new StringBuilder("UPDATE " + base.MapTable("O1998_14") + " SET ");
             base.Command.Parameters.Clear();
@@ -510,19 +510,19 @@ namespace QuanoRen.MovieModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1998_14_181", base.MapType("P1998_14_181")).Value = id;
             base.Command.CommandText = "SELECT TOP 1 " + base.MapColumn("P1998_14_278") + " FROM " + base.MapTable("O1998_14") + " WHERE " + base.MapColumn("P1998_14_181") + "=" + id;
-            string str = Convert.ToString(base.Command.ExecuteScalar());
-            if (str == "")
+            string tagPageID = Convert.ToString(base.Command.ExecuteScalar());
+            if (tagPageID == "")
             {
-                str = id.ToString();
+                tagPageID = id.ToString();
             }
             OleDbDataAdapter adapter = new OleDbDataAdapter();
             adapter.SelectCommand = base.Command;
-            for (int num = 0; num < 2; num++)
+            for (int tableIndex = 0; tableIndex < 2; tableIndex++)
             {
-                if (num == 0)
+                if (tableIndex == 0)
                 {
                     DataTable table = new DataTable();
-                    base.Command.CommandText = "SELECT " + base.MapColumn("P1998_8_127") + "," + base.MapColumn("P1998_8_162", base.Lang) + "," + base.MapColumn("P1998_8_248") + "," + base.MapColumn("P1998_8_249") + "," + base.MapColumn("P1998_8_250") + "," + base.MapColumn("P1998_8_251") + " FROM " + base.MapTable("O1998_8") + " WHERE " + base.MapColumn("P1998_8_250") + " LIKE '%|" + str.Replace("'", "''") + "|%'";
+                    base.Command.CommandText = "SELECT " + base.MapColumn("P1998_8_127") + "," + base.MapColumn("P1998_8_162", base.Lang) + "," + base.MapColumn("P1998_8_248") + "," + base.MapColumn("P1998_8_249") + "," + base.MapColumn("P1998_8_250") + "," + base.MapColumn("P1998_8_251") + " FROM " + base.MapTable("O1998_8") + " WHERE " + base.MapColumn("P1998_8_250") + " LIKE '%|" + tagPageID.Replace("'", "''") + "|%'";
                     adapter.Fill(table);
                     base.Command.Parameters.Clear();
                     base.Command.Parameters.Add("@P1998_8_162", base.MapType("P1998_8_162"));
@@ -533,42 +533,42 @@ namespace QuanoRen.MovieModule.OleDb
                     base.Command.Parameters.Add("@P1998_8_127", base.MapType("P1998_8_127"));
                     foreach (DataRow row in table.Rows)
                     {
-                        string str2 = null;
-                        string str3 = null;
-                        string str4 = null;
-                        string str5 = null;
-                        string str6 = null;
-                        string[] strArray = row[1].ToString().Split(new char[] { '|' });
-                        if (strArray.Length < row[4].ToString().Split(new char[] { '|' }).Length)
-                            Array.Resize(ref strArray, row[4].ToString().Split(new char[] { '|' }).Length);
-                        string[] strArray2 = row[2].ToString().Split(new char[] { '|' });
-                        string[] strArray3 = row[3].ToString().Split(new char[] { '|' });
-                        string[] strArray4 = row[4].ToString().Split(new char[] { '|' });
-                        string[] strArray5 = row[5].ToString().Split(new char[] { '|' });
-                        for (int i = 1; i < (strArray4.Length - 1); i++)
+                        string newNames = null;
+                        string newGenerates = null;
+                        string newTemplates = null;
+                        string newPageIDs = null;
+                        string newExtensions = null;
+                        string[] names = row[1].ToString().Split(new char[] { '|' });
+                        if (names.Length < row[4].ToString().Split(new char[] { '|' }).Length)
+                            Array.Resize(ref names, row[4].ToString().Split(new char[] { '|' }).Length);
+                        string[] generates = row[2].ToString().Split(new char[] { '|' });
+                        string[] templates = row[3].ToString().Split(new char[] { '|' });
+                        string[] pageIDs = row[4].ToString().Split(new char[] { '|' });
+                        string[] extensions = row[5].ToString().Split(new char[] { '|' });
+                        for (int i = 1; i < (pageIDs.Length - 1); i++)
                         {
-                            if (strArray4[i] != str)
+                            if (pageIDs[i] != tagPageID)
                             {
-                                if (str5 == null)
+                                if (newPageIDs == null)
                                 {
-                                    str2 = "|";
-                                    str3 = "|";
-                                    str4 = "|";
-                                    str5 = "|";
-                                    str6 = "|";
+                                    newNames = "|";
+                                    newGenerates = "|";
+                                    newTemplates = "|";
+                                    newPageIDs = "|";
+                                    newExtensions = "|";
                                 }
-                                str2 = str2 + strArray[i] + "|";
-                                str3 = str3 + strArray2[i] + "|";
-                                str4 = str4 + strArray3[i] + "|";
-                                str5 = str5 + strArray4[i] + "|";
-                                str6 = str6 + strArray5[i] + "|";
+                                newNames = newNames + names[i] + "|";
+                                newGenerates = newGenerates + generates[i] + "|";
+                                newTemplates = newTemplates + templates[i] + "|";
+                                newPageIDs = newPageIDs + pageIDs[i] + "|";
+                                newExtensions = newExtensions + extensions[i] + "|";
                             }
                         }
-                        base.Command.Parameters[0].Value = (str2 != null) ? (object) str2 : DBNull.Value;
-                        base.Command.Parameters[1].Value = (str3 != null) ? (object) str3 : DBNull.Value;
-                        base.Command.Parameters[2].Value = (str4 != null) ? (object) str4 : DBNull.Value;
-                        base.Command.Parameters[3].Value = (str5 != null) ? (object) str5 : DBNull.Value;
-                        base.Command.Parameters[4].Value = (str6 != null) ? (object) str6 : DBNull.Value;
+                        base.Command.Parameters[0].Value = (newNames != null) ? (object) newNames : DBNull.Value;
+                        base.Command.Parameters[1].Value = (newGenerates != null) ? (object) newGenerates : DBNull.Value;
+                        base.Command.Parameters[2].Value = (newTemplates != null) ? (object) newTemplates : DBNull.Value;
+                        base.Command.Parameters[3].Value = (newPageIDs != null) ? (object) newPageIDs : DBNull.Value;
+                        base.Command.Parameters[4].Value = (newExtensions != null) ? (object) newExtensions : DBNull.Value;
                         base.Command.Parameters[5].Value = row[0];
                         base.Command.CommandText = "UPDATE " + base.MapTable("O1998_8") + " SET " + base.MapColumn("P1998_8_162", base.Lang) + "=?," + base.MapColumn("P1998_8_248") + "=?," + base.MapColumn("P1998_8_249") + "=?," + base.MapColumn("P1998_8_250") + "=?," + base.MapColumn("P1998_8_251") + "=? WHERE " + base.MapColumn("P1998_8_127") + "=?";
                         base.Command.ExecuteNonQuery();
@@ -576,9 +576,9 @@ namespace QuanoRen.MovieModule.OleDb
                 }
                 else
                 {
-                    DataTable table2 = new DataTable();
-                    base.Command.CommandText = "SELECT " + base.MapColumn("P1998_5_38") + "," + base.MapColumn("P1998_5_71", base.Lang) + "," + base.MapColumn("P1998_5_265") + "," + base.MapColumn("P1998_5_266") + "," + base.MapColumn("P1998_5_267") + "," + base.MapColumn("P1998_5_268") + " FROM " + base.MapTable("O1998_5") + " WHERE " + base.MapColumn("P1998_5_267") + " LIKE '%|" + str.Replace("'", "''") + "|%'";
-                    adapter.Fill(table2);
+                    DataTable personTable = new DataTable();
+                    base.Command.CommandText = "SELECT " + base.MapColumn("P1998_5_38") + "," + base.MapColumn("P1998_5_71", base.Lang) + "," + base.MapColumn("P1998_5_265") + "," + base.MapColumn("P1998_5_266") + "," + base.MapColumn("P1998_5_267") + "," + base.MapColumn("P1998_5_268") + " FROM " + base.MapTable("O1998_5") + " WHERE " + base.MapColumn("P1998_5_267") + " LIKE '%|" + tagPageID.Replace("'", "''") + "|%'";
+                    adapter.Fill(personTable);
                     base.Command.Parameters.Clear();
                     base.Command.Parameters.Add("@P1998_5_71", base.MapType("P1998_5_71"));
                     base.Command.Parameters.Add("@P1998_5_265", base.MapType("P1998_5_265"));
@@ -586,45 +586,45 @@ namespace QuanoRen.MovieModule.OleDb
                     base.Command.Parameters.Add("@P1998_5_267", base.MapType("P1998_5_267"));
                     base.Command.Parameters.Add("@P1998_5_268", base.MapType("P1998_5_268"));
                     base.Command.Parameters.Add("@P1998_5_38", base.MapType("P1998_5_38"));
-                    foreach (DataRow row2 in table2.Rows)
+                    foreach (DataRow personRow in personTable.Rows)
                     {
-                        string str7 = null;
-                        string str8 = null;
-                        string str9 = null;
-                        string str10 = null;
-                        string str11 = null;
-                        string[] strArray6 = row2[1].ToString().Split(new char[] { '|' });
-                        if (strArray6.Length < row2[4].ToString().Split(new char[] { '|' }).Length)
-                            Array.Resize(ref strArray6, row2[4].ToString().Split(new char[] { '|' }).Length);
-                        string[] strArray7 = row2[2].ToString().Split(new char[] { '|' });
-                        string[] strArray8 = row2[3].ToString().Split(new char[] { '|' });
-                        string[] strArray9 = row2[4].ToString().Split(new char[] { '|' });
-                        string[] strArray10 = row2[5].ToString().Split(new char[] { '|' });
-                        for (int j = 1; j < (strArray9.Length - 1); j++)
+                        string newNames = null;
+                        string newGenerates = null;
+                        string newTemplates = null;
+                        string newPageIDs = null;
+                        string newExtensions = null;
+                        string[] names = personRow[1].ToString().Split(new char[] { '|' });
+                        if (names.Length < personRow[4].ToString().Split(new char[] { '|' }).Length)
+                            Array.Resize(ref names, personRow[4].ToString().Split(new char[] { '|' }).Length);
+                        string[] generates = personRow[2].ToString().Split(new char[] { '|' });
+                        string[] templates = personRow[3].ToString().Split(new char[] { '|' });
+                        string[] pageIDs = personRow[4].ToString().Split(new char[] { '|' });
+                        string[] extensions = personRow[5].ToString().Split(new char[] { '|' });
+                        for (int j = 1; j < (pageIDs.Length - 1); j++)
                         {
-                            if (strArray9[j] != str)
+                            if (pageIDs[j] != tagPageID)
                             {
-                                if (str10 == null)
+                                if (newPageIDs == null)
                                 {
-                                    str7 = "|";
-                                    str8 = "|";
-                                    str9 = "|";
-                                    str10 = "|";
-                                    str11 = "|";
+                                    newNames = "|";
+                                    newGenerates = "|";
+                                    newTemplates = "|";
+                                    newPageIDs = "|";
+                                    newExtensions = "|";
                                 }
-                                str7 = str7 + strArray6[j] + "|";
-                                str8 = str8 + strArray7[j] + "|";
-                                str9 = str9 + strArray8[j] + "|";
-                                str10 = str10 + strArray9[j] + "|";
-                                str11 = str11 + strArray10[j] + "|";
+                                newNames = newNames + names[j] + "|";
+                                newGenerates = newGenerates + generates[j] + "|";
+                                newTemplates = newTemplates + templates[j] + "|";
+                                newPageIDs = newPageIDs + pageIDs[j] + "|";
+                                newExtensions = newExtensions + extensions[j] + "|";
                             }
                         }
-                        base.Command.Parameters[0].Value = (str7 != null) ? (object) str7 : DBNull.Value;
-                        base.Command.Parameters[1].Value = (str8 != null) ? (object) str8 : DBNull.Value;
-                        base.Command.Parameters[2].Value = (str9 != null) ? (object) str9 : DBNull.Value;
-                        base.Command.Parameters[3].Value = (str10 != null) ? (object) str10 : DBNull.Value;
-                        base.Command.Parameters[4].Value = (str11 != null) ? (object) str11 : DBNull.Value;
-                        base.Command.Parameters[5].Value = row2[0];
+                        base.Command.Parameters[0].Value = (newNames != null) ? (object) newNames : DBNull.Value;
+                        base.Command.Parameters[1].Value = (newGenerates != null) ? (object) newGenerates : DBNull.Value;
+                        base.Command.Parameters[2].Value = (newTemplates != null) ? (object) newTemplates : DBNull.Value;
+                        base.Command.Parameters[3].Value = (newPageIDs != null) ? (object) newPageIDs : DBNull.Value;
+                        base.Command.Parameters[4].Value = (newExtensions != null) ? (object) newExtensions : DBNull.Value;
+                        base.Command.Parameters[5].Value = personRow[0];
                         base.Command.CommandText = "UPDATE " + base.MapTable("O1998_5") + " SET " + base.MapColumn("P1998_5_71", base.Lang) + "=?," + base.MapColumn("P1998_5_265") + "=?," + base.MapColumn("P1998_5_266") + "=?," + base.MapColumn("P1998_5_267") + "=?," + base.MapColumn("P1998_5_268") + "=? WHERE " + base.MapColumn("P1998_5_38") + "=?";
                         base.Command.ExecuteNonQuery();
                     }
@@ -667,36 +667,36 @@ namespace QuanoRen.MovieModule.OleDb
             {
                 sort = " ORDER BY " + base.MapColumn("P1998_14_181") + " DESC";
             }
-            StringBuilder builder2 = new StringBuilder("SELECT");
+            StringBuilder sqlBuilder = new StringBuilder("SELECT");
             if ((page > 0) && (pageSize > 0))
             {
-                builder2.Append(" TOP " + (page * pageSize));
+                sqlBuilder.Append(" TOP " + (page * pageSize));
             }
-            builder2.Append(" " + base.MapColumn("P1998_14_180"));
-            builder2.Append("," + base.MapColumn("P1998_14_181"));
-            builder2.Append("," + base.MapColumn("P1998_14_182", base.Lang));
-            builder2.Append("," + base.MapColumn("P1998_14_183"));
-            builder2.Append("," + base.MapColumn("P1998_14_276"));
-            builder2.Append("," + base.MapColumn("P1998_14_277"));
-            builder2.Append("," + base.MapColumn("P1998_14_278"));
-            builder2.Append("," + base.MapColumn("P1998_14_279"));
-            builder2.Append(" FROM " + base.MapTable("O1998_14"));
-            builder2.Append(builder + sort);
-            base.Command.CommandText = builder2.ToString();
-            int num = 0;
-            int num2 = 0;
-            int num3 = (page - 1) * pageSize;
+            sqlBuilder.Append(" " + base.MapColumn("P1998_14_180"));
+            sqlBuilder.Append("," + base.MapColumn("P1998_14_181"));
+            sqlBuilder.Append("," + base.MapColumn("P1998_14_182", base.Lang));
+            sqlBuilder.Append("," + base.MapColumn("P1998_14_183"));
+            sqlBuilder.Append("," + base.MapColumn("P1998_14_276"));
+            sqlBuilder.Append("," + base.MapColumn("P1998_14_277"));
+            sqlBuilder.Append("," + base.MapColumn("P1998_14_278"));
+            sqlBuilder.Append("," + base.MapColumn("P1998_14_279"));
+            sqlBuilder.Append(" FROM " + base.MapTable("O1998_14"));
+            sqlBuilder.Append(builder + sort);
+            base.Command.CommandText = sqlBuilder.ToString();
+            int counter = 0;
+            int pageCounter = 0;
+            int start_recordIndex = (page - 1) * pageSize;
             base.DataReader = base.Command.ExecuteReader();
             while (base.DataReader.Read())
             {
                 if (pageSize != -1)
                 {
-                    if (num < num3)
+                    if (counter < start_recordIndex)
                     {
-                        num++;
+                        counter++;
                         continue;
                     }
-                    if (num2 == pageSize)
+                    if (pageCounter == pageSize)
                     {
                         break;
                     }
@@ -713,7 +713,7 @@ namespace QuanoRen.MovieModule.OleDb
                 index++;
                 row["P1998_14_279"] = base.DataReader[index++];
                 dataTable.Rows.Add(row);
-                num2++;
+                pageCounter++;
             }
             base.DataReader.Close();
             return dataTable;
