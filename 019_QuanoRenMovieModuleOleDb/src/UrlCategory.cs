@@ -363,7 +363,7 @@ namespace QuanoRen.MovieModule.OleDb
 			Command.CommandText = cmdText.ToString();
 
 			int pos = 0;
-			int num = 0;
+			int pageCounter = 0;
 			int startIndex = (page-1) * pageSize;
 			//支持分页
 			DataReader = Command.ExecuteReader();
@@ -375,7 +375,7 @@ namespace QuanoRen.MovieModule.OleDb
 					{
 						pos++;
 						continue;
-					} if (num == pageSize)
+					} if (pageCounter == pageSize)
 				{
 					break;
 				}
@@ -386,7 +386,7 @@ namespace QuanoRen.MovieModule.OleDb
                 row["P1998_13_174"] = (DataReader[2] == DBNull.Value) ? Guid.Empty : DataReader[2];
 				row["P1998_13_175"] = DataReader[3];
 				dataTable.Rows.Add(row);
-				num++;
+				pageCounter++;
 			}
 			DataReader.Close();
 			return dataTable;
