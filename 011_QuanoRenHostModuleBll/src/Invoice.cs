@@ -65,54 +65,54 @@ namespace QuanoRen.HostModule.Bll
                     break;
 
                 case "Modify":
-                    int id2 = Convert.ToInt32(context.Request.QueryString["ID"]);
+                    int modifyID = Convert.ToInt32(context.Request.QueryString["ID"]);
                     Dictionary<string, object> changes = new Dictionary<string, object>();
-                    string formItem2 = null;
+                    string formChange = null;
 
-                    formItem2 = context.Request.Form["Number"];
-                    if (formItem2 != null) { changes["P1900_15_269"] = formItem2; }
+                    formChange = context.Request.Form["Number"];
+                    if (formChange != null) { changes["P1900_15_269"] = formChange; }
 
-                    formItem2 = context.Request.Form["Amount"];
-                    if (formItem2 != null) { changes["P1900_15_255"] = formItem2; }
+                    formChange = context.Request.Form["Amount"];
+                    if (formChange != null) { changes["P1900_15_255"] = formChange; }
 
-                    formItem2 = context.Request.Form["Member"];
-                    if (formItem2 != null) { changes["P1900_15_256"] = formItem2; }
+                    formChange = context.Request.Form["Member"];
+                    if (formChange != null) { changes["P1900_15_256"] = formChange; }
 
-                    formItem2 = context.Request.Form["MemberID"];
-                    if (formItem2 != null) { changes["P1900_15_257"] = formItem2; }
+                    formChange = context.Request.Form["MemberID"];
+                    if (formChange != null) { changes["P1900_15_257"] = formChange; }
 
-                    formItem2 = context.Request.Form["InvoiceRise"];
-                    if (formItem2 != null) { changes["P1900_15_258"] = formItem2; }
+                    formChange = context.Request.Form["InvoiceRise"];
+                    if (formChange != null) { changes["P1900_15_258"] = formChange; }
 
-                    formItem2 = context.Request.Form["Phone"];
-                    if (formItem2 != null) { changes["P1900_15_259"] = formItem2; }
+                    formChange = context.Request.Form["Phone"];
+                    if (formChange != null) { changes["P1900_15_259"] = formChange; }
 
-                    formItem2 = context.Request.Form["QQ"];
-                    if (formItem2 != null) { changes["P1900_15_260"] = formItem2; }
+                    formChange = context.Request.Form["QQ"];
+                    if (formChange != null) { changes["P1900_15_260"] = formChange; }
 
-                    formItem2 = context.Request.Form["Email"];
-                    if (formItem2 != null) { changes["P1900_15_261"] = formItem2; }
+                    formChange = context.Request.Form["Email"];
+                    if (formChange != null) { changes["P1900_15_261"] = formChange; }
 
-                    formItem2 = context.Request.Form["Address"];
-                    if (formItem2 != null) { changes["P1900_15_262"] = formItem2; }
+                    formChange = context.Request.Form["Address"];
+                    if (formChange != null) { changes["P1900_15_262"] = formChange; }
 
-                    formItem2 = context.Request.Form["Zip"];
-                    if (formItem2 != null) { changes["P1900_15_263"] = formItem2; }
+                    formChange = context.Request.Form["Zip"];
+                    if (formChange != null) { changes["P1900_15_263"] = formChange; }
 
-                    formItem2 = context.Request.Form["Memo"];
-                    if (formItem2 != null) { changes["P1900_15_264"] = formItem2; }
+                    formChange = context.Request.Form["Memo"];
+                    if (formChange != null) { changes["P1900_15_264"] = formChange; }
 
-                    formItem2 = context.Request.Form["Status"];
-                    if (formItem2 != null) { changes["P1900_15_265"] = formItem2; }
+                    formChange = context.Request.Form["Status"];
+                    if (formChange != null) { changes["P1900_15_265"] = formChange; }
 
-                    formItem2 = context.Request.Form["CreateTime"];
-                    if (formItem2 != null) { changes["P1900_15_266"] = formItem2; }
+                    formChange = context.Request.Form["CreateTime"];
+                    if (formChange != null) { changes["P1900_15_266"] = formChange; }
 
-                    formItem2 = context.Request.Form["UpdateTime"];
-                    if (formItem2 != null) { changes["P1900_15_267"] = formItem2; }
+                    formChange = context.Request.Form["UpdateTime"];
+                    if (formChange != null) { changes["P1900_15_267"] = formChange; }
 
 
-                    this.Modify(id2, changes);
+                    this.Modify(modifyID, changes);
                     break;
 
                 case "Delete":
@@ -144,20 +144,20 @@ namespace QuanoRen.HostModule.Bll
                     break;
 
                 case "Confirm":
-                    int id3 = Convert.ToInt32(context.Request.QueryString["ID"]);
-                    this.Confirm(id3);
+                    int confirmID = Convert.ToInt32(context.Request.QueryString["ID"]);
+                    this.Confirm(confirmID);
                     break;
 
                 case "Cancel":
-                    int id4 = Convert.ToInt32(context.Request.QueryString["ID"]);
-                    this.Cancel(id4);
+                    int cancelID = Convert.ToInt32(context.Request.QueryString["ID"]);
+                    this.Cancel(cancelID);
                     break;
 
                 case "Post":
-                    int id5 = Convert.ToInt32(context.Request.QueryString["ID"]);
+                    int postID = Convert.ToInt32(context.Request.QueryString["ID"]);
                     string number = context.Request.Form["Number"];
                     DateTime postTime = Convert.ToDateTime(context.Request.Form["UpdateTime"]);
-                    this.Post(id5, number, postTime);
+                    this.Post(postID, number, postTime);
                     break;
 
                 default:
