@@ -406,14 +406,14 @@ namespace QuanoRen.HostModule.Bll
                 }
 
                 StringBuilder formFields = new StringBuilder();
-                foreach (var item1 in item)
+                foreach (var field in item)
                 {
                     if (formFields.Length > 0)
                     {
                         formFields.Append("&");
                     }
 
-                    formFields.Append(item1.Key + "=" + HttpUtility.UrlEncodeUnicode(item1.Value.ToString()));
+                    formFields.Append(field.Key + "=" + HttpUtility.UrlEncodeUnicode(field.Value.ToString()));
                 }
 
                 conf.SendToServer(host, formFields);
