@@ -204,8 +204,8 @@ namespace QuanoRen.PictureModule.OleDb
 			this.Command.Parameters.Clear();
 			this.Command.Parameters.Add("@P2218_4_148", MapType("P2218_4_148")).Value = id;
 			this.Command.CommandText = "SELECT " + this.MapColumn("P2218_4_168") + " FROM " + this.MapTable("O2218_4") + " WHERE " + this.MapColumn("P2218_4_148") + "=?";
-			string l = Convert.ToString(this.Command.ExecuteScalar());
-			if (!l.Contains("|" + this.Lang + "|")) changes["P2218_4_168"] = l + this.Lang + "|";
+			string lang = Convert.ToString(this.Command.ExecuteScalar());
+			if (!lang.Contains("|" + this.Lang + "|")) changes["P2218_4_168"] = lang + this.Lang + "|";
 			this.SetOrder(changes, "P2218_4_169", "P2218_4_159");
 			this.SetOrder(changes, "P2218_4_170", "P2218_4_160");
 			StringBuilder builder = new StringBuilder("UPDATE " + this.MapTable("O2218_4") + " SET ");
@@ -390,62 +390,62 @@ namespace QuanoRen.PictureModule.OleDb
 			dt.Columns.Add("P2218_4_261", MapCSType("P2218_4_261"));
 			dt.Columns.Add("P2218_4_262", MapCSType("P2218_4_262"));
 			dt.Columns.Add("P2218_4_263", MapCSType("P2218_4_263"));
-			StringBuilder builder = this.BuildCondition(condition);
+			StringBuilder conditionBuilder = this.BuildCondition(condition);
 			if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "a");
 			else sort = " ORDER BY a." + this.MapColumn("P2218_4_148") + " DESC";
-			StringBuilder builder2 = new StringBuilder("SELECT");
+			StringBuilder selectBuilder = new StringBuilder("SELECT");
 			if (page > 0 && pageSize > 0)
 			{
-				builder2.Append(" TOP " + (page * pageSize));
+				selectBuilder.Append(" TOP " + (page * pageSize));
 			}
-			builder2.Append(" a." + this.MapColumn("P2218_4_147"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_148"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_149", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_4_264"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_150"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_173", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_4_265"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_266"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_267"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_268"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_151"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_152"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_154"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_155"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_156"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_180"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_157"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_181"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_158"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_159"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_160"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_161"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_162"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_163"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_166"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_167"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_179", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_4_269"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_270"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_271"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_272"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_177", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_4_273"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_274"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_275"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_276"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_175", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_4_277"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_278"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_279"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_280"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_259"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_260"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_261"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_262"));
-			builder2.Append(",a." + this.MapColumn("P2218_4_263"));
-			builder2.Append(" FROM " + this.MapTable("O2218_4") + " AS a");
-			this.Command.CommandText = builder2.ToString() + builder + sort;
+			selectBuilder.Append(" a." + this.MapColumn("P2218_4_147"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_148"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_149", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_264"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_150"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_173", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_265"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_266"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_267"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_268"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_151"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_152"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_154"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_155"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_156"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_180"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_157"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_181"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_158"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_159"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_160"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_161"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_162"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_163"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_166"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_167"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_179", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_269"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_270"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_271"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_272"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_177", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_273"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_274"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_275"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_276"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_175", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_277"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_278"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_279"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_280"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_259"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_260"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_261"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_262"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_4_263"));
+			selectBuilder.Append(" FROM " + this.MapTable("O2218_4") + " AS a");
+			this.Command.CommandText = selectBuilder.ToString() + conditionBuilder + sort;
 			int index = 0;
 			int count = 0;
 			int start = (page - 1) * pageSize;
@@ -781,38 +781,38 @@ namespace QuanoRen.PictureModule.OleDb
 
 				string join = " INNER JOIN " + MapTable("O2218_1") + " AS t ON t." + MapColumn("P2218_1_85") + "=mt." + MapColumn("P2218_6_192");
 
-				StringBuilder builder = new StringBuilder();
+				StringBuilder conditionBuilder = new StringBuilder();
 				if (!string.IsNullOrEmpty(condition))
 				{
-					builder.Append(" WHERE " + condition);
-					ParseCondition(builder, "mt");
+					conditionBuilder.Append(" WHERE " + condition);
+					ParseCondition(conditionBuilder, "mt");
 				}
 
 				if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "mt");
 				else sort = " ORDER BY mt." + this.MapColumn("P2218_6_191") + " DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" mt." + this.MapColumn("P2218_6_191"));
-				builder2.Append(",mt." + this.MapColumn("P2218_6_192"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_87", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_1_278"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_279"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_280"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_281"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_86"));
+				selectBuilder.Append(" mt." + this.MapColumn("P2218_6_191"));
+				selectBuilder.Append(",mt." + this.MapColumn("P2218_6_192"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_87", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_278"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_279"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_280"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_281"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_86"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_6") + " AS mt");
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_6") + " AS mt");
 
-				builder2.Append(join + builder + sort);
+				selectBuilder.Append(join + conditionBuilder + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -888,25 +888,25 @@ namespace QuanoRen.PictureModule.OleDb
 				else sort = " ORDER BY 7 DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" t." + this.MapColumn("P2218_1_87", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_1_278"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_279"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_280"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_281"));
-				builder2.Append(",t." + this.MapColumn("P2218_1_95"));
-				builder2.Append(",COUNT(*)");
-				builder2.Append(",t." + this.MapColumn("P2218_1_86"));
+				selectBuilder.Append(" t." + this.MapColumn("P2218_1_87", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_278"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_279"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_280"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_281"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_95"));
+				selectBuilder.Append(",COUNT(*)");
+				selectBuilder.Append(",t." + this.MapColumn("P2218_1_86"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_6") + " AS vtr INNER JOIN " + this.MapTable("O2218_1") + " AS t ON t." + this.MapColumn("P2218_1_85") + "=vtr." + this.MapColumn("P2218_6_192") + " GROUP BY vtr." + this.MapColumn("P2218_6_192") + ",t." + this.MapColumn("P2218_1_87", this.Lang) + ",t." + this.MapColumn("P2218_1_278") + ",t." + this.MapColumn("P2218_1_279") + ",t." + this.MapColumn("P2218_1_280") + ",t." + this.MapColumn("P2218_1_281") + ",t." + this.MapColumn("P2218_1_95") + ",t." + this.MapColumn("P2218_1_86") + sort);
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_6") + " AS vtr INNER JOIN " + this.MapTable("O2218_1") + " AS t ON t." + this.MapColumn("P2218_1_85") + "=vtr." + this.MapColumn("P2218_6_192") + " GROUP BY vtr." + this.MapColumn("P2218_6_192") + ",t." + this.MapColumn("P2218_1_87", this.Lang) + ",t." + this.MapColumn("P2218_1_278") + ",t." + this.MapColumn("P2218_1_279") + ",t." + this.MapColumn("P2218_1_280") + ",t." + this.MapColumn("P2218_1_281") + ",t." + this.MapColumn("P2218_1_95") + ",t." + this.MapColumn("P2218_1_86") + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -1073,38 +1073,38 @@ namespace QuanoRen.PictureModule.OleDb
 
 				string join = " INNER JOIN " + MapTable("O2218_13") + " AS t ON t." + MapColumn("P2218_13_40") + "=mt." + MapColumn("P2218_16_185");
 
-				StringBuilder builder = new StringBuilder();
+				StringBuilder conditionBuilder = new StringBuilder();
 				if (!string.IsNullOrEmpty(condition))
 				{
-					builder.Append(" WHERE " + condition);
-					ParseCondition(builder, "mt");
+					conditionBuilder.Append(" WHERE " + condition);
+					ParseCondition(conditionBuilder, "mt");
 				}
 
 				if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "mt");
 				else sort = " ORDER BY mt." + this.MapColumn("P2218_16_183") + " DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" mt." + this.MapColumn("P2218_16_183"));
-				builder2.Append(",mt." + this.MapColumn("P2218_16_185"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_45", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_13_291"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_292"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_293"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_294"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_41"));
+				selectBuilder.Append(" mt." + this.MapColumn("P2218_16_183"));
+				selectBuilder.Append(",mt." + this.MapColumn("P2218_16_185"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_45", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_291"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_292"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_293"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_294"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_41"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_16") + " AS mt");
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_16") + " AS mt");
 
-				builder2.Append(join + builder + sort);
+				selectBuilder.Append(join + conditionBuilder + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -1180,25 +1180,25 @@ namespace QuanoRen.PictureModule.OleDb
 				else sort = " ORDER BY 7 DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" t." + this.MapColumn("P2218_13_45", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_13_291"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_292"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_293"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_294"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_54"));
-				builder2.Append(",COUNT(*)");
-				builder2.Append(",t." + this.MapColumn("P2218_13_41"));
+				selectBuilder.Append(" t." + this.MapColumn("P2218_13_45", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_291"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_292"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_293"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_294"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_54"));
+				selectBuilder.Append(",COUNT(*)");
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_41"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_16") + " AS vtr INNER JOIN " + this.MapTable("O2218_13") + " AS t ON t." + this.MapColumn("P2218_13_40") + "=vtr." + this.MapColumn("P2218_16_185") + " GROUP BY vtr." + this.MapColumn("P2218_16_185") + ",t." + this.MapColumn("P2218_13_45", this.Lang) + ",t." + this.MapColumn("P2218_13_291") + ",t." + this.MapColumn("P2218_13_292") + ",t." + this.MapColumn("P2218_13_293") + ",t." + this.MapColumn("P2218_13_294") + ",t." + this.MapColumn("P2218_13_54") + ",t." + this.MapColumn("P2218_13_41") + sort);
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_16") + " AS vtr INNER JOIN " + this.MapTable("O2218_13") + " AS t ON t." + this.MapColumn("P2218_13_40") + "=vtr." + this.MapColumn("P2218_16_185") + " GROUP BY vtr." + this.MapColumn("P2218_16_185") + ",t." + this.MapColumn("P2218_13_45", this.Lang) + ",t." + this.MapColumn("P2218_13_291") + ",t." + this.MapColumn("P2218_13_292") + ",t." + this.MapColumn("P2218_13_293") + ",t." + this.MapColumn("P2218_13_294") + ",t." + this.MapColumn("P2218_13_54") + ",t." + this.MapColumn("P2218_13_41") + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -1365,38 +1365,38 @@ namespace QuanoRen.PictureModule.OleDb
 
 				string join = " INNER JOIN " + MapTable("O2218_8") + " AS t ON t." + MapColumn("P2218_8_212") + "=mt." + MapColumn("P2218_5_142");
 
-				StringBuilder builder = new StringBuilder();
+				StringBuilder conditionBuilder = new StringBuilder();
 				if (!string.IsNullOrEmpty(condition))
 				{
-					builder.Append(" WHERE " + condition);
-					ParseCondition(builder, "mt");
+					conditionBuilder.Append(" WHERE " + condition);
+					ParseCondition(conditionBuilder, "mt");
 				}
 
 				if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "mt");
 				else sort = " ORDER BY mt." + this.MapColumn("P2218_5_140") + " DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" mt." + this.MapColumn("P2218_5_140"));
-				builder2.Append(",mt." + this.MapColumn("P2218_5_142"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_214", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_8_326"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_327"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_328"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_329"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_213"));
+				selectBuilder.Append(" mt." + this.MapColumn("P2218_5_140"));
+				selectBuilder.Append(",mt." + this.MapColumn("P2218_5_142"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_214", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_326"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_327"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_328"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_329"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_213"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_5") + " AS mt");
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_5") + " AS mt");
 
-				builder2.Append(join + builder + sort);
+				selectBuilder.Append(join + conditionBuilder + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -1472,25 +1472,25 @@ namespace QuanoRen.PictureModule.OleDb
 				else sort = " ORDER BY 7 DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" t." + this.MapColumn("P2218_8_214", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_8_326"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_327"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_328"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_329"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_215"));
-				builder2.Append(",COUNT(*)");
-				builder2.Append(",t." + this.MapColumn("P2218_8_213"));
+				selectBuilder.Append(" t." + this.MapColumn("P2218_8_214", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_326"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_327"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_328"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_329"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_215"));
+				selectBuilder.Append(",COUNT(*)");
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_213"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_5") + " AS vtr INNER JOIN " + this.MapTable("O2218_8") + " AS t ON t." + this.MapColumn("P2218_8_212") + "=vtr." + this.MapColumn("P2218_5_142") + " GROUP BY vtr." + this.MapColumn("P2218_5_142") + ",t." + this.MapColumn("P2218_8_214", this.Lang) + ",t." + this.MapColumn("P2218_8_326") + ",t." + this.MapColumn("P2218_8_327") + ",t." + this.MapColumn("P2218_8_328") + ",t." + this.MapColumn("P2218_8_329") + ",t." + this.MapColumn("P2218_8_215") + ",t." + this.MapColumn("P2218_8_213") + sort);
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_5") + " AS vtr INNER JOIN " + this.MapTable("O2218_8") + " AS t ON t." + this.MapColumn("P2218_8_212") + "=vtr." + this.MapColumn("P2218_5_142") + " GROUP BY vtr." + this.MapColumn("P2218_5_142") + ",t." + this.MapColumn("P2218_8_214", this.Lang) + ",t." + this.MapColumn("P2218_8_326") + ",t." + this.MapColumn("P2218_8_327") + ",t." + this.MapColumn("P2218_8_328") + ",t." + this.MapColumn("P2218_8_329") + ",t." + this.MapColumn("P2218_8_215") + ",t." + this.MapColumn("P2218_8_213") + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
