@@ -370,8 +370,8 @@ namespace QuanoRen.PictureModule.OleDb
 			this.Command.Parameters.Clear();
 			this.Command.Parameters.Add("@P2218_1_86", MapType("P2218_1_86")).Value = id;
 			this.Command.CommandText = "SELECT " + this.MapColumn("P2218_1_104") + " FROM " + this.MapTable("O2218_1") + " WHERE " + this.MapColumn("P2218_1_86") + "=?";
-			string l = Convert.ToString(this.Command.ExecuteScalar());
-			if (!l.Contains("|" + this.Lang + "|")) changes.Add("P2218_1_104", l + this.Lang + "|");
+			string lang = Convert.ToString(this.Command.ExecuteScalar());
+			if (!lang.Contains("|" + this.Lang + "|")) changes.Add("P2218_1_104", lang + this.Lang + "|");
 			if (changes.ContainsKey("P2218_1_106"))
 			{
 				if (Convert.ToBoolean(changes["P2218_1_106"]))
@@ -441,46 +441,46 @@ namespace QuanoRen.PictureModule.OleDb
 			this.Command.Parameters.Add("@P2218_4_148", MapType("P2218_4_148"));
 			foreach (DataRow row in ps.Rows)
 			{
-				string path = null;
-				string pathOl = null;
-				string pathC = null;
-				string pathEn = null;
-				string pathFn = null;
+				string remainingNames = null;
+				string remainingPageGenerates = null;
+				string remainingPageTemplates = null;
+				string remainingPageIDs = null;
+				string remainingPageExtensions = null;
 
-				string[] paths = row[1].ToString().Split('|');
-				string[] pathsOl = row[2].ToString().Split('|');
-				string[] pathsC = row[3].ToString().Split('|');
-				string[] pathsEn = row[4].ToString().Split('|');
-				string[] pathsFn = row[5].ToString().Split('|');
+				string[] names = row[1].ToString().Split('|');
+				string[] pageGenerates = row[2].ToString().Split('|');
+				string[] pageTemplates = row[3].ToString().Split('|');
+				string[] pageIDs = row[4].ToString().Split('|');
+				string[] pageExtensions = row[5].ToString().Split('|');
 
 
-				for (int i = 1; i < pathsEn.Length - 1; i++)
+				for (int i = 1; i < pageIDs.Length - 1; i++)
 				{
-					if (pathsEn[i] != originalAlbumFolderPath)
+					if (pageIDs[i] != originalAlbumFolderPath)
 					{
-						if (pathEn == null)
+						if (remainingPageIDs == null)
 						{
-							path = "|";
-							pathOl = "|";
-							pathC = "|";
-							pathEn = "|";
-							pathFn = "|";
+							remainingNames = "|";
+							remainingPageGenerates = "|";
+							remainingPageTemplates = "|";
+							remainingPageIDs = "|";
+							remainingPageExtensions = "|";
 						}
 
-						path += (i < paths.Length ? paths[i] : "") + "|";
-						pathOl += pathsOl[i] + "|";
-						pathC += pathsC[i] + "|";
-						pathEn += pathsEn[i] + "|";
-						pathFn += pathsFn[i] + "|";
+						remainingNames += (i < names.Length ? names[i] : "") + "|";
+						remainingPageGenerates += pageGenerates[i] + "|";
+						remainingPageTemplates += pageTemplates[i] + "|";
+						remainingPageIDs += pageIDs[i] + "|";
+						remainingPageExtensions += pageExtensions[i] + "|";
 					}
 				}
 
 
-				this.Command.Parameters[0].Value = path ?? (object)DBNull.Value;
-				this.Command.Parameters[1].Value = pathOl ?? (object)DBNull.Value;
-				this.Command.Parameters[2].Value = pathC ?? (object)DBNull.Value;
-				this.Command.Parameters[3].Value = pathEn ?? (object)DBNull.Value;
-				this.Command.Parameters[4].Value = pathFn ?? (object)DBNull.Value;
+				this.Command.Parameters[0].Value = remainingNames ?? (object)DBNull.Value;
+				this.Command.Parameters[1].Value = remainingPageGenerates ?? (object)DBNull.Value;
+				this.Command.Parameters[2].Value = remainingPageTemplates ?? (object)DBNull.Value;
+				this.Command.Parameters[3].Value = remainingPageIDs ?? (object)DBNull.Value;
+				this.Command.Parameters[4].Value = remainingPageExtensions ?? (object)DBNull.Value;
 				this.Command.Parameters[5].Value = row[0];
 				this.Command.CommandText = "UPDATE " + this.MapTable("O2218_4") + " SET " + this.MapColumn("P2218_4_179", this.Lang) + "=?," + this.MapColumn("P2218_4_269") + "=?," + this.MapColumn("P2218_4_270") + "=?," + this.MapColumn("P2218_4_271") + "=?," + this.MapColumn("P2218_4_272") + "=? WHERE " + this.MapColumn("P2218_4_148") + "=?";
 
@@ -616,32 +616,32 @@ namespace QuanoRen.PictureModule.OleDb
 			dt.Columns.Add("P2218_1_282", MapCSType("P2218_1_282"));
 			this.Command.Parameters.Clear();
 			string join = string.Empty;
-			string condition2 = string.Empty;
-			StringBuilder builder = new StringBuilder();
+			string joinCondition = string.Empty;
+			StringBuilder conditionBuilder = new StringBuilder();
 			if (!string.IsNullOrEmpty(condition))
 			{
 				Match match = null;
-				builder.Append(" WHERE P2218_1_104 LIKE '%|" + this.Lang + "|%' AND ");
-				builder.Append("(" + condition + ")");
-				match = Regex.Match(builder.ToString(), @"(?<=(^|\s|\())P2218_1_106\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+				conditionBuilder.Append(" WHERE P2218_1_104 LIKE '%|" + this.Lang + "|%' AND ");
+				conditionBuilder.Append("(" + condition + ")");
+				match = Regex.Match(conditionBuilder.ToString(), @"(?<=(^|\s|\())P2218_1_106\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 				if (match.Success)
 				{
-					builder.Remove(match.Index, match.Length);
-					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1") builder.Insert(match.Index, "P2218_1_96>0");
-					else builder.Insert(match.Index, "P2218_1_96=0");
+					conditionBuilder.Remove(match.Index, match.Length);
+					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1") conditionBuilder.Insert(match.Index, "P2218_1_96>0");
+					else conditionBuilder.Insert(match.Index, "P2218_1_96=0");
 				}
-				match = Regex.Match(builder.ToString(), @"(?<=(^|\s|\())P2218_1_107\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+				match = Regex.Match(conditionBuilder.ToString(), @"(?<=(^|\s|\())P2218_1_107\s?=\s?(?<v>true|false|0|1)(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 				if (match.Success)
 				{
-					builder.Remove(match.Index, match.Length);
-					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1") builder.Insert(match.Index, "P2218_1_97>0");
-					else builder.Insert(match.Index, "P2218_1_97=0");
+					conditionBuilder.Remove(match.Index, match.Length);
+					if (match.Groups["v"].Value.ToLower() == "true" || match.Groups["v"].Value == "1") conditionBuilder.Insert(match.Index, "P2218_1_97>0");
+					else conditionBuilder.Insert(match.Index, "P2218_1_97=0");
 				}
-				this.ParseCondition(builder, "a");
-				match = Regex.Match(builder.ToString(), @"(?<=(^|\s|\())P2218_1_108\s?=\s?((?<InnerID>\d+)|(?<Guid>(\{|'|'\{)?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}(\}|'|\}')?))(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+				this.ParseCondition(conditionBuilder, "a");
+				match = Regex.Match(conditionBuilder.ToString(), @"(?<=(^|\s|\())P2218_1_108\s?=\s?((?<InnerID>\d+)|(?<Guid>(\{|'|'\{)?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}(\}|'|\}')?))(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 				if (match.Success)
 				{
-					builder.Remove(match.Index, match.Length);
+					conditionBuilder.Remove(match.Index, match.Length);
 					object value = null;
 					if (match.Groups["InnerID"].Success) value = match.Groups["InnerID"].Value;
 					else
@@ -652,11 +652,11 @@ namespace QuanoRen.PictureModule.OleDb
 						value = this.Command.ExecuteScalar();
 					}
 					join += "(";
-					condition2 = condition2 + " INNER JOIN " + MapTable("O2218_7") + " AS ac ON ac." + MapColumn("P2218_7_198") + "=a." + MapColumn("P2218_1_105") + ")";
-					builder.Insert(match.Index, "(ac." + this.MapColumn("P2218_7_199") + "=" + value + " OR ac." + this.MapColumn("P2218_7_208") + " LIKE '%." + value + "' OR ac." + this.MapColumn("P2218_7_208") + " LIKE '%." + value + ".%')");
+					joinCondition = joinCondition + " INNER JOIN " + MapTable("O2218_7") + " AS ac ON ac." + MapColumn("P2218_7_198") + "=a." + MapColumn("P2218_1_105") + ")";
+					conditionBuilder.Insert(match.Index, "(ac." + this.MapColumn("P2218_7_199") + "=" + value + " OR ac." + this.MapColumn("P2218_7_208") + " LIKE '%." + value + "' OR ac." + this.MapColumn("P2218_7_208") + " LIKE '%." + value + ".%')");
 				}
 			}
-			else builder.Append(" WHERE a." + this.MapColumn("P2218_1_104") + " LIKE '%|" + this.Lang + "|%'");
+			else conditionBuilder.Append(" WHERE a." + this.MapColumn("P2218_1_104") + " LIKE '%|" + this.Lang + "|%'");
 			if (this.CheckRight)
 			{
 				System.Collections.Generic.Dictionary<string, string> u = this.Manager.User;
@@ -664,57 +664,57 @@ namespace QuanoRen.PictureModule.OleDb
 				{
 					if (Convert.ToBoolean(u["HasSelfLimitation"]))
 					{
-						if (builder.Length > 0) builder.Append(" AND ");
-						builder.Append("a." + this.MapColumn("P2218_1_93") + "=?");
+						if (conditionBuilder.Length > 0) conditionBuilder.Append(" AND ");
+						conditionBuilder.Append("a." + this.MapColumn("P2218_1_93") + "=?");
 						this.Command.Parameters.Add("@P2218_1_93", MapType("P2218_1_93")).Value = new Guid(u["ID"]);
 					}
 				}
 			}
 			if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "a");
 			else sort = " ORDER BY a." + this.MapColumn("P2218_1_86") + " DESC";
-			StringBuilder builder2 = new StringBuilder("SELECT");
+			StringBuilder selectBuilder = new StringBuilder("SELECT");
 			if (page > 0 && pageSize > 0)
 			{
-				builder2.Append(" TOP " + (page * pageSize));
+				selectBuilder.Append(" TOP " + (page * pageSize));
 			}
-			builder2.Append(" a." + this.MapColumn("P2218_1_85"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_86"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_87", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_1_345"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_105"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_110", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_1_283"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_284"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_285"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_286"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_115"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_93"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_91"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_116"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_94"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_92"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_95"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_98"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_99"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_90"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_89"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_112", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_1_291"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_292"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_293"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_294"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_114", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_1_287"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_288"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_289"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_290"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_278"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_279"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_280"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_281"));
-			builder2.Append(",a." + this.MapColumn("P2218_1_282"));
-			builder2.Append(" FROM " + join + this.MapTable("O2218_1") + " AS a");
-			this.Command.CommandText = builder2.ToString() + condition2 + builder + sort;
+			selectBuilder.Append(" a." + this.MapColumn("P2218_1_85"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_86"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_87", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_345"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_105"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_110", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_283"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_284"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_285"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_286"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_115"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_93"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_91"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_116"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_94"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_92"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_95"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_98"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_99"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_90"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_89"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_112", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_291"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_292"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_293"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_294"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_114", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_287"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_288"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_289"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_290"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_278"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_279"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_280"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_281"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_1_282"));
+			selectBuilder.Append(" FROM " + join + this.MapTable("O2218_1") + " AS a");
+			this.Command.CommandText = selectBuilder.ToString() + joinCondition + conditionBuilder + sort;
 			int index = 0;
 			int count = 0;
 			int start = (page - 1) * pageSize;
@@ -783,7 +783,7 @@ namespace QuanoRen.PictureModule.OleDb
 		{
 			this.Command.Parameters.Clear();
 			string join = string.Empty;
-			string condition2 = string.Empty;
+			string joinCondition = string.Empty;
 			StringBuilder builder = new StringBuilder();
 			if (!string.IsNullOrEmpty(condition))
 			{
@@ -819,7 +819,7 @@ namespace QuanoRen.PictureModule.OleDb
 						value = this.Command.ExecuteScalar();
 					}
 					join += "(";
-					condition2 = condition2 + " INNER JOIN " + MapTable("O2218_7") + " AS ac ON ac." + MapColumn("P2218_7_198") + "=a." + MapColumn("P2218_1_105") + ")";
+					joinCondition = joinCondition + " INNER JOIN " + MapTable("O2218_7") + " AS ac ON ac." + MapColumn("P2218_7_198") + "=a." + MapColumn("P2218_1_105") + ")";
 					builder.Insert(match.Index, "(ac." + this.MapColumn("P2218_7_199") + "=" + value + " OR ac." + this.MapColumn("P2218_7_208") + " LIKE '%." + value + "' OR ac." + this.MapColumn("P2218_7_208") + " LIKE '%." + value + ".%')");
 				}
 			}
@@ -837,7 +837,7 @@ namespace QuanoRen.PictureModule.OleDb
 					}
 				}
 			}
-			this.Command.CommandText = "SELECT COUNT(*) FROM " + join + this.MapTable("O2218_1") + " AS a" + condition2 + builder;
+			this.Command.CommandText = "SELECT COUNT(*) FROM " + join + this.MapTable("O2218_1") + " AS a" + joinCondition + builder;
 			return Convert.ToInt32(this.Command.ExecuteScalar());
 		}
 
@@ -1112,38 +1112,38 @@ namespace QuanoRen.PictureModule.OleDb
 
 				string join = " INNER JOIN " + MapTable("O2218_13") + " AS t ON t." + MapColumn("P2218_13_40") + "=mt." + MapColumn("P2218_15_120");
 
-				StringBuilder builder = new StringBuilder();
+				StringBuilder conditionBuilder = new StringBuilder();
 				if (!string.IsNullOrEmpty(condition))
 				{
-					builder.Append(" WHERE " + condition);
-					ParseCondition(builder, "mt");
+					conditionBuilder.Append(" WHERE " + condition);
+					ParseCondition(conditionBuilder, "mt");
 				}
 
 				if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "mt");
 				else sort = " ORDER BY mt." + this.MapColumn("P2218_15_118") + " DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" mt." + this.MapColumn("P2218_15_118"));
-				builder2.Append(",mt." + this.MapColumn("P2218_15_120"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_45", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_13_291"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_292"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_293"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_294"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_41"));
+				selectBuilder.Append(" mt." + this.MapColumn("P2218_15_118"));
+				selectBuilder.Append(",mt." + this.MapColumn("P2218_15_120"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_45", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_291"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_292"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_293"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_294"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_41"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_15") + " AS mt");
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_15") + " AS mt");
 
-				builder2.Append(join + builder + sort);
+				selectBuilder.Append(join + conditionBuilder + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -1219,25 +1219,25 @@ namespace QuanoRen.PictureModule.OleDb
 				else sort = " ORDER BY 7 DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" t." + this.MapColumn("P2218_13_45", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_13_291"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_292"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_293"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_294"));
-				builder2.Append(",t." + this.MapColumn("P2218_13_54"));
-				builder2.Append(",COUNT(*)");
-				builder2.Append(",t." + this.MapColumn("P2218_13_41"));
+				selectBuilder.Append(" t." + this.MapColumn("P2218_13_45", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_291"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_292"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_293"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_294"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_54"));
+				selectBuilder.Append(",COUNT(*)");
+				selectBuilder.Append(",t." + this.MapColumn("P2218_13_41"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_15") + " AS vtr INNER JOIN " + this.MapTable("O2218_13") + " AS t ON t." + this.MapColumn("P2218_13_40") + "=vtr." + this.MapColumn("P2218_15_120") + " GROUP BY vtr." + this.MapColumn("P2218_15_120") + ",t." + this.MapColumn("P2218_13_45", this.Lang) + ",t." + this.MapColumn("P2218_13_291") + ",t." + this.MapColumn("P2218_13_292") + ",t." + this.MapColumn("P2218_13_293") + ",t." + this.MapColumn("P2218_13_294") + ",t." + this.MapColumn("P2218_13_54") + ",t." + this.MapColumn("P2218_13_41") + sort);
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_15") + " AS vtr INNER JOIN " + this.MapTable("O2218_13") + " AS t ON t." + this.MapColumn("P2218_13_40") + "=vtr." + this.MapColumn("P2218_15_120") + " GROUP BY vtr." + this.MapColumn("P2218_15_120") + ",t." + this.MapColumn("P2218_13_45", this.Lang) + ",t." + this.MapColumn("P2218_13_291") + ",t." + this.MapColumn("P2218_13_292") + ",t." + this.MapColumn("P2218_13_293") + ",t." + this.MapColumn("P2218_13_294") + ",t." + this.MapColumn("P2218_13_54") + ",t." + this.MapColumn("P2218_13_41") + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -1403,38 +1403,38 @@ namespace QuanoRen.PictureModule.OleDb
 
 				string join = " INNER JOIN " + MapTable("O2218_8") + " AS t ON t." + MapColumn("P2218_8_212") + "=mt." + MapColumn("P2218_2_80");
 
-				StringBuilder builder = new StringBuilder();
+				StringBuilder conditionBuilder = new StringBuilder();
 				if (!string.IsNullOrEmpty(condition))
 				{
-					builder.Append(" WHERE " + condition);
-					ParseCondition(builder, "mt");
+					conditionBuilder.Append(" WHERE " + condition);
+					ParseCondition(conditionBuilder, "mt");
 				}
 
 				if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "mt");
 				else sort = " ORDER BY mt." + this.MapColumn("P2218_2_78") + " DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" mt." + this.MapColumn("P2218_2_78"));
-				builder2.Append(",mt." + this.MapColumn("P2218_2_80"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_214", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_8_326"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_327"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_328"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_329"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_213"));
+				selectBuilder.Append(" mt." + this.MapColumn("P2218_2_78"));
+				selectBuilder.Append(",mt." + this.MapColumn("P2218_2_80"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_214", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_326"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_327"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_328"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_329"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_213"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_2") + " AS mt");
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_2") + " AS mt");
 
-				builder2.Append(join + builder + sort);
+				selectBuilder.Append(join + conditionBuilder + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -1510,25 +1510,25 @@ namespace QuanoRen.PictureModule.OleDb
 				else sort = " ORDER BY 7 DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" t." + this.MapColumn("P2218_8_214", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_8_326"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_327"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_328"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_329"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_215"));
-				builder2.Append(",COUNT(*)");
-				builder2.Append(",t." + this.MapColumn("P2218_8_213"));
+				selectBuilder.Append(" t." + this.MapColumn("P2218_8_214", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_326"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_327"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_328"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_329"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_215"));
+				selectBuilder.Append(",COUNT(*)");
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_213"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_2") + " AS vtr INNER JOIN " + this.MapTable("O2218_8") + " AS t ON t." + this.MapColumn("P2218_8_212") + "=vtr." + this.MapColumn("P2218_2_80") + " GROUP BY vtr." + this.MapColumn("P2218_2_80") + ",t." + this.MapColumn("P2218_8_214", this.Lang) + ",t." + this.MapColumn("P2218_8_326") + ",t." + this.MapColumn("P2218_8_327") + ",t." + this.MapColumn("P2218_8_328") + ",t." + this.MapColumn("P2218_8_329") + ",t." + this.MapColumn("P2218_8_215") + ",t." + this.MapColumn("P2218_8_213") + sort);
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_2") + " AS vtr INNER JOIN " + this.MapTable("O2218_8") + " AS t ON t." + this.MapColumn("P2218_8_212") + "=vtr." + this.MapColumn("P2218_2_80") + " GROUP BY vtr." + this.MapColumn("P2218_2_80") + ",t." + this.MapColumn("P2218_8_214", this.Lang) + ",t." + this.MapColumn("P2218_8_326") + ",t." + this.MapColumn("P2218_8_327") + ",t." + this.MapColumn("P2218_8_328") + ",t." + this.MapColumn("P2218_8_329") + ",t." + this.MapColumn("P2218_8_215") + ",t." + this.MapColumn("P2218_8_213") + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
