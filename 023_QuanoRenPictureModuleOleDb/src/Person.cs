@@ -212,8 +212,8 @@ namespace QuanoRen.PictureModule.OleDb
 			this.Command.Parameters.Clear();
 			this.Command.Parameters.Add("@P2218_13_41", MapType("P2218_13_41")).Value = id;
 			this.Command.CommandText = "SELECT " + this.MapColumn("P2218_13_63") + " FROM " + this.MapTable("O2218_13") + " WHERE " + this.MapColumn("P2218_13_41") + "=?";
-			string l = Convert.ToString(this.Command.ExecuteScalar());
-			if (!l.Contains("|" + this.Lang + "|")) changes["P2218_13_63"] = l + this.Lang + "|";
+			string lang = Convert.ToString(this.Command.ExecuteScalar());
+			if (!lang.Contains("|" + this.Lang + "|")) changes["P2218_13_63"] = lang + this.Lang + "|";
 			this.SetOrder(changes, "P2218_13_64", "P2218_13_55");
 			this.SetOrder(changes, "P2218_13_65", "P2218_13_56");
 			StringBuilder builder = new StringBuilder("UPDATE " + this.MapTable("O2218_13") + " SET ");
@@ -400,64 +400,64 @@ namespace QuanoRen.PictureModule.OleDb
 			dt.Columns.Add("P2218_13_293", MapCSType("P2218_13_293"));
 			dt.Columns.Add("P2218_13_294", MapCSType("P2218_13_294"));
 			dt.Columns.Add("P2218_13_295", MapCSType("P2218_13_295"));
-			StringBuilder builder = this.BuildCondition(condition);
+			StringBuilder conditionBuilder = this.BuildCondition(condition);
 			if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "a");
 			else sort = " ORDER BY a." + this.MapColumn("P2218_13_41") + " DESC";
-			StringBuilder builder2 = new StringBuilder("SELECT");
+			StringBuilder selectBuilder = new StringBuilder("SELECT");
 			if (page > 0 && pageSize > 0)
 			{
-				builder2.Append(" TOP " + (page * pageSize));
+				selectBuilder.Append(" TOP " + (page * pageSize));
 			}
-			builder2.Append(" a." + this.MapColumn("P2218_13_40"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_41"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_45", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_13_46", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_13_344"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_42"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_68", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_13_296"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_297"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_298"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_299"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_44"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_72", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_13_300"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_301"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_302"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_303"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_43"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_70", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_13_304"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_305"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_306"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_307"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_47"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_48"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_49"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_50"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_51"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_75"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_52"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_76"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_54"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_55"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_56"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_57"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_58"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_61"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_62"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_74", this.Lang));
-			builder2.Append(",a." + this.MapColumn("P2218_13_308"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_309"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_310"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_311"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_291"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_292"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_293"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_294"));
-			builder2.Append(",a." + this.MapColumn("P2218_13_295"));
-			builder2.Append(" FROM " + this.MapTable("O2218_13") + " AS a");
-			this.Command.CommandText = builder2.ToString() + builder + sort;
+			selectBuilder.Append(" a." + this.MapColumn("P2218_13_40"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_41"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_45", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_46", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_344"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_42"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_68", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_296"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_297"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_298"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_299"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_44"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_72", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_300"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_301"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_302"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_303"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_43"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_70", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_304"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_305"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_306"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_307"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_47"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_48"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_49"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_50"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_51"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_75"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_52"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_76"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_54"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_55"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_56"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_57"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_58"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_61"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_62"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_74", this.Lang));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_308"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_309"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_310"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_311"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_291"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_292"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_293"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_294"));
+			selectBuilder.Append(",a." + this.MapColumn("P2218_13_295"));
+			selectBuilder.Append(" FROM " + this.MapTable("O2218_13") + " AS a");
+			this.Command.CommandText = selectBuilder.ToString() + conditionBuilder + sort;
 			int index = 0;
 			int count = 0;
 			int start = (page - 1) * pageSize;
@@ -823,38 +823,38 @@ namespace QuanoRen.PictureModule.OleDb
 
 				string join = " INNER JOIN " + MapTable("O2218_8") + " AS t ON t." + MapColumn("P2218_8_212") + "=mt." + MapColumn("P2218_14_35");
 
-				StringBuilder builder = new StringBuilder();
+				StringBuilder conditionBuilder = new StringBuilder();
 				if (!string.IsNullOrEmpty(condition))
 				{
-					builder.Append(" WHERE " + condition);
-					ParseCondition(builder, "mt");
+					conditionBuilder.Append(" WHERE " + condition);
+					ParseCondition(conditionBuilder, "mt");
 				}
 
 				if (!string.IsNullOrEmpty(sort)) sort = " ORDER BY " + this.ParseSort(sort, "mt");
 				else sort = " ORDER BY mt." + this.MapColumn("P2218_14_33") + " DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" mt." + this.MapColumn("P2218_14_33"));
-				builder2.Append(",mt." + this.MapColumn("P2218_14_35"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_214", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_8_326"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_327"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_328"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_329"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_213"));
+				selectBuilder.Append(" mt." + this.MapColumn("P2218_14_33"));
+				selectBuilder.Append(",mt." + this.MapColumn("P2218_14_35"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_214", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_326"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_327"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_328"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_329"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_213"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_14") + " AS mt");
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_14") + " AS mt");
 
-				builder2.Append(join + builder + sort);
+				selectBuilder.Append(join + conditionBuilder + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
@@ -930,25 +930,25 @@ namespace QuanoRen.PictureModule.OleDb
 				else sort = " ORDER BY 7 DESC";
 
 
-				StringBuilder builder2 = new StringBuilder("SELECT");
+				StringBuilder selectBuilder = new StringBuilder("SELECT");
 				if (page > 0 && pageSize > 0)
 				{
-					builder2.Append(" TOP " + (page * pageSize));
+					selectBuilder.Append(" TOP " + (page * pageSize));
 				}
 
-				builder2.Append(" t." + this.MapColumn("P2218_8_214", this.Lang));
-				builder2.Append(",t." + this.MapColumn("P2218_8_326"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_327"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_328"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_329"));
-				builder2.Append(",t." + this.MapColumn("P2218_8_215"));
-				builder2.Append(",COUNT(*)");
-				builder2.Append(",t." + this.MapColumn("P2218_8_213"));
+				selectBuilder.Append(" t." + this.MapColumn("P2218_8_214", this.Lang));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_326"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_327"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_328"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_329"));
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_215"));
+				selectBuilder.Append(",COUNT(*)");
+				selectBuilder.Append(",t." + this.MapColumn("P2218_8_213"));
 
-				builder2.Append(" FROM " + this.MapTable("O2218_14") + " AS vtr INNER JOIN " + this.MapTable("O2218_8") + " AS t ON t." + this.MapColumn("P2218_8_212") + "=vtr." + this.MapColumn("P2218_14_35") + " GROUP BY vtr." + this.MapColumn("P2218_14_35") + ",t." + this.MapColumn("P2218_8_214", this.Lang) + ",t." + this.MapColumn("P2218_8_326") + ",t." + this.MapColumn("P2218_8_327") + ",t." + this.MapColumn("P2218_8_328") + ",t." + this.MapColumn("P2218_8_329") + ",t." + this.MapColumn("P2218_8_215") + ",t." + this.MapColumn("P2218_8_213") + sort);
+				selectBuilder.Append(" FROM " + this.MapTable("O2218_14") + " AS vtr INNER JOIN " + this.MapTable("O2218_8") + " AS t ON t." + this.MapColumn("P2218_8_212") + "=vtr." + this.MapColumn("P2218_14_35") + " GROUP BY vtr." + this.MapColumn("P2218_14_35") + ",t." + this.MapColumn("P2218_8_214", this.Lang) + ",t." + this.MapColumn("P2218_8_326") + ",t." + this.MapColumn("P2218_8_327") + ",t." + this.MapColumn("P2218_8_328") + ",t." + this.MapColumn("P2218_8_329") + ",t." + this.MapColumn("P2218_8_215") + ",t." + this.MapColumn("P2218_8_213") + sort);
 
 
-				this.Command.CommandText = builder2.ToString();
+				this.Command.CommandText = selectBuilder.ToString();
 				int index = 0;
 				int count = 0;
 				int start = (page - 1) * pageSize;
