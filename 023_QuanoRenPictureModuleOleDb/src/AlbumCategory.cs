@@ -140,12 +140,12 @@ namespace QuanoRen.PictureModule.OleDb {
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P2218_7_198", MapType("P2218_7_198"));
 
-                    string strTemp = "";
-                    object id = item["P2218_7_200"];
+                    string path = "";
+                    object parentID = item["P2218_7_200"];
 
-                    while (!Convert.IsDBNull(id)) {
+                    while (!Convert.IsDBNull(parentID)) {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P2218_7_200") + "," + MapColumn("P2218_7_199") + " FROM " + MapTable("O2218_7") + " WHERE " + MapColumn("P2218_7_198") + "=?";
-                        Command.Parameters["@P2218_7_198"].Value = id;
+                        Command.Parameters["@P2218_7_198"].Value = parentID;
                         DataReader = Command.ExecuteReader();
                         if (!DataReader.HasRows) {
                             DataReader.Close();
@@ -153,13 +153,13 @@ namespace QuanoRen.PictureModule.OleDb {
                         }
 
                         DataReader.Read();
-                        id = DataReader[0];
-                        object num = DataReader[1];
+                        parentID = DataReader[0];
+                        object innerID = DataReader[1];
                         DataReader.Close();
-                        strTemp = "." + num + strTemp;
+                        path = "." + innerID + path;
                     }
 
-                    item["P2218_7_208"] = "0" + strTemp;
+                    item["P2218_7_208"] = "0" + path;
                 }
             }
             else {
@@ -170,9 +170,9 @@ namespace QuanoRen.PictureModule.OleDb {
             if (item.ContainsKey("P2218_7_210")) {
                 if (Convert.ToBoolean(item["P2218_7_210"])) {
                     Command.CommandText = "SELECT MAX(" + MapColumn("P2218_7_203") + ") + 1 FROM " + MapTable("O2218_7");
-                    object num = Command.ExecuteScalar();
-                    if (num == DBNull.Value) item["P2218_7_203"] = 1;
-                    else item["P2218_7_203"] = num;
+                    object result = Command.ExecuteScalar();
+                    if (result == DBNull.Value) item["P2218_7_203"] = 1;
+                    else item["P2218_7_203"] = result;
                 }
                 else item["P2218_7_203"] = 0;
                 item.Remove("P2218_7_210");
@@ -182,9 +182,9 @@ namespace QuanoRen.PictureModule.OleDb {
             if (item.ContainsKey("P2218_7_211")) {
                 if (Convert.ToBoolean(item["P2218_7_211"])) {
                     Command.CommandText = "SELECT MAX(" + MapColumn("P2218_7_204") + ") + 1 FROM " + MapTable("O2218_7");
-                    object num = Command.ExecuteScalar();
-                    if (num == DBNull.Value) item["P2218_7_204"] = 1;
-                    else item["P2218_7_204"] = num;
+                    object result = Command.ExecuteScalar();
+                    if (result == DBNull.Value) item["P2218_7_204"] = 1;
+                    else item["P2218_7_204"] = result;
                 }
                 else item["P2218_7_204"] = 0;
                 item.Remove("P2218_7_211");
@@ -259,18 +259,18 @@ namespace QuanoRen.PictureModule.OleDb {
             if (changes.ContainsKey("P2218_7_200")) {
                 Command.CommandText = "SELECT TOP 1 " + MapColumn("P2218_7_208") + " FROM " + MapTable("O2218_7") + " WHERE " + MapColumn("P2218_7_199") + "=?";
                 object oldPath = Command.ExecuteScalar();
-                string strTemp;
+                string path;
                 if (changes["P2218_7_200"] == DBNull.Value)
                     changes["P2218_7_208"] = "0";
                 else {
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P2218_7_198", MapType("P2218_7_198"));
 
-                    strTemp = "";
-                    object id2 = changes["P2218_7_200"];
-                    while (!Convert.IsDBNull(id2)) {
+                    path = "";
+                    object parentID = changes["P2218_7_200"];
+                    while (!Convert.IsDBNull(parentID)) {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P2218_7_200") + "," + MapColumn("P2218_7_199") + " FROM " + MapTable("O2218_7") + " WHERE " + MapColumn("P2218_7_198") + "=?";
-                        Command.Parameters["@P2218_7_198"].Value = id2;
+                        Command.Parameters["@P2218_7_198"].Value = parentID;
                         DataReader = Command.ExecuteReader();
                         if (!DataReader.HasRows) {
                             DataReader.Close();
@@ -278,27 +278,27 @@ namespace QuanoRen.PictureModule.OleDb {
                         }
 
                         DataReader.Read();
-                        id2 = DataReader[0];
-                        object num = DataReader[1];
+                        parentID = DataReader[0];
+                        object innerID = DataReader[1];
                         DataReader.Close();
-                        strTemp = "." + num + strTemp;
+                        path = "." + innerID + path;
                     }
 
-                    changes["P2218_7_208"] = "0" + strTemp;
+                    changes["P2218_7_208"] = "0" + path;
                 }
 
-                strTemp = oldPath + "." + id;
+                path = oldPath + "." + id;
                 string newPath = changes["P2218_7_208"] + "." + id;
-                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_208") + "='" + newPath + "' + Right(" + MapColumn("P2218_7_208") + ",Len(" + MapColumn("P2218_7_208") + ") - " + strTemp.Length + ") WHERE " + MapColumn("P2218_7_208") + "='" + strTemp + "' OR " + MapColumn("P2218_7_208") + " LIKE '" + strTemp + ".%'";
+                Command.CommandText = "UPDATE " + MapTable("O2218_7") + " SET " + MapColumn("P2218_7_208") + "='" + newPath + "' + Right(" + MapColumn("P2218_7_208") + ",Len(" + MapColumn("P2218_7_208") + ") - " + path.Length + ") WHERE " + MapColumn("P2218_7_208") + "='" + path + "' OR " + MapColumn("P2218_7_208") + " LIKE '" + path + ".%'";
                 Command.ExecuteNonQuery();
             }
 
             if (changes.ContainsKey("P2218_7_210")) {
                 if (Convert.ToBoolean(changes["P2218_7_210"])) {
                     Command.CommandText = "SELECT MAX(" + MapColumn("P2218_7_203") + ") + 1 FROM " + MapTable("O2218_7");
-                    object num = Command.ExecuteScalar();
-                    if (num == DBNull.Value) changes["P2218_7_203"] = 1;
-                    else changes["P2218_7_203"] = num;
+                    object result = Command.ExecuteScalar();
+                    if (result == DBNull.Value) changes["P2218_7_203"] = 1;
+                    else changes["P2218_7_203"] = result;
                 }
                 else changes["P2218_7_203"] = 0;
                 changes.Remove("P2218_7_210");
@@ -307,9 +307,9 @@ namespace QuanoRen.PictureModule.OleDb {
             if (changes.ContainsKey("P2218_7_211")) {
                 if (Convert.ToBoolean(changes["P2218_7_211"])) {
                     Command.CommandText = "SELECT MAX(" + MapColumn("P2218_7_204") + ") + 1 FROM " + MapTable("O2218_7");
-                    object num = Command.ExecuteScalar();
-                    if (num == DBNull.Value) changes["P2218_7_204"] = 1;
-                    else changes["P2218_7_204"] = num;
+                    object result = Command.ExecuteScalar();
+                    if (result == DBNull.Value) changes["P2218_7_204"] = 1;
+                    else changes["P2218_7_204"] = result;
                 }
                 else changes["P2218_7_204"] = 0;
                 changes.Remove("P2218_7_211");
@@ -380,11 +380,11 @@ namespace QuanoRen.PictureModule.OleDb {
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P2218_7_198", MapType("P2218_7_198"));
 
-                string strTemp = "";
-                object id = fromParentID;
-                while (!Convert.IsDBNull(id)) {
+                string path = "";
+                object parentID = fromParentID;
+                while (!Convert.IsDBNull(parentID)) {
                     Command.CommandText = "SELECT TOP 1 " + MapColumn("P2218_7_200") + "," + MapColumn("P2218_7_199") + " FROM " + MapTable("O2218_7") + " WHERE " + MapColumn("P2218_7_198") + "=?";
-                    Command.Parameters["@P2218_7_198"].Value = id;
+                    Command.Parameters["@P2218_7_198"].Value = parentID;
                     DataReader = Command.ExecuteReader();
                     if (!DataReader.HasRows) {
                         DataReader.Close();
@@ -392,13 +392,13 @@ namespace QuanoRen.PictureModule.OleDb {
                     }
 
                     DataReader.Read();
-                    id = DataReader[0];
-                    object num = DataReader[1];
+                    parentID = DataReader[0];
+                    object innerID = DataReader[1];
                     DataReader.Close();
-                    strTemp = "." + num + strTemp;
+                    path = "." + innerID + path;
                 }
 
-                toPathValue = "0" + strTemp;
+                toPathValue = "0" + path;
             }
 
             string pathFrom = toPath + "." + toParentID;
