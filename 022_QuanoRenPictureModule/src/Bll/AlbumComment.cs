@@ -96,36 +96,36 @@ namespace QuanoRen.PictureModule.Bll
             else if (operation == "Delete")
             {
                 string ids = context.Request.QueryString["ID"];
-                string[] strArray = ids.Split(new char[] { '|' });
-                for (int i = 0; i < strArray.Length; i++)
+                string[] idArray = ids.Split(new char[] { '|' });
+                for (int i = 0; i < idArray.Length; i++)
                 {
-                    if (!string.IsNullOrEmpty(strArray[i]))
+                    if (!string.IsNullOrEmpty(idArray[i]))
                     {
-                        this.Delete(Convert.ToInt32(strArray[i]));
+                        this.Delete(Convert.ToInt32(idArray[i]));
                     }
                 }
             }
             else if (operation == "Check")
             {
                 string ids = context.Request.QueryString["ID"];
-                string[] strArray = ids.Split(new char[] { '|' });
-                for (int i = 0; i < strArray.Length; i++)
+                string[] idArray = ids.Split(new char[] { '|' });
+                for (int i = 0; i < idArray.Length; i++)
                 {
-                    if (!string.IsNullOrEmpty(strArray[i]))
+                    if (!string.IsNullOrEmpty(idArray[i]))
                     {
-                        this.Check(Convert.ToInt32(strArray[i]));
+                        this.Check(Convert.ToInt32(idArray[i]));
                     }
                 }
             }
             else if (operation == "UnCheck")
             {
                 string ids = context.Request.QueryString["ID"];
-                string[] strArray = ids.Split(new char[] { '|' });
-                for (int i = 0; i < strArray.Length; i++)
+                string[] idArray = ids.Split(new char[] { '|' });
+                for (int i = 0; i < idArray.Length; i++)
                 {
-                    if (!string.IsNullOrEmpty(strArray[i]))
+                    if (!string.IsNullOrEmpty(idArray[i]))
                     {
-                        this.UnCheck(Convert.ToInt32(strArray[i]));
+                        this.UnCheck(Convert.ToInt32(idArray[i]));
                     }
                 }
             }
