@@ -492,11 +492,11 @@ namespace QuanoRen.PictureModule.Bll
                     base.SmartUpdate("PictureCategory", item["P2218_4_267"] /*CategoryPageID*/, item["P2218_4_268"] /*CategoryPageExtension*/, item["P2218_4_265"] /*CategoryPageGenerate*/, item["P2218_4_266"] /*CategoryPageTemplate*/, false);
                     using (IPictureCategory binPictureCategory = (IPictureCategory)this.Manager.CreateObject("PictureCategory", InstanceID, Lang, false))
                     {
-                        Dictionary<string, object> item2 = binPictureCategory.Get(item["P2218_4_267"] /*CategoryPageID*/);
-                        while (!object.Equals(item2["P2218_3_127"], Guid.Empty))
+                        Dictionary<string, object> category = binPictureCategory.Get(item["P2218_4_267"] /*CategoryPageID*/);
+                        while (!object.Equals(category["P2218_3_127"], Guid.Empty))
                         {
-                            item2 = binPictureCategory.Get(item2["P2218_3_127"]);
-                            base.SmartUpdate("PictureCategory", item2["P2218_3_314"] /*PageID*/, item2["P2218_3_315"] /*PageExtension*/, item2["P2218_3_312"] /*PageGenerate*/, item2["P2218_3_313"] /*PageTemplate*/, false);
+                            category = binPictureCategory.Get(category["P2218_3_127"]);
+                            base.SmartUpdate("PictureCategory", category["P2218_3_314"] /*PageID*/, category["P2218_3_315"] /*PageExtension*/, category["P2218_3_312"] /*PageGenerate*/, category["P2218_3_313"] /*PageTemplate*/, false);
                         }
                     }
                 }
@@ -589,7 +589,7 @@ namespace QuanoRen.PictureModule.Bll
                 if (categoryId == string.Empty || categoryId == Guid.Empty.ToString())
                     item["P2218_4_150"] = DBNull.Value;
                 else
-                    item["P2218_4_150"] = new Guid((string)categoryId);
+                    item["P2218_4_150"] = new Guid(categoryId);
             }
             if (item.ContainsKey("P2218_4_173" + Lang)) //CategoryName
             {
@@ -804,7 +804,7 @@ namespace QuanoRen.PictureModule.Bll
                 if (categoryId == string.Empty || categoryId == Guid.Empty.ToString())
                     changes["P2218_4_150"] = DBNull.Value;
                 else
-                    changes["P2218_4_150"] = new Guid((string)categoryId);
+                    changes["P2218_4_150"] = new Guid(categoryId);
             }
             if (changes.ContainsKey("P2218_4_173" + Lang)) //CategoryName
             {
