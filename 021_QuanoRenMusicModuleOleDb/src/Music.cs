@@ -912,9 +912,9 @@ namespace QuanoRen.MusicModule.OleDb
 
         public void Replace(string property, string from, string to)
         {
-            object _1999_9_136_0, _1999_9_136_1, _1999_9_136_2, _1999_9_136_4, _1999_9_136_3;
-            object _1999_2_17_0, _1999_2_17_2, _1999_2_17_1, _1999_2_17_4, _1999_2_17_3;
-            object _1999_3_23_0, _1999_3_23_1, _1999_3_23_2, _1999_3_23_3, _1999_3_23_4;
+            object categoryName, categoryPageGenerate, categoryPageTemplate, categoryPageExtension, categoryPageID;
+            object regionName, regionPageTemplate, regionPageGenerate, regionPageExtension, regionPageID;
+            object languageName, languagePageGenerate, languagePageTemplate, languagePageID, languagePageExtension;
 
             switch (property)
             {
@@ -926,18 +926,18 @@ namespace QuanoRen.MusicModule.OleDb
                         MapColumn("P1999_9_133") + "=?";
                     DataReader = Command.ExecuteReader();
                     DataReader.Read();
-                    _1999_9_136_0 = DataReader[0];
-                    _1999_9_136_1 = DataReader[1];
-                    _1999_9_136_2 = DataReader[2];
-                    _1999_9_136_3 = DataReader[3];
-                    _1999_9_136_4 = DataReader[4];
+                    categoryName = DataReader[0];
+                    categoryPageGenerate = DataReader[1];
+                    categoryPageTemplate = DataReader[2];
+                    categoryPageID = DataReader[3];
+                    categoryPageExtension = DataReader[4];
                     DataReader.Close();
 
-                    Command.Parameters.Add("@P1999_10_202", MapType("P1999_10_202")).Value = _1999_9_136_0;
-                    Command.Parameters.Add("@P1999_10_335", MapType("P1999_10_335")).Value = _1999_9_136_1;
-                    Command.Parameters.Add("@P1999_10_336", MapType("P1999_10_336")).Value = _1999_9_136_2;
-                    Command.Parameters.Add("@P1999_10_337", MapType("P1999_10_337")).Value = _1999_9_136_3;
-                    Command.Parameters.Add("@P1999_10_338", MapType("P1999_10_338")).Value = _1999_9_136_4;
+                    Command.Parameters.Add("@P1999_10_202", MapType("P1999_10_202")).Value = categoryName;
+                    Command.Parameters.Add("@P1999_10_335", MapType("P1999_10_335")).Value = categoryPageGenerate;
+                    Command.Parameters.Add("@P1999_10_336", MapType("P1999_10_336")).Value = categoryPageTemplate;
+                    Command.Parameters.Add("@P1999_10_337", MapType("P1999_10_337")).Value = categoryPageID;
+                    Command.Parameters.Add("@P1999_10_338", MapType("P1999_10_338")).Value = categoryPageExtension;
                     Command.Parameters.Add("@P1999_10_173", MapType("P1999_10_173")).Value = new Guid(from);
                     Command.CommandText = "UPDATE " + MapTable("O1999_10") + " SET " + MapColumn("P1999_10_173") + "=?," + MapColumn("P1999_10_202", Lang) +
                         "=?," + MapColumn("P1999_10_335") + "=?," + MapColumn("P1999_10_336") + "=?," + MapColumn("P1999_10_337") + "=?," +
@@ -953,18 +953,18 @@ namespace QuanoRen.MusicModule.OleDb
                         MapColumn("P1999_2_14") + "=?";
                     DataReader = Command.ExecuteReader();
                     DataReader.Read();
-                    _1999_2_17_0 = DataReader[0];
-                    _1999_2_17_1 = DataReader[1];
-                    _1999_2_17_2 = DataReader[2];
-                    _1999_2_17_3 = DataReader[3];
-                    _1999_2_17_4 = DataReader[4];
+                    regionName = DataReader[0];
+                    regionPageGenerate = DataReader[1];
+                    regionPageTemplate = DataReader[2];
+                    regionPageID = DataReader[3];
+                    regionPageExtension = DataReader[4];
                     DataReader.Close();
 
-                    Command.Parameters.Add("@P1999_10_204", MapType("P1999_10_204")).Value = _1999_2_17_0;
-                    Command.Parameters.Add("@P1999_10_339", MapType("P1999_10_339")).Value = _1999_2_17_1;
-                    Command.Parameters.Add("@P1999_10_340", MapType("P1999_10_340")).Value = _1999_2_17_2;
-                    Command.Parameters.Add("@P1999_10_341", MapType("P1999_10_341")).Value = _1999_2_17_3;
-                    Command.Parameters.Add("@P1999_10_342", MapType("P1999_10_342")).Value = _1999_2_17_4;
+                    Command.Parameters.Add("@P1999_10_204", MapType("P1999_10_204")).Value = regionName;
+                    Command.Parameters.Add("@P1999_10_339", MapType("P1999_10_339")).Value = regionPageGenerate;
+                    Command.Parameters.Add("@P1999_10_340", MapType("P1999_10_340")).Value = regionPageTemplate;
+                    Command.Parameters.Add("@P1999_10_341", MapType("P1999_10_341")).Value = regionPageID;
+                    Command.Parameters.Add("@P1999_10_342", MapType("P1999_10_342")).Value = regionPageExtension;
                     Command.Parameters.Add("@P1999_10_175", MapType("P1999_10_175")).Value = new Guid(from);
                     Command.CommandText = "UPDATE " + MapTable("O1999_10") + " SET " + MapColumn("P1999_10_175") + "=?," + MapColumn("P1999_10_204", Lang) +
                         "=?," + MapColumn("P1999_10_339") + "=?," + MapColumn("P1999_10_340") + "=?," + MapColumn("P1999_10_341") + "=?," +
@@ -980,18 +980,18 @@ namespace QuanoRen.MusicModule.OleDb
                         MapColumn("P1999_3_21") + "=?";
                     DataReader = Command.ExecuteReader();
                     DataReader.Read();
-                    _1999_3_23_0 = DataReader[0];
-                    _1999_3_23_1 = DataReader[1];
-                    _1999_3_23_2 = DataReader[2];
-                    _1999_3_23_3 = DataReader[3];
-                    _1999_3_23_4 = DataReader[4];
+                    languageName = DataReader[0];
+                    languagePageGenerate = DataReader[1];
+                    languagePageTemplate = DataReader[2];
+                    languagePageID = DataReader[3];
+                    languagePageExtension = DataReader[4];
                     DataReader.Close();
 
-                    Command.Parameters.Add("@P1999_10_206", MapType("P1999_10_206")).Value = _1999_3_23_0;
-                    Command.Parameters.Add("@P1999_10_343", MapType("P1999_10_343")).Value = _1999_3_23_1;
-                    Command.Parameters.Add("@P1999_10_344", MapType("P1999_10_344")).Value = _1999_3_23_2;
-                    Command.Parameters.Add("@P1999_10_345", MapType("P1999_10_345")).Value = _1999_3_23_3;
-                    Command.Parameters.Add("@P1999_10_346", MapType("P1999_10_346")).Value = _1999_3_23_4;
+                    Command.Parameters.Add("@P1999_10_206", MapType("P1999_10_206")).Value = languageName;
+                    Command.Parameters.Add("@P1999_10_343", MapType("P1999_10_343")).Value = languagePageGenerate;
+                    Command.Parameters.Add("@P1999_10_344", MapType("P1999_10_344")).Value = languagePageTemplate;
+                    Command.Parameters.Add("@P1999_10_345", MapType("P1999_10_345")).Value = languagePageID;
+                    Command.Parameters.Add("@P1999_10_346", MapType("P1999_10_346")).Value = languagePageExtension;
                     Command.Parameters.Add("@P1999_10_176", MapType("P1999_10_176")).Value = new Guid(from);
                     Command.CommandText = "UPDATE " + MapTable("O1999_10") + " SET " + MapColumn("P1999_10_176") + "=?," + MapColumn("P1999_10_206", Lang) +
                         "=?," + MapColumn("P1999_10_343") + "=?," + MapColumn("P1999_10_344") + "=?," + MapColumn("P1999_10_345") + "=?," +
@@ -1022,14 +1022,14 @@ namespace QuanoRen.MusicModule.OleDb
                 case "URL":
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1999_10_178", MapType("P1999_10_178")).Value = from;
-                    OleDbDataAdapter adapter2 = new OleDbDataAdapter();
-                    adapter2.SelectCommand = Command;
-                    DataTable table2 = new DataTable();
+                    OleDbDataAdapter urlAdapter = new OleDbDataAdapter();
+                    urlAdapter.SelectCommand = Command;
+                    DataTable urlTable = new DataTable();
                     Command.CommandText = "SELECT " + MapColumn("P1999_10_178") + "," + MapColumn("P1999_10_172") + " FROM "
                         + MapTable("O1999_10") + " WHERE " + MapColumn("P1999_10_178") + " LIKE '%' + ? + '%'";
-                    adapter2.Fill(table2);
+                    urlAdapter.Fill(urlTable);
                     Command.Parameters.Add("@P1999_10_172", MapType("P1999_10_172"));
-                    foreach (DataRow r in table2.Rows)
+                    foreach (DataRow r in urlTable.Rows)
                     {
                         Command.Parameters[0].Value = r[0].ToString().Replace(from, to);
                         Command.Parameters[1].Value = r[1];
@@ -1042,14 +1042,14 @@ namespace QuanoRen.MusicModule.OleDb
                 case "Download":
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1999_10_179", MapType("P1999_10_179")).Value = from;
-                    OleDbDataAdapter adapter3 = new OleDbDataAdapter();
-                    adapter3.SelectCommand = Command;
-                    DataTable table3 = new DataTable();
+                    OleDbDataAdapter downloadAdapter = new OleDbDataAdapter();
+                    downloadAdapter.SelectCommand = Command;
+                    DataTable downloadTable = new DataTable();
                     Command.CommandText = "SELECT " + MapColumn("P1999_10_179") + "," + MapColumn("P1999_10_172") + " FROM "
                         + MapTable("O1999_10") + " WHERE " + MapColumn("P1999_10_179") + " LIKE '%' + ? + '%'";
-                    adapter3.Fill(table3);
+                    downloadAdapter.Fill(downloadTable);
                     Command.Parameters.Add("@P1999_10_172", MapType("P1999_10_172"));
-                    foreach (DataRow r in table3.Rows)
+                    foreach (DataRow r in downloadTable.Rows)
                     {
                         Command.Parameters[0].Value = r[0].ToString().Replace(from, to);
                         Command.Parameters[1].Value = r[1];
