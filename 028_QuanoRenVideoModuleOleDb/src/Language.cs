@@ -16,10 +16,10 @@ namespace QuanoRen.VideoModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1989_3_26", this.MapType("P1989_3_26")).Value = guid;
             base.Command.CommandText = "SELECT " + this.MapColumn("P1989_3_27") + " FROM " + this.MapTable("O1989_3") + " WHERE " + this.MapColumn("P1989_3_26") + "=?";
-            object obj2 = base.Command.ExecuteScalar();
-            if (obj2 != null)
+            object o = base.Command.ExecuteScalar();
+            if (o != null)
             {
-                return (int)obj2;
+                return (int)o;
             }
             return 0;
         }
@@ -29,10 +29,10 @@ namespace QuanoRen.VideoModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1989_3_27", this.MapType("P1989_3_27")).Value = id;
             base.Command.CommandText = "SELECT " + this.MapColumn("P1989_3_26") + " FROM " + this.MapTable("O1989_3") + " WHERE " + this.MapColumn("P1989_3_27") + "=?";
-            object obj2 = base.Command.ExecuteScalar();
-            if (obj2 != null)
+            object o = base.Command.ExecuteScalar();
+            if (o != null)
             {
-                return (Guid)obj2;
+                return (Guid)o;
             }
             return Guid.Empty;
         }
@@ -114,9 +114,9 @@ namespace QuanoRen.VideoModule.OleDb
             base.Command.Parameters.Clear();
             item.Add("P1989_3_29", "|" + base.Lang + "|");
             StringBuilder cols = new StringBuilder();
-            StringBuilder cols2 = new StringBuilder();
-            base.PrepareParameters(cols, cols2, item);
-            base.Command.CommandText = "INSERT INTO " + this.MapTable("O1989_3") + "(" + cols + ") VALUES(" + cols2 + ")";
+            StringBuilder values = new StringBuilder();
+            base.PrepareParameters(cols, values, item);
+            base.Command.CommandText = "INSERT INTO " + this.MapTable("O1989_3") + "(" + cols + ") VALUES(" + values + ")";
             base.Command.ExecuteNonQuery();
         }
 
@@ -176,35 +176,35 @@ namespace QuanoRen.VideoModule.OleDb
             {
                 sort = " ORDER BY " + this.MapColumn("P1989_3_27") + " DESC";
             }
-            StringBuilder builder2 = new StringBuilder("SELECT");
+            StringBuilder sql = new StringBuilder("SELECT");
             if ((page > 0) && (pageSize > 0))
             {
-                builder2.Append(" TOP " + (page * pageSize));
+                sql.Append(" TOP " + (page * pageSize));
             }
-            builder2.Append(" " + this.MapColumn("P1989_3_26"));
-            builder2.Append("," + this.MapColumn("P1989_3_27"));
-            builder2.Append("," + this.MapColumn("P1989_3_28", base.Lang));
-            builder2.Append("," + this.MapColumn("P1989_3_383"));
-            builder2.Append("," + this.MapColumn("P1989_3_384"));
-            builder2.Append("," + this.MapColumn("P1989_3_385"));
-            builder2.Append("," + this.MapColumn("P1989_3_386"));
-            builder2.Append(" FROM " + this.MapTable("O1989_3"));
-            builder2.Append(builder + sort);
-            base.Command.CommandText = builder2.ToString();
-            int num = 0;
-            int num2 = 0;
-            int num3 = (page - 1) * pageSize;
+            sql.Append(" " + this.MapColumn("P1989_3_26"));
+            sql.Append("," + this.MapColumn("P1989_3_27"));
+            sql.Append("," + this.MapColumn("P1989_3_28", base.Lang));
+            sql.Append("," + this.MapColumn("P1989_3_383"));
+            sql.Append("," + this.MapColumn("P1989_3_384"));
+            sql.Append("," + this.MapColumn("P1989_3_385"));
+            sql.Append("," + this.MapColumn("P1989_3_386"));
+            sql.Append(" FROM " + this.MapTable("O1989_3"));
+            sql.Append(builder + sort);
+            base.Command.CommandText = sql.ToString();
+            int skipped = 0;
+            int count = 0;
+            int start = (page - 1) * pageSize;
             base.DataReader = base.Command.ExecuteReader();
             while (base.DataReader.Read())
             {
                 if (pageSize != -1)
                 {
-                    if (num < num3)
+                    if (skipped < start)
                     {
-                        num++;
+                        skipped++;
                         continue;
                     }
-                    if (num2 == pageSize)
+                    if (count == pageSize)
                     {
                         break;
                     }
@@ -220,7 +220,7 @@ namespace QuanoRen.VideoModule.OleDb
                 ordinal++;
                 row["P1989_3_386"] = base.DataReader[ordinal++];
                 table.Rows.Add(row);
-                num2++;
+                count++;
             }
             base.DataReader.Close();
             return table;
@@ -230,57 +230,57 @@ namespace QuanoRen.VideoModule.OleDb
         {
             for (int i = 0; i < 3; i++)
             {
-                string str;
+                string sets;
                 base.Command.Parameters.Clear();
-                str = null;
+                sets = null;
                 if (i == 0)
                 {
                     if (changes.ContainsKey("P1989_3_28" + base.Lang))
                     {
                         base.Command.Parameters.Add("@P1989_10_209", this.MapType("P1989_10_209")).Value = changes["P1989_3_28" + base.Lang];
-                        str = this.MapColumn("P1989_10_209", base.Lang) + "=?";
+                        sets = this.MapColumn("P1989_10_209", base.Lang) + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_383"))
                     {
                         base.Command.Parameters.Add("@P1989_10_305", this.MapType("P1989_10_305")).Value = changes["P1989_3_383"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_10_305") + "=?";
+                        sets = sets + this.MapColumn("P1989_10_305") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_384"))
                     {
                         base.Command.Parameters.Add("@P1989_10_306", this.MapType("P1989_10_306")).Value = changes["P1989_3_384"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_10_306") + "=?";
+                        sets = sets + this.MapColumn("P1989_10_306") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_385"))
                     {
                         base.Command.Parameters.Add("@P1989_10_307", this.MapType("P1989_10_307")).Value = changes["P1989_3_385"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_10_307") + "=?";
+                        sets = sets + this.MapColumn("P1989_10_307") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_386"))
                     {
                         base.Command.Parameters.Add("@P1989_10_308", this.MapType("P1989_10_308")).Value = changes["P1989_3_386"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_10_308") + "=?";
+                        sets = sets + this.MapColumn("P1989_10_308") + "=?";
                     }
-                    if (str != null)
+                    if (sets != null)
                     {
                         base.Command.CommandText = "SELECT TOP 1 " + this.MapColumn("P1989_3_26") + " FROM " + this.MapTable("O1989_3") + " WHERE " + this.MapColumn("P1989_3_27") + "=" + id;
                         base.Command.Parameters.Add("@P1989_10_181", this.MapType("P1989_10_181")).Value = base.Command.ExecuteScalar();
-                        base.Command.CommandText = "UPDATE " + this.MapTable("O1989_10") + " SET " + str + " WHERE " + this.MapColumn("P1989_10_181") + "=?";
+                        base.Command.CommandText = "UPDATE " + this.MapTable("O1989_10") + " SET " + sets + " WHERE " + this.MapColumn("P1989_10_181") + "=?";
                         base.Command.ExecuteNonQuery();
                     }
                 }
@@ -289,49 +289,49 @@ namespace QuanoRen.VideoModule.OleDb
                     if (changes.ContainsKey("P1989_3_28" + base.Lang))
                     {
                         base.Command.Parameters.Add("@P1989_5_64", this.MapType("P1989_5_64")).Value = changes["P1989_3_28" + base.Lang];
-                        str = this.MapColumn("P1989_5_64", base.Lang) + "=?";
+                        sets = this.MapColumn("P1989_5_64", base.Lang) + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_383"))
                     {
                         base.Command.Parameters.Add("@P1989_5_330", this.MapType("P1989_5_330")).Value = changes["P1989_3_383"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_5_330") + "=?";
+                        sets = sets + this.MapColumn("P1989_5_330") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_384"))
                     {
                         base.Command.Parameters.Add("@P1989_5_331", this.MapType("P1989_5_331")).Value = changes["P1989_3_384"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_5_331") + "=?";
+                        sets = sets + this.MapColumn("P1989_5_331") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_385"))
                     {
                         base.Command.Parameters.Add("@P1989_5_332", this.MapType("P1989_5_332")).Value = changes["P1989_3_385"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_5_332") + "=?";
+                        sets = sets + this.MapColumn("P1989_5_332") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_386"))
                     {
                         base.Command.Parameters.Add("@P1989_5_333", this.MapType("P1989_5_333")).Value = changes["P1989_3_386"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_5_333") + "=?";
+                        sets = sets + this.MapColumn("P1989_5_333") + "=?";
                     }
-                    if (str != null)
+                    if (sets != null)
                     {
                         base.Command.CommandText = "SELECT TOP 1 " + this.MapColumn("P1989_3_26") + " FROM " + this.MapTable("O1989_3") + " WHERE " + this.MapColumn("P1989_3_27") + "=" + id;
                         base.Command.Parameters.Add("@P1989_5_37", this.MapType("P1989_5_37")).Value = base.Command.ExecuteScalar();
-                        base.Command.CommandText = "UPDATE " + this.MapTable("O1989_5") + " SET " + str + " WHERE " + this.MapColumn("P1989_5_37") + "=?";
+                        base.Command.CommandText = "UPDATE " + this.MapTable("O1989_5") + " SET " + sets + " WHERE " + this.MapColumn("P1989_5_37") + "=?";
                         base.Command.ExecuteNonQuery();
                     }
                 }
@@ -340,49 +340,49 @@ namespace QuanoRen.VideoModule.OleDb
                     if (changes.ContainsKey("P1989_3_28" + base.Lang))
                     {
                         base.Command.Parameters.Add("@P1989_6_129", this.MapType("P1989_6_129")).Value = changes["P1989_3_28" + base.Lang];
-                        str = this.MapColumn("P1989_6_129", base.Lang) + "=?";
+                        sets = this.MapColumn("P1989_6_129", base.Lang) + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_383"))
                     {
                         base.Command.Parameters.Add("@P1989_6_345", this.MapType("P1989_6_345")).Value = changes["P1989_3_383"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_6_345") + "=?";
+                        sets = sets + this.MapColumn("P1989_6_345") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_384"))
                     {
                         base.Command.Parameters.Add("@P1989_6_346", this.MapType("P1989_6_346")).Value = changes["P1989_3_384"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_6_346") + "=?";
+                        sets = sets + this.MapColumn("P1989_6_346") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_385"))
                     {
                         base.Command.Parameters.Add("@P1989_6_347", this.MapType("P1989_6_347")).Value = changes["P1989_3_385"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_6_347") + "=?";
+                        sets = sets + this.MapColumn("P1989_6_347") + "=?";
                     }
                     if (changes.ContainsKey("P1989_3_386"))
                     {
                         base.Command.Parameters.Add("@P1989_6_348", this.MapType("P1989_6_348")).Value = changes["P1989_3_386"];
-                        if (str != null)
+                        if (sets != null)
                         {
-                            str = str + ",";
+                            sets = sets + ",";
                         }
-                        str = str + this.MapColumn("P1989_6_348") + "=?";
+                        sets = sets + this.MapColumn("P1989_6_348") + "=?";
                     }
-                    if (str != null)
+                    if (sets != null)
                     {
                         base.Command.CommandText = "SELECT TOP 1 " + this.MapColumn("P1989_3_26") + " FROM " + this.MapTable("O1989_3") + " WHERE " + this.MapColumn("P1989_3_27") + "=" + id;
                         base.Command.Parameters.Add("@P1989_6_100", this.MapType("P1989_6_100")).Value = base.Command.ExecuteScalar();
-                        base.Command.CommandText = "UPDATE " + this.MapTable("O1989_6") + " SET " + str + " WHERE " + this.MapColumn("P1989_6_100") + "=?";
+                        base.Command.CommandText = "UPDATE " + this.MapTable("O1989_6") + " SET " + sets + " WHERE " + this.MapColumn("P1989_6_100") + "=?";
                         base.Command.ExecuteNonQuery();
                     }
                 }
@@ -390,16 +390,16 @@ namespace QuanoRen.VideoModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1989_3_27", this.MapType("P1989_3_27")).Value = id;
             base.Command.CommandText = "SELECT " + this.MapColumn("P1989_3_29") + " FROM " + this.MapTable("O1989_3") + " WHERE " + this.MapColumn("P1989_3_27") + "=?";
-            string str2 = Convert.ToString(base.Command.ExecuteScalar());
-            if (!str2.Contains("|" + base.Lang + "|"))
+            string langs = Convert.ToString(base.Command.ExecuteScalar());
+            if (!langs.Contains("|" + base.Lang + "|"))
             {
-                changes.Add("P1989_3_29", str2 + base.Lang + "|");
+                changes.Add("P1989_3_29", langs + base.Lang + "|");
             }
-            StringBuilder cols = new StringBuilder("UPDATE " + this.MapTable("O1989_3") + " SET ");
+            StringBuilder sql = new StringBuilder("UPDATE " + this.MapTable("O1989_3") + " SET ");
             base.Command.Parameters.Clear();
-            base.PrepareParameters(cols, changes);
+            base.PrepareParameters(sql, changes);
             base.Command.Parameters.Add("@P1989_3_27", this.MapType("P1989_3_27")).Value = id;
-            base.Command.CommandText = cols + " WHERE " + this.MapColumn("P1989_3_27") + "=?";
+            base.Command.CommandText = sql + " WHERE " + this.MapColumn("P1989_3_27") + "=?";
             base.Command.ExecuteNonQuery();
         }
 
