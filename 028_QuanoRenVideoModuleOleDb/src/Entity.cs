@@ -238,7 +238,7 @@ namespace QuanoRen.VideoModule.OleDb
         private string ParseListCondition(string condition)
         {
             Command.Parameters.Clear();
-            StringBuilder _condition = new StringBuilder(" WHERE s." + MapColumn(_langs) + " LIKE ?");
+            StringBuilder where = new StringBuilder(" WHERE s." + MapColumn(_langs) + " LIKE ?");
             Command.Parameters.Add("@" + _langs, MapType(_langs)).Value = "%|" + Lang + "|%";
             if (!string.IsNullOrEmpty(condition))
             {
@@ -254,18 +254,18 @@ namespace QuanoRen.VideoModule.OleDb
                     }
                 }
                 ParseCondition(c, "s");
-                _condition.Append(" AND (" + c + ")");
+                where.Append(" AND (" + c + ")");
             }
             if (CheckRight)
             {
                 Dictionary<string, string> user = Manager.User;
                 if (user != null && Convert.ToBoolean(user["HasSelfLimitation"]))
                 {
-                    _condition.Append(" AND s." + MapColumn(_creatorID) + "=?");
+                    where.Append(" AND s." + MapColumn(_creatorID) + "=?");
                     Command.Parameters.Add("@" + _creatorID, MapType(_creatorID)).Value = new Guid(user["ID"]);
                 }
             }
-            return _condition.ToString();
+            return where.ToString();
         }
 
         public DataTable List(int page, int pageSize, string condition, string sort)
@@ -274,7 +274,7 @@ namespace QuanoRen.VideoModule.OleDb
             foreach (string column in Columns)
                 dt.Columns.Add(column, MapCSType(column));
 
-            string _condition = ParseListCondition(condition);
+            string where = ParseListCondition(condition);
             if (!string.IsNullOrEmpty(sort))
                 sort = " ORDER BY " + ParseSort(sort, "s");
             else
@@ -284,10 +284,10 @@ namespace QuanoRen.VideoModule.OleDb
             if (page > 0 && pageSize > 0)
                 sb.Append(" TOP " + (page * pageSize));
             sb.Append(SelectColumns("s."));
-            sb.Append(" FROM " + MapTable(_table) + " AS s" + _condition + sort);
+            sb.Append(" FROM " + MapTable(_table) + " AS s" + where + sort);
             Command.CommandText = sb.ToString();
 
-            int aCount = 0;
+            int skipped = 0;
             int count = 0;
             int start = (page - 1) * pageSize;
             DataReader = Command.ExecuteReader();
@@ -295,9 +295,9 @@ namespace QuanoRen.VideoModule.OleDb
             {
                 if (page > 0 && pageSize > 0)
                 {
-                    if (aCount < start)
+                    if (skipped < start)
                     {
-                        aCount++;
+                        skipped++;
                         continue;
                     }
                     if (count == pageSize) break;
@@ -314,8 +314,8 @@ namespace QuanoRen.VideoModule.OleDb
 
         public int GetRecordCount(string condition)
         {
-            string _condition = ParseListCondition(condition);
-            Command.CommandText = "SELECT COUNT(*) FROM " + MapTable(_table) + " AS s" + _condition;
+            string where = ParseListCondition(condition);
+            Command.CommandText = "SELECT COUNT(*) FROM " + MapTable(_table) + " AS s" + where;
             return Convert.ToInt32(Command.ExecuteScalar());
         }
 
