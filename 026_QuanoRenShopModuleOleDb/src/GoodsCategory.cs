@@ -45,35 +45,35 @@ namespace QuanoRen.ShopModule.OleDb
         public Dictionary<string, object> Get(object id)
         {
             Dictionary<string, object> dic = new Dictionary<string, object>();
-            StringBuilder str = new StringBuilder("SELECT TOP 1");
-            str.Append(" " + MapColumn("P1896_6_111"));
-            str.Append("," + MapColumn("P1896_6_112"));
-            str.Append("," + MapColumn("P1896_6_114", Lang));
-            str.Append("," + MapColumn("P1896_6_113"));
-            str.Append("," + MapColumn("P1896_6_115", Lang));
-            str.Append("," + MapColumn("P1896_6_118", Lang));
-            str.Append("," + MapColumn("P1896_6_119", Lang));
-            str.Append("," + MapColumn("P1896_6_116"));
-            str.Append("," + MapColumn("P1896_6_117"));
-            str.Append("," + MapColumn("P1896_6_430"));
-            str.Append("," + MapColumn("P1896_6_426"));
-            str.Append("," + MapColumn("P1896_6_427"));
-            str.Append("," + MapColumn("P1896_6_428"));
-            str.Append("," + MapColumn("P1896_6_429"));
-            str.Append(" FROM " + MapTable("O1896_6"));
+            StringBuilder sql = new StringBuilder("SELECT TOP 1");
+            sql.Append(" " + MapColumn("P1896_6_111"));
+            sql.Append("," + MapColumn("P1896_6_112"));
+            sql.Append("," + MapColumn("P1896_6_114", Lang));
+            sql.Append("," + MapColumn("P1896_6_113"));
+            sql.Append("," + MapColumn("P1896_6_115", Lang));
+            sql.Append("," + MapColumn("P1896_6_118", Lang));
+            sql.Append("," + MapColumn("P1896_6_119", Lang));
+            sql.Append("," + MapColumn("P1896_6_116"));
+            sql.Append("," + MapColumn("P1896_6_117"));
+            sql.Append("," + MapColumn("P1896_6_430"));
+            sql.Append("," + MapColumn("P1896_6_426"));
+            sql.Append("," + MapColumn("P1896_6_427"));
+            sql.Append("," + MapColumn("P1896_6_428"));
+            sql.Append("," + MapColumn("P1896_6_429"));
+            sql.Append(" FROM " + MapTable("O1896_6"));
             if (id is Guid)
             {
-                str.Append(" WHERE " + MapColumn("P1896_6_111") + "=?");
+                sql.Append(" WHERE " + MapColumn("P1896_6_111") + "=?");
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_6_111", MapType("P1896_6_111")).Value = id;
             }
             else
             {
-                str.Append(" WHERE " + MapColumn("P1896_6_112") + "=?");
+                sql.Append(" WHERE " + MapColumn("P1896_6_112") + "=?");
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_6_112", MapType("P1896_6_112")).Value = id;
             }
-            Command.CommandText = str.ToString();
+            Command.CommandText = sql.ToString();
             DataReader = Command.ExecuteReader();
             if (!DataReader.HasRows)
             {
@@ -104,14 +104,14 @@ namespace QuanoRen.ShopModule.OleDb
         {
             Command.Parameters.Clear();
             Command.CommandText = "SELECT MAX(" + MapColumn("P1896_6_120") + ") + 1 FROM " + MapTable("O1896_6");
-            object num = Command.ExecuteScalar();
-            if (num == DBNull.Value)
+            object maxOrder = Command.ExecuteScalar();
+            if (maxOrder == DBNull.Value)
             {
                 item.Add("P1896_6_120", 1);
             }
             else
             {
-                item.Add("P1896_6_120", num);
+                item.Add("P1896_6_120", maxOrder);
             }
             item.Add("P1896_6_122", "|" + Lang + "|");
             if (item.ContainsKey("P1896_6_113"))
@@ -124,12 +124,12 @@ namespace QuanoRen.ShopModule.OleDb
                 {
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1896_6_111", MapType("P1896_6_111"));
-                    string str1 = "";
-                    object guid2 = item["P1896_6_113"];
-                    while (!Convert.IsDBNull(guid2))
+                    string ancestorPath = "";
+                    object ancestorGuid = item["P1896_6_113"];
+                    while (!Convert.IsDBNull(ancestorGuid))
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1896_6_113") + "," + MapColumn("P1896_6_112") + " FROM " + MapTable("O1896_6") + " WHERE " + MapColumn("P1896_6_111") + "=?";
-                        Command.Parameters["@P1896_6_111"].Value = guid2;
+                        Command.Parameters["@P1896_6_111"].Value = ancestorGuid;
                         DataReader = Command.ExecuteReader();
                         if (!DataReader.HasRows)
                         {
@@ -137,12 +137,12 @@ namespace QuanoRen.ShopModule.OleDb
                             break;
                         }
                         DataReader.Read();
-                        guid2 = DataReader[0];
-                        object id2 = DataReader[1];
+                        ancestorGuid = DataReader[0];
+                        object ancestorID = DataReader[1];
                         DataReader.Close();
-                        str1 = "." + id2 + str1;
+                        ancestorPath = "." + ancestorID + ancestorPath;
                     }
-                    item["P1896_6_121"] = "0" + str1;
+                    item["P1896_6_121"] = "0" + ancestorPath;
                 }
             }
             else
@@ -192,65 +192,65 @@ namespace QuanoRen.ShopModule.OleDb
                 }
                 item.Remove("P1896_6_124");
             }
-            StringBuilder sb1 = new StringBuilder();
-            StringBuilder sb2 = new StringBuilder();
+            StringBuilder fields = new StringBuilder();
+            StringBuilder values = new StringBuilder();
             Command.Parameters.Clear();
-            PrepareParameters(sb1, sb2, item);
-            Command.CommandText = "INSERT INTO " + MapTable("O1896_6") + "(" + sb1 + ") VALUES(" + sb2 + ")";
+            PrepareParameters(fields, values, item);
+            Command.CommandText = "INSERT INTO " + MapTable("O1896_6") + "(" + fields + ") VALUES(" + values + ")";
             Command.ExecuteNonQuery();
         }
 
         public void Modify(int id, Dictionary<string, object> changes)
         {
             Command.Parameters.Clear();
-            string text = null;
+            string metaChanges = null;
             if (changes.ContainsKey("P1896_6_114" + Lang))
             {
                 Command.Parameters.Add("@P1896_2_70", MapType("P1896_2_70")).Value = changes["P1896_6_114" + Lang];
-                text = MapColumn("P1896_2_70", Lang) + "=?";
+                metaChanges = MapColumn("P1896_2_70", Lang) + "=?";
             }
             if (changes.ContainsKey("P1896_6_426"))
             {
                 Command.Parameters.Add("@P1896_2_439", MapType("P1896_2_439")).Value = changes["P1896_6_426"];
-                if (text != null)
+                if (metaChanges != null)
                 {
-                    text += ",";
+                    metaChanges += ",";
                 }
-                text += MapColumn("P1896_2_439") + "=?";
+                metaChanges += MapColumn("P1896_2_439") + "=?";
             }
             if (changes.ContainsKey("P1896_6_427"))
             {
                 Command.Parameters.Add("@P1896_2_418", MapType("P1896_2_418")).Value = changes["P1896_6_427"];
-                if (text != null)
+                if (metaChanges != null)
                 {
-                    text += ",";
+                    metaChanges += ",";
                 }
-                text += MapColumn("P1896_2_418") + "=?";
+                metaChanges += MapColumn("P1896_2_418") + "=?";
             }
             if (changes.ContainsKey("P1896_6_428"))
             {
                 Command.Parameters.Add("@P1896_2_417", MapType("P1896_2_417")).Value = changes["P1896_6_428"];
-                if (text != null)
+                if (metaChanges != null)
                 {
-                    text += ",";
+                    metaChanges += ",";
                 }
-                text += MapColumn("P1896_2_417") + "=?";
+                metaChanges += MapColumn("P1896_2_417") + "=?";
             }
             if (changes.ContainsKey("P1896_6_429"))
             {
                 Command.Parameters.Add("@P1896_2_419", MapType("P1896_2_419")).Value = changes["P1896_6_429"];
-                if (text != null)
+                if (metaChanges != null)
                 {
-                    text += ",";
+                    metaChanges += ",";
                 }
-                text += MapColumn("P1896_2_419") + "=?";
+                metaChanges += MapColumn("P1896_2_419") + "=?";
             }
 
-            if (text != null)
+            if (metaChanges != null)
             {
                 Command.CommandText = "SELECT TOP 1 " + MapColumn("P1896_6_111") + " FROM " + MapTable("O1896_6") + " WHERE " + MapColumn("P1896_6_112") + "=" + id;
                 Command.Parameters.Add("@P1896_2_27", MapType("P1896_2_27")).Value = Command.ExecuteScalar();
-                Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + text + " WHERE " + MapColumn("P1896_2_27") + "=?";
+                Command.CommandText = "UPDATE " + MapTable("O1896_2") + " SET " + metaChanges + " WHERE " + MapColumn("P1896_2_27") + "=?";
                 Command.ExecuteNonQuery();
             }
 
@@ -268,16 +268,16 @@ namespace QuanoRen.ShopModule.OleDb
             Command.Parameters.Clear();
             Command.Parameters.Add("@P1896_6_112", MapType("P1896_6_112")).Value = id;
             Command.CommandText = "SELECT " + MapColumn("P1896_6_122") + " FROM " + MapTable("O1896_6") + " WHERE " + MapColumn("P1896_6_112") + "=?";
-            string text2 = Convert.ToString(Command.ExecuteScalar());
-            if (!text2.Contains("|" + Lang + "|"))
+            string langs = Convert.ToString(Command.ExecuteScalar());
+            if (!langs.Contains("|" + Lang + "|"))
             {
-                changes.Add("P1896_6_122", text2 + Lang + "|");
+                changes.Add("P1896_6_122", langs + Lang + "|");
             }
 
             if (changes.ContainsKey("P1896_6_113"))
             {
                 Command.CommandText = "SELECT TOP 1 " + MapColumn("P1896_6_121") + " FROM " + MapTable("O1896_6") + " WHERE " + MapColumn("P1896_6_112") + "=?";
-                object path1 = Command.ExecuteScalar();
+                object oldParentPath = Command.ExecuteScalar();
                 if (changes["P1896_6_113"] == DBNull.Value)
                 {
                     changes["P1896_6_121"] = "0";
@@ -286,12 +286,12 @@ namespace QuanoRen.ShopModule.OleDb
                 {
                     Command.Parameters.Clear();
                     Command.Parameters.Add("@P1896_6_111", MapType("P1896_6_111"));
-                    string str1 = "";
-                    object guid1 = changes["P1896_6_113"];
-                    while (!Convert.IsDBNull(guid1))
+                    string ancestorPath = "";
+                    object ancestorGuid = changes["P1896_6_113"];
+                    while (!Convert.IsDBNull(ancestorGuid))
                     {
                         Command.CommandText = "SELECT TOP 1 " + MapColumn("P1896_6_113") + "," + MapColumn("P1896_6_112") + " FROM " + MapTable("O1896_6") + " WHERE " + MapColumn("P1896_6_111") + "=?";
-                        Command.Parameters["@P1896_6_111"].Value = guid1;
+                        Command.Parameters["@P1896_6_111"].Value = ancestorGuid;
                         DataReader = Command.ExecuteReader();
                         if (!DataReader.HasRows)
                         {
@@ -299,16 +299,16 @@ namespace QuanoRen.ShopModule.OleDb
                             break;
                         }
                         DataReader.Read();
-                        guid1 = DataReader[0];
-                        object id1 = DataReader[1];
+                        ancestorGuid = DataReader[0];
+                        object ancestorID = DataReader[1];
                         DataReader.Close();
-                        str1 = "." + id1 + str1;
+                        ancestorPath = "." + ancestorID + ancestorPath;
                     }
-                    changes["P1896_6_121"] = "0" + str1;
+                    changes["P1896_6_121"] = "0" + ancestorPath;
                 }
-                string path3 = path1 + "." + id;
-                string path2 = changes["P1896_6_121"] + "." + id;
-                Command.CommandText = "UPDATE " + MapTable("O1896_6") + " SET " + MapColumn("P1896_6_121") + "='" + path2 + "' + Right(" + MapColumn("P1896_6_121") + ",Len(" + MapColumn("P1896_6_121") + ") - " + path3.Length + ") WHERE " + MapColumn("P1896_6_121") + "='" + path3 + "' OR " + MapColumn("P1896_6_121") + " LIKE '" + path3 + ".%'";
+                string oldPath = oldParentPath + "." + id;
+                string newPath = changes["P1896_6_121"] + "." + id;
+                Command.CommandText = "UPDATE " + MapTable("O1896_6") + " SET " + MapColumn("P1896_6_121") + "='" + newPath + "' + Right(" + MapColumn("P1896_6_121") + ",Len(" + MapColumn("P1896_6_121") + ") - " + oldPath.Length + ") WHERE " + MapColumn("P1896_6_121") + "='" + oldPath + "' OR " + MapColumn("P1896_6_121") + " LIKE '" + oldPath + ".%'";
                 Command.ExecuteNonQuery();
             }
             if (changes.ContainsKey("P1896_6_123"))
@@ -401,7 +401,7 @@ namespace QuanoRen.ShopModule.OleDb
             DataReader.Close();
 
             Command.CommandText = "SELECT TOP 1 " + MapColumn("P1896_6_121") + " FROM " + MapTable("O1896_6") + " WHERE " + MapColumn("P1896_6_112") + "=?";
-            object patho = Command.ExecuteScalar();
+            object oldParentPath = Command.ExecuteScalar();
 
             string path;
             if (parentfrom == DBNull.Value)
@@ -412,12 +412,12 @@ namespace QuanoRen.ShopModule.OleDb
             {
                 Command.Parameters.Clear();
                 Command.Parameters.Add("@P1896_6_111", MapType("P1896_6_111"));
-                string str = "";
-                object guid = parentfrom;
-                while (!Convert.IsDBNull(guid))
+                string ancestorPath = "";
+                object ancestorGuid = parentfrom;
+                while (!Convert.IsDBNull(ancestorGuid))
                 {
                     Command.CommandText = "SELECT TOP 1 " + MapColumn("P1896_6_113") + "," + MapColumn("P1896_6_112") + " FROM " + MapTable("O1896_6") + " WHERE " + MapColumn("P1896_6_111") + "=?";
-                    Command.Parameters["@P1896_6_111"].Value = guid;
+                    Command.Parameters["@P1896_6_111"].Value = ancestorGuid;
                     DataReader = Command.ExecuteReader();
                     if (!DataReader.HasRows)
                     {
@@ -425,15 +425,15 @@ namespace QuanoRen.ShopModule.OleDb
                         break;
                     }
                     DataReader.Read();
-                    guid = DataReader[0];
-                    object id = DataReader[1];
+                    ancestorGuid = DataReader[0];
+                    object ancestorID = DataReader[1];
                     DataReader.Close();
-                    str = "." + id + str;
+                    ancestorPath = "." + ancestorID + ancestorPath;
                 }
-                path = "0" + str;
+                path = "0" + ancestorPath;
             }
 
-            string pathfrom = patho + "." + idto;
+            string pathfrom = oldParentPath + "." + idto;
             string pathto = path + "." + idto;
             Command.CommandText = "UPDATE " + MapTable("O1896_6") + " SET " + MapColumn("P1896_6_121") + "='" + pathto + "' + Right(" + MapColumn("P1896_6_121") + ",Len(" + MapColumn("P1896_6_121") + ") - " + pathfrom.Length + ") WHERE " + MapColumn("P1896_6_121") + "='" + pathfrom + "' OR " + MapColumn("P1896_6_121") + " LIKE '" + pathfrom + ".%'";
             Command.ExecuteNonQuery();
@@ -654,30 +654,30 @@ namespace QuanoRen.ShopModule.OleDb
             {
                 sort = " ORDER BY " + MapColumn("P1896_6_120") + " ASC";
             }
-            StringBuilder str = new StringBuilder("SELECT");
+            StringBuilder sql = new StringBuilder("SELECT");
             if (page > 0 && pageSize > 0)
             {
-                str.Append(" TOP " + (page * pageSize));
+                sql.Append(" TOP " + (page * pageSize));
             }
 
-            str.Append(" " + MapColumn("P1896_6_111"));
-            str.Append("," + MapColumn("P1896_6_112"));
-            str.Append("," + MapColumn("P1896_6_113"));
-            str.Append("," + MapColumn("P1896_6_114", Lang));
-            str.Append("," + MapColumn("P1896_6_115", Lang));
-            str.Append("," + MapColumn("P1896_6_116"));
-            str.Append("," + MapColumn("P1896_6_117"));
-            str.Append("," + MapColumn("P1896_6_430"));
-            str.Append("," + MapColumn("P1896_6_426"));
-            str.Append("," + MapColumn("P1896_6_427"));
-            str.Append("," + MapColumn("P1896_6_428"));
-            str.Append("," + MapColumn("P1896_6_429"));
-            str.Append("," + MapColumn("P1896_6_118", Lang));
-            str.Append("," + MapColumn("P1896_6_119", Lang));
+            sql.Append(" " + MapColumn("P1896_6_111"));
+            sql.Append("," + MapColumn("P1896_6_112"));
+            sql.Append("," + MapColumn("P1896_6_113"));
+            sql.Append("," + MapColumn("P1896_6_114", Lang));
+            sql.Append("," + MapColumn("P1896_6_115", Lang));
+            sql.Append("," + MapColumn("P1896_6_116"));
+            sql.Append("," + MapColumn("P1896_6_117"));
+            sql.Append("," + MapColumn("P1896_6_430"));
+            sql.Append("," + MapColumn("P1896_6_426"));
+            sql.Append("," + MapColumn("P1896_6_427"));
+            sql.Append("," + MapColumn("P1896_6_428"));
+            sql.Append("," + MapColumn("P1896_6_429"));
+            sql.Append("," + MapColumn("P1896_6_118", Lang));
+            sql.Append("," + MapColumn("P1896_6_119", Lang));
 
-            str.Append(" FROM " + MapTable("O1896_6"));
-            str.Append(sb + sort);
-            Command.CommandText = str.ToString();
+            sql.Append(" FROM " + MapTable("O1896_6"));
+            sql.Append(sb + sort);
+            Command.CommandText = sql.ToString();
             int index = 0;
             int count = 0;
             int begin = (page - 1) * pageSize;
