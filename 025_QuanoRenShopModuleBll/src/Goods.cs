@@ -960,16 +960,16 @@ namespace QuanoRen.ShopModule.Bll
                 // 标签
                 if (item["P1896_2_423"].ToString().Length > 0)
                 {
-                    string[] tgas = item["P1896_2_423"].ToString().Split('|');
+                    string[] ids = item["P1896_2_423"].ToString().Split('|');
                     string[] exts = item["P1896_2_425"].ToString().Split('|');
-                    string[] gnrts = item["P1896_2_441"].ToString().Split('|');
-                    string[] tmps = item["P1896_2_424"].ToString().Split('|');
+                    string[] generates = item["P1896_2_441"].ToString().Split('|');
+                    string[] templates = item["P1896_2_424"].ToString().Split('|');
 
-                    for (int i = 0; i < tgas.Length; i++)
+                    for (int i = 0; i < ids.Length; i++)
                     {
-                        if (tgas[i] != "")
+                        if (ids[i] != "")
                         {
-                            base.SmartUpdate("Tag", tgas[i], exts[i], gnrts[i], tmps[i], false);
+                            base.SmartUpdate("Tag", ids[i], exts[i], generates[i], templates[i], false);
                         }
                     }
 
