@@ -1198,10 +1198,10 @@ namespace QuanoRen.LinkModule.OleDb
     Command.CommandText = "SELECT TOP 1 " + MapColumn("P1884_4_73") + " FROM " + MapTable("O1884_4")
      + " WHERE " + MapColumn("P1884_4_74") + "=?"
      + " AND " + MapColumn("P1884_4_72") + "=? ORDER BY " + MapColumn("P1884_4_73") + " DESC";
-    object value2 = Command.ExecuteScalar();
-    if (value2 != null)
+    object lastInTime = Command.ExecuteScalar();
+    if (lastInTime != null)
     {
-     TimeSpan ts = DateTime.Now - (DateTime)value2;
+     TimeSpan ts = DateTime.Now - (DateTime)lastInTime;
      if (ts.TotalHours < 24)
      {
       return -1;
