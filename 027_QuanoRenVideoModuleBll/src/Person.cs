@@ -1901,7 +1901,7 @@ namespace QuanoRen.VideoModule.Bll
             }
 
             HttpRequest request = HttpContext.Current.Request;
-            int cutID = Convert.ToInt32(request.QueryString["ID"]);
+            int id = Convert.ToInt32(request.QueryString["ID"]);
 
             Dictionary<string, string> basicSettings = null;
             using (InstanceConfig cfg = new InstanceConfig(this.InstanceID, this.Lang, false, null))
@@ -1917,7 +1917,7 @@ namespace QuanoRen.VideoModule.Bll
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                 {
                     //上传的文件名使用系统默认的命名规则
-                    uploadFile = uploadPath + cutID + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
+                    uploadFile = uploadPath + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
                 }
                 else
                 {
@@ -1927,7 +1927,7 @@ namespace QuanoRen.VideoModule.Bll
                 return;
             }
 
-            Dictionary<string, object> dict = this.Dal.Get(cutID);
+            Dictionary<string, object> dict = this.Dal.Get(id);
 
             //delete origin image
             string physicalPath = dict["P1989_5_41"].ToString();
@@ -1936,8 +1936,8 @@ namespace QuanoRen.VideoModule.Bll
                 File.Delete(this.Manager.MapPath(physicalPath));
             }
 
-            Dictionary<string, object> dict2 = new Dictionary<string, object>();
-            dict2["P1989_5_41"] = uploadFile;
+            Dictionary<string, object> changes = new Dictionary<string, object>();
+            changes["P1989_5_41"] = uploadFile;
 
             string filePath = this.Manager.MapPath(uploadFile);
 
@@ -1972,13 +1972,13 @@ namespace QuanoRen.VideoModule.Bll
                 thumbnail.Save(this.Manager.MapPath(thumbnailUploadPath + fileName), format);
                 image.Dispose();
 
-                dict2["P1989_5_42"] = thumbnailUploadPath + fileName;        
+                changes["P1989_5_42"] = thumbnailUploadPath + fileName;        
             }
 
-            this.Dal.Modify(cutID, dict2);
+            this.Dal.Modify(id, changes);
 
             //smart update for generation
-            this.SmartUpdate(cutID, false);
+            this.SmartUpdate(id, false);
         }
 
         public void UploadThumbnail(string fieldName, ref string uploadFile, bool isLast)
@@ -1989,7 +1989,7 @@ namespace QuanoRen.VideoModule.Bll
             }
 
             HttpRequest request = HttpContext.Current.Request;
-            int cutID = Convert.ToInt32(request.QueryString["ID"]);
+            int id = Convert.ToInt32(request.QueryString["ID"]);
 
             if (!isLast)
             {
@@ -2004,7 +2004,7 @@ namespace QuanoRen.VideoModule.Bll
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))
                 {
                     //上传的文件名使用系统默认的命名规则
-                    uploadFile = uploadPath + cutID + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
+                    uploadFile = uploadPath + id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(uploadFile);
                 }
                 else
                 {
@@ -2014,7 +2014,7 @@ namespace QuanoRen.VideoModule.Bll
                 return;
             }
 
-            Dictionary<string, object> dict = this.Dal.Get(cutID);
+            Dictionary<string, object> dict = this.Dal.Get(id);
 
             //delete origin thumbnail
             string physicalPath = dict["P1989_5_42"].ToString();
@@ -2028,13 +2028,13 @@ namespace QuanoRen.VideoModule.Bll
                 this.Manager.AddWaterMark(this.Manager.MapPath(uploadFile), this.Lang);
             }
 
-            Dictionary<string, object> dict2 = new Dictionary<string, object>();
-            dict2["P1989_5_42"] = uploadFile;
+            Dictionary<string, object> changes = new Dictionary<string, object>();
+            changes["P1989_5_42"] = uploadFile;
 
-            this.Dal.Modify(cutID, dict2);
+            this.Dal.Modify(id, changes);
 
             //smart update for generation
-            this.SmartUpdate(cutID, false);
+            this.SmartUpdate(id, false);
         }
 
         public void IncrementHitCount(int id)
