@@ -740,13 +740,13 @@ namespace QuanoRen.MovieModule.Bll
                     SmartUpdate("Region", person["P1998_5_255"], person["P1998_5_256"],
                     person["P1998_5_253"], person["P1998_5_254"], false);
 
-                    using (IRegion region1 = (IRegion)Manager.CreateObject("Region", InstanceID, Lang, false))
+                    using (IRegion regionObject = (IRegion)Manager.CreateObject("Region", InstanceID, Lang, false))
                     {
-                        Dictionary<string, object> region = region1.Get(person["P1998_5_255"]);
+                        Dictionary<string, object> region = regionObject.Get(person["P1998_5_255"]);
 
                         while (!Guid.Empty.Equals(region["P1998_2_16"]))
                         {
-                            region = region1.Get(region["P1998_2_16"]);
+                            region = regionObject.Get(region["P1998_2_16"]);
 
                             SmartUpdate("Region", region["P1998_2_290"], region["P1998_2_291"],
                                 region["P1998_2_288"], region["P1998_2_289"], false);
@@ -838,14 +838,14 @@ namespace QuanoRen.MovieModule.Bll
             //_Sex
             if (item.ContainsKey("P1998_5_41"))
             {
-                string str1 = item["P1998_5_41"].ToString();
-                if (str1 == string.Empty || str1 == Guid.Empty.ToString())
+                string sexId = item["P1998_5_41"].ToString();
+                if (sexId == string.Empty || sexId == Guid.Empty.ToString())
                 {
                     item["P1998_5_41"] = DBNull.Value;
                 }
                 else
                 {
-                    item["P1998_5_41"] = new Guid(str1);
+                    item["P1998_5_41"] = new Guid(sexId);
                 }
             }
 
@@ -897,14 +897,14 @@ namespace QuanoRen.MovieModule.Bll
             //_Region
             if (item.ContainsKey("P1998_5_39"))
             {
-                string str1 = item["P1998_5_39"].ToString();
-                if (str1 == string.Empty || str1 == Guid.Empty.ToString())
+                string regionId = item["P1998_5_39"].ToString();
+                if (regionId == string.Empty || regionId == Guid.Empty.ToString())
                 {
                     item["P1998_5_39"] = DBNull.Value;
                 }
                 else
                 {
-                    item["P1998_5_39"] = new Guid(str1);
+                    item["P1998_5_39"] = new Guid(regionId);
                 }
             }
 
@@ -956,14 +956,14 @@ namespace QuanoRen.MovieModule.Bll
             //_Language
             if (item.ContainsKey("P1998_5_40"))
             {
-                string str1 = item["P1998_5_40"].ToString();
-                if (str1 == string.Empty || str1 == Guid.Empty.ToString())
+                string languageId = item["P1998_5_40"].ToString();
+                if (languageId == string.Empty || languageId == Guid.Empty.ToString())
                 {
                     item["P1998_5_40"] = DBNull.Value;
                 }
                 else
                 {
-                    item["P1998_5_40"] = new Guid(str1);
+                    item["P1998_5_40"] = new Guid(languageId);
                 }
             }
 
@@ -1191,14 +1191,14 @@ namespace QuanoRen.MovieModule.Bll
             //_Sex
             if (changes.ContainsKey("P1998_5_41"))
             {
-                string str1 = changes["P1998_5_41"].ToString();
-                if (str1 == string.Empty || str1 == Guid.Empty.ToString())
+                string sexId = changes["P1998_5_41"].ToString();
+                if (sexId == string.Empty || sexId == Guid.Empty.ToString())
                 {
                     changes["P1998_5_41"] = DBNull.Value;
                 }
                 else
                 {
-                    changes["P1998_5_41"] = new Guid(str1);
+                    changes["P1998_5_41"] = new Guid(sexId);
                 }
             }
 
@@ -1250,14 +1250,14 @@ namespace QuanoRen.MovieModule.Bll
             //_Region
             if (changes.ContainsKey("P1998_5_39"))
             {
-                string str1 = changes["P1998_5_39"].ToString();
-                if (str1 == string.Empty || str1 == Guid.Empty.ToString())
+                string regionId = changes["P1998_5_39"].ToString();
+                if (regionId == string.Empty || regionId == Guid.Empty.ToString())
                 {
                     changes["P1998_5_39"] = DBNull.Value;
                 }
                 else
                 {
-                    changes["P1998_5_39"] = new Guid(str1);
+                    changes["P1998_5_39"] = new Guid(regionId);
                 }
             }
 
@@ -1309,14 +1309,14 @@ namespace QuanoRen.MovieModule.Bll
             //_Language
             if (changes.ContainsKey("P1998_5_40"))
             {
-                string str1 = changes["P1998_5_40"].ToString();
-                if (str1 == string.Empty || str1 == Guid.Empty.ToString())
+                string languageId = changes["P1998_5_40"].ToString();
+                if (languageId == string.Empty || languageId == Guid.Empty.ToString())
                 {
                     changes["P1998_5_40"] = DBNull.Value;
                 }
                 else
                 {
-                    changes["P1998_5_40"] = new Guid(str1);
+                    changes["P1998_5_40"] = new Guid(languageId);
                 }
             }
 
