@@ -875,7 +875,8 @@ namespace QuanoRen.DownModule.Bll
                     {
                         if (ids[i] != "")
                         {
-                            SmartUpdate("Platform", ids[i], properties[i], folders[i], fileTemplates[i], false);
+                            SmartUpdate("Platform", ids[i], i < properties.Length ? properties[i] : "", i < folders.Length ? folders[i] : "",
+                                i < fileTemplates.Length ? fileTemplates[i] : "", false);
                         }
                     }
                 }
@@ -891,7 +892,8 @@ namespace QuanoRen.DownModule.Bll
                     {
                         if (ids[i] != "")
                         {
-                            SmartUpdate("Tag", ids[i], properties[i], folders[i], fileTemplates[i], false);
+                            SmartUpdate("Tag", ids[i], i < properties.Length ? properties[i] : "", i < folders.Length ? folders[i] : "",
+                                i < fileTemplates.Length ? fileTemplates[i] : "", false);
                         }
                     }
                 }

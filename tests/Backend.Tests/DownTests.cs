@@ -204,6 +204,7 @@ namespace Backend.Tests
             // a download naming them, its other platform and tag lists left empty as its form allows
             int two = Add("Download", out g, "Name", "Two", "PlatformNames", "|Windows|Linux|", "PlatformPageIDs", "|" + platform + "|linux|",
                 "TagNames", "|free|open|", "TagPageIDs", "|gratis|open|");
+            Call("Download", "Modify", "&ID=" + two, "Version", "2.0"); // an edit goes through despite the short lists
             Call("Platform", "Delete", "&ID=" + platform);
             Call("Tag", "Delete", "&ID=" + V(List("Tag").Single(), "P1894_15_166"));
             Assert.Equal("|Linux| |linux| |open|", D(two, "P1894_1_64", "P1894_1_189", "P1894_1_193"));
