@@ -1231,7 +1231,7 @@ namespace QuanoRen.HostModule.Bll
                         //选择应用程序池
                         using (IAppPool apppool = (IAppPool)this.Manager.CreateObject("AppPool", this.InstanceID, this.Lang, false))
                         {
-                            dt = apppool.List(1, 1, "P1900_3_69>P1900_3_71 AND P1900_3_70=false", "P1900_3_71 ASC");
+                            dt = apppool.List(1, 1, "P1900_3_48=" + changes["P1900_10_211"] + " AND P1900_3_69>P1900_3_71 AND P1900_3_70=false", "P1900_3_71 ASC");
                             if (dt.Rows.Count > 0)
                             {
                                 strParams.Append("&P1900_3_49=" + HttpUtility.UrlEncodeUnicode(dt.Rows[0]["P1900_3_49"].ToString()));
@@ -1747,7 +1747,7 @@ namespace QuanoRen.HostModule.Bll
                             //选择应用程序池
                             using (IAppPool apppool = (IAppPool)this.Manager.CreateObject("AppPool", this.InstanceID, this.Lang, false))
                             {
-                                dt = apppool.List(1, 1, "P1900_3_69>P1900_3_71 AND P1900_3_70=false", "P1900_3_71 ASC");
+                                dt = apppool.List(1, 1, "P1900_3_48=" + changes["P1900_10_211"] + " AND P1900_3_69>P1900_3_71 AND P1900_3_70=false", "P1900_3_71 ASC");
                                 if (dt.Rows.Count > 0)
                                 {
                                     strParams.Append("&P1900_3_49=" + HttpUtility.UrlEncodeUnicode(dt.Rows[0]["P1900_3_49"].ToString()));

@@ -246,8 +246,12 @@ namespace Backend.Tests
                 Guid member = Member(site, 50m);
                 string order = Ok(site, "Order&Operation=Add", "Member", "bob", "MemberID", member.ToString(), "Sum", "20");
                 int host = AddDetail(site, order, "Host", "1");
+                // a host put on web1 goes into web1's pool, not into a pool of another server (one that takes no hosts)
+                Ok(site, "AppPool&Operation=Add", "ServerID", Ok(site, "Server&Operation=Add", "Name", "web2", "IP", "127.0.0.1"), "Name", "pool2", "MaxHostCount", "5");
+                Ok(site, "AppPool&Operation=Add", "ServerID", _serverID, "Name", "pool1", "MaxHostCount", "5");
                 Ok(site, "Order.Detail&Operation=Try&ID=" + host);
                 Assert.Equal("Add", server.Sites[host.ToString()]["Operation"]);
+                Assert.Equal("pool1", server.Sites[host.ToString()]["P1900_3_49"]);
                 Assert.Contains("<p1900_10_199>true<", Ok(site, "Order.Detail&Operation=List").ToLowerInvariant());
                 Ok(site, "Order.Detail&Operation=Update&ID=" + host, "PaymentNumber", "U1");
                 Assert.Equal(40m, Balance(site, member));
@@ -353,7 +357,9 @@ namespace Backend.Tests
                 Ok(site, "InstanceConfig&Operation=SetHostServerSettings", "Password", "secret");
                 string order = Ok(site, "Order&Operation=Add", "Member", "bob", "MemberID", Guid.NewGuid().ToString());
                 int id = AddDetail(site, order, "Host", "1");
+                Ok(site, "AppPool&Operation=Add", "ServerID", Ok(site, "Server&Operation=Add", "Name", "web2", "IP", "127.0.0.1"), "Name", "pool2", "MaxHostCount", "5");
                 Ok(site, "Order.Detail&Operation=Deliver&ID=" + id, "Amount", "1", "Time", DateTime.Now.AddMonths(-2).ToString("yyyy-MM-dd HH:mm:ss"));
+                Assert.False(server.Sites[id.ToString()].ContainsKey("P1900_3_49"));
                 Assert.Equal(server.Token(), server.Calls[server.Calls.Count - 1].Value);
 
                 // without the agent's token the service answers nothing
