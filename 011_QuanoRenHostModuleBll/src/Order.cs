@@ -917,7 +917,7 @@ namespace QuanoRen.HostModule.Bll
 
                     //删除文件包
                     string file = order_detail["P1900_10_200"].ToString();
-                    if (file.StartsWith("/") && System.IO.File.Exists(this.Manager.MapPath(file))) System.IO.File.Delete(this.Manager.MapPath(file));
+                    if (file.StartsWith("/") && this.IsInFolder(file) && System.IO.File.Exists(this.Manager.MapPath(file))) System.IO.File.Delete(this.Manager.MapPath(file));
                 }
 
                 dt = this.Dal.List(-1, -1, "P1900_10_191=" + guid, null);
@@ -1480,7 +1480,7 @@ namespace QuanoRen.HostModule.Bll
                 {
                     //删除文件包
                     string file = item["P1900_10_200"].ToString();
-                    if (file.StartsWith("/") && System.IO.File.Exists(this.Manager.MapPath(file))) System.IO.File.Delete(this.Manager.MapPath(file));
+                    if (file.StartsWith("/") && this.IsInFolder(file) && System.IO.File.Exists(this.Manager.MapPath(file))) System.IO.File.Delete(this.Manager.MapPath(file));
                     changes["P1900_10_200"] = System.DBNull.Value;
                 }
 
@@ -2016,7 +2016,7 @@ namespace QuanoRen.HostModule.Bll
 
                 //删除文件包
                 string file2 = item["P1900_10_200"].ToString();
-                if (file2.StartsWith("/") && System.IO.File.Exists(this.Manager.MapPath(file2))) System.IO.File.Delete(this.Manager.MapPath(file2));
+                if (file2.StartsWith("/") && this.IsInFolder(file2) && System.IO.File.Exists(this.Manager.MapPath(file2))) System.IO.File.Delete(this.Manager.MapPath(file2));
 
                 Dictionary<string, object> changes;
                 if (auto && object.Equals(item["P1900_10_195"], "WebSite"))
@@ -2121,6 +2121,15 @@ namespace QuanoRen.HostModule.Bll
                     }
 
                     config.SendToServer(uri, strParams);
+                }
+            }
+
+            private bool IsInFolder(string file)
+            {
+                using (InstanceConfig config = new InstanceConfig(this.InstanceID, this.Lang, false, null))
+                {
+                    string folder = System.IO.Path.GetFullPath(this.Manager.MapPath(config.GetBasicSettings()["P1900_1_7"].TrimEnd('/') + "/")).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
+                    return System.IO.Path.GetFullPath(this.Manager.MapPath(file)).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
                 }
             }
 

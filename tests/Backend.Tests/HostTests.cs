@@ -260,11 +260,15 @@ namespace Backend.Tests
                 int webSite = AddDetail(site, order, "WebSite", "1");
                 Ok(site, "Order.Detail&Operation=Deliver&ID=" + webSite, "Amount", "1", "Time", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                 Assert.Contains(server.Calls, c => c.Key == "Host CreateWebSite");
+                File.WriteAllBytes(site.MapPath("/data/6/shop.zip"), Zip);
                 Ok(site, "Order.Detail&Operation=SetFile&ID=" + webSite, "Auto", "false", "File", "/data/6/shop.zip");
                 Assert.Contains("/data/6/shop.zip", Ok(site, "Order.Detail&Operation=List"));
                 Ok(site, "Order.Detail&Operation=InstallWebSite", "WebSiteID", webSite.ToString(), "HostID", host.ToString());
                 Assert.Equal("InstallWebSite", server.Sites[host.ToString()]["Operation"]);
                 Assert.Equal("P-WebSite", server.Sites[host.ToString()]["P1900_10_193"]);
+                // deleting the site item removes a package only from the temp-file folder, not a file the client named elsewhere
+                Ok(site, "Order.Detail&Operation=Delete&ID=" + webSite);
+                Assert.True(File.Exists(site.MapPath("/data/6/shop.zip")));
             }
         }
 
