@@ -416,6 +416,9 @@ namespace QuanoRen.VideoModule.Bll
             int id = Convert.ToInt32(request.QueryString["ID"]);
             if (!isLast)
             {
+                string ext = System.IO.Path.GetExtension(uploadFile).ToLowerInvariant();
+                if (ext != ".jpg" && ext != ".jpeg" && ext != ".gif" && ext != ".png" && ext != ".bmp")
+                    throw new Exception("lang_header_param");
                 string path = Manager.GetDataPath(InstanceID, null) + "company/";
                 Manager.MakeSureFolderExist(Manager.MapPath(path));
                 if (Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]))

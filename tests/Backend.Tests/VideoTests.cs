@@ -235,6 +235,7 @@ namespace Backend.Tests
             int company = Inner("Company", Add("Company", "Name", "Acme", "Phone", "123"));
             Ok(site.Upload(V + "Company&Operation=UploadLogo&ID=" + company, "File", "logo.png", Png(8)));
             Assert.Contains("/data/14/company/logo.png", List("Company"));
+            Assert.NotEqual(200, site.Upload(V + "Company&Operation=UploadLogo&ID=" + company, "File", "logo.aspx", new byte[] { 1 }).Status);
 
             foreach (string obj in new[] { "Language", "Sex", "Tag" })
             {
