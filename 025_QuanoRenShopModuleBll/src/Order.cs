@@ -1528,6 +1528,16 @@ namespace QuanoRen.ShopModule.Bll
 
 				// 1.对订单计算相应的
 				// 订单信息部分计数
+				// 计算该订单总数
+				amount1 = 0;
+				delivery = 0;
+				DataTable lines = Dal.List(-1, -1, "P1896_30_211=" + order1["P1896_30_211"], null);
+				for (int i = 0; i < lines.Rows.Count; i++)
+				{
+					amount1 += (int)lines.Rows[i]["P1896_30_217"];
+					delivery += (int)lines.Rows[i]["P1896_30_219"];
+				}
+
 				// 设置发货状态信息
 				if (delivery == 0)
 					changes["P1896_13_193"] = (int)DeliveryState.AllReturned;

@@ -260,6 +260,8 @@ namespace Backend.Tests
             foreach (string detail in details) Ok("Order.Detail", "Deliver&ID=" + detail, "Amount", "1", "File", "");
             Assert.Equal("4 5 0", Stock(source) + " " + Stock(main) + " " + Stock(card));
             Assert.Equal(new[] { "2" }, List("Goods.Spec", "P1896_24_102"));
+            Ok("Order.Detail", "Return&ID=" + details[0], "Amount", "1"); // the other lines stay delivered
+            Assert.Equal("5 3", Stock(source) + " " + List("Order", "P1896_13_193")[0]);
             Assert.Equal(List("Order.Detail", "P1896_30_209", "P1896_30_210=" + details[2]), List("Card", "P1896_12_260"));
             Assert.Equal("book", File.ReadAllText(site.MapPath(List("Order.Detail", "P1896_30_227", "P1896_30_210=" + details[3])[0])));
         }
