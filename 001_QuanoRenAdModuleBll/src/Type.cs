@@ -509,14 +509,16 @@ namespace QuanoRen.AdModule.Bll
             }
             #endregion
 
-            //删除对应id的广告类型目录
+            //删除此类型(同一Guid)在各语言下的目录
             string parent = Manager.MapPath(Manager.GetModulePath("QuanoRen.AdModule") + "common");
             string[] dirs = Directory.GetFiles(parent, "type.config", SearchOption.AllDirectories);
 
             foreach (string dir in dirs)
             {
                 string sdir = Path.GetDirectoryName(dir);
-                if (id.ToString() == Path.GetFileName(sdir))
+                XmlDocument doc = new XmlDocument();
+                doc.Load(dir);
+                if (typeID == new Guid(doc.SelectSingleNode("//ID").InnerText))
                 {
                     Manager.DeleteFolder(sdir, true);
                 }

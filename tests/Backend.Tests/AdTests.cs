@@ -216,8 +216,10 @@ namespace Backend.Tests
                 Assert.Equal(200, site.Call(resource + "&Operation=DeleteFolder").Status);
                 Assert.Equal(500, site.Call(resource + "&Operation=DeleteFolder").Status);
 
+                Assert.Equal(200, site.Call("InstanceID=1&Lang=zh&Object=Type&Operation=Add", TestSite.Form("Name", "ZhType")).Status); // zh's own type, same number
                 Assert.Equal(200, site.Call(Ad + "Type&Operation=Delete&ID=" + id).Status);
                 Assert.DoesNotContain("Skyscraper", site.Call(Ad + "Type&Operation=List").Body);
+                Assert.Contains("ZhType", site.Call("InstanceID=1&Lang=zh&Object=Type&Operation=List").Body);
             }
         }
 
