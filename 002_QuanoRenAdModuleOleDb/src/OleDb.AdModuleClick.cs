@@ -571,6 +571,19 @@ namespace QuanoRen.AdModule.OleDb
                     }
                 }
 
+                m = System.Text.RegularExpressions.Regex.Match(query.ToString(), @"(?<=(^|\s|\())P1651_6_69\s?=\s?((?<v>\{?[a-fA-F0-9]{8}(-?[a-fA-F0-9]{4}){3}-?[a-fA-F0-9]{12}\}?))(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                if (m.Success)
+                {
+                    query.Remove(m.Index, m.Length);
+                    var guid = m.Groups["v"].Value;
+                    if (!guid.StartsWith("{"))
+                    {
+                        guid = "{" + guid + "}";
+                    }
+
+                    query.Insert(m.Index, " (a." + MapColumn("P1651_5_45") + "=" + guid + ") ");
+                }
+
                 m = System.Text.RegularExpressions.Regex.Match(query.ToString(), @"(?<=(^|\s|\())P1651_6_66((?<a>\sLIKE\s)|(?<b>\s?=\s?))'(?<v>.*)'(?=(\s|\)|$))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
@@ -597,7 +610,7 @@ namespace QuanoRen.AdModule.OleDb
                 query.Append(" WHERE c." + MapColumn("P1651_6_61") + " LIKE '%|" + Lang + "|%' AND a." + MapColumn("P1651_5_43") + "=?");
             }
 
-            Command.CommandText = "SELECT COUNT(*) FROM " + brackets + MapTable("O1651_6") + " c" + from + query + groupBy;
+            Command.CommandText = "SELECT COUNT(*) FROM (SELECT c." + MapColumn("P1651_6_55") + " FROM " + brackets + MapTable("O1651_6") + " c" + from + query + groupBy + ")";
             return Convert.ToInt32(Command.ExecuteScalar());
         }
 

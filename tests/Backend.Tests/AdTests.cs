@@ -192,6 +192,11 @@ namespace Backend.Tests
                 System.Data.DataRow cpt = ads.ListCpt(-1, -1, null, null).Rows[0];
                 Assert.Equal("Top", cpt["P1651_5_50"]);
                 Assert.Equal(90m, Convert.ToDecimal(cpt["P1651_5_52"]));
+
+                foreach (string title in new[] { "more", "most" }) // two clicked ads: two CPC rows, one click each
+                    site.Call("Action=Ad&InstanceID=1&Lang=en&ID=" + InnerID(site, "Ad", AddAd(site, position, title)) + "&Redirect=%2F");
+                Assert.Equal(2, clicks.GetCpcRecordCount(null));
+                Assert.Equal(2, clicks.GetCpcRecordCount("P1651_6_69=00000001-0000-0000-0000-000000000001")); // the admin's ads
             }
         }
 
