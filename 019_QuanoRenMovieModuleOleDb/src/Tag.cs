@@ -517,12 +517,18 @@ namespace QuanoRen.MovieModule.OleDb
             }
             OleDbDataAdapter adapter = new OleDbDataAdapter();
             adapter.SelectCommand = base.Command;
+            List<string> otherLangs = new List<string>();
+            foreach (DataRow languageRow in base.Manager.Languages.Rows)
+            {
+                if (languageRow["P2131_4_65"].ToString() != base.Lang)
+                    otherLangs.Add(languageRow["P2131_4_65"].ToString());
+            }
             for (int tableIndex = 0; tableIndex < 2; tableIndex++)
             {
                 if (tableIndex == 0)
                 {
                     DataTable table = new DataTable();
-                    base.Command.CommandText = "SELECT " + base.MapColumn("P1998_8_127") + "," + base.MapColumn("P1998_8_162", base.Lang) + "," + base.MapColumn("P1998_8_248") + "," + base.MapColumn("P1998_8_249") + "," + base.MapColumn("P1998_8_250") + "," + base.MapColumn("P1998_8_251") + " FROM " + base.MapTable("O1998_8") + " WHERE " + base.MapColumn("P1998_8_250") + " LIKE '%|" + tagPageID.Replace("'", "''") + "|%'";
+                    base.Command.CommandText = "SELECT " + base.MapColumn("P1998_8_127") + "," + base.MapColumn("P1998_8_162", base.Lang) + "," + base.MapColumn("P1998_8_248") + "," + base.MapColumn("P1998_8_249") + "," + base.MapColumn("P1998_8_250") + "," + base.MapColumn("P1998_8_251") + OtherNameColumns("P1998_8_162", otherLangs, "") + " FROM " + base.MapTable("O1998_8") + " WHERE " + base.MapColumn("P1998_8_250") + " LIKE '%|" + tagPageID.Replace("'", "''") + "|%'";
                     adapter.Fill(table);
                     base.Command.Parameters.Clear();
                     base.Command.Parameters.Add("@P1998_8_162", base.MapType("P1998_8_162"));
@@ -530,6 +536,8 @@ namespace QuanoRen.MovieModule.OleDb
                     base.Command.Parameters.Add("@P1998_8_249", base.MapType("P1998_8_249"));
                     base.Command.Parameters.Add("@P1998_8_250", base.MapType("P1998_8_250"));
                     base.Command.Parameters.Add("@P1998_8_251", base.MapType("P1998_8_251"));
+                    foreach (string otherLang in otherLangs)
+                        base.Command.Parameters.Add("@P1998_8_162" + otherLang, base.MapType("P1998_8_162"));
                     base.Command.Parameters.Add("@P1998_8_127", base.MapType("P1998_8_127"));
                     foreach (DataRow row in table.Rows)
                     {
@@ -569,15 +577,17 @@ namespace QuanoRen.MovieModule.OleDb
                         base.Command.Parameters[2].Value = (newTemplates != null) ? (object) newTemplates : DBNull.Value;
                         base.Command.Parameters[3].Value = (newPageIDs != null) ? (object) newPageIDs : DBNull.Value;
                         base.Command.Parameters[4].Value = (newExtensions != null) ? (object) newExtensions : DBNull.Value;
-                        base.Command.Parameters[5].Value = row[0];
-                        base.Command.CommandText = "UPDATE " + base.MapTable("O1998_8") + " SET " + base.MapColumn("P1998_8_162", base.Lang) + "=?," + base.MapColumn("P1998_8_248") + "=?," + base.MapColumn("P1998_8_249") + "=?," + base.MapColumn("P1998_8_250") + "=?," + base.MapColumn("P1998_8_251") + "=? WHERE " + base.MapColumn("P1998_8_127") + "=?";
+                        for (int k = 0; k < otherLangs.Count; k++)
+                            base.Command.Parameters[5 + k].Value = RemoveTagNames(row[6 + k], pageIDs, tagPageID);
+                        base.Command.Parameters["@P1998_8_127"].Value = row[0];
+                        base.Command.CommandText = "UPDATE " + base.MapTable("O1998_8") + " SET " + base.MapColumn("P1998_8_162", base.Lang) + "=?," + base.MapColumn("P1998_8_248") + "=?," + base.MapColumn("P1998_8_249") + "=?," + base.MapColumn("P1998_8_250") + "=?," + base.MapColumn("P1998_8_251") + "=?" + OtherNameColumns("P1998_8_162", otherLangs, "=?") + " WHERE " + base.MapColumn("P1998_8_127") + "=?";
                         base.Command.ExecuteNonQuery();
                     }
                 }
                 else
                 {
                     DataTable personTable = new DataTable();
-                    base.Command.CommandText = "SELECT " + base.MapColumn("P1998_5_38") + "," + base.MapColumn("P1998_5_71", base.Lang) + "," + base.MapColumn("P1998_5_265") + "," + base.MapColumn("P1998_5_266") + "," + base.MapColumn("P1998_5_267") + "," + base.MapColumn("P1998_5_268") + " FROM " + base.MapTable("O1998_5") + " WHERE " + base.MapColumn("P1998_5_267") + " LIKE '%|" + tagPageID.Replace("'", "''") + "|%'";
+                    base.Command.CommandText = "SELECT " + base.MapColumn("P1998_5_38") + "," + base.MapColumn("P1998_5_71", base.Lang) + "," + base.MapColumn("P1998_5_265") + "," + base.MapColumn("P1998_5_266") + "," + base.MapColumn("P1998_5_267") + "," + base.MapColumn("P1998_5_268") + OtherNameColumns("P1998_5_71", otherLangs, "") + " FROM " + base.MapTable("O1998_5") + " WHERE " + base.MapColumn("P1998_5_267") + " LIKE '%|" + tagPageID.Replace("'", "''") + "|%'";
                     adapter.Fill(personTable);
                     base.Command.Parameters.Clear();
                     base.Command.Parameters.Add("@P1998_5_71", base.MapType("P1998_5_71"));
@@ -585,6 +595,8 @@ namespace QuanoRen.MovieModule.OleDb
                     base.Command.Parameters.Add("@P1998_5_266", base.MapType("P1998_5_266"));
                     base.Command.Parameters.Add("@P1998_5_267", base.MapType("P1998_5_267"));
                     base.Command.Parameters.Add("@P1998_5_268", base.MapType("P1998_5_268"));
+                    foreach (string otherLang in otherLangs)
+                        base.Command.Parameters.Add("@P1998_5_71" + otherLang, base.MapType("P1998_5_71"));
                     base.Command.Parameters.Add("@P1998_5_38", base.MapType("P1998_5_38"));
                     foreach (DataRow personRow in personTable.Rows)
                     {
@@ -624,8 +636,10 @@ namespace QuanoRen.MovieModule.OleDb
                         base.Command.Parameters[2].Value = (newTemplates != null) ? (object) newTemplates : DBNull.Value;
                         base.Command.Parameters[3].Value = (newPageIDs != null) ? (object) newPageIDs : DBNull.Value;
                         base.Command.Parameters[4].Value = (newExtensions != null) ? (object) newExtensions : DBNull.Value;
-                        base.Command.Parameters[5].Value = personRow[0];
-                        base.Command.CommandText = "UPDATE " + base.MapTable("O1998_5") + " SET " + base.MapColumn("P1998_5_71", base.Lang) + "=?," + base.MapColumn("P1998_5_265") + "=?," + base.MapColumn("P1998_5_266") + "=?," + base.MapColumn("P1998_5_267") + "=?," + base.MapColumn("P1998_5_268") + "=? WHERE " + base.MapColumn("P1998_5_38") + "=?";
+                        for (int k = 0; k < otherLangs.Count; k++)
+                            base.Command.Parameters[5 + k].Value = RemoveTagNames(personRow[6 + k], pageIDs, tagPageID);
+                        base.Command.Parameters["@P1998_5_38"].Value = personRow[0];
+                        base.Command.CommandText = "UPDATE " + base.MapTable("O1998_5") + " SET " + base.MapColumn("P1998_5_71", base.Lang) + "=?," + base.MapColumn("P1998_5_265") + "=?," + base.MapColumn("P1998_5_266") + "=?," + base.MapColumn("P1998_5_267") + "=?," + base.MapColumn("P1998_5_268") + "=?" + OtherNameColumns("P1998_5_71", otherLangs, "=?") + " WHERE " + base.MapColumn("P1998_5_38") + "=?";
                         base.Command.ExecuteNonQuery();
                     }
                 }
@@ -634,6 +648,30 @@ namespace QuanoRen.MovieModule.OleDb
             base.Command.Parameters.Clear();
             base.Command.Parameters.Add("@P1998_14_181", base.MapType("P1998_14_181")).Value = id;
             base.Command.ExecuteNonQuery();
+        }
+
+        // the name column of each other language, for the SELECT ("") or the SET ("=?") of Delete
+        private string OtherNameColumns(string column, List<string> langs, string suffix)
+        {
+            string columns = "";
+            foreach (string lang in langs)
+                columns = columns + "," + base.MapColumn(column, lang) + suffix;
+            return columns;
+        }
+
+        // another language's name list without the deleted tag's places, kept in step with the page id list
+        private static object RemoveTagNames(object names, string[] pageIDs, string tagPageID)
+        {
+            if (names.ToString() == "")
+                return names;
+            string[] entries = names.ToString().Split(new char[] { '|' });
+            string newNames = null;
+            for (int i = 1; i < (pageIDs.Length - 1); i++)
+            {
+                if (pageIDs[i] != tagPageID)
+                    newNames = (newNames ?? "|") + ((i < entries.Length) ? entries[i] : "") + "|";
+            }
+            return (newNames != null) ? (object) newNames : DBNull.Value;
         }
 
         public DataTable List(int page, int pageSize, string condition, string sort)

@@ -277,6 +277,16 @@ namespace Backend.Tests
                     Op(site, obj + ":Delete&ID=" + id);
                     Assert.DoesNotContain(obj + "2", List(site, obj));
                 }
+
+                // deleted in English, a tag leaves the Chinese name lists of movies and people in step with their page ids
+                int t1 = Inner(site, "Tag", Add(site, "Tag", "Name", "T1")), t2 = Inner(site, "Tag", Add(site, "Tag", "Name", "T2"));
+                Func<string, Guid> zhAdd = obj => new Guid(Ok(site.Call("InstanceID=9&Lang=zh&Object=" + obj + "&Operation=Add", TestSite.Form("Name", "甲乙",
+                    "TagNames", "|甲|乙|", "TagPageIDs", "|" + t1 + "|" + t2 + "|", "TagPageGenerates", "|||", "TagPageTemplates", "|||", "TagPageExtensions", "|||"))));
+                Guid film = zhAdd("Movie"), ann = zhAdd("Person");
+                Op(site, "Tag:Delete&ID=" + t1);
+                using (var movies = (MB.Movie)new Manager().CreateObject("Movie", 9, "zh", true))
+                using (var people = (MB.Person)new Manager().CreateObject("Person", 9, "zh", true))
+                    Assert.Equal("|乙| |乙|", movies.Get(film)["P1998_8_162"] + " " + people.Get(ann)["P1998_5_71"]);
             }
         }
 
